@@ -1,0 +1,20 @@
+using System.Threading.Tasks;
+using ScaAppClient.ServiceClients.AccessControl.Dto;
+
+namespace ScaAppClient.ServiceClients.AccessControl
+{
+    public interface IAccessControlClient
+    {
+        Task AuthenticateAsync(AccessControlCredentials accessControlCredentials);
+
+        /// <summary>
+        /// Returns a header name and value pair.
+        /// </summary>
+        Task<(string, string)> GetAuthorizationHeaderAsync();
+
+        /// <summary>
+        /// Returns only the token itself.
+        /// </summary>
+        Task<string> GetAuthorizationTokenAsync();
+    }
+}

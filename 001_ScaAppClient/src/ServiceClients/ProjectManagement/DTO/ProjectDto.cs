@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace ScaAppClient.ServiceClients.ProjectManagement.DTO;
+
+/// <summary>
+/// Project as returned by the service; an empty Id means no project was found.
+/// </summary>
+public sealed class ProjectDto
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public IReadOnlyCollection<string> AssignedTeams { get; set; }
+
+    public IDictionary<string, string> Tags { get; set; }
+}

@@ -1,0 +1,19 @@
+namespace ScaResolver;
+
+/// <summary>
+/// SAST settings. Only SastUserName is mutable after construction.
+/// </summary>
+public class SastScanArguments
+{
+    public string SastUserName { get; set; }
+
+    public string SastPassword { get; init; }
+
+    public string SastProjectId { get; init; }
+
+    public string SastProjectName { get; init; }
+
+    public string SastServer { get; init; }
+
+    public string SastResultPath { get; init; }
+}

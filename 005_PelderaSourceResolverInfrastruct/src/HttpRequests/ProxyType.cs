@@ -1,0 +1,8 @@
+namespace Peldera.SourceResolver.Infrastructure.HttpRequests
+{
+    public enum ProxyType
+    {
+        HTTP,
+        HTTPS
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Peldera.SourceResolver.Infrastructure.NetRc
+{
+    public interface INetRcParser
+    {
+        public Task<IEnumerable<NetRcCredential>> Parse(string filePath);
+    }
+}

@@ -1,0 +1,11 @@
+using RestSharp;
+using System.Threading.Tasks;
+using Peldera.SourceResolver.Infrastructure.HttpRequests;
+
+namespace Peldera.SourceResolver.Infrastructure.NetRc
+{
+    public interface INetRcService
+    {
+        public Task<IRestResponse> RequestCall(IRestClient httpClient, RestRequest request);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldera.SourceResolver.Infrastructure.OperatingSystem
+{
+    public interface IEnvironmentVariableProvider
+    {
+        string GetEnvironmentVariable(string environmentVariable);
+    }
+}

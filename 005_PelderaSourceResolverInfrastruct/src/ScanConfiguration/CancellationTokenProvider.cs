@@ -1,0 +1,30 @@
+using System.Threading;
+
+namespace Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+
+public sealed class CancellationTokenProvider : ICancellationTokenProvider
+{
+    private readonly AsyncLocal<CancellationToken> _scanCancellationToken;
+
+    public CancellationTokenProvider()
+    {
+        _scanCancellationToken = new AsyncLocal<CancellationToken>();
+    }
+
+    /// <summary>
+    /// Zero means no timeout; otherwise seconds become milliseconds, so values above int.MaxValue /
+    /// 1000 overflow.
+    /// </summary>
+    public void SetScanCancellationToken(int scanTimeoutInSeconds)
+    {
+        // The source is never disposed or kept; its timer cancels the token after the delay.
+        _scanCancellationToken.Value = scanTimeoutInSeconds == 0
+            ? CancellationToken.None
+            : new CancellationTokenSource(scanTimeoutInSeconds * 1000).Token;
+    }
+
+    public CancellationToken GetScanCancellationToken()
+    {
+        return _scanCancellationToken.Value;
+    }
+}

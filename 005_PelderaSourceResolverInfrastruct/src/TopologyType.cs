@@ -1,0 +1,7 @@
+namespace Peldera.SourceResolver.Infrastructure
+{
+    public enum TopologyType
+    {
+        CSHARP
+    }
+}

@@ -1,0 +1,8 @@
+namespace Peldera.SourceResolver.Infrastructure.UserContextConfiguration
+{
+    public interface IUserFileSystem
+    {
+        string GetTempFilePath();
+        string GetRandomFileName();
+    }
+}

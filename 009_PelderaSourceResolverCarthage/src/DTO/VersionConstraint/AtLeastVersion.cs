@@ -1,0 +1,49 @@
+using System;
+using Peldera.SourceResolver.Carthage.DTO.Enum;
+using Peldera.SourceResolver.Carthage.Extensions;
+
+namespace Peldera.SourceResolver.Carthage.DTO.VersionConstraint
+{
+    /// <summary>
+    /// Version constraint for which any version which is major or minor to it is allowed.
+    /// </summary>
+    public sealed class AtLeastVersion : IVersionConstraint
+    {
+        /// <summary>
+        /// Stored as raw text; comparison is textual, not by semantic version.
+        /// </summary>
+        private readonly string _versionReference;
+
+        public PackageVersionConstraint Kind() => PackageVersionConstraint.AtLeast;
+
+        public AtLeastVersion(string version)
+        {
+            _versionReference = version;        
+        }
+        public void Deconstruct(out PackageVersionConstraint constraint, out string versionReference)
+        {
+            constraint = PackageVersionConstraint.AtLeast;
+            versionReference = _versionReference;
+        }
+
+        /// <summary>
+        /// The prefix comes from the constraint-string extension, followed by a space and the
+        /// version.
+        /// </summary>
+        public override string ToString() => $"{PackageVersionConstraint.AtLeast.ToConstraintString()} {_versionReference}";
+
+        /// <summary>
+        /// A non-constraint ranks lower. A different kind is ordered by its enum value against this
+        /// one, and the same kind by culture-aware comparison of the version text, so "10.0" sorts
+        /// before "9.0".
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            if (!(obj is IVersionConstraint constraint))
+                return 1;
+            if (!(obj is AtLeastVersion version))
+                return constraint.Kind().CompareTo(Kind());
+            return string.Compare(_versionReference, version._versionReference, StringComparison.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace Peldera.SourceResolver.PackageManagersDomain.Models;
+
+/// <summary>
+/// Immutable per-manifest settings: which resolver to use and whether the manifest is skipped.
+/// </summary>
+public sealed class ManifestResolvingConfiguration : IManifestFileResolveParams
+{
+    public ManifestResolvingConfiguration(string manifestFileRelativePath, 
+                                          ResolveOptions resolveOptions,
+                                          bool isIgnored)
+    {
+        ManifestFileRelativePath = manifestFileRelativePath;
+        ResolveOptions = resolveOptions;
+        IsIgnored = isIgnored;
+    }
+
+    public string ManifestFileRelativePath { get; }
+    public ResolveOptions ResolveOptions { get; }
+    public bool IsIgnored { get; }
+}

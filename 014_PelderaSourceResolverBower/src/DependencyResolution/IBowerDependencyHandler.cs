@@ -1,0 +1,8 @@
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+
+namespace Peldera.SourceResolver.Bower.DependencyResolution;
+
+public interface IBowerDependencyHandler
+{
+    Task PopulateDependencies(IDependencyResolutionService dependencyResolutionService, string workingDirectory, string configFilePath);
+}

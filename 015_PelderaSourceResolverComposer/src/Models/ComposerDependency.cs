@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Peldera.SourceResolver.Composer.Models;
+
+public sealed class ComposerDependency
+{
+    public string Name { get; set; }
+    public string Version { get; set; }
+    public string Description { get; set; }
+
+    /// <summary>
+    /// Composer's JSON names child packages "requires"; the list starts empty rather than null when
+    /// the key is absent.
+    /// </summary>
+    [JsonProperty("requires")]
+    public List<ComposerDependency> Dependencies { get; set; } = new();
+}

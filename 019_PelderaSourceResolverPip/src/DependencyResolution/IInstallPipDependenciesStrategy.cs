@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Peldera.SourceResolver.Pip.CommandExecution;
+using Peldera.SourceResolver.Pip.Models;
+
+namespace Peldera.SourceResolver.Pip.DependencyResolution
+{
+    internal interface IInstallPipDependenciesStrategy
+    {
+        Task<InstallationResultDto> TryInstall(string venvPath, string baseDirectory,
+            string manifestFilePath,
+            string additionalParameters, IPipCommandExecutor commandExecutor, IDictionary<string, string> proxyEnvVars);
+
+        bool CanInstall();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Peldera.SourceResolver.Pip.Parsers
+{
+    public interface IPipRequirementsParser
+    {
+        IEnumerable<string> ParsePackagesNames(IEnumerable<string> requirementsFileLines);
+    }
+}

@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+
+namespace Peldera.SourceResolver.SwiftPm.Parser.LockFile;
+
+/// <summary>
+/// Format 1 pin. It names the package "package" and the URL "repositoryURL".
+/// </summary>
+public sealed class ReportLockFilePinV1 : IReportLockFilePin
+{
+    [JsonProperty(PropertyName = "package")]
+    public string Package { get; set; }
+
+    [JsonProperty(PropertyName = "repositoryURL")]
+    public string RepositoryUrl { get; set; }
+
+    [JsonProperty(PropertyName = "state")]
+    public ReportLockFileState State { get; set; }
+
+    public bool IsDirect { get; set; }
+}

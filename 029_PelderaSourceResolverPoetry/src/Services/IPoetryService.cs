@@ -1,0 +1,9 @@
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+
+namespace Peldera.SourceResolver.Poetry.Services;
+
+public interface IPoetryService
+{
+    Task ResolveDependencyTree(PoetryResolveOptions resolveOptions, string baseDirectory, string relativeFilePath,
+        IDependencyResolutionService dependencyResolutionService);
+}

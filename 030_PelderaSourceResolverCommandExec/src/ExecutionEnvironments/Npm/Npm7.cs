@@ -1,0 +1,19 @@
+using System.Diagnostics.CodeAnalysis;
+using Peldera.SourceResolver.Infrastructure;
+
+namespace Peldera.SourceResolver.CommandExecution.ExecutionEnvironments.Npm;
+
+[ExcludeFromCodeCoverage]
+internal sealed class Npm7 : ExecutionEnvironment
+{
+    /// <summary>
+    /// npm image. Same as Npm6, including image, tag and sizing.
+    /// </summary>
+    internal Npm7(bool allocateEnvironment)
+        : base(DependencyType.Npm, "cx-npm-cli:4173d3e", allocateEnvironment) { }
+
+    protected override string MemoryRequest => "420Mi";
+    protected override string MemoryLimit => "840Mi";
+
+    protected override string CpuRequest => "600m";
+}
