@@ -1,5 +1,5 @@
 using System;
-using ErrorCodes = ScaAppClient.Common.ErrorCodes;
+using ErrorCodes = ScaResolver.ErrorCodes;
 
 namespace ScaResolver;
 

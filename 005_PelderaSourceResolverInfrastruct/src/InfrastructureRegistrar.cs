@@ -23,7 +23,7 @@ public sealed class InfrastructureRegistrar : Module
     protected override void Load(ContainerBuilder builder)
     {
         builder.RegisterType<ClientProxyService>().As<IClientProxyService>().InstancePerDependency();
-        builder.RegisterType<FileSystem>().As<IFileSystem>().InstancePerDependency();
+        builder.RegisterType<System.IO.Abstractions.FileSystem>().As<IFileSystem>().InstancePerDependency();
         builder.RegisterType<RestClient>().As<IRestClient>().InstancePerDependency();
         builder.RegisterType<OperatingSystemProvider>().As<IOperatingSystemProvider>().InstancePerDependency();
         builder.RegisterType<EnvironmentVariableProvider>().As<IEnvironmentVariableProvider>().InstancePerDependency();

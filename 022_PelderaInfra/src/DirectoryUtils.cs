@@ -5,7 +5,7 @@ namespace Peldera.Infra
 {
     public static class DirectoryUtils
     {
-        public static void CreateIfNotExists(string directoryPath)
+        public static void CreateIfNotExists(this string directoryPath)
         {
             Ensure.NotNullOrWhitespace(nameof(directoryPath), directoryPath);
 
@@ -33,7 +33,7 @@ namespace Peldera.Infra
             Directory.CreateDirectory(directoryPath);
         }
 
-        public static string GetRelativeFilePath(string filePath, string rootDirectory)
+        public static string GetRelativeFilePath(this string filePath, string rootDirectory)
         {
             string normalizedRootDirectory = NormalizePath(rootDirectory);
             string normalizedFilePath = NormalizePath(filePath);

@@ -2,8 +2,6 @@
  * LINQ-style helpers: null-safe emptiness checks, async iteration, first-or-throw, fixed-size
  * chunking and a nested-loop join.
  */
-using Dasync.Collections;
-
 namespace Peldera.Infra;
 
 public static class EnumerableExtensions
@@ -12,7 +10,7 @@ public static class EnumerableExtensions
 
     public static async Task ForEachAsync<T>(this IEnumerable<T> value, Func<T, Task> actionAsync)
     {
-        await value.ToAsyncEnumerable().ForEachAsync(async _ => { await actionAsync(_); });
+        await foreach (var _ in value.ToAsyncEnumerable()) { await actionAsync(_); }
     }
 
     public static T FirstOrThrow<T>(this IEnumerable<T> value, Exception exception)

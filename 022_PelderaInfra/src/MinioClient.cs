@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Peldera.Infra.Exceptions;
 using Minio;
+using Minio.DataModel.Args;
 using Minio.Exceptions;
 
 namespace Peldera.Infra
@@ -16,7 +17,7 @@ namespace Peldera.Infra
         private readonly CancellationToken _cancellationToken;
         private readonly IMinioStorageConfiguration _minioStorageConfiguration;
         private readonly IPresignedUrlGenerator _presignedUrlGenerator;
-        private readonly Minio.MinioClient _minioClient;
+        private readonly IMinioClient _minioClient;
 
         public MinioClient(IMinioStorageConfiguration minioStorageConfiguration, IPresignedUrlGenerator presignedUrlGenerator, CancellationToken cancellationToken = default)
         {
@@ -27,14 +28,14 @@ namespace Peldera.Infra
             _cancellationToken = cancellationToken;
             var minioServerUrl = new Uri(minioStorageConfiguration.LocalServerUrl);
             var endpoint = $"{minioServerUrl.Host}:{minioServerUrl.Port}";
-            _minioClient = new Minio.MinioClient(endpoint, minioStorageConfiguration.LocalAccessKey, minioStorageConfiguration.LocalSecretKey, minioStorageConfiguration.LocalRegion, "");
+            _minioClient = new Minio.MinioClient().WithEndpoint(endpoint).WithCredentials(minioStorageConfiguration.LocalAccessKey, minioStorageConfiguration.LocalSecretKey).WithRegion(minioStorageConfiguration.LocalRegion).Build();
         }
 
         public async Task UploadFileAsync(Stream content, string relativePath, bool overwrite = false)
         {
             try
             {
-                await _minioClient.PutObjectAsync(_minioStorageConfiguration.BucketName, relativePath, content, content.Length, cancellationToken: _cancellationToken);
+                await _minioClient.PutObjectAsync(new PutObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(relativePath).WithStreamData(content).WithObjectSize(content.Length), cancellationToken: _cancellationToken);
             }
             catch (MinioException e)
             {
@@ -52,13 +53,13 @@ namespace Peldera.Infra
             var link = _presignedUrlGenerator.ExtractRelativePathFromLink(relativePath);
             try
             {
-                await _minioClient.StatObjectAsync(_minioStorageConfiguration.BucketName, link, cancellationToken: _cancellationToken);
+                await _minioClient.StatObjectAsync(new StatObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(link), cancellationToken: _cancellationToken);
                 var responseStream = new MemoryStream();
-                await _minioClient.GetObjectAsync(_minioStorageConfiguration.BucketName, link, stream =>
+                await _minioClient.GetObjectAsync(new GetObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(link).WithCallbackStream(stream =>
                 {
                     stream.CopyTo(responseStream);
                     stream.Dispose();
-                }, cancellationToken: _cancellationToken);
+                }), cancellationToken: _cancellationToken);
 
                 responseStream.Seek(0, SeekOrigin.Begin);
                 return Maybe<IRemoteFile>.Set(new MinioFile(responseStream, link));
@@ -76,13 +77,13 @@ namespace Peldera.Infra
             try
             {
                 await using var fileStream = new FileStream(filePathToSaveObjectTo, FileMode.Create, FileAccess.ReadWrite, FileShare.Read, bufferSize: 8192);
-                await _minioClient.GetObjectAsync(_minioStorageConfiguration.BucketName, link, 
+                await _minioClient.GetObjectAsync(new GetObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(link).WithCallbackStream(
                                                   stream =>
                                                     {
                                                         stream.Seek(0, SeekOrigin.Begin);
                                                         stream.CopyTo(fileStream);
                                                         stream.Dispose();
-                                                    }, 
+                                                    }), 
                                                   cancellationToken: cancellationToken);
                 fileStream.Close();
                 return true;
@@ -98,7 +99,7 @@ namespace Peldera.Infra
         {
             try
             {
-                await _minioClient.StatObjectAsync(_minioStorageConfiguration.BucketName, relativePath, cancellationToken: _cancellationToken);
+                await _minioClient.StatObjectAsync(new StatObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(relativePath), cancellationToken: _cancellationToken);
                 return true;
             }
             catch (InvalidBucketNameException)
@@ -132,7 +133,7 @@ namespace Peldera.Infra
         {
             try
             {
-                var objectList = await _minioClient.ListObjectsAsync(_minioStorageConfiguration.BucketName, relativePath, true, _cancellationToken).ToList();
+                var objectList = await _minioClient.ListObjectsEnumAsync(new ListObjectsArgs().WithBucket(_minioStorageConfiguration.BucketName).WithPrefix(relativePath).WithRecursive(true), _cancellationToken).ToListAsync(_cancellationToken);
                 return objectList.Where(o => !o.IsDir).Select(o => o.Key).ToList();
             }
             catch (Exception e)
@@ -151,7 +152,7 @@ namespace Peldera.Infra
         {
             try
             {
-                await _minioClient.RemoveObjectAsync(_minioStorageConfiguration.BucketName, relativePath, _cancellationToken);
+                await _minioClient.RemoveObjectAsync(new RemoveObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(relativePath), _cancellationToken);
                 return true;
             }
             catch (InvalidBucketNameException)
@@ -170,9 +171,9 @@ namespace Peldera.Infra
         {
             try
             {
-                if (!await _minioClient.BucketExistsAsync(_minioStorageConfiguration.BucketName, _cancellationToken))
+                if (!await _minioClient.BucketExistsAsync(new BucketExistsArgs().WithBucket(_minioStorageConfiguration.BucketName), _cancellationToken))
                 {
-                    await _minioClient.MakeBucketAsync(_minioStorageConfiguration.BucketName, _minioStorageConfiguration.LocalRegion,
+                    await _minioClient.MakeBucketAsync(new MakeBucketArgs().WithBucket(_minioStorageConfiguration.BucketName).WithLocation(_minioStorageConfiguration.LocalRegion),
                                                        _cancellationToken);
                     Console.WriteLine("Successfully created bucket: " + _minioStorageConfiguration.BucketName);
                 }

@@ -4,8 +4,6 @@
  * periodic loops use IgnoreTaskCanceledException so that cancelling during the wait ends them
  * normally instead of faulting them.
  */
-using AsyncUtilities;
-
 namespace Peldera.Infra
 {
     public static class TaskExtensions
@@ -137,7 +135,7 @@ namespace Peldera.Infra
 
             // The continuation rethrows a fault of the task through Await but finishes normally
             // when the task was canceled.
-            return task.ContinueWithSynchronously( _ => { if (!task.IsCanceled) { Await(_); } });
+            return task.ContinueWith( _ => { if (!task.IsCanceled) { Await(_); } }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
         }
 
         public static Task<T> RunPeriodicUntilAsync<T>(

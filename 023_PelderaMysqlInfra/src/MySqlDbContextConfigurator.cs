@@ -20,7 +20,7 @@ namespace Peldera.MysqlInfra
             if (configuration.DbConnectionPoolSize != -1)
                 connectionStringBuilder.MaximumPoolSize = (uint)configuration.DbConnectionPoolSize;
 
-            builder.UseMySql(connectionStringBuilder.ToString());
+            builder.UseMySql(connectionStringBuilder.ToString(), new MySqlServerVersion(new Version(8, 0)));
         }
     }
 }

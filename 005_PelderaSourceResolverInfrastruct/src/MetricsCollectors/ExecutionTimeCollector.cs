@@ -40,10 +40,10 @@ public sealed class ExecutionTimeCollector : IExecutionTimeCollector
         return await CollectExecutionTime(method, metric);
     }
 
-    public async Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string metricName,
+    public async Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string component,
         string manifestFile, string packageManager, bool fallback = false)
     {
-        var metric = BuildMetric(metricName);
+        var metric = BuildMetric(component);
         metric.Dimensions.Add("ManifestFile", manifestFile);
         metric.Dimensions.Add("PackageManager", packageManager);
         // Normal flow is the default; fallback=true tags the metric as "Fallback".
@@ -64,6 +64,11 @@ public sealed class ExecutionTimeCollector : IExecutionTimeCollector
         }
 
         return await CollectExecutionTime(method, metric);
+    }
+
+    public Task<T> CollectExecutionTimeForPackageManagerSyncAsync<T>(Func<Task<T>> method, string metricName)
+    {
+        return CollectExecutionTimeAsync(method, metricName);
     }
 
     private IMetric BuildMetric(string metricName)

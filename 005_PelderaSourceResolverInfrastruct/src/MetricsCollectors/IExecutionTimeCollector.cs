@@ -15,7 +15,8 @@ namespace Peldera.SourceResolver.Infrastructure.MetricsCollectors
         /// <summary>
         /// The fallback flag defaults to false.
         /// </summary>
-        Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string metricName, string manifestFile, string packageManager, bool fallback=false);
+        Task<T> CollectExecutionTimeForManifestFileByFlowAsync<T>(Func<Task<T>> method, string component, string manifestFile, string packageManager, bool fallback=false);
         Task<T> CollectExecutionTimeForPackageManagerAsync<T>(Func<Task<T>> method, string metricName, Dictionary<string, string> dimensions);
+        Task<T> CollectExecutionTimeForPackageManagerSyncAsync<T>(Func<Task<T>> method, string metricName);
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.Logging.Metrics;
 using Peldera.Logging.Metrics.Extensions;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
 namespace Peldera.SourceResolver.Infrastructure.MetricsCollectors;
@@ -44,7 +45,7 @@ public sealed class ResultsDataCollector : IResultsDataCollector
     public void CollectResultStatusForManifestFile(string metricName, string manifestFile,
         string status, string packageManager)
     {
-        // Any status not listed, null included, is recorded as Skipped, while the raw status
+        // Any status not listed, null included, is recorded as ShouldNotBeResolved, while the raw status
         // string is still added as a dimension.
         int value = status switch
         {
@@ -55,7 +56,7 @@ public sealed class ResultsDataCollector : IResultsDataCollector
             "UserExcluded" => (int)DependencyResolverStatus.UserExcluded,
             "PrivateArtifactoryInaccessible" => (int)DependencyResolverStatus.PrivateArtifactoryInaccessible,
             "PrerequisiteFailed" => (int)DependencyResolverStatus.PrerequisiteFailed,
-            _ => (int)DependencyResolverStatus.Skipped
+            _ => (int)DependencyResolverStatus.ShouldNotBeResolved
         };
         var metric = BuildMetric(metricName, manifestFile, value, packageManager);
         metric.Dimensions.Add("DependencyResolverStatus", status);

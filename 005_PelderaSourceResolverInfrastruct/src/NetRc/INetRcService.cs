@@ -1,6 +1,7 @@
 using RestSharp;
 using System.Threading.Tasks;
 using Peldera.SourceResolver.Infrastructure.HttpRequests;
+using IRestClient = Peldera.SourceResolver.Infrastructure.HttpRequests.IRestClient;
 
 namespace Peldera.SourceResolver.Infrastructure.NetRc
 {

@@ -7,7 +7,7 @@ namespace Peldera.SourceResolver.Infrastructure.S3Storage;
 /// Registers the storage configuration, the S3 service and the client factory. The service is
 /// registered as its interfaces and as itself.
 /// </summary>
-public sealed class S3StorageServiceRegistrar : Module
+public sealed class S3StorageServiceRegistrar : Autofac.Module
 {
     protected override void Load(ContainerBuilder builder)
     {

@@ -50,7 +50,7 @@ public sealed class UserContext : IUserContext, ICommandExecutionInterceptor, IU
 
         return new AdaptedProcessInfo(
             processName: "setpriv",
-            processArgs: $"--reuid {UserId} --regid {GroupId} --clear-groups bash -c {args}",
+            args: $"--reuid {UserId} --regid {GroupId} --clear-groups bash -c {args}",
             GetUserEnvironmentVariables()
                 .OverrideWithValuesFrom(_scanArguments.EnvironmentVariables)
                 .OverrideWithValuesFrom(environmentVariables));

@@ -4,7 +4,7 @@ using ScaResolver.CommandLineArgs.GeneralConfigurations;
 using ScaResolver.CommandLineArgs.PackageManagers;
 using Serilog.Events;
 using System.Collections.Generic;
-using static Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
 namespace ScaResolver.Verbs.Offline;
 

@@ -6,7 +6,7 @@ using ScaResolver.CommandLineArgs.PackageManagers;
 using ScaResolver.CommandLineArgs.Reports;
 using Serilog.Events;
 using System.Collections.Generic;
-using static Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
 namespace ScaResolver.Verbs.Online;
 

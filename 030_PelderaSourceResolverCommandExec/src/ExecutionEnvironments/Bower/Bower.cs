@@ -10,7 +10,7 @@ internal sealed class Bower : ExecutionEnvironment
     /// Bower image with a 34Mi request and a 66Mi limit.
     /// </summary>
     internal Bower()
-        : base(DependencyType.Bower, "cx-bower-cli:678df6b") { }
+        : base(DependencyType.BOWER, "cx-bower-cli:678df6b") { }
 
     protected override string MemoryRequest => "34Mi";
     protected override string MemoryLimit => "66Mi";

@@ -10,7 +10,7 @@ internal sealed class CocoaPods : ExecutionEnvironment
     /// CocoaPods image. It has the smallest limit in this set, 30Mi.
     /// </summary>
     internal CocoaPods(bool allocateEnvironment)
-        : base(DependencyType.CocoaPods, "cx-cocoapods-cli:3438b0d", allocateEnvironment) { }
+        : base(DependencyType.COCOAPODS, "cx-cocoapods-cli:3438b0d", allocateEnvironment) { }
 
     protected override string MemoryRequest => "15Mi";
     protected override string MemoryLimit => "30Mi";

@@ -10,7 +10,7 @@ internal sealed class Composer : ExecutionEnvironment
     /// Composer image with a 39Mi request and a 200Mi limit.
     /// </summary>
     internal Composer()
-        : base(DependencyType.Composer, "cx-composer-cli:3092757") { }
+        : base(DependencyType.COMPOSER, "cx-composer-cli:3092757") { }
 
     protected override string MemoryRequest => "39Mi";
     protected override string MemoryLimit => "200Mi";

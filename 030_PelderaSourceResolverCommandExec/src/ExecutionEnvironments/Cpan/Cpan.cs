@@ -8,7 +8,7 @@ public sealed class Cpan : ExecutionEnvironment
     /// CPAN image. The class is public, but only code in this assembly can construct it.
     /// </summary>
     internal Cpan()
-        : base(DependencyType.Cpan, "cx-cpan-cli:f14bb96") { }
+        : base(DependencyType.CPAN, "cx-cpan-cli:f14bb96") { }
 
     protected override string MemoryRequest => "125Mi";
     protected override string MemoryLimit => "200Mi";

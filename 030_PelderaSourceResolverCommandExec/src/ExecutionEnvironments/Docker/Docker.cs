@@ -8,7 +8,7 @@ internal sealed class Docker : ExecutionEnvironment
     /// Docker image resolver. Its 480Mi request may grow up to 1000Mi.
     /// </summary>
     internal Docker()
-        : base(DependencyType.Docker, "cx-imageresolver-cli:0ac938f") { }
+        : base(DependencyType.DOCKER, "cx-imageresolver-cli:0ac938f") { }
 
     protected override string MemoryRequest => "480Mi";
     protected override string MemoryLimit => "1000Mi";

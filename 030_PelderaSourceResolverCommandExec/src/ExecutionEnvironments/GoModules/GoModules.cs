@@ -10,7 +10,7 @@ internal sealed class GoModules : ExecutionEnvironment
     /// Go modules image. Its 3072Mi limit is far above its 200Mi request.
     /// </summary>
     internal GoModules(bool allocateEnvironment)
-        : base(DependencyType.GoModules, "cx-gomodules-cli:2418294", allocateEnvironment) { }
+        : base(DependencyType.GOMODULES, "cx-gomodules-cli:2418294", allocateEnvironment) { }
 
     protected override string MemoryRequest => "200Mi";
     protected override string MemoryLimit => "3072Mi";

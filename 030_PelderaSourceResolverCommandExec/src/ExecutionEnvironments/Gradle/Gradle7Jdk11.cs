@@ -10,7 +10,7 @@ internal sealed class Gradle7Jdk11 : ExecutionEnvironment
     /// Gradle image built on JDK 11. It shares the tag and sizing of the other Gradle entries.
     /// </summary>
     internal Gradle7Jdk11(bool allocateEnvironment)
-        : base(DependencyType.Gradle, "cx-gradle-jdk11-cli:285a0c1", allocateEnvironment) { }
+        : base(DependencyType.GRADLE, "cx-gradle-jdk11-cli:285a0c1", allocateEnvironment) { }
 
     protected override string MemoryRequest => "1040Mi";
     protected override string MemoryLimit => "2032Mi";

@@ -10,7 +10,7 @@ internal sealed class Gradle7Jdk8 : ExecutionEnvironment
     /// Gradle image built on JDK 8. It does not allocate an environment.
     /// </summary>
     internal Gradle7Jdk8()
-        : base(DependencyType.Gradle, "cx-gradle-jdk8-cli:285a0c1") { }
+        : base(DependencyType.GRADLE, "cx-gradle-jdk8-cli:285a0c1") { }
 
     protected override string MemoryRequest => "1040Mi";
     protected override string MemoryLimit => "2032Mi";

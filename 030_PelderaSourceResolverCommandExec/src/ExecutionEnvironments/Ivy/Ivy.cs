@@ -10,7 +10,7 @@ internal sealed class Ivy : ExecutionEnvironment
     /// Ivy image. It has a 15Mi request, a 200Mi limit and 200m CPU.
     /// </summary>
     internal Ivy()
-        : base(DependencyType.Ivy, "cx-ivy-cli:85b09a3") { }
+        : base(DependencyType.IVY, "cx-ivy-cli:85b09a3") { }
 
     protected override string MemoryRequest => "15Mi";
     protected override string MemoryLimit => "200Mi";

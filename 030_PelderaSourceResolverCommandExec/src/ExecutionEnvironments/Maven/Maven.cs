@@ -10,7 +10,7 @@ internal sealed class Maven : ExecutionEnvironment
     /// Maven image with a 165Mi request, a 500Mi limit and 650m CPU.
     /// </summary>
     internal Maven(bool allocateEnvironment)
-        : base(DependencyType.Maven, "cx-maven-cli:8bf6250", allocateEnvironment) { }
+        : base(DependencyType.MAVEN, "cx-maven-cli:8bf6250", allocateEnvironment) { }
 
     protected override string MemoryLimit => "500Mi";
     protected override string CpuRequest => "650m";

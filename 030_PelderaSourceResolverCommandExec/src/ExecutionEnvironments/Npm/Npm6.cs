@@ -10,7 +10,7 @@ internal sealed class Npm6 : ExecutionEnvironment
     /// npm image. Npm6 and Npm7 use the same image, tag and sizing.
     /// </summary>
     internal Npm6(bool allocateEnvironment)
-        : base(DependencyType.Npm, "cx-npm-cli:4173d3e", allocateEnvironment) { }
+        : base(DependencyType.NPM, "cx-npm-cli:4173d3e", allocateEnvironment) { }
 
     protected override string MemoryRequest => "420Mi";
     protected override string MemoryLimit => "840Mi";

@@ -10,7 +10,7 @@ internal sealed class Npm7 : ExecutionEnvironment
     /// npm image. Same as Npm6, including image, tag and sizing.
     /// </summary>
     internal Npm7(bool allocateEnvironment)
-        : base(DependencyType.Npm, "cx-npm-cli:4173d3e", allocateEnvironment) { }
+        : base(DependencyType.NPM, "cx-npm-cli:4173d3e", allocateEnvironment) { }
 
     protected override string MemoryRequest => "420Mi";
     protected override string MemoryLimit => "840Mi";

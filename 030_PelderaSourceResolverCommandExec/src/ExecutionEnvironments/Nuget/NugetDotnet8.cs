@@ -11,7 +11,7 @@ namespace Peldera.SourceResolver.CommandExecution.ExecutionEnvironments.Nuget
         /// image tag differs.
         /// </summary>
         internal NugetDotnet8(bool allocateEnvironment)
-            : base(DependencyType.NugetDotnet, "cx-nuget-cli:50b6060", allocateEnvironment)
+            : base(DependencyType.NUGET, "cx-nuget-cli:50b6060", allocateEnvironment)
         {
         }
 

@@ -10,7 +10,7 @@ internal sealed class Poetry : ExecutionEnvironment
     /// Poetry image. It has a 15Mi request but needs 935m CPU.
     /// </summary>
     internal Poetry()
-        : base(DependencyType.Poetry, "cx-poetry-cli:56e0ae2") { }
+        : base(DependencyType.POETRY, "cx-poetry-cli:56e0ae2") { }
 
     protected override string MemoryRequest => "15Mi";
     protected override string MemoryLimit => "200Mi";

@@ -11,7 +11,7 @@ internal sealed class Python2 : ExecutionEnvironment
     /// constructor.
     /// </summary>
     internal Python2()
-        : base(DependencyType.Python2, "cx-pip2-cli:15b3616") { }
+        : base(DependencyType.PYTHON, "cx-pip2-cli:15b3616") { }
 
     protected override string MemoryRequest => "280Mi";
     protected override string MemoryLimit => "560Mi";

@@ -10,7 +10,7 @@ internal sealed class Python3 : ExecutionEnvironment
     /// pip3 image. The allocation flag comes from the caller. Its sizing matches the pip2 entry.
     /// </summary>
     internal Python3(bool allocateEnvironment)
-        : base(DependencyType.Python2, "cx-pip3-cli:15b3616", allocateEnvironment) { }
+        : base(DependencyType.PYTHON, "cx-pip3-cli:15b3616", allocateEnvironment) { }
 
     protected override string MemoryRequest => "280Mi";
     protected override string MemoryLimit => "560Mi";

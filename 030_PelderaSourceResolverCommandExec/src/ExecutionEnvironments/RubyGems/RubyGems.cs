@@ -10,7 +10,7 @@ internal sealed class RubyGems : ExecutionEnvironment
     /// RubyGems image. It has a minimal 15Mi request and a 200Mi limit.
     /// </summary>
     internal RubyGems()
-        : base(DependencyType.RubyGems, "cx-ruby-cli:49eee1d") { }
+        : base(DependencyType.RUBYGEMS, "cx-ruby-cli:49eee1d") { }
 
     protected override string MemoryRequest => "15Mi";
     protected override string MemoryLimit => "200Mi";

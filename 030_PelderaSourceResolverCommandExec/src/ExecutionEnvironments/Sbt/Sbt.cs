@@ -10,7 +10,7 @@ internal sealed class Sbt : ExecutionEnvironment
     /// Sbt image with a 570Mi request and a 1000Mi limit.
     /// </summary>
     internal Sbt()
-        : base(DependencyType.Sbt, "cx-sbt-cli:a63e16f") { }
+        : base(DependencyType.SBT, "cx-sbt-cli:a63e16f") { }
 
     protected override string MemoryRequest => "570Mi";
     protected override string MemoryLimit => "1000Mi";

@@ -10,7 +10,7 @@ internal sealed class SwiftPm : ExecutionEnvironment
     /// SwiftPm image. It shares its sizing with Cpan: 125Mi request, 200Mi limit, 880m CPU.
     /// </summary>
     internal SwiftPm()
-        : base(DependencyType.SwiftPm, "cx-swiftpm-cli:7c996c3") { }
+        : base(DependencyType.SWIFTPM, "cx-swiftpm-cli:7c996c3") { }
 
     protected override string MemoryRequest => "125Mi";
     protected override string MemoryLimit => "200Mi";

@@ -10,7 +10,7 @@ namespace Peldera.SourceResolver.CommandExecution.ExecutionEnvironments.Yarn;
 internal sealed class Yarn : ExecutionEnvironment
 {
     internal Yarn()
-        : base(DependencyType.Yarn, "cx-yarn-cli:a39fa97") { }
+        : base(DependencyType.YARN, "cx-yarn-cli:a39fa97") { }
 
     protected override string MemoryRequest => "850Mi";
     protected override string MemoryLimit => "1700Mi";

@@ -1,0 +1,43 @@
+using Autofac;
+using Peldera.Distributed.Cache;
+using Peldera.FeatureFlags;
+using Peldera.Infra;
+using Peldera.SourceResolver.CommandExecution.Decorators;
+using Peldera.SourceResolver.CommandExecution.Local;
+using Peldera.SourceResolver.FolderAnalysis;
+using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.Infrastructure.CacheProvider;
+using Peldera.SourceResolver.Infrastructure.S3Storage;
+using Peldera.SourceResolver.Infrastructure.S3Storage.Stubs;
+using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain;
+
+namespace Peldera.SourceResolver.ScaResolver;
+
+/// <summary>
+/// Composition root of the source resolution for the command-line tool: the infrastructure, the
+/// domain, the folder analysis, the local command executor, the configurations read from
+/// environment variables, and every package-manager resolver module.
+/// </summary>
+public sealed class ScaResolverRegistrar : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterModule<InfrastructureRegistrar>();
+        builder.RegisterModule<PackageManagersDomainRegistrar>();
+        builder.RegisterModule<FolderAnalysisRegistrar>();
+        builder.RegisterModule<LocalCommandExecutorRegistrar>();
+
+        builder.RegisterConfiguration<ISourceResolverConfiguration>();
+        builder.RegisterConfiguration<IS3Configuration>();
+        // The tool stores nothing in the cloud: the storage service is the no-op one 005 provides.
+        builder.RegisterType<S3StorageServiceStub>().As<IS3StorageService>().SingleInstance();
+        builder.RegisterType<EnvironmentFeatureFlagsEvaluator>().As<IContextFeatureFlagsEvaluator>().SingleInstance();
+        builder.Register(_ => new DistributedCacheProviderDecorator(new InMemoryDistributedCacheProvider()))
+            .As<IDistributedCacheProvider>().SingleInstance();
+
+        builder.RegisterType<SourceResolver>().As<ISourceResolver>().InstancePerLifetimeScope();
+
+        // Package-manager resolvers.
+    }
+}

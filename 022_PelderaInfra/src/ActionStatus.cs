@@ -1,0 +1,8 @@
+namespace Peldera.Infra;
+
+public enum ActionStatus
+{
+    Started,
+    Succeeded,
+    Failed
+}

@@ -1,0 +1,6 @@
+namespace Peldera.Infra;
+
+public interface IPresignedUrlGenerator
+{
+    string ExtractRelativePathFromLink(string link);
+}

@@ -1,0 +1,7 @@
+namespace Peldera.Infra;
+
+public interface IRecurrentWorker
+{
+    TimeSpan WorkInterval { get; }
+    Task WorkAsync();
+}

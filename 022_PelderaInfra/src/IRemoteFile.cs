@@ -1,0 +1,7 @@
+namespace Peldera.Infra;
+
+public interface IRemoteFile : IDisposable
+{
+    Stream Stream { get; }
+    string RelativeFilePath { get; }
+}

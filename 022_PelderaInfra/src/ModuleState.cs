@@ -1,0 +1,10 @@
+namespace Peldera.Infra;
+
+public enum ModuleState
+{
+    Creating,
+    Starting,
+    Started,
+    Stopping,
+    Stopped
+}
