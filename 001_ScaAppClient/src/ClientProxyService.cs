@@ -22,8 +22,8 @@ public class ClientProxyService : IClientProxyService
         // Returns null when no proxy is configured, or when the map holds neither an Https nor an
         // Http entry.
         if (_clientConfiguration.Proxies == null ||
-            !(_clientConfiguration.Proxies.ContainsKey(ProxyType.Https) ||
-              _clientConfiguration.Proxies.ContainsKey(ProxyType.Http)))
+            !(_clientConfiguration.Proxies.ContainsKey(ProxyType.HTTPS) ||
+              _clientConfiguration.Proxies.ContainsKey(ProxyType.HTTP)))
             return null;
 
         try
@@ -47,6 +47,6 @@ public class ClientProxyService : IClientProxyService
     private Proxy GetProxyVariables()
     {
         // Https is preferred, and Http is used only when no Https entry exists.
-        return _clientConfiguration.Proxies.TryGetValue(ProxyType.Https, out var createProxy) ? createProxy : _clientConfiguration.Proxies[ProxyType.Http];
+        return _clientConfiguration.Proxies.TryGetValue(ProxyType.HTTPS, out var createProxy) ? createProxy : _clientConfiguration.Proxies[ProxyType.HTTP];
     }
 }

@@ -7,6 +7,7 @@ namespace ScaAppClient
         /// </summary>
         Failed = 0,
         Done = 1,
-        Scanning = 2
+        Scanning = 2,
+        Unknown = 3
     }
 }

@@ -11,7 +11,7 @@ namespace Peldera.SourceResolver.CommandExecution.Container
     /// <summary>
     /// Registers Container implementation of ICommandExecutor
     /// </summary>
-    public sealed class ContainersCommandExecutorRegistrar : Module
+    public sealed class ContainersCommandExecutorRegistrar : Autofac.Module
     {
         /// <summary>
         /// Add registrations to the container.

@@ -49,8 +49,8 @@ public sealed class AccessControlClient : IAccessControlClient
         // A proxy is applied only when an HTTP or HTTPS proxy is configured.
         if (clientConfiguration.Proxies != null)
         {
-            if (clientConfiguration.Proxies.ContainsKey(Peldera.SourceResolver.Infrastructure.HttpRequests.ProxyType.Http) ||
-            clientConfiguration.Proxies.ContainsKey(Peldera.SourceResolver.Infrastructure.HttpRequests.ProxyType.Https))
+            if (clientConfiguration.Proxies.ContainsKey(Peldera.SourceResolver.Infrastructure.HttpRequests.ProxyType.HTTP) ||
+            clientConfiguration.Proxies.ContainsKey(Peldera.SourceResolver.Infrastructure.HttpRequests.ProxyType.HTTPS))
             {
                 _restClient.Proxy = clientProxyService.GetClientProxy();
             }

@@ -10,7 +10,7 @@ namespace ScaAppClient.ServiceClients.AccessControl
         /// <summary>
         /// Returns a header name and value pair.
         /// </summary>
-        Task<(string, string)> GetAuthorizationHeaderAsync();
+        Task<(string name, string value)> GetAuthorizationHeaderAsync();
 
         /// <summary>
         /// Returns only the token itself.

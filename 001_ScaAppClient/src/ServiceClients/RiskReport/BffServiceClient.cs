@@ -4,9 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Peldera.Logging.Abstractions.Interfaces;
 using Newtonsoft.Json;
-using GraphQL;
-using GraphQL.Client.Http;
-using GraphQL.Client.Serializer.Newtonsoft;
+using System.Net.Http;
+using System.Text;
 using ScaAppClient.ServiceClients.AccessControl;
 using ScaAppClient.ServiceClients.RiskReport.DTO;
 using ScaAppClient.ServiceClients.RiskReport.DTO.BFF;
@@ -16,7 +15,7 @@ namespace ScaAppClient.ServiceClients.RiskReport;
 public class BffServiceClient : IBffServiceClient
 {
     private readonly IExtendedLogger _logger;
-    private readonly GraphQLHttpClient _client;
+    private readonly HttpClient _client;
     private readonly IAccessControlClient _accessControlClient;
 
     public BffServiceClient(IExtendedLogger logger, IScaAppClientConfiguration clientConfiguration,
@@ -24,10 +23,10 @@ public class BffServiceClient : IBffServiceClient
     {
         _logger = logger;
         _accessControlClient = accessControlClient;
-        _client = new GraphQLHttpClient(new GraphQLHttpClientOptions
+        _client = new HttpClient
         {
-            EndPoint = new Uri($"{clientConfiguration.ServerUrl}/graphql/graphql"),
-        }, new NewtonsoftJsonSerializer());
+            BaseAddress = new Uri($"{clientConfiguration.ServerUrl}/graphql/graphql"),
+        };
     }
 
     /// <summary>
@@ -40,7 +39,7 @@ public class BffServiceClient : IBffServiceClient
             var authHeader = await _accessControlClient.GetAuthorizationHeaderAsync();
             // Headers.Add appends to the shared HttpClient on every call, so repeated calls add
             // the authorization header again each time.
-            _client.HttpClient.DefaultRequestHeaders.Add(authHeader.Item1, authHeader.Item2);
+            _client.DefaultRequestHeaders.Add(authHeader.Item1, authHeader.Item2);
             var response = await _client.SendQueryAsync<ContainerVulnerabilityResultsDto>(
                 CreateContainerCounterQueryBody(scanId));
 
@@ -95,6 +94,28 @@ public class BffServiceClient : IBffServiceClient
                 skip
             }
         };
+    }
+
+    /// <summary>
+    /// Sends the request as a GraphQL POST of {query, variables} and reads the data of the answer.
+    /// </summary>
+    private async Task<GraphQLResponse<T>> SendQueryAsync<T>(GraphQLRequest request)
+    {
+        using var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
+        using var response = await _client.PostAsync(_client.BaseAddress, content);
+        response.EnsureSuccessStatusCode();
+        return JsonConvert.DeserializeObject<GraphQLResponse<T>>(await response.Content.ReadAsStringAsync());
+    }
+
+    private sealed class GraphQLRequest
+    {
+        [JsonProperty("query")] public string Query { get; set; }
+        [JsonProperty("variables")] public object Variables { get; set; }
+    }
+
+    private sealed class GraphQLResponse<T>
+    {
+        [JsonProperty("data")] public T Data { get; set; }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure.HttpRequests;
 using Newtonsoft.Json.Linq;
 using RestSharp;
+using RestClient = RestSharp.RestClient;
 using ScaAppClient.Exceptions;
 using ScaAppClient.ServiceClients.AccessControl.Dto;
 using ScaAppClient.ServiceClients.AccessControl.TokenParser;
@@ -47,8 +48,8 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
             _restClient = new RestClient(clientConfiguration.AuthenticationServerUrl);
             // A proxy is set only when an HTTP or HTTPS entry is configured.
             if (clientConfiguration.Proxies != null && (
-                    clientConfiguration.Proxies.ContainsKey(ProxyType.Http) ||
-                    clientConfiguration.Proxies.ContainsKey(ProxyType.Https)))
+                    clientConfiguration.Proxies.ContainsKey(ProxyType.HTTP) ||
+                    clientConfiguration.Proxies.ContainsKey(ProxyType.HTTPS)))
             {
                 _restClient.Proxy = clientProxyService.GetClientProxy();
             }
