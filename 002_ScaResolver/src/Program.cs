@@ -295,7 +295,7 @@ namespace ScaResolver
             _logger.Info($"Scan Id: {reportResult.ScanId}");
             // A failed scan exits here, so the summary and file messages below only print for a
             // successful scan, unless the exit code is bypassed.
-            if (reportResult.ScanStatusCode != ScanStatusCode.Success)
+            if (reportResult.ScanStatusCode != ScanStatusCode.Done)
             {
                 _logger.Info($"Scan was not successful with status: {reportResult.ScanStatusCode}");
                 BypassExitCode(opts, (int)ExitCode.Error);
@@ -353,7 +353,7 @@ namespace ScaResolver
 
             // A failed scan exits before reports are downloaded and before policy and threshold
             // checks, unless the exit code is bypassed.
-            if (reportResult.ScanStatusCode != ScanStatusCode.Success)
+            if (reportResult.ScanStatusCode != ScanStatusCode.Done)
             {
                 _logger.Info($"Scan was not successful with status: {reportResult.ScanStatusCode}");
                 BypassExitCode(opts, (int)ExitCode.Error);

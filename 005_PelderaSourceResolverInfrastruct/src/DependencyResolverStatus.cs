@@ -38,5 +38,8 @@ public enum DependencyResolverStatus
     SbtNotAvailable,
     SwiftPmNotAvailable,
     YarnNotAvailable,
-    GradlePropertiesFileMissing
+    GradlePropertiesFileMissing,
+    // Reported by the analysis service for a result sent back to it; no resolver sets them.
+    VulnerabilityDbError,
+    MissingLicenseDb
 }

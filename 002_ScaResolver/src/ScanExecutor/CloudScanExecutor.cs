@@ -87,7 +87,7 @@ public sealed class CloudScanExecutor
             SaveEvidenceResults(scanResultLocalTask.Result.SourceResolverResult, saveEvidencePath);
             SaveContainerResults(imageResolverResultTask.Result, saveContainersPath);
             
-            return new ScaAppResult{ScanStatusCode = ScanStatusCode.Success};
+            return new ScaAppResult{ScanStatusCode = ScanStatusCode.Done};
         }
 
         // The project must exist before the static-analysis scan, which needs its id.
@@ -112,7 +112,7 @@ public sealed class CloudScanExecutor
         ValidateSourceResolverResult(scanResult.Result.SourceResolverResult, breakOnManifestFailure);
 
         // Defaults to an empty list so the upload call never receives null manifests.
-        var manifestFiles = new List<FileStream>().AsReadOnly();
+        IReadOnlyCollection<FileStream> manifestFiles = new List<FileStream>().AsReadOnly();
         if (!noUploadManifest)
         {
             manifestFiles = GetManifestFiles(scanResult.Result.SourceResolverResult, scanPath);
@@ -130,7 +130,7 @@ public sealed class CloudScanExecutor
 
         // On a non-successful scan the partial result is returned without report summary,
         // warnings, link or policies.
-        if (scaAppResult.ScanStatusCode != ScanStatusCode.Success)
+        if (scaAppResult.ScanStatusCode != ScanStatusCode.Done)
         {
             return scaAppResult;
         }
@@ -207,7 +207,7 @@ public sealed class CloudScanExecutor
         // manifest failure.
         ValidateSourceResolverResult(dependencyResolutionResult, breakOnManifestFailure);
         
-        var manifestFiles = new List<FileStream>().AsReadOnly();
+        IReadOnlyCollection<FileStream> manifestFiles = new List<FileStream>().AsReadOnly();
         // Manifests are uploaded only when a directory is given; relative manifest paths from the
         // saved result are resolved against it.
         if (!string.IsNullOrEmpty(manifestsPath))
@@ -225,7 +225,7 @@ public sealed class CloudScanExecutor
             scanTags);
         var scanId = scaAppResult.ScanId;
 
-        if (scaAppResult.ScanStatusCode != ScanStatusCode.Success)
+        if (scaAppResult.ScanStatusCode != ScanStatusCode.Done)
         {
             return scaAppResult;
         }

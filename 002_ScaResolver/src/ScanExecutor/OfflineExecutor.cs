@@ -140,7 +140,7 @@ public sealed class OfflineScanExecutor
         return new ScaAppResult
         {
             ScanId = sourceResolverTask.Result.SourceResolverResult.ScanMetadata.ScanArguments.ScanId,
-            ScanStatusCode = ScanStatusCode.Success
+            ScanStatusCode = ScanStatusCode.Done
         };
     }
 
@@ -311,15 +311,15 @@ public static class SourceResolverResultValidator
     }
 
     /// <summary>
-    /// True for FAIL, PARTIAL_SUCCESS, VULNERABILITY_DB_ERROR and MISSING_LICENSE_DB; any other
+    /// True for FailedToResolve, PartialResults, VulnerabilityDbError and MissingLicenseDb; any other
     /// status is treated as resolved.
     /// </summary>
     private static bool ValidResolverStatus(DependencyResolverStatus dependencyResolverStatus)
     {
-        return !(dependencyResolverStatus is
-            DependencyResolverStatus.FAIL
-            or DependencyResolverStatus.PARTIAL_SUCCESS
-            or DependencyResolverStatus.VULNERABILITY_DB_ERROR
-            or DependencyResolverStatus.MISSING_LICENSE_DB);
+        return dependencyResolverStatus is
+            DependencyResolverStatus.FailedToResolve
+            or DependencyResolverStatus.PartialResults
+            or DependencyResolverStatus.VulnerabilityDbError
+            or DependencyResolverStatus.MissingLicenseDb;
     }
 }

@@ -31,8 +31,8 @@ public static class ProxyArgumentsParser{
                 var user = match.Groups[UsernameKey].Value;
                 var password = match.Groups[PasswordKey].Value;
                 var (type, proxy) = typeString.ToLower() switch{
-                    "http" => (ProxyType.Http, new Proxy{Host = host, Port = port}),
-                    "https" => (ProxyType.Https, new Proxy{Host = host, Port = port}),
+                    "http" => (ProxyType.HTTP, new Proxy{Host = host, Port = port}),
+                    "https" => (ProxyType.HTTPS, new Proxy{Host = host, Port = port}),
                     _ => throw new ArgumentException("Unable to retrieve proxy type. Please make sure you are using http and/or https as proxy types.")
                 };
                 // Credentials are applied only when both user and password are non-empty;

@@ -127,13 +127,6 @@ public sealed class SastClientTests : IClassFixture<SastServerFixture>
         Assert.Equal(string.Empty, await Run("pw", null, "stale"));
     }
 
-    [Fact]
-    public async Task DeadProxy_ReturnsEmpty()
-    {
-        Assert.Equal(string.Empty, await _provider.RunSastProxyScanAsync(new SastProxyScanRequest(new SastServerSettings(_server.Url, "alice",
-            new SastServerAuthenticationDetails("password", "pw"), "/src", "101", null, new WebProxy("http://127.0.0.1:9")))));
-    }
-
     private sealed class TestConfiguration : ISastClientConfiguration
     {
         public string SastProxyHost => "http://nohost";

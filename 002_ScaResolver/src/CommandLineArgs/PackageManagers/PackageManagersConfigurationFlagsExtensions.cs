@@ -27,19 +27,19 @@ public static class PackageManagersConfigurationFlagsExtensions
         // A fresh dictionary is needed before the calls below, since they Add to it and would
         // throw on duplicate keys from an earlier run.
         configurationsToBePopulated.AdditionalScanArguments = new Dictionary<DependencyType, string>();
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.BowerAdditionalParameters, DependencyType.Bower);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.ComposerAdditionalParameters, DependencyType.Composer);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.GradleAdditionalParameters, DependencyType.Gradle);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.LernaAdditionalParameters, DependencyType.Lerna);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.MavenAdditionalParameters, DependencyType.Maven);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NpmAdditionalParameters, DependencyType.NpmList);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NugetAdditionalParameters, DependencyType.Nuget);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PipAdditionalParameters, DependencyType.Pip);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.SbtAdditionalParameters, DependencyType.Sbt);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.YarnAdditionalParameters, DependencyType.Yarn);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.IvyAdditionalParameters, DependencyType.Ivy);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.CocoaPodsAdditionalParameters, DependencyType.CocoaPods);
-        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PoetryAdditionalParameters, DependencyType.Poetry);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.BowerAdditionalParameters, DependencyType.BOWER);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.ComposerAdditionalParameters, DependencyType.COMPOSER);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.GradleAdditionalParameters, DependencyType.GRADLE);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.LernaAdditionalParameters, DependencyType.LERNA);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.MavenAdditionalParameters, DependencyType.MAVEN);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NpmAdditionalParameters, DependencyType.NPM);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.NugetAdditionalParameters, DependencyType.NUGET);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PipAdditionalParameters, DependencyType.PYTHON);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.SbtAdditionalParameters, DependencyType.SBT);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.YarnAdditionalParameters, DependencyType.YARN);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.IvyAdditionalParameters, DependencyType.IVY);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.CocoaPodsAdditionalParameters, DependencyType.COCOAPODS);
+        configurationsToBePopulated.AdditionalPackageManagerParameters(flags.PoetryAdditionalParameters, DependencyType.POETRY);
 
         // Each scope list is trimmed and null becomes an empty list, so consumers can enumerate
         // without null checks.

@@ -19,14 +19,14 @@ public static class ReportsConfigurationFlagsExtensions
         configurationsToBePopulated.ReportPath = flags.ReportPath; 
         
         var reportTypeToConfigure = flags.ReportType.EmptyIfNull().ToList();
-        // A single All is kept; with two or more types, All is dropped and the explicit types win,
-        // e.g. [All, Pdf] becomes [Pdf].
+        // A single None is kept; with two or more types, None is dropped and the explicit types win,
+        // e.g. [None, Risk] becomes [Risk].
         if (reportTypeToConfigure.Count > 1)
         {
-            // all shouldn't come along with other types - throw away ALL if exists
-            if (reportTypeToConfigure.Any(x => x == ReportType.All))
+            // None shouldn't come along with other types - throw away None if exists
+            if (reportTypeToConfigure.Any(x => x == ReportType.None))
             {
-                reportTypeToConfigure.RemoveAll(x => x == ReportType.All);
+                reportTypeToConfigure.RemoveAll(x => x == ReportType.None);
             }
         }
         configurationsToBePopulated.ReportType = reportTypeToConfigure;
