@@ -95,7 +95,7 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Maven);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ internal sealed class MavenDependencyResolver : IDependencyResolver
         }
         catch (MavenApiException exception)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"Maven package manager failed - {exception.Message}");
             _logger.Warning(exception.Message, exception);
             return false;

@@ -9,7 +9,7 @@ public sealed class MavenResolveOptions : ResolveOptions
     public bool IgnorePrivateRepos { get; }
 
     public MavenResolveOptions(bool ignorePrivateRepos = false, string configFullPath = null)
-        : base(DependencyType.Maven, nameof(MavenDependencyResolver))
+        : base(DependencyType.MAVEN, nameof(MavenDependencyResolver))
     {
         IgnorePrivateRepos = ignorePrivateRepos;
         ConfigFileFullPath = configFullPath;

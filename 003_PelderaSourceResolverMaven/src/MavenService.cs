@@ -94,7 +94,7 @@ namespace Peldera.SourceResolver.Maven
         {
             if (!await _mavenCommandExecutor.IsMavenInstalled())
             {
-                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.MavenResolverNotInstalled);
+                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.MavenNotAvailable);
                 return false;
             }
 
@@ -120,7 +120,7 @@ namespace Peldera.SourceResolver.Maven
                 HandleProxies(pathSettingsFile, originalSettingsFileContent, proxies);
             }
 
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Production, out string? additionalScanArguments);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.MAVEN, out string? additionalScanArguments);
 
             // A tree file already at this path is reused and mvn is skipped; it is deleted in
             // finally, so reuse only spans a single call.
@@ -178,7 +178,7 @@ namespace Peldera.SourceResolver.Maven
 
                 // One potentially private row is enough to downgrade the whole result from
                 // Success.
-                DependencyResolverStatus status = rows.Any(c => c.PotentialPrivate) ? DependencyResolverStatus.PotentialPrivateNoAccess : DependencyResolverStatus.Success;
+                DependencyResolverStatus status = rows.Any(c => c.PotentialPrivate) ? DependencyResolverStatus.PrivateArtifactoryInaccessible : DependencyResolverStatus.FullResults;
 
                 dependencyResolutionService.SetDependencyResolverStatus(status);
             }
@@ -192,7 +192,7 @@ namespace Peldera.SourceResolver.Maven
             catch (Exception e)
             {
                 _logger.Warning("MavenDependencyResolver failed.", e);
-                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
 
 
                 dependencyResolutionService.SetMessage("MavenDependencyResolver failed - " + e.Message);

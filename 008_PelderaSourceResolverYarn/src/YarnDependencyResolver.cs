@@ -94,7 +94,7 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         var fullFilePath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Yarn);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Unknown);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.YarnNotAvailable);
 
         // Falls back to an empty string when the path has no directory part, so the config lookup
         // resolves relative to the current directory.
@@ -151,7 +151,7 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         {
             _logger.Warning($"Exception was thrown while trying to resolve file {relativeFilePath} " +
                             $"with Resolver {typeof(YarnDependencyResolver)}", exception, null);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Fallback);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
             _dependencyResolutionService.SetMessage("YarnDependencyResolver failed - " + exception.Message);
         }
         finally
@@ -196,7 +196,7 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         // requested; then packages are installed regardless.
         if (_fileSystem.File.Exists(lockFilePath) && !_scanArguments.ShouldResolvePartialResults)
         {
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             var additionalKeyValues = new Dictionary<string, string>()
             {
                 { "PackageManager", ResolvingModuleType.Yarn.ToString() }
@@ -281,12 +281,12 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         string workingDirectory, string yarnFilePath)
     {
         await _yarnCommandExecutor.InstallYarnDependencies(workingDirectory, false);
-        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         return await ManageDependencies(dependencyResolutionService, workingDirectory, yarnFilePath, workspaces);
     }
 
     /// <summary>
-    /// Status becomes FallbackApplied even if some packages could not be installed; those are
+    /// Status becomes PartialResults even if some packages could not be installed; those are
     /// returned for private-package reporting.
     /// </summary>
     private async Task<IEnumerable<DependencyResolutionResult>> ResolveDependenciesWithInstallationFallbackFlow(
@@ -296,7 +296,7 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         var packageManagerFile = _fileSystem.Path.Combine(workingDirectory, "package.json");
         var failedToInstall =
             await _yarnFallbackService.ApplyFallbackSystem(workingDirectory, packageManagerFile, workspaces, false);
-        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FallbackApplied);
+        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
         return await ManageDependencies(dependencyResolutionService, workingDirectory, yarnFilePath, workspaces,
             failedToInstall);
     }

@@ -14,7 +14,7 @@ public sealed class YarnResolveOptions : ResolveOptions
     public string YarnRcYml { get; }
 
     public YarnResolveOptions(IDictionary<string, string>? workspaces = default,
-        string? yarnRc = default, string? yarnRcYml = default) : base(DependencyType.Nodejs, "YarnDependencyResolver")
+        string? yarnRc = default, string? yarnRcYml = default) : base(DependencyType.YARN, "YarnDependencyResolver")
     {
         Workspaces = workspaces ?? new Dictionary<string, string>();
         YarnRc = yarnRc ?? string.Empty;

@@ -1,7 +1,7 @@
 using Autofac;
-using MediatR.Extensions.Autofac.DependencyInjection;
-using MediatR.Extensions.Autofac.DependencyInjection.Builder;
+using MediatR;
 using System.Reflection;
+using Module = Autofac.Module;
 
 namespace Peldera.SourceResolver.PackageManagersDomain
 {
@@ -19,12 +19,13 @@ namespace Peldera.SourceResolver.PackageManagersDomain
                 .InstancePerDependency();
 
             // MediatR handlers are found in the same assembly, including open generic ones.
-            var configuration = MediatRConfigurationBuilder
-                .Create(typeof(AssemblyAnchor).Assembly)
-                .WithAllOpenGenericHandlerTypesRegistered()
-                .Build();
-
-            builder.RegisterMediatR(configuration);
+            // MediatR 12 registered by hand: the mediator resolves handlers through the scope.
+            builder.Register<IServiceProvider>(c => (IServiceProvider)c.Resolve<ILifetimeScope>());
+            builder.RegisterType<Mediator>().As<IMediator>().InstancePerLifetimeScope();
+            builder.RegisterAssemblyTypes(typeof(AssemblyAnchor).Assembly)
+                .AsClosedTypesOf(typeof(IRequestHandler<,>));
+            builder.RegisterAssemblyTypes(typeof(AssemblyAnchor).Assembly)
+                .AsClosedTypesOf(typeof(IRequestHandler<>));
         }
     }
 }

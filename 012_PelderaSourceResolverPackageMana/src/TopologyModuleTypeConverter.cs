@@ -13,7 +13,7 @@ namespace Peldera.SourceResolver.PackageManagersDomain
         /// <param name="value"><see cref="TopologyType"/> to be converted</param>
         /// <returns>The converted <see cref="TopologyModuleType"/>, or <see cref="TopologyModuleType.Unknown"/> if value is not defined</returns>
         public static TopologyModuleType TopologyTypeToTopologyModuleType(this TopologyType value) =>
-            value == TopologyType.CSharp
+            value == TopologyType.CSHARP
                 ? TopologyModuleType.CSharp
                 : TopologyModuleType.Unknown;
     }

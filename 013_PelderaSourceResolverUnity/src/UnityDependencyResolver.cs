@@ -4,7 +4,6 @@ using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
-using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
@@ -105,9 +104,9 @@ public sealed class UnityDependencyResolver : IDependencyResolver
         string relativeFilePath,
         IDictionary<string, ResolvedDependencyV2> dependencies)
     {
-        // Status is set to FileUnsupported before reading and never raised on this path, so a
-        // manifest-only resolution reports FileUnsupported.
-        SetFileResolution(relativeFilePath, DependencyResolverStatus.FileUnsupported);
+        // Status is set to ShouldNotBeResolved before reading and never raised on this path, so a
+        // manifest-only resolution reports ShouldNotBeResolved.
+        SetFileResolution(relativeFilePath, DependencyResolverStatus.ShouldNotBeResolved);
         var manifestDependencies = await _client.Resolve(baseDirectory, relativeFilePath);
 
         foreach (var (name, version) in manifestDependencies)
@@ -172,7 +171,7 @@ public sealed class UnityDependencyResolver : IDependencyResolver
             }
         }
 
-        SetFileResolution(relativeFilePath, DependencyResolverStatus.Success);
+        SetFileResolution(relativeFilePath, DependencyResolverStatus.FullResults);
         return EndDependencyResolutionResult();
     }
 

@@ -11,7 +11,7 @@ public sealed class UnityResolveOptions(
     string? lockFile = null,
     bool hasLockFile = false,
     IEnumerable<string>? transitiveManifestPaths = null)
-    : ResolveOptions(DependencyType.Unity, nameof(UnityDependencyResolver))
+    : ResolveOptions(DependencyType.UNITY, nameof(UnityDependencyResolver))
 {
     public string ManifestFile { get; } = manifestFile;
 

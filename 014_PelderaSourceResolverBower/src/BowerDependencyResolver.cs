@@ -81,10 +81,10 @@ public sealed class BowerDependencyResolver : IDependencyResolver
         InitializeDependencyResolutionService(relativeFilePath);
         await CheckPreRequisites(relativeFilePath);
 
-        // Options of another type, or a non-development dependency type, are reported as
+        // Options of another type, or a non-Bower dependency type, are reported as
         // FailedToResolve without running the tool.
         if (resolveOptions is not BowerResolveOptions options ||
-            resolveOptions.DependencyType != DependencyType.Development)
+            resolveOptions.DependencyType != DependencyType.BOWER)
         {
             _logger.PackageManagerShouldNotResolve(ResolvingModuleType.Bower.ToString(), relativeFilePath);
             _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
@@ -93,7 +93,7 @@ public sealed class BowerDependencyResolver : IDependencyResolver
 
         // Set by CheckPreRequisites when the tool is missing; ends with that status instead of
         // attempting a run that cannot succeed.
-        if (_dependencyResolutionService.GetDependencyResolverStatus() == DependencyResolverStatus.NotSupported)
+        if (_dependencyResolutionService.GetDependencyResolverStatus() == DependencyResolverStatus.BowerNotAvailable)
         {
             return EndDependencyResolution();
         }
@@ -131,7 +131,7 @@ public sealed class BowerDependencyResolver : IDependencyResolver
             // Unexpected errors are always reported as a tool failure, unlike
             // PackageManagerException which carries its own status.
             InitializeDependencyResolutionService(relativeFilePath);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolveByTool);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage("Bower package manager dependency resolver failed - " + e.Message);
         }
 
@@ -153,7 +153,7 @@ public sealed class BowerDependencyResolver : IDependencyResolver
     }
 
     /// <summary>
-    /// Starts each resolution from a clean state, defaulting to FailedToResolveByTool so any early
+    /// Starts each resolution from a clean state, defaulting to FailedToResolve so any early
     /// exit reports a failure.
     /// </summary>
     private void InitializeDependencyResolutionService(string relativeFilePath)
@@ -161,11 +161,11 @@ public sealed class BowerDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Bower);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolveByTool);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
     }
 
     /// <summary>
-    /// Throws for an empty path; otherwise sets Resolved or NotSupported depending on whether the
+    /// Throws for an empty path; otherwise sets FullResults or BowerNotAvailable depending on whether the
     /// tool is installed.
     /// </summary>
     private async Task CheckPreRequisites(string relativeFilePath)
@@ -174,11 +174,11 @@ public sealed class BowerDependencyResolver : IDependencyResolver
 
         if (await _bowerCommandExecutor.IsInstalled())
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Resolved);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             return;
         }
 
         _logger.PackageManagerNotInstalled(ResolvingModuleType.Bower.ToString());
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NotSupported);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.BowerNotAvailable);
     }
 }

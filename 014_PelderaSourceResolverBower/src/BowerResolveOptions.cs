@@ -9,7 +9,7 @@ public sealed class BowerResolveOptions : ResolveOptions
     /// <summary>
     /// A null path becomes an empty string, which means no .bowerrc was found.
     /// </summary>
-    public BowerResolveOptions(string? configFilePath = null) : base(DependencyType.Development,
+    public BowerResolveOptions(string? configFilePath = null) : base(DependencyType.BOWER,
         nameof(BowerDependencyResolver))
     {
         ConfigFilePath = configFilePath ?? "";

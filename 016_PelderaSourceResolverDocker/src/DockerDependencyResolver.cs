@@ -42,7 +42,7 @@ public sealed class DockerDependencyResolver : IContainerResolver
             () => Resolve(baseDirectory, resolveOptions),
             "DependencyResolver",
             baseDirectory,
-            ResolvingModuleType.ContainerScan.ToString());
+            ResolvingModuleType.Docker.ToString());
     }
 
     private async Task<ContainerResolutionResult> Resolve(string baseDirectory, ResolveOptions resolveOptions)

@@ -1,5 +1,6 @@
 using Autofac;
 using System.Reflection;
+using Peldera.Infra;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 
 namespace Peldera.SourceResolver.Docker;
@@ -20,5 +21,6 @@ public sealed class DockerRegistrarModule : Autofac.Module
         builder.RegisterType<DockerDependencyResolver>().Named<IContainerResolver>(nameof(DockerDependencyResolver));
         // Single instance, so the setter and the readers share one AsyncLocal holder.
         builder.RegisterType<DockerResolveOptionsProvider>().As<IDockerResolveOptionsProvider>().SingleInstance();
+        builder.RegisterConfiguration<IImageResolverConfiguration>();
     }
 }

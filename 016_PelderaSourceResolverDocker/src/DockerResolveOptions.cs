@@ -20,7 +20,7 @@ public sealed class DockerResolveOptions : ResolveOptions
     /// <summary>
     /// Image mode: only images are set, so the client picks the image-resolution command.
     /// </summary>
-    public DockerResolveOptions(IEnumerable<string> containerImages) : base(DependencyType.ContainerScan, nameof(DockerDependencyResolver))
+    public DockerResolveOptions(IEnumerable<string> containerImages) : base(DependencyType.DOCKER, nameof(DockerDependencyResolver))
     {
         ContainerImages = containerImages;
     }
@@ -28,7 +28,7 @@ public sealed class DockerResolveOptions : ResolveOptions
     /// <summary>
     /// File mode: settingsFiles may be empty but is still passed through to the command.
     /// </summary>
-    public DockerResolveOptions(IEnumerable<string> containerFiles, IEnumerable<string> settingsFiles) : base(DependencyType.ContainerScan, nameof(DockerDependencyResolver))
+    public DockerResolveOptions(IEnumerable<string> containerFiles, IEnumerable<string> settingsFiles) : base(DependencyType.DOCKER, nameof(DockerDependencyResolver))
     {
         ContainerFiles = containerFiles;
         SettingsFiles = settingsFiles;

@@ -30,7 +30,7 @@ public sealed class DockerResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         // Tags the timing metric with the container-scan package manager name.
         var properties = new Dictionary<string, string>()
         {
-            { "PackageManager", ResolvingModuleType.ContainerScan.ToString() }
+            { "PackageManager", ResolvingModuleType.Docker.ToString() }
         };
 
         return await _executionTimeCollector.CollectExecutionTimeForPackageManagerAsync(

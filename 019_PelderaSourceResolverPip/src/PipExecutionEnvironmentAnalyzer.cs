@@ -129,7 +129,7 @@ internal sealed class PipExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
 
     private bool FindWildCardConfig(string configProjectPath, out PythonVersion configuredValue)
     {
-        configuredValue = PythonVersion.unknown;
+        configuredValue = PythonVersion.V3;
         var relativeProjectPathstoPythonVersionsMapping = _scanArguments.ProjectRelativePathsToPythonVersionsMapping;
         while (configProjectPath != RootConfigProjectPath)
         {
@@ -173,7 +173,7 @@ internal sealed class PipExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
 
         switch (configuredPyVersion)
         {
-            case PythonVersion.python2:
+            case PythonVersion.V2:
                 return ExecutionEnvironment.Python2;
             default:
                 return ExecutionEnvironment.Python3;

@@ -3,10 +3,8 @@ using Autofac.Builder;
 using Autofac.Features.Indexed;
 using Autofac.Features.Scanning;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
-using Peldera.SourceResolver.Infrastructure.Registrar.Extensions;
 using Peldera.SourceResolver.Pip.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
-using System.Reflection;
 
 namespace Peldera.SourceResolver.Pip;
 
@@ -18,7 +16,7 @@ public sealed class PipRegistrarModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
-        RegistrationExtensions.AsImplementedInterfaces(RegistrationExtensions.RegisterAssemblyTypes(builder, typeof(AssemblyAnchor).Assembly)).InstancePerDependency();
+        Autofac.RegistrationExtensions.AsImplementedInterfaces(Autofac.RegistrationExtensions.RegisterAssemblyTypes(builder, typeof(AssemblyAnchor).Assembly)).InstancePerDependency();
 
         // These names must match the resolver strings carried in resolve options, such as the
         // PipResolveOptions default.

@@ -93,6 +93,6 @@ internal sealed class PipRequirementsDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Pip);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PipRequirements);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PipNotAvailable);
     }
 }

@@ -14,8 +14,8 @@ internal sealed class PipResolveOptions : ResolveOptions
 {
     public bool FileShouldNotBeResolved { get; set; }
 
-    public static readonly PythonVersion DefaultPythonVersion = PythonVersion.python3;
-    public static readonly PythonVersion FallbackPythonVersion = PythonVersion.python2;
+    public static readonly PythonVersion DefaultPythonVersion = PythonVersion.V3;
+    public static readonly PythonVersion FallbackPythonVersion = PythonVersion.V2;
 
     /// <summary>
     /// Shared read-only default so instances cannot change the list through a cast.
@@ -29,7 +29,7 @@ internal sealed class PipResolveOptions : ResolveOptions
     /// The default resolver name must equal the name registered in PipRegistrarModule.
     /// </summary>
     public PipResolveOptions(string dependencyResolver = "PipRequirementsDependencyResolver", bool fileShouldNotBeResolved = false) :
-        base(DependencyType.None, dependencyResolver)
+        base(DependencyType.PYTHON, dependencyResolver)
     {
         FileShouldNotBeResolved = fileShouldNotBeResolved;
     }

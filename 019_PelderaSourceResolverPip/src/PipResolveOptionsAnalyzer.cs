@@ -5,6 +5,7 @@ using Peldera.SourceResolver.Infrastructure.FileSystem;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
@@ -119,7 +120,7 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var fileFullPath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
                 if (!string
                         .IsNullOrEmpty(
-                            (await FileSystem.FileExtensions.ReadFileAsync(_fileSystem, fileFullPath, _logger, _cancellationToken))
+                            (await Infrastructure.FileSystem.FileExtensions.ReadFileAsync(_fileSystem, fileFullPath, _logger, _cancellationToken))
                             .Split(new[] { "\r\n", "\n", Environment.NewLine },
                                 StringSplitOptions.RemoveEmptyEntries)
                             .ToList()
@@ -149,7 +150,7 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
     private bool FindWildCardConfig(string configProjectPath,
         IReadOnlyDictionary<string, PythonVersion> projectRelativePathsToPythonVersionsMapping, out PythonVersion configuredValue)
     {
-        configuredValue = PythonVersion.Null;
+        configuredValue = PythonVersion.V3;
         while (configProjectPath != RootConfigProjectPath)
         {
             if (projectRelativePathsToPythonVersionsMapping.TryGetValue(configProjectPath + $"/{ProjectPathConfigWildCard}", out var wildCardValue))
@@ -211,7 +212,7 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
     {
         ICollection<string> referencedFiles = referencedFileCollection ?? new List<string>();
         var filePath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
-        var fileLines = (await FileSystem.FileExtensions.ReadFileAsync(_fileSystem, filePath, _logger, _cancellationToken))
+        var fileLines = (await Infrastructure.FileSystem.FileExtensions.ReadFileAsync(_fileSystem, filePath, _logger, _cancellationToken))
             .Split(new[] { "\r\n", "\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToList();
         foreach (var fileLine in fileLines)
         {

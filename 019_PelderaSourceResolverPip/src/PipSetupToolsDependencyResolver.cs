@@ -82,7 +82,7 @@ internal sealed class PipSetupToolsDependencyResolver : IDependencyResolver
         //returns no dependencies
         if (pipResolveOptions.FileShouldNotBeResolved || _scanArguments.ShouldResolvePartialResults)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Partial);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
             return EndDependencyResolution();
         }
 
@@ -104,6 +104,6 @@ internal sealed class PipSetupToolsDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Pip);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Succeeded);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
     }
 }

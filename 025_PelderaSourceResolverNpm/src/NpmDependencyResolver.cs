@@ -11,6 +11,7 @@ using Infrastructure.ScanConfiguration;
 using Logging.Abstractions.Interfaces;
 using Models;
 using Newtonsoft.Json;
+using PackageManagersDomain;
 using PackageManagersDomain.DependencyResolution;
 using PackageManagersDomain.Exceptions;
 using PackageManagersDomain.Extensions;
@@ -109,12 +110,12 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         if (resolveOptions is not NpmResolveOptions npmResolveOptions)
         {
             this._logger.PackageManagerShouldNotResolve(ResolvingModuleType.Npm.ToString(), relativeFilePath);
-            this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NotAvailable);
+            this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
             return this.EndDependencyResolution();
         }
 
         DependencyResolverStatus preRequisitesStatus = await this.CheckPreRequisitesStatus(baseDirectory, relativeFilePath);
-        if (preRequisitesStatus != DependencyResolverStatus.Ok)
+        if (preRequisitesStatus != DependencyResolverStatus.FullResults)
         {
             this._dependencyResolutionService.SetDependencyResolverStatus(preRequisitesStatus);
             return this.EndDependencyResolution();
@@ -153,12 +154,12 @@ public sealed class NpmDependencyResolver : IDependencyResolver
             ResolvingModuleType.Npm.ToString());
 
         DependencyResolverStatus status = this._dependencyResolutionService.GetDependencyResolverStatus();
-        // Fallback is only worth trying for real failures. NotAvailable means the file should not
+        // Fallback is only worth trying for real failures. ShouldNotBeResolved means the file should not
         // be resolved, a proxy auth failure would fail again, and PartialResults already holds
         // usable data.
-        var isFallbackRequired = status != DependencyResolverStatus.Ok &&
-                                 status != DependencyResolverStatus.NotAvailable &&
-                                 status != DependencyResolverStatus.ProxyAuthenticationRequired &&
+        var isFallbackRequired = status != DependencyResolverStatus.FullResults &&
+                                 status != DependencyResolverStatus.ShouldNotBeResolved &&
+                                 status != DependencyResolverStatus.HttpRequestFailed &&
                                  status != DependencyResolverStatus.PartialResults;
 
         if (_scanArguments.ShouldResolvePartialResults && isFallbackRequired)
@@ -184,7 +185,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
     /// <summary>
     /// Reruns resolution with the partial-result service and records manifest-declared packages as
     /// potential private packages. Any outcome that produced dependencies is reported as
-    /// PartialResults, never Ok, because a fallback ran.
+    /// PartialResults, never FullResults, because a fallback ran.
     /// </summary>
     private async Task<bool> TryFallback(NpmResolveOptions npmResolveOptions, string baseDirectory, string relativeFilePath)
     {
@@ -194,7 +195,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         // reported.
         await this.CreatePotentialPrivatePackages(baseDirectory, relativeFilePath);
 
-        bool hasResolvedDependencies = this._dependencyResolutionService.GetDependencyResolverStatus() == DependencyResolverStatus.Ok ||
+        bool hasResolvedDependencies = this._dependencyResolutionService.GetDependencyResolverStatus() == DependencyResolverStatus.FullResults ||
                                        this._dependencyResolutionService.HasDependencies();
 
         this._dependencyResolutionService.SetDependencyResolverStatus(hasResolvedDependencies
@@ -240,7 +241,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
 
         // Status and message are reset at the start because the same service state is reused by
         // the fallback attempt. A failure from the first run must not leak into the second.
-        this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Ok);
+        this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         this._dependencyResolutionService.SetMessage(string.Empty);
 
         var fullFilePath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
@@ -254,12 +255,12 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         try
         {
             // On npm 6 or older, lerna projects are bootstrapped instead of generating a lock
-            // file. If lerna is missing, the result is NotInstalled and no tree is built.
+            // file. If lerna is missing, the result is LernaNotAvailable and no tree is built.
             if (npmVersion.Major <= 6 && npmResolveOptions.UseLerna)
             {
                 if (!await this._lernaCommandExecutor.IsInstalled())
                 {
-                    this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NotInstalled);
+                    this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.LernaNotAvailable);
                     return false;
                 }
 
@@ -323,12 +324,12 @@ public sealed class NpmDependencyResolver : IDependencyResolver
             this._dependencyResolutionService.SetDependencyResolverStatus(
                 npmListResult.Dependencies.Count > allDependencies.Count
                     ? DependencyResolverStatus.PartialResults
-                    : DependencyResolverStatus.Ok);
+                    : DependencyResolverStatus.FullResults);
         }
         catch (PackageManagerException e)
         {
             // Package manager errors keep the status they carry. Any other exception maps to
-            // GeneralError. In both cases the method returns normally, so Resolve can decide on
+            // FailedToResolve. In both cases the method returns normally, so Resolve can decide on
             // the fallback.
             this._logger.PackageManagerFailed(ResolvingModuleType.Npm.ToString(), nameof(NpmDependencyResolver), nameof(TryResolveDependencies), e.Message, e);
             this._dependencyResolutionService.SetDependencyResolverStatus(e.Status);
@@ -337,7 +338,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         catch (Exception e)
         {
             this._logger.PackageManagerFailed(ResolvingModuleType.Npm.ToString(), nameof(NpmDependencyResolver), nameof(TryResolveDependencies), e.Message, e);
-            this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.GeneralError);
+            this._dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             this._dependencyResolutionService.SetMessage("Npm package manager dependency resolver failed - " + e.Message);
         }
 
@@ -458,16 +459,16 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         if (!this.ShouldResolveFile(baseDirectory, relativeFilePath))
         {
             this._logger.PackageManagerShouldNotResolve(ResolvingModuleType.Npm.ToString(), relativeFilePath);
-            return DependencyResolverStatus.NotAvailable;
+            return DependencyResolverStatus.ShouldNotBeResolved;
         }
 
         if (await this._npmService.IsInstalled(this._npmCommandExecutor))
         {
-            return DependencyResolverStatus.Ok;
+            return DependencyResolverStatus.FullResults;
         }
 
         this._logger.PackageManagerNotInstalled(ResolvingModuleType.Npm.ToString());
-        return DependencyResolverStatus.NotInstalled;
+        return DependencyResolverStatus.NpmNotAvailable;
     }
 
     private bool ShouldResolveFile(string baseDirectory, string relativeFilePath)
@@ -701,9 +702,9 @@ public sealed class NpmDependencyResolver : IDependencyResolver
             version: version,
             isDirect: isDirect,
             isDevelopment: isDevelopment,
-            moduleType: ResolvingModuleType.Npm,
-            isGolangStandardLibrary: false,
-            isJavaDefaultPackage: false,
+            resolvingModuleType: ResolvingModuleType.Npm,
+            isPluginDependency: false,
+            isTestDependency: false,
             additionalData: new ResolvedDependencyAdditionalData
             {
                 ResolvedUrl = resolvedUrl

@@ -1,5 +1,6 @@
 using Autofac;
 using Peldera.SourceResolver.Npm.Services;
+using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 
 namespace Peldera.SourceResolver.Npm;
 

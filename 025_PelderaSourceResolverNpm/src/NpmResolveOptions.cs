@@ -26,7 +26,7 @@ public sealed class NpmResolveOptions : ResolveOptions
         bool packageLockOnlyNotAllowed,
         bool installDependenciesAllowed,
         string? configFileFullPath = null)
-        : base(DependencyType.Npm, nameof(NpmDependencyResolver))
+        : base(DependencyType.NPM, nameof(NpmDependencyResolver))
     {
         UseLerna = useLerna;
         LernaHoist = lernaHoist;

@@ -174,7 +174,7 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         // Lock and shrinkwrap files are added even when they sit under an ignored or Unity folder.
         foreach (var packageLockJson in packageLockFiles)
         {
-            configuration.FileResolveConfigurations.Add(packageLockJson, new ResolveOptions(DependencyType.Npm, nameof(NpmDependencyResolver)));
+            configuration.FileResolveConfigurations.Add(packageLockJson, new ResolveOptions(DependencyType.NPM, nameof(NpmDependencyResolver)));
         }
 
         var manifestsFilesDependencies = manifestFiles.Concat(packageLockFiles);

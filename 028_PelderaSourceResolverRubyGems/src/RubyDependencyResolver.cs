@@ -78,7 +78,7 @@ public sealed class RubyGemsDependencyResolver(
         // The resolution service is shared state, so it is reset before the status, module type
         // and manifest are set for this file.
         _dependencyResolutionService.ResetDependencyResolution();
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Succeed);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.RubyGems);
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
 
@@ -102,7 +102,7 @@ public sealed class RubyGemsDependencyResolver(
         {
             var message = $"Failed to process file '{lockFilePath}'";
             _logger.Warning(message, innerException: ex);
-            return FailResolution(DependencyResolverStatus.GenericFailure, message, relativeFilePath);
+            return FailResolution(DependencyResolverStatus.FailedToResolve, message, relativeFilePath);
         }
     }
 
@@ -110,26 +110,26 @@ public sealed class RubyGemsDependencyResolver(
     {
         try
         {
-            // Each tool check returns an InfrastructureFailure rather than throwing, so a missing
+            // Each tool check returns RubyGemsNotAvailable rather than throwing, so a missing
             // toolchain is reported per manifest.
             var isGemAvailable = await this._commandExecutorService.IsGemAvailable();
             if (!isGemAvailable)
             {
-                return FailResolution(DependencyResolverStatus.InfrastructureFailure, "RubyGems not available.",
+                return FailResolution(DependencyResolverStatus.RubyGemsNotAvailable, "RubyGems not available.",
                     relativeFilePath);
             }
 
             var isGemBundlerAvailable = await this._commandExecutorService.IsBundlerAvailable();
             if (!isGemBundlerAvailable)
             {
-                return FailResolution(DependencyResolverStatus.InfrastructureFailure, "Gem Bundler not available.",
+                return FailResolution(DependencyResolverStatus.RubyGemsNotAvailable, "Gem Bundler not available.",
                     relativeFilePath);
             }
 
             if (!this._fileSystem.File.Exists(fullManifestPath))
             {
                 _logger.Warning($"Failed to process file '{relativeFilePath}'");
-                return FailResolution(DependencyResolverStatus.GenericFailure, "Could not access manifest file", relativeFilePath);
+                return FailResolution(DependencyResolverStatus.FailedToResolve, "Could not access manifest file", relativeFilePath);
             }
 
             // A random file name lets the generated lock file sit next to the manifest without
@@ -138,7 +138,7 @@ public sealed class RubyGemsDependencyResolver(
             var result = await this._commandExecutorService.RunLockCreationCommand(relativeFilePath, manifestLockFile, this._developmentScopesList, null);
 
             // A failed lock command is only logged; parsing still runs, and if no file was written
-            // the read throws and the catch reports GenericFailure.
+            // the read throws and the catch reports FailedToResolve.
             if (!result.Success)
             {
                 _logger.Warning($"failed generating the lock file for the manifest {relativeFilePath}",
@@ -160,7 +160,7 @@ public sealed class RubyGemsDependencyResolver(
         {
             var message = $"Failed to process file '{relativeFilePath}'";
             _logger.Warning(message, innerException: ex);
-            return FailResolution(DependencyResolverStatus.GenericFailure, message, relativeFilePath);
+            return FailResolution(DependencyResolverStatus.FailedToResolve, message, relativeFilePath);
         }
 
         return new[] { EndDependencyResolution() };
@@ -199,7 +199,7 @@ public sealed class RubyGemsDependencyResolver(
 /// <summary>
 /// ManifestFileShouldNotBeResolved is set when the manifest path equals its lock file path.
 /// </summary>
-public sealed record RubyGemsResolveOptions : ResolveOptions
+public sealed class RubyGemsResolveOptions : ResolveOptions
 {
     public string ManifestFile { get; }
 
@@ -208,7 +208,7 @@ public sealed record RubyGemsResolveOptions : ResolveOptions
     public bool ManifestFileShouldNotBeResolved { get; }
 
     public RubyGemsResolveOptions(string manifestFile, string? lockFile = null, bool shouldNotBeResolved = false)
-        : base(DependencyType.RubyGems, nameof(RubyGemsDependencyResolver))
+        : base(DependencyType.RUBYGEMS, nameof(RubyGemsDependencyResolver))
     {
         ManifestFile = manifestFile;
         LockFile = lockFile;

@@ -2,7 +2,6 @@ using Autofac;
 using Peldera.Distributed.Cache;
 using Peldera.FeatureFlags;
 using Peldera.Infra;
-using Peldera.SourceResolver.CommandExecution.Decorators;
 using Peldera.SourceResolver.CommandExecution.Local;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.Infrastructure;
@@ -29,7 +28,6 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterModule<LocalCommandExecutorRegistrar>();
 
         builder.RegisterConfiguration<ISourceResolverConfiguration>();
-        builder.RegisterConfiguration<IS3Configuration>();
         // The tool stores nothing in the cloud: the storage service is the no-op one 005 provides.
         builder.RegisterType<S3StorageServiceStub>().As<IS3StorageService>().SingleInstance();
         builder.RegisterType<EnvironmentFeatureFlagsEvaluator>().As<IContextFeatureFlagsEvaluator>().SingleInstance();
@@ -39,5 +37,8 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterType<SourceResolver>().As<ISourceResolver>().InstancePerLifetimeScope();
 
         // Package-manager resolvers.
+        builder.RegisterModule<Peldera.SourceResolver.RubyGems.RubyGemsRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Pip.PipRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Maven.MavenRegistrarModule>();
     }
 }

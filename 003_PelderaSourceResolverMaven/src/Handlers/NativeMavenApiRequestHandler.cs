@@ -51,7 +51,7 @@ public sealed class NativeMavenApiRequestHandler : IRequestHandler<NativeMavenAp
         {
             // The resolution still ends below, so dependencies added before the failure are
             // returned.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"Maven package manager failed - {apiException.Message}");
             _logger.Warning(apiException.Message, apiException);
         }

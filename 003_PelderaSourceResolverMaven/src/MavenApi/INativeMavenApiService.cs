@@ -11,5 +11,5 @@ namespace Peldera.SourceResolver.Maven.MavenApi;
 public interface INativeMavenApiService
 {
     Task TryResolvePartialResults(IDependencyResolutionService dependencyResolutionService, string baseDirectory, string manifestRelativePath, bool ignorePrivateRepos = false,
-        ResolvingModuleType resolvingModuleType = ResolvingModuleType.Manifest);
+        ResolvingModuleType resolvingModuleType = ResolvingModuleType.Maven);
 }

@@ -13,7 +13,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Newtonsoft.Json;
-using ResolvedDependencyCreatorV2 = Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.ResolvedDependencyCreatorV2;
+using ResolvedDependencyCreatorV2 = Peldera.SourceResolver.Maven.ResolvedDependencyCreatorV2;
 
 namespace Peldera.SourceResolver.Maven.MavenApi;
 
@@ -44,13 +44,13 @@ internal sealed class NativeMavenApiService : INativeMavenApiService
 
     public async Task TryResolvePartialResults(IDependencyResolutionService dependencyResolutionService,
         string baseDirectory, string manifestRelativePath, bool ignorePrivateRepos = false,
-        ResolvingModuleType resolvingModuleType = ResolvingModuleType.Manifest)
+        ResolvingModuleType resolvingModuleType = ResolvingModuleType.Maven)
     {
         // A missing tool sets an error status and returns without throwing, so the handler's catch
         // is not reached.
         if (!await _mavenCommandExecutor.IsNativeMavenApiInstalled())
         {
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverError);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             return;
         }
 
@@ -87,8 +87,8 @@ internal sealed class NativeMavenApiService : INativeMavenApiService
             var dependencyResolutionStatus =
                 AggregateResolvedDependencies(dependencyResolutionService, mavenDependencies.HierarchicalDependencies,
                     resolvingModuleType, null, null, true)
-                    ? DependencyResolverStatus.DependencyResolverWarning
-                    : DependencyResolverStatus.Done;
+                    ? DependencyResolverStatus.PartialResults
+                    : DependencyResolverStatus.FullResults;
             dependencyResolutionService.SetDependencyResolverStatus(dependencyResolutionStatus);
         }
         catch (Exception e)
@@ -168,7 +168,7 @@ internal sealed class NativeMavenApiService : INativeMavenApiService
     {
         if (isDev)
         {
-            dependencyResolutionService.AddPotentialPrivatePackage(dev: new List<Package> { package });
+            dependencyResolutionService.AddPotentialPrivatePackage(potentialPrivateDev: new List<Package> { package });
         }
         else
         {

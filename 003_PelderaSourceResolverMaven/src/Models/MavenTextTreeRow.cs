@@ -32,7 +32,7 @@ public sealed class MavenTextTreeRow : ITextTreeRow
 
     public ResolvedDependencyV2 ToResolvedDependencyV2(bool isDirect)
         => ResolvedDependencyCreatorV2.CreateMaven(Guid.NewGuid(), GroupId, ArtifactId, Version, isDirect,
-            MavenResolution.IsDevelopmentScope(Scope), PotentialPrivate, ResolvingModuleType.Manifest);
+            MavenResolution.IsDevelopmentScope(Scope), PotentialPrivate, ResolvingModuleType.Maven);
 
     /// <summary>
     /// Splits on both "\n" and the platform newline and drops empty entries, so blank lines never

@@ -8,7 +8,7 @@ using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.Zip;
 using Peldera.Infra;
-using SevenZipExtractor;
+using SharpCompress.Archives;
 using SharpCompress.Common;
 using SharpCompress.Readers;
 using Zstandard.Net;
@@ -30,7 +30,7 @@ namespace Peldera.Collectors.Converters
         
         public static string ExtractZip(Stream originalFile, string loadingFolder)
         {
-            Ensure.NotNull(originalFile, nameof(originalFile));
+            Ensure.NotNull(nameof(originalFile), originalFile);
             
             string path = Directory.CreateDirectory(Path.Combine(loadingFolder, Guid.NewGuid().ToString())).ToString();
             string folder = Path.GetFullPath(path);
@@ -157,8 +157,10 @@ namespace Peldera.Collectors.Converters
 
             outputPath += outputFolderName;
             
-            using var archive = new ArchiveFile(filePath);
-            archive.Extract(outputPath);
+            Directory.CreateDirectory(outputPath);
+
+            using var archive = ArchiveFactory.Open(filePath);
+            archive.WriteToDirectory(outputPath, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
 
             return outputPath;
         }

@@ -1,4 +1,5 @@
 using Autofac;
+using Module = Autofac.Module;
 using Peldera.Collectors.Configurations;
 using Peldera.Infra;
 using Microsoft.EntityFrameworkCore;
@@ -39,9 +40,9 @@ public static class DbContextOptionsBuilderExtensions
 
         if (enableRetryOnFailure)
             builder.UseMySql(mySqlConnectionStringBuilder.ToString(), // Create a MySQL connection string, based on the builder
-                options => { options.EnableRetryOnFailure(); });
+                new MySqlServerVersion(new Version(8, 0)), options => { options.EnableRetryOnFailure(); });
         else
-            builder.UseMySql(mySqlConnectionStringBuilder.ToString(), null);
+            builder.UseMySql(mySqlConnectionStringBuilder.ToString(), new MySqlServerVersion(new Version(8, 0)));
     }
     
     private static void ConfigureInMemory(
@@ -62,7 +63,7 @@ public sealed class RdsRegistrar<T> : Module
 
     protected override void Load(ContainerBuilder builder)
     {
-        Ensure.NotNull(builder, nameof(builder));
+        Ensure.NotNull(nameof(builder), builder);
 
         builder.RegisterInstance(_rdsAccessConfiguration)
             .As<IRdsAccessConfiguration>();

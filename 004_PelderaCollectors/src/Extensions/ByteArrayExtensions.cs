@@ -54,7 +54,7 @@ namespace Peldera.Collectors.Extensions
             this byte[] bytes,
             Encoding encoding)
         {
-            Ensure.NotNull(encoding, nameof(encoding));
+            Ensure.NotNull(nameof(encoding), encoding);
 
             if (bytes is null)
                 return null;

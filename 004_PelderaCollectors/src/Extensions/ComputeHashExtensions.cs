@@ -5,10 +5,19 @@ namespace Peldera.Collectors.Extensions
 {
     public static class ComputeHashExtensions
     {
+        public static byte[] Sha1(
+            string text)
+        {
+            Ensure.NotNull(nameof(text), text);
+            
+            using SHA1 sha1 = SHA1.Create();
+            return sha1.ComputeHash(StringExtensions.GetBytes(text));
+        }
+
         public static byte[] Sha256(
             byte[] input)
         {
-            Ensure.NotNull(input, nameof(input));
+            Ensure.NotNull(nameof(input), input);
             
             using SHA256 sha256 = SHA256.Create();
             return sha256.ComputeHash(input);
@@ -17,7 +26,7 @@ namespace Peldera.Collectors.Extensions
         public static byte[] Sha256(
             string text)
         {
-            Ensure.NotNull(text, nameof(text));
+            Ensure.NotNull(nameof(text), text);
             
             return Sha256(StringExtensions.GetBytes(text, System.Text.Encoding.ASCII));
         }
@@ -25,7 +34,7 @@ namespace Peldera.Collectors.Extensions
         public static byte[] Sha512(
             byte[] input)
         {
-            Ensure.NotNull(input, nameof(input));
+            Ensure.NotNull(nameof(input), input);
             
             using SHA512 sha512 = SHA512.Create();
             return sha512.ComputeHash(input);
@@ -34,7 +43,7 @@ namespace Peldera.Collectors.Extensions
         public static byte[] Sha512(
             string text)
         {
-            Ensure.NotNull(text, nameof(text));
+            Ensure.NotNull(nameof(text), text);
             
             return Sha512(StringExtensions.GetBytes(text, System.Text.Encoding.ASCII));
         }

@@ -27,7 +27,7 @@ namespace Peldera.Collectors.Extensions
             this string text,
             Encoding encoding)
         {
-            Ensure.NotNull(encoding, nameof(encoding));
+            Ensure.NotNull(nameof(encoding), encoding);
             
             if (text is null)
                 return null;

@@ -1,5 +1,4 @@
 using System;
-using Peldera.FileHashing.Extensions;
 
 namespace Peldera.Collectors.Extensions
 {
@@ -9,7 +8,7 @@ namespace Peldera.Collectors.Extensions
             this Uri value)
         {
             return value.Query.Length >= 1 
-                ? value.Query.CalculateSha1() 
+                ? ComputeHashExtensions.Sha1(value.Query).GetHexString().ToLowerInvariant() 
                 : string.Empty;
         }
     }

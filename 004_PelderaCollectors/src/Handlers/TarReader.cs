@@ -20,7 +20,7 @@ namespace Peldera.Collectors.Handlers
 
         public TarReader(Stream stream, bool gzFormat = false)
         {
-            Ensure.NotNull(stream, nameof(stream));
+            Ensure.NotNull(nameof(stream), stream);
 
             _openEntries = new List<MemoryStream>();
 

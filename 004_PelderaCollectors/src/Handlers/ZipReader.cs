@@ -14,7 +14,7 @@ namespace Peldera.Collectors.Handlers
 
         public ZipReader(Stream archiveStream)
         {
-            Ensure.NotNull(archiveStream, nameof(archiveStream));
+            Ensure.NotNull(nameof(archiveStream), archiveStream);
 
             _archive = new ZipArchive(archiveStream);
         }
@@ -43,7 +43,7 @@ namespace Peldera.Collectors.Handlers
 
         public Maybe<Stream> ReadFileAsStream(string fullFilename)
         {
-            Ensure.NotNullOrWhitespace(fullFilename, nameof(fullFilename));
+            Ensure.NotNullOrWhitespace(nameof(fullFilename), fullFilename);
             
             Maybe<ZipArchiveEntry> entry = _archive.GetEntry(fullFilename).ToMaybe();
             

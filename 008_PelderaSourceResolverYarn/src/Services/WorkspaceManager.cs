@@ -55,7 +55,7 @@ public sealed class WorkspaceManager : IWorkspaceManager
             result.RemoveAllDependencies();
             result.PackageManagerFile = workspaceFilePath;
             result.Message = "Fail to get workspace dependencies";
-            result.DependencyResolverStatus = DependencyResolverStatus.Failed;
+            result.DependencyResolverStatus = DependencyResolverStatus.FailedToResolve;
 
             return result;
         }

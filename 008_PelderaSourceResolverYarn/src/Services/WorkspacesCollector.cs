@@ -8,6 +8,7 @@ using Peldera.SourceResolver.Infrastructure.FileSystem;
 using Peldera.SourceResolver.Infrastructure.OperatingSystem;
 using Microsoft.Extensions.FileSystemGlobbing;
 using Microsoft.Extensions.FileSystemGlobbing.Abstractions;
+using DirectoryInfoWrapper = Microsoft.Extensions.FileSystemGlobbing.Abstractions.DirectoryInfoWrapper;
 
 namespace Peldera.SourceResolver.Yarn.Services;
 

@@ -56,7 +56,7 @@ public sealed class YarnCommandExecutor(
     {
         // A missing entry leaves the extra arguments null, which concatenates as an empty string
         // and only adds a trailing space.
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Yarn, out var additionalArgs);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.YARN, out var additionalArgs);
         string installCommand = BuildYarnCommand(
             (ignoreDevDependencies ? InstallCommandNoDevDependenciesParameter : InstallCommandParameter) + " " +
             additionalArgs);
@@ -69,7 +69,7 @@ public sealed class YarnCommandExecutor(
             _logger.Warning("Failed to build project using yarn");
 
             throw new BuildDependenciesHierarchyException("Failed build project using yarn",
-                ResolvingModuleType.YarnModule, installCommand, runInstallCommand.Error, runInstallCommand.Output);
+                ResolvingModuleType.Yarn, installCommand, runInstallCommand.Error, runInstallCommand.Output);
         }
     }
 
@@ -203,7 +203,7 @@ public sealed class YarnCommandExecutor(
 
     string BuildYarnCommand(string installCommand, string dependencyName, string dependencyVersion)
     {
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Yarn, out var additionalArgs);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.YARN, out var additionalArgs);
 
         // Example: "yarn add ... -W --dev" with name "lodash" and version "^4.17.0" gives "yarn
         // add ... -W --dev  lodash@"^4.17.0"".

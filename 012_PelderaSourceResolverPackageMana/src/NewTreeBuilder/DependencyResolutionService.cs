@@ -165,7 +165,7 @@ public sealed class DependencyResolutionService : IDependencyResolutionService
             };
         }
       
-        return new DependencyResolutionResultV1(null)
+        return new DependencyResolutionResultV1()
         {
             PackageManagerFile = _packageManagerFile,
             ResolvingModuleType = _resolvingModuleType,

@@ -6,6 +6,7 @@ namespace Peldera.SourceResolver.PackageManagersDomain.ProxyBuilder;
 
 public sealed class ProxyBuilder : IProxyBuilder
 {
+    private const string UrlProtocol = "http://";
     private const string UrlProxy = "http://{0}:{1}";
     private const string UrlProxyWithAuth = "http://{0}:{1}@{2}:{3}";
     private const string JvmFlagsProxy = "-Dhttps.proxyHost={0} -Dhttps.proxyPort={1}";
@@ -16,7 +17,8 @@ public sealed class ProxyBuilder : IProxyBuilder
     /// Prefers the HTTPS proxy and falls back to HTTP; returns an empty string when neither is
     /// configured.
     /// </summary>
-    public string GetProxy(IDictionary<ProxyType, Proxy> proxies, bool jvm = false)
+    public string GetProxy(IDictionary<ProxyType, Proxy> proxies, bool jvm = false, bool includeProtocol = true,
+        bool addGradleProxiesParameters = false)
     {
         if (proxies.IsNullOrEmpty())
         {
@@ -24,7 +26,8 @@ public sealed class ProxyBuilder : IProxyBuilder
         }
 
         var proxyData = GetDefaultProxyData(proxies);
-        return GetProxy(proxyData, jvm);
+        var proxy = GetProxy(proxyData, jvm || addGradleProxiesParameters);
+        return includeProtocol || !proxy.StartsWith(UrlProtocol) ? proxy : proxy[UrlProtocol.Length..];
     }
 
     public string GetHttpsProxy(IDictionary<ProxyType, Proxy> proxies, bool jvm = false)
@@ -36,7 +39,7 @@ public sealed class ProxyBuilder : IProxyBuilder
 
         // A missing HTTPS entry leaves proxyData null, which the private overload turns into an
         // empty string.
-        proxies.TryGetValue(ProxyType.Https, out var proxyData);
+        proxies.TryGetValue(ProxyType.HTTPS, out var proxyData);
         return GetProxy(proxyData, jvm);
     }
 
@@ -47,7 +50,7 @@ public sealed class ProxyBuilder : IProxyBuilder
             return string.Empty;
         }
 
-        proxies.TryGetValue(ProxyType.Http, out var proxyData);
+        proxies.TryGetValue(ProxyType.HTTP, out var proxyData);
         return GetProxy(proxyData, jvm);
     }
 
@@ -72,12 +75,12 @@ public sealed class ProxyBuilder : IProxyBuilder
 
     private static Proxy? GetDefaultProxyData(IDictionary<ProxyType, Proxy> proxies)
     {
-        if (proxies.TryGetValue(ProxyType.Https, out var proxy))
+        if (proxies.TryGetValue(ProxyType.HTTPS, out var proxy))
         {
             return proxy;
         }
 
-        return proxies.TryGetValue(ProxyType.Http, out var foundProxy) ? foundProxy : null;
+        return proxies.TryGetValue(ProxyType.HTTP, out var foundProxy) ? foundProxy : null;
     }
 
     private static string BuildProxyUrl(Proxy proxyData)

@@ -14,7 +14,7 @@ using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
 using System.IO.Abstractions;
 using System.Threading;
-using AsyncUtilities;
+using Nito.AsyncEx;
 
 namespace Peldera.SourceResolver.Bower.DependencyResolution;
 
@@ -57,7 +57,7 @@ public sealed class BowerDependencyHandler : IBowerDependencyHandler
 
         try
         {
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Bower, out var additionalParameters);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.BOWER, out var additionalParameters);
 
             await _bowerConfigHandler.PrepareDependencyResolution(workingDirectory, configFilePath);
 
@@ -151,7 +151,7 @@ public sealed class BowerDependencyHandler : IBowerDependencyHandler
 
         if (result.ExitCode != 0)
         {
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.InstallFailed);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             return;
         }
 

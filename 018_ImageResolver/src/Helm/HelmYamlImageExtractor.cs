@@ -6,6 +6,7 @@ using ImageResolver.Domain.Yaml;
 using YamlDotNet.Serialization;
 using Peldera.Logging.Abstractions.Interfaces;
 using ImageResolver.Domain.Consts;
+using Constants = ImageResolver.Domain.Consts.Constants;
 using ImageResolver.Helm.Contracts;
 using YamlDotNet.Core;
 using System.Text.RegularExpressions;

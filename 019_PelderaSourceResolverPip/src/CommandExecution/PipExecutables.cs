@@ -14,7 +14,7 @@ internal sealed class Pip2ExecutableService : IPipExecutableService
 
     public string GetExecutable() => "python";
 
-    public PythonVersion PythonVersion => PythonVersion.Python2;
+    public PythonVersion PythonVersion => PythonVersion.V2;
 
     public string GetInstallationVerificationCommand()
     {
@@ -59,7 +59,7 @@ internal sealed class Pip3ExecutableService : IPipExecutableService
             ? "python"
             : "python3";
 
-    public PythonVersion PythonVersion => PythonVersion.Python3;
+    public PythonVersion PythonVersion => PythonVersion.V3;
 
     public string GetInstallationVerificationCommand()
     {

@@ -98,7 +98,7 @@ internal sealed class RequirementsResolution : IPipResolutionService
             catch (Exception ex)
             {
                 _logger.Warning("RequirementsResolution failed.", ex);
-                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.VirtualEnvironmentError);
+                dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                 dependencyResolutionService.SetMessage("Pip package manager failed - " + ex.Message);
             }
             finally
@@ -114,7 +114,7 @@ internal sealed class RequirementsResolution : IPipResolutionService
             await commandExecutor.InstallPipDependencyTreeModule(proxyEnvVars, venvPath, baseDirectory);
             await commandExecutor.InstallGraphvizModule(proxyEnvVars, venvPath, baseDirectory);
 
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Pip, out var additionalParameters);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.PYTHON, out var additionalParameters);
 
             // Single throws when zero or several strategies qualify; the two strategies have
             // opposite CanInstall checks, so exactly one matches.
@@ -135,7 +135,7 @@ internal sealed class RequirementsResolution : IPipResolutionService
             
             // A partial install still produces a graph, but it is flagged as having missing
             // dependencies.
-            var status = installationResult.IsPartialResult ? DependencyResolverStatus.MissingDependenciesInstalled : DependencyResolverStatus.FullyResolved;
+            var status = installationResult.IsPartialResult ? DependencyResolverStatus.PartialResults : DependencyResolverStatus.FullResults;
             dependencyResolutionService.AddPotentialPrivatePackage(installationResult.PotentialPrivate);
             dependencyResolutionService.SetDependencyResolverStatus(status);
         }

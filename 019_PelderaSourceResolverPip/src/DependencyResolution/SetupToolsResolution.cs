@@ -104,7 +104,7 @@ internal sealed class SetupToolsResolution : IPipResolutionService
 
             await commandExecutor.InstallPipDependencyTreeModule(proxyEnvVars, virtualEnvFolder, baseDirectory);
 
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Setup, out var pipAdditionalParameters);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.PYTHON, out var pipAdditionalParameters);
 
             var dependenciesResult =
             await InstallDependencies(
@@ -179,7 +179,7 @@ internal sealed class SetupToolsResolution : IPipResolutionService
         catch (Exception ex)
         {
             _logger.Warning("SetupToolsResolution failed.", ex);
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.UnexpectedErrorOccurred);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             dependencyResolutionService.SetMessage("Pip package manager failed - " + ex.Message);
         }
         finally
@@ -229,7 +229,7 @@ internal sealed class SetupToolsResolution : IPipResolutionService
         // in ResolveDependencies.
         if (!dependenciesOutput.Success)
         {
-            throw new InstallDependenciesFailureException("Failed to install", ResolvingModuleType.DependenciesInstallation);
+            throw new InstallDependenciesFailureException("Failed to install", ResolvingModuleType.Pip);
         }
 
         return dependenciesOutput;
@@ -344,7 +344,7 @@ internal sealed class SetupToolsResolution : IPipResolutionService
         };
 
         _pipOutputParserProvider.ResolveTreeDependencies(resolutionResult, dependencyResolutionService);
-        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Done);
+        dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
 
         // A package is direct only when both its name and its development flag match a declared
         // requirement. A required package seen in the dev pass therefore does not match a

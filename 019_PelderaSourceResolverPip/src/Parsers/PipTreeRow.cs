@@ -24,11 +24,7 @@ public sealed class PipTreeRow : ITextTreeRow
             Name,
             Version, isDirect,
             IsDevelopment,
-            ResolvingModuleType.Pip,
-            isPublic: false,
-            isMissing: false,
-            filePath: null, childrenDependenciesIds: null,
-            macroProjectsIds: null, isIntegratedInMacroProjectCode: false, isLicenseIncludedInMacroProjectLicense: false);
+            ResolvingModuleType.Pip);
     }
 
     /// <summary>

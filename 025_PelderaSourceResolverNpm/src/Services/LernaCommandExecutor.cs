@@ -35,11 +35,11 @@ public sealed class LernaCommandExecutor : ILernaCommandExecutor
     {
         // When no Lerna arguments are configured, additionalArguments is null. The command then
         // ends with a trailing space, for example "lerna bootstrap --hoist ".
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Lerna, out var additionalArguments);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.LERNA, out var additionalArguments);
 
         var hoist = useHoistFlag ? $"{LernaPath} bootstrap --hoist" : $"{LernaPath} bootstrap";
         var installCommand = $"{hoist} {additionalArguments}";
-        _logger.PackageManagerExecutingCommand(DependencyType.Lerna.ToString(),
+        _logger.PackageManagerExecutingCommand(DependencyType.LERNA.ToString(),
             installCommand, workingDirectory);
         var installationCommandResult =
             await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory, installCommand,
@@ -49,7 +49,7 @@ public sealed class LernaCommandExecutor : ILernaCommandExecutor
         // thrown with npm's error and output.
         if (installationCommandResult.ExitCode != 0 && installationCommandResult.ExitCode != -1)
         {
-            _logger.PackageManagerExecutingCommandFailed(DependencyType.Lerna.ToString(), installCommand, workingDirectory);
+            _logger.PackageManagerExecutingCommandFailed(DependencyType.LERNA.ToString(), installCommand, workingDirectory);
             throw new InstallDependenciesFailureException($"Could not bootstrap lerna project with command `{installCommand}`", ResolvingModuleType.Npm, installCommand, installationCommandResult.Error, installationCommandResult.Output);
         }
     }

@@ -146,7 +146,7 @@ namespace Peldera.SourceResolver.Npm.Services
 
             // If no JavaScript extra arguments exist, additionalArguments is null and interpolates
             // as nothing, leaving a trailing space.
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Javascript, out var additionalArguments);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.NPM, out var additionalArguments);
             command = $"{command} {additionalArguments}";
 
             var processOutput = await ExecuteNpmCommand(dirPath, command);
@@ -162,7 +162,7 @@ namespace Peldera.SourceResolver.Npm.Services
             var command = _npmCommandProvider.BuildInstallDependenciesCommandFormatCommand(npmPath);
             command = GenerateNpmInstallCommand(command, configFilePath);
 
-            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Javascript, out var additionalArguments);
+            _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.NPM, out var additionalArguments);
 
             command = $"{command} {additionalArguments}";
             var processOutput = await ExecuteNpmCommand(dirPath, command);

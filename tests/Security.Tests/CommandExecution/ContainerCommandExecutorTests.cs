@@ -19,18 +19,22 @@ public sealed class ContainerCommandExecutorTests : IDisposable
 {
     private readonly string _executionId = "h030" + Guid.NewGuid().ToString("N")[..8];
     private readonly string _scanRoot;
+    // The stand-ins' "container" work directory: a different folder, so output shows the command
+    // really went through docker exec / kubectl exec.
+    private readonly string _containerRoot = Directory.CreateTempSubdirectory("h030-container-").FullName;
     private readonly Dictionary<string, string> _savedEnvironment = new();
 
     public ContainerCommandExecutorTests()
     {
         _scanRoot = "/tmp/scans/" + _executionId;
         Directory.CreateDirectory(Path.Combine(_scanRoot, "my app"));
+        Directory.CreateDirectory(Path.Combine(_containerRoot, "my app"));
         var stubs = Path.GetFullPath(Path.Combine(SourceDirectory(), "..", "..", "..", "stubs"));
         SetEnvironment("PATH", $"{stubs}/docker:{stubs}/kubectl:{Environment.GetEnvironmentVariable("PATH")}");
         SetEnvironment("DOCKER_STANDIN_IMAGE", "reg.example/source-resolver:1");
-        SetEnvironment("DOCKER_STANDIN_WORKDIR", _scanRoot);
+        SetEnvironment("DOCKER_STANDIN_WORKDIR", _containerRoot);
         SetEnvironment("KUBECTL_STANDIN_IMAGE", "reg.example/source-resolver:2");
-        SetEnvironment("KUBECTL_STANDIN_WORKDIR", _scanRoot);
+        SetEnvironment("KUBECTL_STANDIN_WORKDIR", _containerRoot);
     }
 
     [Theory]
@@ -52,9 +56,9 @@ public sealed class ContainerCommandExecutorTests : IDisposable
         Assert.IsType<ContainerCommandExecutor>(executor);
 
         var result = await executor.ExecuteCommand(
-            new CommandRequest(Path.Combine(_scanRoot, "my app"), "pwd && echo \"it's $((6 * 7))\"", ExecutionEnvironment.Npm7));
+            new CommandRequest(Path.Combine(_scanRoot, "my app"), "pwd && echo \\\"it's $((6 * 7))\\\"", ExecutionEnvironment.Npm7));
         Assert.True(result.Success, result.Error);
-        Assert.Equal($"{_scanRoot}/my app\nit's 42\n", result.Output);
+        Assert.Equal($"{_containerRoot}/my app\nit's 42\n", result.Output);
 
         var fromFile = await executor.ExecuteCommandAndReadOutputFile(
             new CommandRequest(_scanRoot, "echo from-file", ExecutionEnvironment.Composer));
@@ -81,5 +85,6 @@ public sealed class ContainerCommandExecutorTests : IDisposable
         }
 
         Directory.Delete(_scanRoot, recursive: true);
+        Directory.Delete(_containerRoot, recursive: true);
     }
 }

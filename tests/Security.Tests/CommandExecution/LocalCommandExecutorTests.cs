@@ -43,7 +43,7 @@ public sealed class LocalCommandExecutorTests : IDisposable
         Assert.Equal($"hello from {_directory}\ntwo  spaces\n", result.Output);
 
         var fromFile = await Executor.ExecuteCommandAndReadOutputFile(
-            new CommandRequest(_directory, "printf 'a\\nb' && echo note >&2", ExecutionEnvironment.Default));
+            new CommandRequest(_directory, "echo note >&2; printf 'a\\nb'", ExecutionEnvironment.Default));
         Assert.Equal(("a\nb", "note\n", 0), (fromFile.Output, fromFile.Error, fromFile.ExitCode));
         Assert.True(await Executor.IsCommandSuccessfullyExecuted(new CommandRequest("true", ExecutionEnvironment.Default)));
     }

@@ -40,7 +40,7 @@ public class BffServiceClient : IBffServiceClient
             // Headers.Add appends to the shared HttpClient on every call, so repeated calls add
             // the authorization header again each time.
             _client.DefaultRequestHeaders.Add(authHeader.Item1, authHeader.Item2);
-            var response = await _client.SendQueryAsync<ContainerVulnerabilityResultsDto>(
+            var response = await SendQueryAsync<ContainerVulnerabilityResultsDto>(
                 CreateContainerCounterQueryBody(scanId));
 
             // The first query returns items 0 to 99. Further pages are fetched only when the total
@@ -54,7 +54,7 @@ public class BffServiceClient : IBffServiceClient
 
                 for (var page = 1; page < totalPages; page++)
                 {
-                    var pageResponse = await _client.SendQueryAsync<ContainerVulnerabilityResultsDto>(
+                    var pageResponse = await SendQueryAsync<ContainerVulnerabilityResultsDto>(
                         CreateContainerCounterQueryBody(scanId, 100 * page, 100));
 
                     // Each page is appended lazily with Concat, and the items are only enumerated

@@ -12,10 +12,10 @@ public sealed class ContainerResolutionResult
     public IDictionary<string, ContainerLayer> Layers { get; set; }
 
     [JsonConstructor]
-    public ContainerResolutionResult(IEnumerable<ResolvedDockerImage>? images = default,
+    public ContainerResolutionResult(IEnumerable<ResolvedDockerImage>? imagePaths = default,
         IDictionary<string, ContainerLayer>? layers = default)
     {
-        ImagePaths = images?.ToList() ?? new List<ResolvedDockerImage>();
+        ImagePaths = imagePaths?.ToList() ?? new List<ResolvedDockerImage>();
         Layers = layers ?? new Dictionary<string, ContainerLayer>();
     }
 }

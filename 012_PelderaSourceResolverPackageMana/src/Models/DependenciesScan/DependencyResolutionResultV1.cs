@@ -24,7 +24,7 @@ public sealed class DependencyResolutionResultV1 : DependencyResolutionResult
     /// Reads a result by property name without regard to case; any property absent from the JSON
     /// keeps its default.
     /// </summary>
-    public DependencyResolutionResultV1(JObject jObject)
+    internal DependencyResolutionResultV1(JObject jObject)
     {
         Ensure.NotNull(nameof(jObject), jObject);
 

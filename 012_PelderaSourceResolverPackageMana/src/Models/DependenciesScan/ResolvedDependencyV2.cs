@@ -23,13 +23,13 @@ public sealed class ResolvedDependencyV2 : ResolvedDependency
     {
     }
 
-    public ResolvedDependencyV2(Guid nodeId, string name, string version, bool isDirect, bool isDevelopment,
+    public ResolvedDependencyV2(Guid id, string name, string version, bool isDirect, bool isDevelopment,
         ResolvingModuleType
-            resolvingModuleType, bool isPluginDependency, bool isTestDependency,
+            resolvingModuleType, bool isPluginDependency = false, bool isTestDependency = false,
         ResolvedDependencyAdditionalData? additionalData = default,
         IEnumerable<ChildDependencyId>? children = default, IEnumerable<string>? targetFrameworks = default,
         bool potentialPrivate = false, bool isNpmVerified = false) : this(
-        new ResolvedDependencyId(nodeId, name, version), isDirect,
+        new ResolvedDependencyId(id, name, version), isDirect,
         isDevelopment, resolvingModuleType, isPluginDependency,
         isTestDependency, additionalData, targetFrameworks, potentialPrivate, isNpmVerified)
     {

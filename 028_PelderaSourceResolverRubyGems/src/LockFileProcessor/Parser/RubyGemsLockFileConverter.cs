@@ -17,11 +17,11 @@ public sealed class RubyGemsLockFileConverter(IExtendedLogger logger) : IRubyGem
         if (!parser.Specs.Any())
         {
             resolutionService.SetMessage($"No Dependencies Found");
-            resolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Succeed);
+            resolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             return;
         }
 
-        resolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Succeed);
+        resolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         // Each top-level dependency becomes a direct root; names without a matching spec are
         // skipped.
         foreach (var dependency in parser.Dependencies)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Amazon.CloudFront.Model;
 using Peldera.SourceResolver.RubyGems.LockFileProcessor.Parser.BundlerSource;
 using Peldera.SourceResolver.RubyGems.LockFileProcessor.Parser.DTO;
 using Peldera.Logging.Abstractions.Interfaces;
@@ -58,8 +57,8 @@ public sealed class RubyGemsLockFileParser : IRubyGemsLockFileParser
     // parser action to each line according to it's contents.
     public void ProcessFile(string lockfileContents, string lockFilePath)
     {
-        // Only InvalidArgumentException is turned into an unreadable lock file error; other
-        // exceptions pass through unchanged.
+        // Only NullReferenceException (a dependency line before any spec, a GIT source without a
+        // remote) is turned into an unreadable lock file error; other exceptions pass through unchanged.
         try
         {
             if(string.IsNullOrWhiteSpace(lockfileContents))
@@ -126,7 +125,7 @@ public sealed class RubyGemsLockFileParser : IRubyGemsLockFileParser
             // Sorting by Identifier treats a null name as "", so such specs sort first.
             Specs = Specs.OrderBy(d => d.Identifier).ToList();
         }
-        catch (InvalidArgumentException ex)
+        catch (NullReferenceException ex)
         {
             _logger.Debug($"Failed to parse lock file", ex);
             throw new Exception("LockfileError: Lockfile is unreadable.");

@@ -1,0 +1,24 @@
+// Namespaces shared by every file of the Maven part (several files carry no using of their own).
+global using Autofac;
+global using System.Diagnostics.CodeAnalysis;
+global using System.IO.Abstractions;
+global using Peldera.Infra;
+global using Peldera.Logging.Abstractions.Interfaces;
+global using Peldera.SourceResolver.Infrastructure;
+global using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
+global using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+global using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+global using Peldera.SourceResolver.Infrastructure.Utils;
+global using Peldera.SourceResolver.Infrastructure.OperatingSystem;
+global using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
+global using Peldera.SourceResolver.PackageManagersDomain;
+global using Peldera.SourceResolver.PackageManagersDomain.Models;
+global using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+global using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+global using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+global using Peldera.SourceResolver.PackageManagersDomain.Services;
+global using Peldera.SourceResolver.PackageManagersDomain.StoreManifestFiles;
+global using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
+global using Peldera.SourceResolver.PackageManagersDomain.Extensions;
+global using Peldera.SourceResolver.Maven.MavenApi;
+global using Peldera.SourceResolver.Maven.PrivateRepositoryChecker;

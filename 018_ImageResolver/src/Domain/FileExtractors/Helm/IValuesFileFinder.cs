@@ -1,0 +1,6 @@
+namespace ImageResolver.Domain.FileExtractors.Helm;
+
+public interface IValuesFileFinder
+{
+    string[] FindValuesFiles(string chartDirectory, string pattern);
+}

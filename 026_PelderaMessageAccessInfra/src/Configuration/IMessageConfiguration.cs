@@ -1,0 +1,6 @@
+namespace Peldera.MessageAccessInfra.Configuration;
+
+public interface IMessageConfiguration
+{
+    string ServiceName { get; }
+}

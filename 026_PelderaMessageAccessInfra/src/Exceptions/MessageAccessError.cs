@@ -1,0 +1,7 @@
+namespace Peldera.MessageAccessInfra.Exceptions;
+
+public enum MessageAccessError
+{
+    Unspecified,
+    InvalidPath
+}
