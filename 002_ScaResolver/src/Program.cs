@@ -35,7 +35,6 @@ using ScaAppClient.ServiceClients.RiskReport.DTO;
 using ScaResolver.CommandLineArgs.CloudConfiguration;
 using ScaResolver.CommandLineArgs.GeneralConfigurations;
 using ScaResolver.Configuration;
-using ScaResolver.Configuration.ReportConfiguration;
 using ScaResolver.Configuration.Sast;
 using ScaResolver.ScanExecutor;
 using ScaResolver.ScanExecutor.Sast;

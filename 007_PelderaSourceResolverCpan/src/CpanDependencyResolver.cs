@@ -89,15 +89,15 @@ public sealed class CpanDependencyResolver : IDependencyResolver
 
         // Both the type and the resolver name must match; options meant for another package
         // manager or resolver yield an irrelevant result rather than a failure.
-        if (resolveOptions.DependencyType != DependencyType.Cpan || resolveOptions.DependencyResolver != nameof(CpanDependencyResolver))
+        if (resolveOptions.DependencyType != DependencyType.CPAN || resolveOptions.DependencyResolver != nameof(CpanDependencyResolver))
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverIrrelevant);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
             return endResolution.Invoke(_dependencyResolutionService).ToArray();
         }
 
         if (!await _isInstalled)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.CpanNotInstalled);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.CpanNotAvailable);
             _dependencyResolutionService.SetMessage("Carton is not available.");
             return endResolution.Invoke(_dependencyResolutionService).ToArray();
         }
@@ -111,13 +111,13 @@ public sealed class CpanDependencyResolver : IDependencyResolver
         // already reads that snapshot, which would otherwise produce duplicate results.
         bool hasManifest = isSnapshot && _fileSystem.File.Exists(manifestPath);
 
-        // Success is set before resolving; the catch below or the service itself overwrite it on
+        // FullResults is set before resolving; the catch below or the service itself overwrite it on
         // failure.
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
 
         if (hasManifest)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverIrrelevant);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
             _logger.Debug("Skipped file " + relativeFilePath);
             return endResolution.Invoke(_dependencyResolutionService).ToArray();
         }
@@ -125,12 +125,12 @@ public sealed class CpanDependencyResolver : IDependencyResolver
         try
         {
             // Any exception is absorbed here so the caller still gets a result, marked
-            // RunningFailed, instead of a faulted task.
+            // FailedToResolve, instead of a faulted task.
             await _cpanService.ResolveDependencies(_dependencyResolutionService, fullFilePath);
         }
         catch (Exception e)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.RunningFailed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage("Failed to resolve");
             _logger.Info("Failed to resolve " + relativeFilePath, e);
         }

@@ -83,8 +83,8 @@ public sealed class NugetDependencyResolver : IDependencyResolver
         Task<IEnumerable<DependencyResolutionResult>> ResolveDependenciesInternal() =>
             Resolve(resolveOptions, baseDirectory, relativeFilePath);
         return _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
-            ResolveDependenciesInternal, nameof(DependencyResolver), relativeFilePath,
-            ResolvingModuleType.Nuget.ToString(), useAsynchronousLogExecutionTime: false);
+            ResolveDependenciesInternal, "DependencyResolver", relativeFilePath,
+            ResolvingModuleType.Nuget.ToString());
     }
 
     /// <summary>
@@ -97,8 +97,8 @@ public sealed class NugetDependencyResolver : IDependencyResolver
         Task<IEnumerable<DependencyResolutionResult>> ResolveDependenciesInternal() =>
             Resolve(resolveOptions, baseDirectory, relativeFilePath, useNewTree:true);
         return _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
-            ResolveDependenciesInternal, nameof(DependencyResolver), relativeFilePath,
-            ResolvingModuleType.Nuget.ToString(), useAsynchronousLogExecutionTime: false);
+            ResolveDependenciesInternal, "DependencyResolver", relativeFilePath,
+            ResolvingModuleType.Nuget.ToString());
     }
 
     private async Task<IEnumerable<DependencyResolutionResult>> Resolve(ResolveOptions resolveOptions,
@@ -115,9 +115,9 @@ public sealed class NugetDependencyResolver : IDependencyResolver
 
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Nuget);
-        // If the CLI check below fails, Installing stays the status, because the early return sets
+        // If the CLI check below fails, NugetNotAvailable stays the status, because the early return sets
         // no other status and adds no dependencies.
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Installing);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NugetNotAvailable);
 
         bool invalidNugetPath = await _nugetService.IsUnableToResolveThroughCli(baseDirectory);
 
@@ -146,9 +146,9 @@ public sealed class NugetDependencyResolver : IDependencyResolver
             }
 
             var projectLockFile = await _nugetService.ResolveDependencies(baseDirectory, relativeFilePath, configFile);
-            // Resolved is set as soon as restore returns. A run with no lock file, or one without
+            // FullResults is set as soon as restore returns. A run with no lock file, or one without
             // target frameworks, therefore ends with this status and no dependencies.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Resolved);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
 
             if (projectLockFile.HasValue)
             {
@@ -156,7 +156,7 @@ public sealed class NugetDependencyResolver : IDependencyResolver
                 if (value?.TargetFrameWorks != null)
                 {
                     // GetResolvedDependencies must finish first, because both later steps read its
-                    // map keyed by name:version. The lock file's own status replaces Resolved only
+                    // map keyed by name:version. The lock file's own status replaces FullResults only
                     // after the tree is filled.
                     var allDependencies = await GetResolvedDependencies(value);
 
@@ -183,7 +183,7 @@ public sealed class NugetDependencyResolver : IDependencyResolver
         catch (Exception exception)
         {
             _logger.Warning($"Exception was thrown while trying to resolve file {relativeFilePath} with Resolver {typeof(NugetDependencyResolver)}", exception);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ExceptionOccurred);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage("NugetDependencyResolver failed - " + exception.Message);
         }
 

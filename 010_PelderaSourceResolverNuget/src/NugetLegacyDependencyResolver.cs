@@ -8,7 +8,6 @@ using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
-using Peldera.SourceResolver.PackageManagersDomain.OutputTreeFactory;
 using Newtonsoft.Json;
 using System.IO.Abstractions;
 using System.Xml.Serialization;
@@ -75,7 +74,7 @@ public sealed class NugetLegacyDependencyResolver : IDependencyResolver
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Nuget);
         // Status starts as Failed so that any exit before the success line below reports failure.
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
         try
         {
             var fullFilePath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
@@ -85,7 +84,7 @@ public sealed class NugetLegacyDependencyResolver : IDependencyResolver
             // Each package gets a fresh node id and a single normalised framework; duplicates are
             // merged in the next step.
             var directDependencies = ResolveDependenciesWithMultipleTargetFrameworksV2(directPackages
-                .Select(p => new ResolvedDependencyV2(childToParentId: Guid.NewGuid(), name: p.Name, version: p.Version, isDirect: true, isDevelopment: p.IsDevelopment, type: ResolvingModuleType.Nuget, childToParentCaused: false, dependencyFromProjectReference: false, additionalData: null, children: null, targetFrameworks: new HashSet<string> {_targetFrameworkProvider.UniformedLegacyTargetFramework(p.TargetFramework).ToString()})))
+                .Select(p => new ResolvedDependencyV2(id: Guid.NewGuid(), name: p.Name, version: p.Version, isDirect: true, isDevelopment: p.IsDevelopment, resolvingModuleType: ResolvingModuleType.Nuget, additionalData: null, children: null, targetFrameworks: new HashSet<string> {_targetFrameworkProvider.UniformedLegacyTargetFramework(p.TargetFramework).ToString()})))
                 .ToList();
 
             foreach (var dependency in directDependencies)
@@ -93,12 +92,12 @@ public sealed class NugetLegacyDependencyResolver : IDependencyResolver
 
             // Reached only when parsing and adding all succeeded; any exception skips it and
             // leaves the status Failed.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Succeeded);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         }
         catch (Exception exception)
         {
             _logger.Warning("NugetLegacyDependencyResolver failed.", exception, new { RelativeFilePath = relativeFilePath });
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"NugetLegacyDependencyResolver failed - {exception.Message}");
         }
 

@@ -1,6 +1,5 @@
 using Autofac;
 using Autofac.Features.ResolveAnything;
-using Peldera.SourceResolver.Infrastructure.FileEnvironment;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 
 namespace Peldera.SourceResolver.Nuget;

@@ -7,7 +7,7 @@ namespace Peldera.SourceResolver.Nuget;
 /// <summary>
 /// The fixed resolver name must match the named registration of NugetDependencyResolver.
 /// </summary>
-public sealed class NugetResolveOptions(Maybe<string> nugetConfigFullPath): ResolveOptions(DependencyType.Package,"NugetDependencyResolver")
+public sealed class NugetResolveOptions(Maybe<string> nugetConfigFullPath): ResolveOptions(DependencyType.NUGET,"NugetDependencyResolver")
 {
     public Maybe<string> NugetConfigFullPath { get; } = nugetConfigFullPath;
 

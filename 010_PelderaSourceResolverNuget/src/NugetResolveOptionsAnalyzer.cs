@@ -112,7 +112,7 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         {
             // Add, not TryAdd: a path matching both manifest patterns would throw here and is not
             // caught.
-            dependencyResolutionConfiguration.FileResolveConfigurations.Add(manifest, new ResolveOptions(DependencyType.Package,  "NugetLegacyDependencyResolver"));
+            dependencyResolutionConfiguration.FileResolveConfigurations.Add(manifest, new ResolveOptions(DependencyType.NUGET,  "NugetLegacyDependencyResolver"));
         }
 
         // The manifest queries are lazy and evaluate the pattern again here. Because the config

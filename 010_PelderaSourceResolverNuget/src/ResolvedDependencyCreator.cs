@@ -19,7 +19,7 @@ public static class ResolvedDependencyCreator
         IEnumerable<ChildDependencyId> children,
         IEnumerable<string> targetFrameworks)
     {
-        return new ResolvedDependencyV2(childToParentId: nodeId, name, version, isDirect, isDevelopment: false,
-            type: ResolvingModuleType.Nuget, childToParentCaused: false, dependencyFromProjectReference: false, additionalData: null, children, targetFrameworks, false, false);
+        return new ResolvedDependencyV2(id: nodeId, name, version, isDirect, isDevelopment: false,
+            resolvingModuleType: ResolvingModuleType.Nuget, additionalData: null, children: children, targetFrameworks: targetFrameworks);
     }
 }

@@ -7,7 +7,6 @@ using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
-using Peldera.SourceResolver.CommandExecution.ExecutionParameters;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.FileSystem;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
@@ -33,7 +32,7 @@ internal sealed class AssemblyAnchor
 {
 }
 
-public sealed class IvyRegistrarModule : Module
+public sealed class IvyRegistrarModule : Autofac.Module
 {
     protected override void Load(ContainerBuilder builder)
     {
@@ -106,14 +105,14 @@ public sealed class IvyDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Ivy);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Started);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.IvyNotAvailable);
 
         // A build.xml reaches here as a manifest path, but only ivy.xml files are resolved. The
         // build file is handled through options.BuildFileRelativePath, so this path ends early
         // with Success and an empty resolution.
         if (ShouldIgnoreFile(relativeFilePath))
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             return EndDependencyResolution();
         }
 
@@ -121,7 +120,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
         Ensure.That($"{resolveOptions.DependencyType} is not IVY", resolveOptions.DependencyType == DependencyType.IVY);
         Ensure.NotNullOrWhitespace(nameof(relativeFilePath), relativeFilePath);
 
-        // When Ivy is unavailable the status stays Started. No Success or Failure is set before
+        // When Ivy is unavailable the status stays IvyNotAvailable. No Success or Failure is set before
         // ending.
         if (!await _ivyCommandExecutor.IsIvyAvailable())
         {
@@ -160,7 +159,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
             // Failures are recorded on the resolution service instead of rethrown, so the caller
             // still gets a result from EndDependencyResolution.
             _logger.Warning(e.Message, exception: e);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"IvyDependencyResolver failed - {e.Message}");
         }
         finally
@@ -235,7 +234,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
     private void ParseReportFiles(string ivyReportFilesDir)
     {
         _ivyReportFileParser.ResolveReportFile(_dependencyResolutionService, ivyReportFilesDir);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
     }
 
     private IEnumerable<DependencyResolutionResult> EndDependencyResolution()
@@ -293,7 +292,7 @@ public sealed class IvyResolveOptions : ResolveOptions
     public string ReportFilesDir { get; }
 
     public IvyResolveOptions(string buildFileRelativePath, string reportFilesDir) : base(DependencyType.IVY,
-        resolverName: nameof(IvyDependencyResolver))
+        dependencyResolver: nameof(IvyDependencyResolver))
     {
         BuildFileRelativePath = buildFileRelativePath;
         ReportFilesDir = reportFilesDir;

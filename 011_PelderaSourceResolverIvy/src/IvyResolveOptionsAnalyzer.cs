@@ -85,7 +85,7 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 // Dictionary.Add throws on a duplicate key, so two inputs that reduce to the same
                 // relative path would abort the whole analysis here.
                 dependencyResolutionConfiguration.FileResolveConfigurations.Add(buildRelativeFile,
-                    new ResolveOptions(DependencyType.Ivy, "IvyDependencyResolver"));
+                    new ResolveOptions(DependencyType.IVY, "IvyDependencyResolver"));
             }
         }
 

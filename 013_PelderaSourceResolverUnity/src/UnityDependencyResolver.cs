@@ -184,9 +184,9 @@ public sealed class UnityDependencyResolver : IDependencyResolver
         // others are skipped.
         foreach (var manifestPath in unityResolveOptions.TransitiveManifestPaths)
         {
-            // The directory part of the path is used as the package name, e.g.
-            // "com.x/package.json" gives "com.x".
-            var packageName = _fileSystem.Path.GetDirectoryName(manifestPath)!;
+            // The name of the folder holding the file is used as the package name, e.g.
+            // "Packages/com.x/package.json" gives "com.x".
+            var packageName = _fileSystem.Path.GetFileName(_fileSystem.Path.GetDirectoryName(manifestPath))!;
             var transitiveManifest = _client.ResolveTransitive(baseDirectory, manifestPath);
             if (!dependencies.TryGetValue(packageName, out var parentDependency))
             {

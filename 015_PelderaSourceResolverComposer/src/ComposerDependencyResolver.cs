@@ -81,7 +81,7 @@ namespace Peldera.SourceResolver.Composer
 
             var dependenciesScan = await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
                 () => TryResolveDependencies(_composerService, relativeFilePath, fullFilePath),
-                nameof(DependencyResolver),
+                "DependencyResolver",
                 relativeFilePath,
                 ResolvingModuleType.Composer.ToString());
 
@@ -100,14 +100,14 @@ namespace Peldera.SourceResolver.Composer
             _logger.Info($"Could not resolve {relativeFilePath} in standard way, working with fallback logic");
             dependenciesScan = await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
                 () => TryResolveDependencies(_composerFallbackService, relativeFilePath, fullFilePath),
-                nameof(DependencyResolver),
+                "DependencyResolver",
                 relativeFilePath,
                 ResolvingModuleType.Composer.ToString(),
                 true);
             result = endResolution(dependenciesScan);
             // Only a run that first failed counts as partial; an empty first run rescued by the
-            // fallback keeps Success.
-            if (hasFailure && result.DependencyResolverStatus == DependencyResolverStatus.Success)
+            // fallback keeps FullResults.
+            if (hasFailure && result.DependencyResolverStatus == DependencyResolverStatus.FullResults)
             {
                 MarkAsPartialResult(result);
             }
@@ -117,7 +117,7 @@ namespace Peldera.SourceResolver.Composer
 
         private bool IsFallbackNeeded(bool hasFailure, bool noDependencies)
         {
-            // Skipped files and a missing package manager leave NoDependencies or FileSkipped
+            // Skipped files and a missing package manager leave ComposerNotAvailable or ShouldNotBeResolved
             // status, so only an empty count can trigger the fallback for them.
             return _scanArguments.ShouldResolvePartialResults && _composerFallbackService != null &&
                    (hasFailure || noDependencies);
@@ -126,8 +126,8 @@ namespace Peldera.SourceResolver.Composer
         private static bool HasDependencyResolutionFailed(DependencyResolutionResult result)
         {
             var status = result.DependencyResolverStatus;
-            return status == DependencyResolverStatus.UnexpectedFailure ||
-                   status == DependencyResolverStatus.ExecutionFailure;
+            return status == DependencyResolverStatus.FailedToResolve ||
+                   status == DependencyResolverStatus.CommandExecutionFailed;
         }
 
         private static bool EmptyDependencies(DependencyResolutionResult result)
@@ -138,7 +138,7 @@ namespace Peldera.SourceResolver.Composer
 
         private static void MarkAsPartialResult(DependencyResolutionResult result)
         {
-            result.DependencyResolverStatus = DependencyResolverStatus.ProcessedAsPartialResult;
+            result.DependencyResolverStatus = DependencyResolverStatus.PartialResults;
         }
 
         /// <summary>
@@ -155,15 +155,15 @@ namespace Peldera.SourceResolver.Composer
             _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Composer);
             // Default status that stays if the file is skipped nowhere else or the package manager
             // is missing.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NoDependencies);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ComposerNotAvailable);
 
             if (!ShouldResolveFile(fullFilePath))
             {
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FileSkipped);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
                 return _dependencyResolutionService;
             }
 
-            // A missing package manager is logged but leaves the NoDependencies status, not a
+            // A missing package manager is logged but leaves the ComposerNotAvailable status, not a
             // failure.
             if (!await service.IsInstalled())
             {
@@ -174,8 +174,8 @@ namespace Peldera.SourceResolver.Composer
             try
             {
                 await service.ResolveDependencies(_dependencyResolutionService, fullFilePath);
-                // Success is set only after the service returns without throwing.
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+                // FullResults is set only after the service returns without throwing.
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             }
             catch (PackageManagerException e)
             {
@@ -188,9 +188,9 @@ namespace Peldera.SourceResolver.Composer
             catch (Exception e)
             {
                 _logger.Warning($"{nameof(ComposerDependencyResolver)} failed.", e);
-                // Any other exception is reported as UnexpectedFailure, which makes the fallback
+                // Any other exception is reported as FailedToResolve, which makes the fallback
                 // eligible.
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.UnexpectedFailure);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                 _dependencyResolutionService.SetMessage($"{nameof(ComposerDependencyResolver)} failed - " + e.Message);
             }
 

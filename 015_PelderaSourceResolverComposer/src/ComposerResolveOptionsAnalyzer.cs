@@ -74,7 +74,7 @@ namespace Peldera.SourceResolver.Composer
                     // skips the lock file.
                     resolveOptions.FileResolveConfigurations.Add(
                         filePath,
-                        new ResolveOptions(DependencyType.Direct, nameof(ComposerDependencyResolver) ));
+                        new ResolveOptions(DependencyType.COMPOSER, nameof(ComposerDependencyResolver) ));
                 }
                 catch (Exception e)
                 {

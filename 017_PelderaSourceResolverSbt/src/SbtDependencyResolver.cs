@@ -87,8 +87,8 @@ public sealed class SbtDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Sbt);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.OnProgress);
-        // When sbt is missing, the result is closed with only the in-progress status set; no
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.SbtNotAvailable);
+        // When sbt is missing, the result is closed with only the not-available status set; no
         // exception is raised.
         if (await _sbtCommandExecutor.IsInstalled(_fileSystem.FileInfo.New(fullFilePath).DirectoryName) is false)
         {
@@ -111,7 +111,7 @@ public sealed class SbtDependencyResolver : IDependencyResolver
         catch (Exception exception)
         {
             _logger.Warning("SbtDependencyResolver failed.", exception);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage("SbtDependencyResolver failed - " + exception.Message);
         }
 
@@ -161,6 +161,7 @@ public sealed class SbtDependencyResolver : IDependencyResolver
                 _dependencyResolutionService);
         }
 
+        _dependencyResolutionService.SetDependencyResolverStatus(isPartialResults ? DependencyResolverStatus.PartialResults : DependencyResolverStatus.FullResults);
         return isPartialResults;
     }
 

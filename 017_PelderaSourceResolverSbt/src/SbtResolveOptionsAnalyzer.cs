@@ -2,7 +2,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
-using Peldera.SourceResolver.Infrastructure.DependencyExtensions;
+using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.StoreManifestFiles;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
@@ -67,7 +67,7 @@ public sealed class SbtResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 _logger.Debug("Found sbt file: " + sbtFilePath);
                 dependencyResolutionConfiguration.FileResolveConfigurations.Add(
                     sbtFilePath,
-                    new ResolveOptions(DependencyType.Transitive, nameof(SbtDependencyResolver)));
+                    new ResolveOptions(DependencyType.SBT, nameof(SbtDependencyResolver)));
             }
             catch (Exception exception)
             {

@@ -18,7 +18,7 @@ namespace Peldera.SourceResolver.SwiftPm
         public bool ShouldBeIgnored { get; }
         public bool ShouldExecuteCommand { get; }
 
-        public SwiftPmResolveOptions(string manifestFile, string? lockFile = null, bool shouldBeIgnored = false, bool shouldExecuteCommand = true) : base(DependencyType.SwiftPm, "SwiftDependencyResolver")
+        public SwiftPmResolveOptions(string manifestFile, string? lockFile = null, bool shouldBeIgnored = false, bool shouldExecuteCommand = true) : base(DependencyType.SWIFTPM, "SwiftDependencyResolver")
         {
             ManifestFile = manifestFile;
             LockFile = lockFile;

@@ -84,7 +84,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         // Options from another package manager get an empty result of the tree shape the scan
         // expects, so callers always receive one result.
         if (resolveOptions is not CocoaPodsResolveOptions cocoaPodsResolveOptions
-            || resolveOptions.DependencyType != Infrastructure.DependencyType.CocoaPods)
+            || resolveOptions.DependencyType != Infrastructure.DependencyType.COCOAPODS)
         {
             _logger.Debug("This project should not be resolved by CocoaPods");
 
@@ -103,12 +103,12 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         // next to it, which avoids resolving the same tree twice.
         if (ShouldIgnoreFile(relativeFilePath))
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Skipped);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
             return EndResolution().ToArray();
         }
 
         // A missing pod tool throws a PrerequisiteException that is not caught here, so it
-        // propagates to the caller instead of becoming an InternalFailure status.
+        // propagates to the caller instead of becoming a FailedToResolve status.
         await CheckIfAvailable();
         await GetResults(baseDirectory, relativeFilePath, cocoaPodsResolveOptions);
 
@@ -132,7 +132,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         catch (Exception e)
         {
             _logger.Warning(e.Message, e);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.InternalFailure);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"CocoaPodsDependencyResolver failed - {e.Message}");            
         }
 
@@ -173,12 +173,12 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         var isCocoaPodsAvailable = await _cocoaPodsCommandExecutor.IsCocoaPodsAvailable();
         if (!isCocoaPodsAvailable)
         {
-            throw new PrerequisiteException($"{nameof(ResolvingModuleType.CocoaPods)} is not available", ResolvingModuleType.CocoaPods, DependencyResolverStatus.PrerequisiteFailure);
+            throw new PrerequisiteException($"{nameof(ResolvingModuleType.CocoaPods)} is not available", ResolvingModuleType.CocoaPods, DependencyResolverStatus.PrerequisiteFailed);
         }
     }
 
     /// <summary>
-    /// Any read or parse error is logged and reported as InternalFailure instead of being thrown,
+    /// Any read or parse error is logged and reported as FailedToResolve instead of being thrown,
     /// so one bad lock file does not stop the scan.
     /// </summary>
     private void PopulateDependencyResolutionService(string podfileLockPath)
@@ -189,12 +189,12 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
             var resolvedDependencies = _podfileLockParser.ParsePodfileLock(podfileLockContent);
             AddDependenciesToResolutionService(resolvedDependencies);
             // Success is set only after every dependency and edge has been added.
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FinishedSuccessfully);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         }
         catch (Exception e)
         {
             _logger.Warning(e.Message, e);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.InternalFailure);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"CocoaPodsDependencyResolver failed - {e.Message}");            
         }
     }

@@ -12,7 +12,7 @@ public sealed class CocoaPodsResolveOptions : ResolveOptions
     public string? ManifestFile { get; }
     public string? LockFile { get; }
     
-    public CocoaPodsResolveOptions(string? manifestFile, string? lockFile) : base(DependencyType.CocoaPods, nameof(CocoaPodsDependencyResolver))
+    public CocoaPodsResolveOptions(string? manifestFile, string? lockFile) : base(DependencyType.COCOAPODS, nameof(CocoaPodsDependencyResolver))
     {
         ManifestFile = manifestFile;
         LockFile = lockFile;

@@ -697,7 +697,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
         string? resolvedUrl = null)
     {
         return new ResolvedDependencyV2(
-            nodeId: nodeId,
+            id: nodeId,
             name: name,
             version: version,
             isDirect: isDirect,

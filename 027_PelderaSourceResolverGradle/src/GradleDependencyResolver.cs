@@ -105,12 +105,12 @@ public sealed class GradleDependencyResolver : IDependencyResolver
 
     private async Task<IEnumerable<DependencyResolutionResult>> TryResolveDependenciesNewTree(string projectDirectory, string relativeFilePath, string workingDirectory, GradleResolveOptions resolveOptions, Dictionary<string, string> originalContentOfFiles)
     {
-        // The shared service is reset and pre-marked NotSupportedInNewStructure. An early return,
+        // The shared service is reset and pre-marked GradleNotAvailable. An early return,
         // such as when Gradle is missing, still ends a resolution with a defined status and file.
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
-        _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.GradleProject);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NotSupportedInNewStructure);
+        _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Gradle);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.GradleNotAvailable);
 
         var gradleInfo = await _gradleService.IsInstalled(workingDirectory, resolveOptions.UseGradleWrapper);
 
@@ -140,7 +140,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
         catch (Exception e)
         {
             _logger.Warning("GradleDependencyResolver failed.", e);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             _dependencyResolutionService.SetMessage($"GradleDependencyResolver failed - {e.Message}");
             return EndDependencyResolution().ToArray();
         }
@@ -158,10 +158,10 @@ public sealed class GradleDependencyResolver : IDependencyResolver
                 // each EndDependencyResolution call yields that manifest's result.
                 _dependencyResolutionService.ResetDependencyResolution();
                 _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
-                _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.GradleProject);
+                _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Gradle);
                 // A partial result reported by Gradle for this manifest maps to PartialResult.
                 // Otherwise the status is Success.
-                var status = isPartialResult ? DependencyResolverStatus.PartialResult : DependencyResolverStatus.Success;
+                var status = isPartialResult ? DependencyResolverStatus.PartialResults : DependencyResolverStatus.FullResults;
                 _dependencyResolutionService.SetDependencyResolverStatus(status);
 
                 TextTreeDependencyResolver<IGradleTextTreeRow>.ResolveTreeDependencies(dependenciesList, _dependencyResolutionService);
@@ -172,7 +172,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
             {
                 _logger.Warning(
                     $"GradleDependencyResolver failed to build dependency tree for: {manifestFileRelativePath}.", e);
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                 _dependencyResolutionService.SetMessage($"GradleDependencyResolver failed - {e.Message}");
                 results.Add(EndDependencyResolution());
             }
@@ -191,7 +191,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
             // (true) for the collector.
             return await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(() => // Runs the normal (not fallback) scan flow for Gradle
                 TryNormalFlow(workingDirectory, ignoreFailedPackages, useGradleWrapper, mainGradle, modules),
-                "DependencyResolver", relativeFilePath, ResolvingModuleType.GradleProject.ToString(), false);
+                "DependencyResolver", relativeFilePath, ResolvingModuleType.Gradle.ToString(), false);
         }
         catch (PackageManagerException e) when (_scanArguments.ShouldResolvePartialResults && !isFallback) // Try to run fallback flow
         {
@@ -199,7 +199,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
             return await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(async () =>
             {
                 return await TryToFallback(projectDirectory, workingDirectory, relativeFilePath, ignoreFailedPackages, useGradleWrapper, mainGradle, modules, originalContentOfFiles);
-            }, "DependencyResolver", relativeFilePath, ResolvingModuleType.GradleProject.ToString(), true);
+            }, "DependencyResolver", relativeFilePath, ResolvingModuleType.Gradle.ToString(), true);
         }
     }
 
@@ -280,7 +280,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
                 // PartialResult, because it comes from a generated project rather than the user's
                 // build.
                 results = (await GenerateDependencyTree(projectDirectory, workingDirectory, relativeFilePath, ignoreFailedPackages, useGradleWrapper, mainGradle, modules, originalContentOfFiles, true)).ToList(); // Runs the fallback for gradle project
-                results.ForEach(x => x.DependencyResolverStatus = DependencyResolverStatus.PartialResult);
+                results.ForEach(x => x.DependencyResolverStatus = DependencyResolverStatus.PartialResults);
             }
 
             return results;
@@ -306,7 +306,7 @@ public sealed class GradleDependencyResolver : IDependencyResolver
     {
         // First() throws if the Maven request returns no results. That exception leaves
         // TryToFallback, which restores the files, and is then caught by the generic handler.
-        var mavenApiResults = (await _mediator.Send(new NativeMavenApiRequest(workingDirectory, ResolvingModuleType.GradleProject), _cancellationToken)).First();
+        var mavenApiResults = (await _mediator.Send(new NativeMavenApiRequest(workingDirectory, ResolvingModuleType.Gradle), _cancellationToken)).First();
         SetDependencyResolutionProperties(mavenApiResults, manifest);
         return mavenApiResults;
     }
@@ -317,9 +317,9 @@ public sealed class GradleDependencyResolver : IDependencyResolver
     /// </summary>
     private static void SetDependencyResolutionProperties(DependencyResolutionResult result, string manifestFile)
     {
-        result.DependencyResolverStatus = DependencyResolverStatus.PartialResult;
+        result.DependencyResolverStatus = DependencyResolverStatus.PartialResults;
         result.PackageManagerFile = manifestFile;
-        result.ResolvingModuleType = ResolvingModuleType.GradleProject;
+        result.ResolvingModuleType = ResolvingModuleType.Gradle;
     }
 
     private async Task ChangeTasksToUseDoLast(string path, string fileContent)

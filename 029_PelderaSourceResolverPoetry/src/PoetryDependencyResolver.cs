@@ -78,7 +78,7 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
 
         // Options made for another manager give an empty result in the shape the scan expects,
         // without touching Poetry.
-        if (resolveOptions is not PoetryResolveOptions poetryResolveOptions || resolveOptions.DependencyType != DependencyType.Poetry)
+        if (resolveOptions is not PoetryResolveOptions poetryResolveOptions || resolveOptions.DependencyType != DependencyType.POETRY)
         {
             _logger.Debug("This project should not be resolved by Poetry");
             return _scanArguments.ShouldUseNewTreeStructure
@@ -87,11 +87,11 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
         }
 
         // Set when the manifest path is itself the lock file, so a poetry.lock entry is reported
-        // as NotExecuted rather than resolved twice.
+        // as ShouldNotBeResolved rather than resolved twice.
         if (poetryResolveOptions.FileShouldNotBeResolved)
         {
             return
-                GetDependencyResolutionResult(DependencyResolverStatus.NotExecuted, relativeFilePath)
+                GetDependencyResolutionResult(DependencyResolverStatus.ShouldNotBeResolved, relativeFilePath)
                     .ToArray();
         }
 
@@ -102,7 +102,7 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
                 relativeFilePath,
                 _dependencyResolutionService);
 
-            return GetDependencyResolutionResult(DependencyResolverStatus.Completed,
+            return GetDependencyResolutionResult(DependencyResolverStatus.FullResults,
                     relativeFilePath)
                 .ToArray();
         }
@@ -115,7 +115,7 @@ public sealed class PoetryDependencyResolver : IDependencyResolver
         catch (Exception ex)
         {
             _logger.Warning(ex.Message, ex);
-            return GetDependencyResolutionResult(DependencyResolverStatus.Fail, relativeFilePath, ex.Message)
+            return GetDependencyResolutionResult(DependencyResolverStatus.FailedToResolve, relativeFilePath, ex.Message)
                 .ToArray();
         }
     }

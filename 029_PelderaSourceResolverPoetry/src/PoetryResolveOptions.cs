@@ -8,7 +8,7 @@ public sealed class PoetryResolveOptions : ResolveOptions
     public string ManifestFile { get; }
     public string? LockFile { get; }
     /// <summary>
-    /// True when the manifest path equals LockFile; the resolver then reports NotExecuted.
+    /// True when the manifest path equals LockFile; the resolver then reports ShouldNotBeResolved.
     /// </summary>
     public bool FileShouldNotBeResolved { get; }
 
@@ -17,7 +17,7 @@ public sealed class PoetryResolveOptions : ResolveOptions
     /// PoetryRegistrarModule.
     /// </summary>
     public PoetryResolveOptions(string manifestFile, string? lockFile = null, bool fileShouldNotBeResolved = false) :
-        base(DependencyType.Poetry, nameof(PoetryDependencyResolver))
+        base(DependencyType.POETRY, nameof(PoetryDependencyResolver))
     {
         ManifestFile = manifestFile;
         LockFile = lockFile;

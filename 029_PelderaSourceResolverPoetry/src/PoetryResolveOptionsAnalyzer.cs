@@ -1,5 +1,4 @@
 using System.IO.Abstractions;
-using Dasync.Collections;
 using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;

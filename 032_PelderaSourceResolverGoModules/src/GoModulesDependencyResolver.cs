@@ -66,7 +66,7 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
 
         // Mismatched options give an empty result in whichever tree format the scan uses, never an
         // exception.
-        if (resolveOptions is not GoModulesResolveOptions options || resolveOptions.DependencyType != DependencyType.GoModules)
+        if (resolveOptions is not GoModulesResolveOptions options || resolveOptions.DependencyType != DependencyType.GOMODULES)
         {
             _logger.Debug("This project should not be resolved by GoModules");
             return _scanArguments.ShouldUseNewTreeStructure
@@ -165,17 +165,17 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
         SetDefaultResolutionValues(relativeFilePath);
         try
         {
-            // A parse error does not propagate. It becomes a Failure status on the service, so the
+            // A parse error does not propagate. It becomes a FailedToResolve status on the service, so the
             // caller still gets a result object.
             _parserService.ParseGraph(_dependencyResolutionService, graphGenerationResult.Output);
             _dependencyResolutionService.SetDependencyResolverStatus(
-                graphGenerationResult.IsFallback ? DependencyResolverStatus.FallBack : DependencyResolverStatus.Success);
+                graphGenerationResult.IsFallback ? DependencyResolverStatus.PartialResults : DependencyResolverStatus.FullResults);
         }
         catch (Exception ex)
         {
             _logger.Warning(ex.Message, ex);
             _dependencyResolutionService.SetMessage(ex.Message);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
         }
     }
 
@@ -187,7 +187,7 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
     {
         _dependencyResolutionService.ResetDependencyResolution();
         SetDefaultResolutionValues(manifestFileRelativePath);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.WasNotRequested);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
 
         return _scanArguments.ShouldUseNewTreeStructure
             ? _dependencyResolutionService.EndDependencyResolution()
@@ -199,7 +199,7 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         SetDefaultResolutionValues(manifestFileRelativePath);
         _dependencyResolutionService.SetMessage(errorMessage);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PrerequisitesFailed);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PrerequisiteFailed);
 
         return _scanArguments.ShouldUseNewTreeStructure
             ? _dependencyResolutionService.EndDependencyResolution()
@@ -211,7 +211,7 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
         _dependencyResolutionService.ResetDependencyResolution();
         SetDefaultResolutionValues(manifestFileRelativePath);
         _dependencyResolutionService.SetMessage(errorMessage);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
 
         return _scanArguments.ShouldUseNewTreeStructure
             ? _dependencyResolutionService.EndDependencyResolution()

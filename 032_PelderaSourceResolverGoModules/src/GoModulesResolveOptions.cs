@@ -10,7 +10,7 @@ public sealed class GoModulesResolveOptions : ResolveOptions
     /// GoModulesRegistrarModule.
     /// </summary>
     public GoModulesResolveOptions(string manifestFile, string? lockFile = null, bool fileShouldNotBeResolved = false)
-        : base(DependencyType.GoModules, "GoModulesDependencyResolver")
+        : base(DependencyType.GOMODULES, "GoModulesDependencyResolver")
     {
         ManifestFile = manifestFile;
         LockFile = lockFile;
@@ -20,7 +20,7 @@ public sealed class GoModulesResolveOptions : ResolveOptions
     public string ManifestFile { get; }
     public string? LockFile { get; }
     /// <summary>
-    /// True for a go.sum that is its own lock file; the resolver then reports WasNotRequested.
+    /// True for a go.sum that is its own lock file; the resolver then reports ShouldNotBeResolved.
     /// </summary>
     public bool FileShouldNotBeResolved { get; }
 }

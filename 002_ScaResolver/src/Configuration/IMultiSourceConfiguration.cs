@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Serilog.Events;
 using Peldera.SourceResolver.Infrastructure;
+using ScanArgumentsConfiguration = Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 
 namespace ScaResolver.Configuration;
 

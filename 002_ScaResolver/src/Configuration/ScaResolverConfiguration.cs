@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Peldera.Infra;
 using Peldera.SourceResolver.Infrastructure;
+using ScanArgumentsConfiguration = Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.HttpRequests;
 using ScaAppClient;
 using ScaAppClient.ServiceClients.ReportExporter.Enums;

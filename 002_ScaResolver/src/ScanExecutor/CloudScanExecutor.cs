@@ -77,9 +77,9 @@ public sealed class CloudScanExecutor
         scanArguments.EnableContainerScan = false;
         if (disableCloudAnalysis)
         {
-            // The local-only path passes no discovered file lists, so the image resolver receives
+            // The local-only path passes empty file lists, so the image resolver receives
             // only the configured images and project folder.
-            var imageResolverResultTask = GetContainerResolutionResult(scanPath, scanArguments, originalContainersFlag);
+            var imageResolverResultTask = GetContainerResolutionResult(scanPath, scanArguments, originalContainersFlag, [], [], [], []);
             var scanResultLocalTask = _sourceResolver.ScanProjectAsync(scanPath, scanArguments.InternalExecutionId, scanArguments);
             
             // Both tasks run concurrently; a fault in either propagates before anything is saved.

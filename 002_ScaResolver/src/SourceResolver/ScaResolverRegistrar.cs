@@ -6,6 +6,7 @@ using Peldera.SourceResolver.CommandExecution.Local;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.CacheProvider;
+using Peldera.SourceResolver.Infrastructure.PermissionsManagement;
 using Peldera.SourceResolver.Infrastructure.S3Storage;
 using Peldera.SourceResolver.Infrastructure.S3Storage.Stubs;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
@@ -18,7 +19,7 @@ namespace Peldera.SourceResolver.ScaResolver;
 /// domain, the folder analysis, the local command executor, the configurations read from
 /// environment variables, and every package-manager resolver module.
 /// </summary>
-public sealed class ScaResolverRegistrar : Module
+public sealed class ScaResolverRegistrar : Autofac.Module
 {
     protected override void Load(ContainerBuilder builder)
     {
@@ -30,6 +31,8 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterConfiguration<ISourceResolverConfiguration>();
         // The tool stores nothing in the cloud: the storage service is the no-op one 005 provides.
         builder.RegisterType<S3StorageServiceStub>().As<IS3StorageService>().SingleInstance();
+        // Scans run as the current user, so no permissions are reassigned.
+        builder.RegisterType<EmptyPermissionsManager>().As<IPermissionsManager>().SingleInstance();
         builder.RegisterType<EnvironmentFeatureFlagsEvaluator>().As<IContextFeatureFlagsEvaluator>().SingleInstance();
         builder.Register(_ => new DistributedCacheProviderDecorator(new InMemoryDistributedCacheProvider()))
             .As<IDistributedCacheProvider>().SingleInstance();
@@ -37,8 +40,23 @@ public sealed class ScaResolverRegistrar : Module
         builder.RegisterType<SourceResolver>().As<ISourceResolver>().InstancePerLifetimeScope();
 
         // Package-manager resolvers.
+        builder.RegisterModule<Peldera.SourceResolver.CocoaPods.CocoaPodsRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.SwiftPm.SwiftPmRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.GoModules.GoModulesRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Docker.DockerRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Nuget.NugetRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Poetry.PoetryRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Composer.ComposerRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Cpan.CpanRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Unity.UnityRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Npm.NpmRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Yarn.YarnRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Bower.BowerRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.RubyGems.RubyGemsRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.Pip.PipRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.Maven.MavenRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Gradle.GradleRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Ivy.IvyRegistrarModule>();
+        builder.RegisterModule<Peldera.SourceResolver.Sbt.SbtRegistrarModule>();
     }
 }

@@ -113,9 +113,9 @@ public sealed class SourceResolver : ISourceResolver
                     StartTime = startTime,
                     EndTime = DateTime.UtcNow,
                     ScanArguments = scanArguments,
-                    PackageName = privateDependencyInfo?.Name,
-                    PackageVersion = privateDependencyInfo?.Version,
-                    PackageType = privateDependencyInfo?.Type
+                    PackageName = privateDependencyInfo?.PrivateDependencyName,
+                    PackageVersion = privateDependencyInfo?.PrivateDependencyVersion,
+                    PackageType = privateDependencyInfo?.PrivateDependencyType
                 },
                 AnalyzedFiles = analyzedFiles.OrderBy(file => file.RelativePath).ToList(),
                 DependencyResolutionResults = results

@@ -11,7 +11,7 @@ using Peldera.Infra;
 using SharpCompress.Archives;
 using SharpCompress.Common;
 using SharpCompress.Readers;
-using Zstandard.Net;
+using ZstdSharp;
 
 namespace Peldera.Collectors.Converters
 {
@@ -131,7 +131,7 @@ namespace Peldera.Collectors.Converters
 
             byte[] fileContent;
             await using (var inputStream = new MemoryStream(await File.ReadAllBytesAsync(zstPath, cancellationToken)))
-            await using (var zstdStream = new ZstandardStream(inputStream, CompressionMode.Decompress, false))
+            await using (var zstdStream = new DecompressionStream(inputStream))
             await using (var copyStream = new MemoryStream())
             {
                 zstdStream.CopyTo(copyStream);

@@ -10,7 +10,7 @@ using PackageManagersDomain.Models;
 public sealed class CpanResolveOptions : ResolveOptions
 {
     public CpanResolveOptions()
-        : base(DependencyType.Cpan,
+        : base(DependencyType.CPAN,
             nameof(CpanDependencyResolver))
     {
     }

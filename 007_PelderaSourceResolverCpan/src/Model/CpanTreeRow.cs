@@ -30,8 +30,8 @@ public sealed class CpanTreeRow : ITextTreeRow
             Guid.NewGuid(),
             Name!,
             Version!,
-            IsDirect: isDirect,
-            IsDevelopment: IsDevelopment,
+            isDirect: isDirect,
+            isDevelopment: IsDevelopment,
             ResolvingModuleType.Cpan);
 
     }

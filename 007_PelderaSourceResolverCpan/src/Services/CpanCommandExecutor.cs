@@ -33,7 +33,7 @@ public sealed class CpanCommandExecutor : ICpanCommandExecutor
     /// </summary>
     public Task<CommandResult> ExecuteCpanCommand(string workingDirectory, string cpanPath, string args)
     {
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Cpan, out var cpanAdditionalScanArguments);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.CPAN, out var cpanAdditionalScanArguments);
 
         // When no extra arguments exist the interpolation leaves a trailing space, e.g. "carton
         // install ".
@@ -75,8 +75,8 @@ public sealed class CpanCommandExecutor : ICpanCommandExecutor
     {
         return proxiesTypes.Select(proxyType => proxyType switch
         {
-            ProxyType.Http => "http",
-            ProxyType.Https => "https",
+            ProxyType.HTTP => "http",
+            ProxyType.HTTPS => "https",
             _ => string.Empty
         }).Select(type => string.IsNullOrEmpty(type) ? null : type + "_proxy");
     }

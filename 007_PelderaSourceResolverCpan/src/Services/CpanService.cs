@@ -67,7 +67,7 @@ public sealed class CpanService : ICpanService
         // failure.
         await InstallDependencies(workingDirectory);
 
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Cpan, out var cpanAdditionalScanArguments);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.CPAN, out var cpanAdditionalScanArguments);
         // Trim removes the trailing space when no extra arguments exist; the executor appends the
         // same extra arguments again.
         var installCommand = $"tree {cpanAdditionalScanArguments}".Trim();
@@ -77,7 +77,7 @@ public sealed class CpanService : ICpanService
         // its own generic failure values.
         if (installCpanDependenciesResult.ExitCode != 0)
         {
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.RunningFailed);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             dependencyResolutionService.SetMessage("Failed to install dependencies for CPAN.");
 
             throw ParseInstallCommandError(installCpanDependenciesResult, installCommand);
@@ -89,7 +89,7 @@ public sealed class CpanService : ICpanService
         }
         catch (Exception e)
         {
-            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.RunningFailed);
+            dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             dependencyResolutionService.SetMessage("Failed to build dependencies hierarchy for CPAN.");
             throw new BuildDependenciesHierarchyException(e.Message, ResolvingModuleType.Cpan);
         }

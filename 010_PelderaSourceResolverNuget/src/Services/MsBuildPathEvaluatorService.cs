@@ -54,7 +54,7 @@ public sealed class MsBuildPathEvaluatorService: IMsBuildPathEvaluatorService
 
         if (listSdksResult.ExitCode != 0)
         {
-            throw new PrerequisiteException("dotnet --list-sdks failed", ResolvingModuleType.OssIndex);
+            throw new PrerequisiteException("dotnet --list-sdks failed", ResolvingModuleType.Nuget);
         }
 
         // Each SDK line such as "6.0.202 [/usr/share/dotnet/sdk]" maps version 6.0.202 to

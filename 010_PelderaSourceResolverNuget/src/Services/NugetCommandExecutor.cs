@@ -119,7 +119,7 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
 
     public string GetNugetInstallCommand(string fullFilePath, string lockFilePath, string nugetConfigPath)
     {
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Nuget,
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.NUGET,
                                                            out var additionalScanArguments);
 
         // Extra user arguments go after the project path; Trim removes the trailing space when
@@ -133,7 +133,7 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
                                     string nugetConfigPath,
                                     bool shouldUseLatestSdk = false)
     {
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Nuget,
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.NUGET,
                                                            out var additionalScanArguments);
 
         // Blocks synchronously on the async builder, because this method's signature is

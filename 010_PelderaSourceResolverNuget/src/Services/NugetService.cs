@@ -90,7 +90,7 @@ namespace Peldera.SourceResolver.Nuget.Services
 
                 var installCommand = _nugetCommandExecutor.GetInstallCommand(relativeFilePath, lockFileName, nugetConfigPath, false);
                 var commandOutput = await ExecuteResolveCommand(baseDirectory, installCommand, envVars);
-                var status = DependencyResolverStatus.CompleteSuccess;
+                var status = DependencyResolverStatus.FullResults;
 
                 // A retry is made only when the output reports an unsupported target. The second
                 // run asks the executor for the latest-SDK variant of the same command.
@@ -106,7 +106,7 @@ namespace Peldera.SourceResolver.Nuget.Services
                 {
                     _logger.Info("Resolving with dotnet didn't succeed, trying through Nuget CLI");
 
-                    installCommand = _nugetCommandExecutor.GetNugetInstallCommand(relativeFilePath, lockFileName);
+                    installCommand = _nugetCommandExecutor.GetNugetInstallCommand(relativeFilePath, lockFileName, nugetConfigPath);
                     commandOutput = await ExecuteResolveCommand(baseDirectory, installCommand, envVars);
                 }
 
@@ -122,7 +122,7 @@ namespace Peldera.SourceResolver.Nuget.Services
                         ApplicationOutput = commandOutput.Output
                     });
 
-                    status = DependencyResolverStatus.PartialSuccess;
+                    status = DependencyResolverStatus.PartialResults;
                     // The config path is passed as null so the command does not reference the
                     // config file that RunFallbackCommand moves aside.
                     installCommand = _nugetCommandExecutor.GetInstallCommand(relativeFilePath, lockFileName, null, false);
@@ -207,8 +207,8 @@ namespace Peldera.SourceResolver.Nuget.Services
             }
 
             return match.Success
-                ? new PrivateArtifactoryInaccessibleException($"{message} {Environment.NewLine} {string.Join(Environment.NewLine, match.Groups[1].Captures.Select(x => "Can't access artifactory: " + x.Value + "."))}", ResolvingModuleType.NugetInstall, restoreCommand, commandOutput.Error, commandOutput.Output)
-                : new InstallDependenciesFailureException(message, ResolvingModuleType.NugetInstall, restoreCommand, commandOutput.Error, commandOutput.Output);
+                ? new PrivateArtifactoryInaccessibleException($"{message} {Environment.NewLine} {string.Join(Environment.NewLine, match.Groups[1].Captures.Select(x => "Can't access artifactory: " + x.Value + "."))}", ResolvingModuleType.Nuget, restoreCommand, commandOutput.Error, commandOutput.Output)
+                : new InstallDependenciesFailureException(message, ResolvingModuleType.Nuget, restoreCommand, commandOutput.Error, commandOutput.Output);
         }
 
         /// <summary>
@@ -263,8 +263,8 @@ namespace Peldera.SourceResolver.Nuget.Services
             {
                 var type = proxyType switch
                 {
-                    ProxyType.Http => "http",
-                    ProxyType.Https => "https",
+                    ProxyType.HTTP => "http",
+                    ProxyType.HTTPS => "https",
                     _ => string.Empty
                 };
 

@@ -76,7 +76,7 @@ public sealed class IvyCommandExecutor : IIvyCommandExecutor
 
         // When no extra options exist for Ivy, the value is null and string.Format inserts an
         // empty string.
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Ivy, out var additionalBuildOptions);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.IVY, out var additionalBuildOptions);
         var buildCommand =
             string.Format(BuildCommand, _fileSystem.Path.GetFileName(buildFileRelativePath),
                 reportGenerationTargetName,

@@ -69,14 +69,14 @@ public sealed class ComposerCommandExecutor : IComposerCommandExecutor
     }
 
     /// <summary>
-    /// Maps each proxy type to "&lt;type&gt;_proxy". Types other than Http and Https map to null.
+    /// Maps each proxy type to "&lt;type&gt;_proxy". Types other than HTTP and HTTPS map to null.
     /// </summary>
     private IEnumerable<string> GetProxyEnvVarsNames(IEnumerable<ProxyType> proxiesTypes)
     {
         var proxiesTypesAsStrings = proxiesTypes.Select(proxyType => proxyType switch
         {
-            ProxyType.Http => "http",
-            ProxyType.Https => "https",
+            ProxyType.HTTP => "http",
+            ProxyType.HTTPS => "https",
             _ => string.Empty
         });
         

@@ -4,7 +4,6 @@ using System.Linq;
 using Peldera.Infra;
 using Peldera.SourceResolver.Composer.Models;
 using Peldera.SourceResolver.PackageManagersDomain;
-using Peldera.SourceResolver.PackageManagersDomain.Models.DataProxyApiObjects;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.Services;

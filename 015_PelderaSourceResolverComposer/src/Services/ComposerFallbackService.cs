@@ -49,7 +49,7 @@ public sealed class ComposerFallbackService : ComposerBaseService
 
     protected override async Task InstallDependencies(string dirPath)
     {
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Composer, out var composerAdditionalParameters);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.COMPOSER, out var composerAdditionalParameters);
         // Extra user parameters are appended, and Trim removes the trailing space when there are
         // none. The install skips scripts and the autoloader and ignores platform requirements.
         var args = $"install --no-scripts --no-autoloader --ignore-platform-reqs -n {composerAdditionalParameters}";

@@ -38,7 +38,7 @@ public sealed class ComposerService : ComposerBaseService
     {
         // If no extra arguments are configured, args stays null and interpolates as an empty
         // string.
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Composer, out var args);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.COMPOSER, out var args);
         // Trim drops the trailing space left when args is empty, so the command ends at "-n".
         var installCommand = $"{Constants.CommandToInstallDependencies} {args}".Trim();
 

@@ -60,7 +60,7 @@ public sealed class SbtService : ISbtService
         // When no sbt entry exists, the additional parameters stay null and are passed through
         // unchanged to the executor.
         _scanArguments.AdditionalScanArguments.TryGetValue(
-            DependencyType.Sbt, out var sbtAdditionalParameters);
+            DependencyType.SBT, out var sbtAdditionalParameters);
         
         // The project files live beside the given manifest; a path with no directory yields an
         // empty string, so the files are looked up relative to the working directory.

@@ -121,7 +121,7 @@ public sealed class SwiftPmCommandExecutor : ISwiftPmCommandExecutor
 
         if (!_fileSystem.File.Exists(fileManifestPath))
         {
-            throw new PrerequisiteException("The necessary manifest file does not exist: " + fileManifestPath, ResolvingModuleType.SwiftPm, DependencyResolverStatus.PackageManagerFileDoesNotExist);
+            throw new PrerequisiteException("The necessary manifest file does not exist: " + fileManifestPath, ResolvingModuleType.SwiftPm, DependencyResolverStatus.FileNotFound);
         }
 
         var manifestFileContent = await _fileSystem.ReadFileAsync(fileManifestPath, _logger, _cancellationToken);

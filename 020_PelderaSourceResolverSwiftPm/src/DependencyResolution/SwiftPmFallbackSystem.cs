@@ -86,7 +86,7 @@ public sealed class SwiftPmFallbackSystem : ISwiftPmFallbackSystem
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.SwiftPm);
         // Status starts as completed with errors and becomes success only when the parser
         // finishes.
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
 
         if (lockFileContent.IsNullOrEmpty())
         {
@@ -98,13 +98,13 @@ public sealed class SwiftPmFallbackSystem : ISwiftPmFallbackSystem
         try
         {
             _reportParser.ResolveReportLockFile(lockFileContent, _dependencyResolutionService);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         }
         catch (Exception e)
         {
             _logger.Warning(e.Message, e);
             _dependencyResolutionService.SetMessage(e.Message);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
         }
     }
 
@@ -115,7 +115,7 @@ public sealed class SwiftPmFallbackSystem : ISwiftPmFallbackSystem
         _dependencyResolutionService.SetMessage(errorMessage);
         _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.SwiftPm);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
         return _projectContext.ScanArguments.ShouldUseNewTreeStructure ? _dependencyResolutionService.EndDependencyResolution() : _dependencyResolutionService.EndDependencyResolutionOldTree();
     }
 
@@ -123,7 +123,7 @@ public sealed class SwiftPmFallbackSystem : ISwiftPmFallbackSystem
     {
         if (!_fileSystem.File.Exists(lockFilePath))
         {
-            throw new PrerequisiteException("The necessary lock file does not exist", ResolvingModuleType.SwiftPm, DependencyResolverStatus.PackageManagerFileDoesNotExist);
+            throw new PrerequisiteException("The necessary lock file does not exist", ResolvingModuleType.SwiftPm, DependencyResolverStatus.FileNotFound);
         }
     }
 }

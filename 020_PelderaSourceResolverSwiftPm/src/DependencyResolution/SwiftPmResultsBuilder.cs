@@ -52,11 +52,11 @@ public sealed class SwiftPmResultsBuilder : ISwiftPmResultsBuilder
         {
             var processOutput = _fileSystem.File.ReadAllText(_fileSystem.Path.Combine(baseDirectory, manifestFileRelativePath));
             _reportParser.ResolveReportLockFile(processOutput, _dependencyResolutionService);
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverStatusDependencyResolutionCompleted);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         }
         catch (Exception)
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
             throw;
         }
         return EndDependencyResolution();
@@ -68,7 +68,7 @@ public sealed class SwiftPmResultsBuilder : ISwiftPmResultsBuilder
         _dependencyResolutionService.SetMessage(errorMessage);
         _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.SwiftPm);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
         return _scanArguments.ShouldUseNewTreeStructure ? _dependencyResolutionService.EndDependencyResolution() : _dependencyResolutionService.EndDependencyResolutionOldTree();
     }
 
@@ -80,7 +80,7 @@ public sealed class SwiftPmResultsBuilder : ISwiftPmResultsBuilder
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.SwiftPm);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverStatusShouldNotBeResolved);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
         return _scanArguments.ShouldUseNewTreeStructure ? _dependencyResolutionService.EndDependencyResolution() : _dependencyResolutionService.EndDependencyResolutionOldTree();
     }
 
@@ -114,17 +114,17 @@ public sealed class SwiftPmResultsBuilder : ISwiftPmResultsBuilder
         _dependencyResolutionService.ResetDependencyResolution();
         _dependencyResolutionService.SetPackageManagerFile(manifestFileRelativePath);
         _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.SwiftPm);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverCompletedWithErrors);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
 
         // A Package.resolved path is a lock file, not a manifest, so command output is not parsed
         // for it.
         if (manifestFileRelativePath.EndsWith(Constants.ResolvedManifestFileName))
         {
-            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverStatusShouldNotBeResolved);
+            _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.ShouldNotBeResolved);
             return;
         }
 
         _reportParser.ResolveReport(commandOutput, _dependencyResolutionService);
-        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.DependencyResolverStatusDependencyResolutionCompleted);
+        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
     }
 }

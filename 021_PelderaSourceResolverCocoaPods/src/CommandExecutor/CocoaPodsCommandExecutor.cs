@@ -3,6 +3,7 @@ using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
 using Peldera.SourceResolver.PackageManagersDomain.ProxyBuilder;
 using System.Linq;
@@ -55,7 +56,7 @@ public sealed class CocoaPodsCommandExecutor : ICocoaPodsCommandExecutor
         environmentVariables["LC_ALL"] = "en_US.UTF-8";
         // When no extra arguments exist for CocoaPods the value is null, and string.Format renders
         // it as empty, leaving "pod install --allow-root ".
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.CocoaPods, out var additionalScanArguments);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.COCOAPODS, out var additionalScanArguments);
         var command = string.Format(InstallCommand, additionalScanArguments);
         var result = await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory, command, environmentVariables,
             ExecutionEnvironment.CocoaPods));

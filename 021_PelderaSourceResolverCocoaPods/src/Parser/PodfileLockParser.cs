@@ -177,14 +177,12 @@ public sealed class PodfileLockParser : IPodfileLockParser
     
     private static ResolvedDependencyV2 CreateResolvedDependency(Guid nodeId, string name, string version, bool isDirect)
         => new(
-            NodeId: nodeId,
-            Name: name,
-            Version: version,
-            IsDirectRelation: isDirect,
-            IsDevelopment: false,
-            PackageManager: ResolvingModuleType.CocoaPods,
-            DownloadPackage: false,
-            IsPartiallyResolved: false);
+            id: nodeId,
+            name: name,
+            version: version,
+            isDirect: isDirect,
+            isDevelopment: false,
+            resolvingModuleType: ResolvingModuleType.CocoaPods);
 	
     /// <summary>
     /// "  - \"A/Core (~&gt; 1.0)\"" yields "A/Core".

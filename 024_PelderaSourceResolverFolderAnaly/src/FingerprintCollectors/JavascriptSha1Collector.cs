@@ -19,7 +19,7 @@ public sealed class JavascriptSha1Collector(
 	IExtendedLogger logger)
 	: FingerprintCollectorBase(
 		new ScanFilePattern("*.js"),
-		FingerprintType.Script,
+		FingerprintType.JavascriptSha1,
 		fileSystem,
 		logger)
 {
@@ -30,13 +30,13 @@ public sealed class JavascriptSha1Collector(
 	/// and computes the resulting hash as a fingerprint.
 	/// </summary>
 	/// <param name="fileStream">Stream positioned at the start of the JavaScript file content.</param>
-	/// <returns>A <see cref="FingerprintType.Script"/> fingerprint holding the cleaned-content hash.</returns>
+	/// <returns>A <see cref="FingerprintType.JavascriptSha1"/> fingerprint holding the cleaned-content hash.</returns>
 	protected override async Task<Fingerprint?> CollectFingerprintForFileStreamAsync(Stream fileStream)
 	{
 		var fingerprint = new Fingerprint
 		{
 			Value = _fileHashesCalculator.CalculateCommentlessAndSpacelessFileHash(await fileStream.ToBytesAsync(),
-				FileType.Javascript),
+				FileType.JavaScript),
 			Type = FingerprintType
 		};
 		return fingerprint;

@@ -23,7 +23,7 @@ public sealed class GradleResolveOptions : ResolveOptions
     /// under.
     /// </summary>
     public GradleResolveOptions(bool useGradleWrapper, string? mainGradle, IEnumerable<GradleModule> modules, IEnumerable<GradleModule> notIncludedModules) : base(
-        DependencyType.Gradle, "GradleDependencyResolver")
+        DependencyType.GRADLE, "GradleDependencyResolver")
     {
         UseGradleWrapper = useGradleWrapper;
         MainGradle = mainGradle;

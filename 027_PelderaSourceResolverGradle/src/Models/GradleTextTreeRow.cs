@@ -45,11 +45,11 @@ namespace Peldera.SourceResolver.Gradle.Models
 
         public ResolvedDependencyV2 ToResolvedDependencyV2(bool isDirect)
         {
-            return new ResolvedDependencyV2(id: Guid.NewGuid(), name: $"{GroupId}:{ArtifactId}", version: Version, direct: isDirect, development: Development, moduleType: ResolvingModuleType.GradleAndroid, plugin: Plugin, isSynteticVersion: false, additionalData: new ResolvedDependencyAdditionalData
+            return new ResolvedDependencyV2(id: Guid.NewGuid(), name: $"{GroupId}:{ArtifactId}", version: Version, isDirect: isDirect, isDevelopment: Development, resolvingModuleType: ResolvingModuleType.Gradle, isPluginDependency: Plugin, isTestDependency: false, additionalData: new ResolvedDependencyAdditionalData
             {
                 ArtifactId = ArtifactId,
                 GroupId = GroupId
-            }, childDependencies: null, licenses: null, scope: false, addedByDefaultPackageManager: false);
+            });
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Peldera.SourceResolver.Gradle.Models
             // A FAILED row throws unless the caller opted to tolerate failures.
             if (fail && !ignoreFailedDependencies)
             {
-                throw new PrivateArtifactoryInaccessibleException($"Gradle failed to resolve {groupId} {artifactId} {version}", ResolvingModuleType.GradleAndroid);
+                throw new PrivateArtifactoryInaccessibleException($"Gradle failed to resolve {groupId} {artifactId} {version}", ResolvingModuleType.Gradle, null, null, null);
             }
             if (devDependenciesScopes == null)
             {

@@ -52,7 +52,7 @@ public sealed class GradleWrapperUtil
     /// </summary>
     public (string line, int index) GetDistributionUrlEntry(string basePath)
     {
-        return (from x in ReadLines(basePath).Select<string, (string, int)>((string line, int index) => (line, index))
+        return (from x in ReadLines(basePath).Select<string, (string line, int index)>((string line, int index) => (line, index))
                 where x.line.ToLower().StartsWith(DistributionUrlKey)
                 select x).FirstOrDefault();
     }
@@ -66,7 +66,7 @@ public sealed class GradleWrapperUtil
         string line = GetDistributionUrlEntry(baseDirectory).line;
         if (string.IsNullOrWhiteSpace(line))
         {
-            throw new PrerequisiteException("Cannot find the Gradle wrapper distribution URL inside the directory " + baseDirectory, ResolvingModuleType.GradleAndroid);
+            throw new PrerequisiteException("Cannot find the Gradle wrapper distribution URL inside the directory " + baseDirectory, ResolvingModuleType.Gradle);
         }
         Match match = LazyGradleVersionRegex.Value.Match(line);
         if (!match.Success || !match.Groups[VersionGroupKey].Success)

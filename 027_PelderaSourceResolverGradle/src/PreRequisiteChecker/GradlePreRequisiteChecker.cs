@@ -41,7 +41,7 @@ public sealed class GradlePreRequisiteChecker
             {
                 throw new PrerequisiteException(
                     "Could not install the required gradle wrapper version",
-                    ResolvingModuleType.GradleAlias,
+                    ResolvingModuleType.Gradle,
                     preRequisite.Command,
                     result.Error,
                     result.Output);

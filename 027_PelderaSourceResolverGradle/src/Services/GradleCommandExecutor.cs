@@ -94,7 +94,7 @@ public sealed class GradleCommandExecutor(
         // even when the wrapper is requested, and the result is reported alongside the wrapper's.
         bool isGradleInstalled = await _commandExecutor.IsCommandSuccessfullyExecuted(new CommandRequest(
             workingDirectory,
-            CommandName: "gradle --version",
+            command: "gradle --version",
             _executionEnvironment
         ));
 
@@ -120,7 +120,7 @@ public sealed class GradleCommandExecutor(
         var result = await _commandExecutor.ExecuteCommand(new CommandRequest(
             workingDirectory,
             command,
-            EnvironmentVariables: _envVars,
+            environmentVariables: _envVars,
             _executionEnvironment));
 
         if (result.ExitCode != 0)
@@ -145,7 +145,7 @@ public sealed class GradleCommandExecutor(
             e.Error = result.Error;
             e.Command = command;
             e.Output = result.Output;
-            e.ResolvingModuleType = ResolvingModuleType.SCA;
+            e.ResolvingModuleType = ResolvingModuleType.Gradle;
             throw;
         }
     }
@@ -212,11 +212,11 @@ public sealed class GradleCommandExecutor(
     {
         if (result.Error.Contains("'android.useAndroidX' property is not enabled") || result.Error.Contains("androidx.annotation"))
         {
-            return new PrerequisiteException("Missing android properties in file gradle.properties", ResolvingModuleType.SCA,
-                DependencyResolverStatus.MissingAndroidProperties);
+            return new PrerequisiteException("Missing android properties in file gradle.properties", ResolvingModuleType.Gradle,
+                DependencyResolverStatus.GradlePropertiesFileMissing);
         }
 
-        return new InstallDependenciesFailureException("Failed to resolve gradle dependencies", ResolvingModuleType.SCA,
+        return new InstallDependenciesFailureException("Failed to resolve gradle dependencies", ResolvingModuleType.Gradle,
             command + " at " + workingDirectory, result.Error, result.Output);
     }
 
@@ -244,7 +244,7 @@ public sealed class GradleCommandExecutor(
         var result = await _commandExecutor.ExecuteCommand(new CommandRequest(baseDirectory, command, _executionEnvironment));
         if (result.ExitCode != 0)
         {
-            throw new PrerequisiteException("Could not evaluate the Java version: " + result.Error, ResolvingModuleType.SCA);
+            throw new PrerequisiteException("Could not evaluate the Java version: " + result.Error, ResolvingModuleType.Gradle);
         }
 
         return GradleUtils.ParseJavaVersion(result);

@@ -68,7 +68,7 @@ public sealed class GradleService(
         var executionModule = GradleUtils.GetGradleExecutionModule(useWrapper);
         // A missing entry leaves the parameters null, which the string interpolation later renders
         // as empty.
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Gradle, out var gradleAdditionalParameters);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.GRADLE, out var gradleAdditionalParameters);
         var gradleArguments = GetGradleArguments();
         var proxy = _proxyBuilder.GetProxy(_scanArguments.Proxies, addGradleProxiesParameters: true);
 
@@ -101,7 +101,7 @@ public sealed class GradleService(
         }
 
         var executionModule = GradleUtils.GetGradleExecutionModule(useWrapper);
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Gradle, out var gradleAdditionalParameters);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.GRADLE, out var gradleAdditionalParameters);
         var gradleArguments = GetGradleArguments();
         var proxy = _proxyBuilder.GetProxy(_scanArguments.Proxies, addGradleProxiesParameters: true);
 
@@ -135,7 +135,7 @@ public sealed class GradleService(
         string workingDirectory, bool useWrapper, string dependenciesTaskName, bool ignoreFailedDependencies)
     {
         var executionModule = GradleUtils.GetGradleExecutionModule(useWrapper);
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.Gradle, out var gradleAdditionalParameters);
+        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.GRADLE, out var gradleAdditionalParameters);
         var gradleArguments = GetGradleArguments();
         var proxy = _proxyBuilder.GetProxy(_scanArguments.Proxies, addGradleProxiesParameters: true);
 

@@ -34,7 +34,7 @@ public sealed class PoetryTextTreeRow :ITextTreeRow
 
     public ResolvedDependencyV2 ToResolvedDependencyV2(bool isDirect)
     {
-        return new ResolvedDependencyV2(id: Guid.NewGuid(), name: Name, version: Version, isDirect: isDirect, development: Development, resolvingModuleType: ResolvingModuleType.Poetry);
+        return new ResolvedDependencyV2(id: Guid.NewGuid(), name: Name, version: Version, isDirect: isDirect, isDevelopment: Development, resolvingModuleType: ResolvingModuleType.Poetry);
     }
 
     public static IReadOnlyCollection<PoetryTextTreeRow> Parse(string rawOutput)

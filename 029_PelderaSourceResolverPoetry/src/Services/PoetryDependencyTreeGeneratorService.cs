@@ -1,6 +1,5 @@
 using System.IO.Abstractions;
 using System.Collections.ObjectModel;
-using Dasync.Collections;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.Poetry.Models;

@@ -38,7 +38,7 @@ public sealed class PoetryService : IPoetryService
         if (!poetryInstalled)
         {
             throw new PrerequisiteException("Poetry is not available", PackageManagersDomain.ResolvingModuleType.Poetry,
-                PackageManagersDomain.DependencyResolverStatus.BackendServiceMissing);
+                PackageManagersDomain.DependencyResolverStatus.PoetryNotAvailable);
         }
 
         // Commands run in the manifest's folder, under the base directory.
@@ -48,7 +48,7 @@ public sealed class PoetryService : IPoetryService
         {
             string? additionalArguments = string.Empty;
             // Keeps the empty string when no extra arguments are set for Poetry.
-            _scanArguments.AdditionalScanArguments?.TryGetValue(DependencyType.Poetry, out additionalArguments);
+            _scanArguments.AdditionalScanArguments?.TryGetValue(DependencyType.POETRY, out additionalArguments);
             var installDependenciesCommandResult = await _poetryCommandExecutor.InstallDependencies(workingDirectory, additionalArguments);
             if (installDependenciesCommandResult.ExitCode != 0)
             {

@@ -56,7 +56,7 @@ public sealed class GraphGeneratorService : IGraphGeneratorService
             throw new PrerequisiteException(
                 "Go Modules is not available",
                 ResolvingModuleType.GoModules,
-                DependencyResolverStatus.PrerequisiteException);
+                DependencyResolverStatus.PrerequisiteFailed);
         }
 
         // Commands run in the folder that holds the manifest.

@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.PackageManagersDomain;
-using Peldera.SourceResolver.PackageManagersDomain.Extensions.DependencyResolver;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Microsoft.Extensions.Logging;

@@ -19,6 +19,7 @@ using ScaAppClient.ServiceClients.AccessControl;
 using ScaAppClient.ServiceClients.ProjectManagement;
 using ScaAppClient.ServiceClients.ReportExporter;
 using ScaAppClient.ServiceClients.ReportExporter.Enums;
+using ScaAppClient.ServiceClients.RiskReport;
 using ScaAppClient.ServiceClients.Settings.DTO;
 using Xunit;
 using ClientProxyService = ScaAppClient.ClientProxyService;
@@ -207,7 +208,10 @@ public sealed class CloudClientTests : IClassFixture<CloudServiceFixture>
         Assert.Equal("FailedToResolve", warning.WarningCode);
         Assert.Equal(["web/package.json"], warning.AffectedFiles);
 
-        var counters = await client.GetContainersRiskCountersAsync(scan.ScanId);
+        // A fresh client: the GraphQL client adds its authorization header again on each call (see BffServiceClient).
+        var (graphQlClient, graphQlContainer, _) = CreateClient();
+        await graphQlClient.AuthenticateAsync(new AccessControlCredentials("bob", "bob-secret", "acme"));
+        var counters = await graphQlContainer.Resolve<IBffServiceClient>().GetContainerVulnerabilitiesCountersAsync(scan.ScanId);
         Assert.Equal((0, 1, 0, 1), (counters.HighVulnerabilityCount, counters.MediumVulnerabilityCount,
             counters.LowVulnerabilityCount, counters.UnknownVulnerabilityCount));
         var policies = await client.GetPolicyEvaluationAsync(scan.ScanId);

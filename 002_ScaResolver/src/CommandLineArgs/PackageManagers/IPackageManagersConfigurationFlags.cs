@@ -2,6 +2,7 @@
 
 using System.Collections.Generic;
 using Peldera.SourceResolver.Infrastructure;
+using ScanArgumentsConfiguration = Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using CommandLine;
 
 namespace ScaResolver.CommandLineArgs.PackageManagers;

@@ -215,7 +215,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
                 case 0:
                     CreateHereDocsNode(Text, false);
                     break;
-                case 11:
+                case 1:
                     _type = REST;
                     break;
             }
@@ -225,7 +225,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 1:
+                case 2:
                     _lastDelimiter.Push(GetAlternativeDelimiter(_input.La(-1)));
                     break;
             }
@@ -235,7 +235,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 12:
+                case 3:
                     _type = REST;
                     break;
             }
@@ -245,7 +245,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 2:
+                case 4:
                     PopMode();
                     if (_mode == 0)
                         Type = REST;
@@ -257,10 +257,10 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 3:
+                case 5:
                     CreateHereDocsNode(Text, true);
                     break;
-                case 13:
+                case 6:
                     _type = REST;
                     break;
             }
@@ -270,7 +270,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 4:
+                case 7:
                     ProcessPendingHereDocs();
                     break;
             }
@@ -280,7 +280,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 5:
+                case 8:
                     ProcessPendingHereDocs();
                     break;
             }
@@ -290,7 +290,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 6:
+                case 9:
                     _lastDelimiter.Pop();
                     break;
             }
@@ -300,7 +300,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 7:
+                case 10:
                     ProcessPendingHereDocs();
                     break;
             }
@@ -310,7 +310,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 8:
+                case 11:
                     _multipleHeredocs.Pop();
                     break;
             }
@@ -320,7 +320,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 9:
+                case 12:
                     ProcessPendingHereDocs();
                     break;
             }
@@ -330,7 +330,7 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         {
             switch (actionIndex)
             {
-                case 10:
+                case 13:
                     _multipleHeredocs.Pop();
                     break;
             }
@@ -517,138 +517,194 @@ namespace Peldera.FileHashing.FileHashesCalculator.CommentsRemover.RubyCommentsR
         public static readonly string[] tokenNames = GenerateTokenNames(DefaultVocabulary, _SymbolicNames.Length);
 
         public static readonly string _serializedATN =
-            "\u0003\uC91D\uCABA\u058D\uAFBA\u4F53\u0607\uEA8B\uC241" +
-            "\u0002\u0019\u015a\b\u0001\b\u0001\b\u0001\b\u0001\b\u0001\u0004\u0002\t\u0002\u0004\u0003\t" +
-            "\u0003\u0004\u0004\t\u0004\u0004\u0005\t\u0005\u0004\u0006\t\u0006\u0004\u0007\t\u0007\u0004\b\t" +
-            "\b\u0004\t\t\t\u0004\n\t\n\u0004\v\t\v\u0004\f\t\f\u0004\r\t\r\u0004\u000E\t\u000E\u0004" +
-            "\u000F\t\u000F\u0004\u0010\t\u0010\u0004\u0011\t\u0011\u0004\u0012\t\u0012\u0004\u0013\t\u0013\u0004" +
-            "\u0014\t\u0014\u0004\u0015\t\u0015\u0004\u0016\t\u0016\u0004\u0017\t\u0017\u0004\u0018\t\u0018\u0003" +
-            "\u0002\u0003\u0002\u0005\u0002:\n\u0002\u0003\u0002\u0003\u0002\u0003\u0002\u0003\u0002\u0007\u0002@" +
-            "\n\u0002\f\u0002\u000E\u0002C\v\u0002\u0003\u0003\u0003\u0003\u0007\u0003G\n\u0003\f\u0003\u000E" +
-            "\u0003J\v\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0005\u0003O\n\u0003\u0003\u0003\u0003\u0003\u0003" +
-            "\u0003\u0005\u0003T\n\u0003\u0003\u0003\u0005\u0003W\n\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003" +
-            "\u0003\u0003\u0003\u0003\u0003\u0005\u0003_\n\u0003\u0003\u0003\u0005\u0003b\n\u0003\u0005\u0003d\n" +
-            "\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0005\u0003n\n\u0003" +
-            "\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003" +
-            "\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0005" +
-            "\u0003\u0086\n\u0003\u0003\u0003\u0005\u0003\u0089\n\u0003\u0003\u0003\u0003\u0003\u0007\u0003\u008D" +
-            "\n\u0003\f\u0003\u000E\u0003\u0090\v\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0003" +
-            "\u0003\u0003\u0003\u0003\u0005\u0003\u009A\n\u0003\u0003\u0003\u0003\u0003\u0005\u0003\u009E\n\u0003" +
-            "\u0003\u0003\u0003\u0003\u0003\u0003\u0003\u0007\u0003\u00A5\n\u0003\f\u0003\u000E\u0003\u00A8\v\u0003" +
-            "\u0003\u0003\u0003\u0003\u0003\u0005\u0003\u00AC\n\u0003\u0003\u0003\u0003\u0003\u0003\u0004\u0003\u0004" +
-            "\u0003\u0004\u0003\u0004\u0005\u0004\u00B4\n\u0004\u0003\u0005\u0003\u0005\u0003\u0005\u0005\u0005\u00B9" +
-            "\n\u0005\u0003\u0005\u0003\u0005\u0003\u0005\u0003\u0006\u0003\u0006\u0003\u0006\u0003\u0006\u0005\u0006" +
-            "\u00C2\n\u0006\u0003\u0006\u0003\u0006\u0003\u0006\u0003\u0007\u0003\u0007\u0005\u0007\u00C9\n\u0007" +
-            "\u0003\b\u0003\b\u0003\t\u0003\t\u0003\t\u0003\t\u0005\t\u00D1\n\t\u0003\n\u0003\n\u0003\n" +
-            "\u0003\n\u0006\n\u00D7\n\n\r\n\u000E\n\u00D8\u0003\n\u0003\n\u0003\v\u0003\v\u0003\v\u0003\f" +
-            "\u0003\f\u0003\f\u0005\f\u00E3\n\f\u0003\r\u0003\r\u0003\r\u0003\r\u0005\r\u00E9\n\r\u0003" +
-            "\u000E\u0003\u000E\u0003\u000E\u0003\u000E\u0003\u000E\u0003\u000F\u0003\u000F\u0003\u0010\u0003\u0010" +
-            "\u0003\u0010\u0003\u0010\u0003\u0011\u0003\u0011\u0005\u0011\u00F9\n\u0011\u0003\u0012\u0003\u0012\u0003" +
-            "\u0012\u0005\u0012\u00FE\n\u0012\u0003\u0012\u0003\u0012\u0003\u0012\u0003\u0012\u0007\u0012\u0104" +
-            "\n\u0012\f\u0012\u000E\u0012\u0107\v\u0012\u0003\u0012\u0003\u0012\u0007\u0012\u010B\n\u0012" +
-            "\f\u0012\u000E\u0012\u010E\v\u0012\u0003\u0012\u0005\u0012\u0111\n\u0012\u0003\u0012\u0003\u0012" +
-            "\u0003\u0012\u0003\u0012\u0003\u0012\u0003\u0012\u0003\u0012\u0005\u0012\u011A\n\u0012\u0003\u0012" +
-            "\u0003\u0012\u0005\u0012\u011E\n\u0012\u0005\u0012\u0120\n\u0012\u0003\u0013\u0003\u0013\u0003" +
-            "\u0013\u0003\u0013\u0003\u0013\u0003\u0013\u0003\u0013\u0005\u0013\u0129\n\u0013\u0003\u0014\u0003" +
-            "\u0014\u0005\u0014\u012D\n\u0014\u0003\u0014\u0003\u0014\u0007\u0014\u0131\n\u0014\f\u0014\u000E" +
-            "\u0014\u0134\v\u0014\u0003\u0015\u0003\u0015\u0003\u0015\u0005\u0015\u0139\n\u0015\u0003\u0016" +
-            "\u0006\u0016\u013C\n\u0016\r\u0016\u000E\u0016\u013D\u0003\u0017\u0003\u0017\u0003\u0017\u0003" +
-            "\u0017\u0005\u0017\u0144\n\u0017\u0003\u0017\u0003\u0017\u0003\u0017\u0006\u0017\u0149\n\u0017" +
-            "\r\u0017\u000E\u0017\u014A\u0003\u0017\u0003\u0017\u0003\u0018\u0006\u0018\u0150\n\u0018\r\u0018" +
-            "\u000E\u0018\u0151\u0003\u0018\u0003\u0018\u0005\u0018\u0156\n\u0018\u0003\u0018\u0003\u0018\u0003" +
-            "\u014A\u0002\u0002\u0019\u0006\u0002\u0003\b\u0002\u0004\n\u0002\u0005\f\u0002\u0006\u000E\u0002" +
-            "\u0007\u0010\u0002\b\u0012\u0002\t\u0014\u0002\n\u0016\u0002\v\u0018\u0002\f\u001A\u0002\r\u001C" +
-            "\u0002\u000E\u001E\u0002\u000F \u0002\u0002\"\u0002\u0002$\u0002\u0010&\u0002\u0002(\u0002\u0011*\u0002" +
-            "\u0012,\u0002\u0013.\u0002\u0014\u0006\u0002\u0003\u0004\u0005\u0007\b\u000E\u0002##&\'**..33[" +
-            "[^^``~~\u000E\u0002\v\f\u000F\u000F\"\"**??^^~~\u0002\u0181\u0002\u0006\u0003\u0002\u0002" +
-            "\u0002\u0002\b\u0003\u0002\u0002\u0002\u0002\n\u0003\u0002\u0002\u0002\u0002\f\u0003\u0002\u0002\u0002" +
-            "\u0002\u000E\u0003\u0002\u0002\u0002\u0002\u0010\u0003\u0002\u0002\u0002\u0002\u0012\u0003\u0002\u0002" +
-            "\u0002\u0002\u0014\u0003\u0002\u0002\u0002\u0002\u0016\u0003\u0002\u0002\u0002\u0002\u0018\u0003\u0002" +
-            "\u0002\u0002\u0002\u001A\u0003\u0002\u0002\u0002\u0002\u001C\u0003\u0002\u0002\u0002\u0002\u001E\u0003" +
-            "\u0002\u0002\u0002\u0003$\u0003\u0002\u0002\u0002\u0003&\u0003\u0002\u0002\u0002\u0003(\u0003\u0002\u0002" +
-            "\u0002\u0003*\u0003\u0002\u0002\u0002\u0003,\u0003\u0002\u0002\u0002\u0003.\u0003\u0002\u0002\u0002" +
-            "\u00069\u0003\u0002\u0002\u0002\b\u0063\u0003\u0002\u0002\u0002\n\u0085\u0003\u0002\u0002\u0002\f\u009F" +
-            "\u0003\u0002\u0002\u0002\u000E\u00B1\u0003\u0002\u0002\u0002\u0010\u00B8\u0003\u0002\u0002\u0002\u0012" +
-            "\u00BD\u0003\u0002\u0002\u0002\u0014\u00C6\u0003\u0002\u0002\u0002\u0016\u00CA\u0003\u0002\u0002\u0002" +
-            "\u0018\u00CC\u0003\u0002\u0002\u0002\u001A\u00D2\u0003\u0002\u0002\u0002\u001C\u00DC\u0003\u0002\u0002" +
-            "\u0002\u001E\u00E2\u0003\u0002\u0002\u0002 \u00E8\u0003\u0002\u0002\u0002\"\u00EA\u0003\u0002\u0002" +
-            "\u0002$\u00EF\u0003\u0002\u0002\u0002&\u00F8\u0003\u0002\u0002\u0002(\u0128\u0003\u0002\u0002\u0002" +
-            "*\u0132\u0003\u0002\u0002\u0002,\u0138\u0003\u0002\u0002\u0002.\u013B\u0003\u0002\u0002\u0002" +
-            "0:\u0005\u0016\t\u000220\u0007^\u0002\u000220\u0007)\u0002\u000230\u0002\u000240\u0007)\u0002\u0002" +
-            "53\u0003\u0002\u0002\u000250\u0003\u0002\u0002\u0002542\u0003\u0002\u0002\u00025A\u0003\u0002\u0002" +
-            "\u00026@\u0005\u0016\t\u000270\u0007^\u0002\u000270\u0007)\u0002\u000280\n\u0002\u0002\u00029" +
-            "6\u0003\u0002\u0002\u00029" + "2\u0003\u0002\u0002\u0002:@\u0003\u0002\u0002\u0002;@\u0002\u0002\u0002" +
-            "<@\u0002\u0002\u0002=@\u0002\u0002\u0002>@\n\u0003\u0002\u000210\u0003\u0002\u0002\u00022\u0003\u0002" +
-            "\u0002\u0002;\u0003\u0002\u0002\u0002<\u0003\u0002\u0002\u0002=\u0003\u0002\u0002\u0002>\u0003\u0002" +
-            "\u0002\u0002?-\u0003\u0002\u0002\u0002@C\u0003\u0002\u0002\u0002A?\u0003\u0002\u0002\u0002AB\u0003" +
-            "\u0002\u0002\u0002BD\u0003\u0002\u0002\u0002CA\u0003\u0002\u0002\u0002D+\u0003\u0002\u0002\u0002E" +
-            "H\b\u0002\u0002\u0002FG\t\u0002\u0002\u0002GI\u0002\u0002\u0002HF\u0003\u0002\u0002\u0002HI\u0003" +
-            "\u0002\u0002\u0002IJ\u0003\u0002\u0002\u0002JS\u0005$\u0010\u0002KN\b\u0002\u0002\u0002LM\t\u0002" +
-            "\u0002\u0002MO\u0002\u0002\u0002NL\u0003\u0002\u0002\u0002NO\u0003\u0002\u0002\u0002OP\u0003\u0002" +
-            "\u0002\u0002PQ\u0005$\u0010\u0002QR\u0005\u0002\u0002\u0002RT\u0003\u0002\u0002\u0002SK\u0003\u0002" +
-            "\u0002\u0002ST\u0003\u0002\u0002\u0002Tc\u0003\u0002\u0002\u0002UW\t\u0002\u0002\u0002VU\u0003\u0002" +
-            "\u0002\u0002VW\u0003\u0002\u0002\u0002WX\u0003\u0002\u0002\u0002XY\u0007)\u0002\u0002YZ\u0005$\u0010" +
-            "\u0002Z[\u0007)\u0002\u0002[d\u0003\u0002\u0002\u0002\\^\u0007=\u0002\u0002]_\t\u0004\u0002\u0002" +
-            "^]\u0003\u0002\u0002\u0002^_\u0003\u0002\u0002\u0002_a\u0003\u0002\u0002\u0002`b\u00053\u0019\u0002" +
-            "a`\u0003\u0002\u0002\u0002ab\u0003\u0002\u0002\u0002bd\u0003\u0002\u0002\u0002cE\u0003\u0002\u0002" +
-            "\u0002cV\u0003\u0002\u0002\u0002c\\\u0003\u0002\u0002\u0002d-\u0003\u0002\u0002\u0002ef\u0007f\u0002" +
-            "\u0002fg\u0007q\u0002\u0002gh\u0007f\u0002\u0002hi\u0007g\u0002\u0002i\u0086\u0007h\u0002\u0002" +
-            "jk\u0007h\u0002\u0002kl\u0007w\u0002\u0002ln\u0007p\u0002\u0002mj\u0003\u0002\u0002\u0002mn\u0003" +
-            "\u0002\u0002\u0002no\u0003\u0002\u0002\u0002op\u0007e\u0002\u0002pq\u0007j\u0002\u0002qr\u0007c" +
-            "\u0002\u0002rs\u0007p\u0002\u0002st\u0007f\u0002\u0002tu\u0007n\u0002\u0002u\u0086\u0007g\u0002" +
-            "\u0002vw\u0007e\u0002\u0002wx\u0007t\u0002\u0002xy\u0007g\u0002\u0002yz\u0007r\u0002\u0002z{\u0007" +
-            "q\u0002\u0002{|\u0007t\u0002\u0002|}\u0007v\u0002\u0002}~\u0007k\u0002\u0002~\u007F\u0007c\u0002" +
-            "\u0002\u007F\u0080\u0007n\u0002\u0002\u0080\u0081\u0007f\u0002\u0002\u0081\u0082\u0007g\u0002\u0002" +
-            "\u0082\u0083\u0007h\u0002\u0002\u0083\u0084\u0003\u0002\u0002\u0002\u0084\u0086\b\u0003\u0003\u0002" +
-            "\u0085e\u0003\u0002\u0002\u0002\u0085m\u0003\u0002\u0002\u0002\u0085v\u0003\u0002\u0002\u0002\u0086" +
-            "\u009D\u0003\u0002\u0002\u0002\u0087\u0089\t\u0005\u0002\u0002\u0088\u0087\u0003\u0002\u0002\u0002\u0088" +
-            "\u0089\u0003\u0002\u0002\u0002\u0089\u008A\u0003\u0002\u0002\u0002\u008A\u008E\u0007>\u0002\u0002\u008B" +
-            "\u008D\n\u0003\u0002\u0002\u008C\u008B\u0003\u0002\u0002\u0002\u008D\u0090\u0003\u0002\u0002\u0002\u008E" +
-            "\u008C\u0003\u0002\u0002\u0002\u008E\u008F\u0003\u0002\u0002\u0002\u008F\u0091\u0003\u0002\u0002\u0002" +
-            "\u0090\u008E\u0003\u0002\u0002\u0002\u0091\u009E\u0007>\u0002\u0002\u0092\u0093\u0007#\u0002\u0002\u0093" +
-            "\u009E\u0007#\u0002\u0002\u0094\u0095\u0007?\u0002\u0002\u0095\u009E\u0007?\u0002\u0002\u0096\u0097\u0007" +
-            "?\u0002\u0002\u0097\u0099\t\u0006\u0002\u0002\u0098\u009A\t\u0003\u0002\u0002\u0099\u0098\u0003\u0002" +
-            "\u0002\u0002\u0099\u009A\u0003\u0002\u0002\u0002\u009A\u009B\u0003\u0002\u0002\u0002\u009B\u009E\u0007" +
-            "?\u0002\u0002\u009C\u009E\t\u0006\u0002\u0002\u009D\u0088\u0003\u0002\u0002\u0002\u009D\u0092\u0003" +
-            "\u0002\u0002\u0002\u009D\u0094\u0003\u0002\u0002\u0002\u009D\u0096\u0003\u0002\u0002\u0002\u009D\u009C" +
-            "\u0003\u0002\u0002\u0002\u009E\u00AB\u0003\u0002\u0002\u0002\u009F\u00A0\t\u0002\u0002\u0002\u00A0\u00A1" +
-            "\u0002\u0002\u0002\u00A1\u00A2\u0005$\u0010\u0002\u00A2\u00A6\u0007@\u0002\u0002\u00A3\u00A5\n\u0003" +
-            "\u0002\u0002\u00A4\u00A3\u0003\u0002\u0002\u0002\u00A5\u00A8\u0003\u0002\u0002\u0002\u00A6\u00A4\u0003" +
-            "\u0002\u0002\u0002\u00A6\u00A7\u0003\u0002\u0002\u0002\u00A7\u00A9\u0003\u0002\u0002\u0002\u00A8\u00A6" +
-            "\u0003\u0002\u0002\u0002\u00A9\u00AA\u0007@\u0002\u0002\u00AA\u00AC\b\u0012\u0004\u0002\u00AB\u009F" +
-            "\u0003\u0002\u0002\u0002\u00AB\u00AC\u0003\u0002\u0002\u0002\u00AC\u00AD\u0003\u0002\u0002\u0002\u00AD" +
-            "\u00AE\u0005\u0002\u0002\u0002\u00AE\u00AF\b\u0012\u0005\u0002\u00AF/\u0003\u0002\u0002\u0002\u00B0\u00B3" +
-            "\u0005*\u0014\u0002\u00B1\u00B2\n\u0007\u0002\u0002\u00B2\u00B4\b\u0013\u0006\u0002\u00B3\u00B1\u0003" +
-            "\u0002\u0002\u0002\u00B3\u00B4\u0003\u0002\u0002\u0002\u00B41\u0003\u0002\u0002\u0002\u00B5\u00B6\u0007" +
-            "^\u0002\u0002\u00B6\u00B9\t\b\u0002\u0002\u00B7\u00B9\t\t\u0002\u0002\u00B8\u00B5\u0003\u0002\u0002" +
-            "\u0002\u00B8\u00B7\u0003\u0002\u0002\u0002\u00B9\u00BA\u0003\u0002\u0002\u0002\u00BA\u00BB\u0005\u0002" +
-            "\u0002\u0002\u00BB\u00BC\b\u0014\u0007\u0002\u00BC3\u0003\u0002\u0002\u0002\u00BD\u00BE\t\n\u0002" +
-            "\u0002\u00BE\u00C1\u0007}\u0002\u0002\u00BF\u00C0\u0007\u007F\u0002\u0002\u00C0\u00C2\u0006\u0017\u0002" +
-            "\u0002\u00C1\u00BF\u0003\u0002\u0002\u0002\u00C1\u00C2\u0003\u0002\u0002\u0002\u00C2\u00C3\u0003\u0002" +
-            "\u0002\u0002\u00C3\u00C4\u0005\u0002\u0002\u0002\u00C4\u00C5\b\u0015\b\u0002\u00C55\u0003\u0002\u0002" +
-            "\u0002\u00C6\u00C8\u0005 \u0010\u0002\u00C7\u00C9\t\u0002\u0002\u0002\u00C8\u00C7\u0003\u0002\u0002" +
-            "\u0002\u00C8\u00C9\u0003\u0002\u0002\u0002\u00C97\u0003\u0002\u0002\u0002\u00CA\u00CB\t\u0002\u0002" +
-            "\u0002\u00CB9\u0003\u0002\u0002\u0002\u00CC\u00D0\u0005$\u0010\u0002\u00CD\u00CE\t\u0002\u0002\u0002" +
-            "\u00CE\u00D1\b\u0018\t\u0002\u00CF\u00D1\u0002\u0002\u0002\u00D0\u00CD\u0003\u0002\u0002\u0002\u00D0" +
-            "\u00CF\u0003\u0002\u0002\u0002\u00D1;\u0003\u0002\u0002\u0002\u00D2\u00D3\u0007>\u0002\u0002\u00D3\u00D4" +
-            "\u0007/\u0002\u0002\u00D4\u00D6\u0003\u0002\u0002\u0002\u00D5\u00D7\u0005*\u0014\u0002\u00D6\u00D5\u0003" +
-            "\u0002\u0002\u0002\u00D7\u00D8\u0003\u0002\u0002\u0002\u00D8\u00D6\u0003\u0002\u0002\u0002\u00D8\u00D9" +
-            "\u0003\u0002\u0002\u0002\u00D9\u00DA\u0003\u0002\u0002\u0002\u00DA\u00DB\t\u0002\u0002\u0002\u00DB=" +
-            "\u0003\u0002\u0002\u0002\u00DC\u00DD\u0007/\u0002\u0002\u00DD\u00DE\u0005$\u0010\u0002\u00DE\u00DF\b" +
-            "\u001B\n\u0002\u00DF\u00E0\b\u001B\u0004\u0002\u00E0?\u0003\u0002\u0002\u0002\u00E1\u00E3\t\u0002" +
-            "\u0002\u0002\u00E2\u00E1\u0003\u0002\u0002\u0002\u00E2\u00E3\u0003\u0002\u0002\u0002\u00E3\u00E4\u0003" +
-            "\u0002\u0002\u0002\u00E4\u00E5\u0005$\u0010\u0002\u00E5\u00E6\u0005:\u001C\u0002\u00E6\u00E8\b\u001C" +
-            "\v\u0002\u00E7\u00E9\u0005\u0002\u0002\u0002\u00E8\u00E7\u0003\u0002\u0002\u0002\u00E8\u00E9\u0003\u0002" +
-            "\u0002\u0002\u00E9A\u0003\u0002\u0002\u0002\u00EA\u00EB\t\u0004\u0002\u0002\u00EB\u00EC\u0005@\u001E" +
-            "\u0002\u00EC\u00ED\u0005$\u0010\u0002\u00ED\u00EE\b\u001D\f\u0002\u00EEC\u0003\u0002\u0002\u0002\u00EF" +
-            "\u00F0\b\u001E\r\u0002\u00F0\u00F1\u0005.\u0013\u0002\u00F1\u00F2\u0003\u0002\u0002\u0002\u00F2\u00F3" +
-            "\b\u001E\u0002\u0002\u00F3E\u0003\u0002\u0002\u0002\u00F4\u00F9\u0005<\u001D\u0002\u00F5\u00F9\u0007" +
-            "%\u0002\u0002\u00F6\u00F7\u0007%\u0002\u0002\u00F7\u00F9\u0006\"\u0003\u0002\u00F8\u00F4\u0003\u0002" +
-            "\u0002\u0002\u00F8\u00F5\u0003\u0002\u0002\u0002\u00F8\u00F6\u0003\u0002\u0002\u0002\u00F9\u0011f\u0002" +
-            "\u0003\u0002\b\u0004\u0002\u0002\u0004\u0003\u0002\u0007\u0003\u0002\t\u0004\u0002\u0007\u0004\u0002" +
-            "\u0007\u0005\u0002\u0007\u0006\u0002\u0007\u0007\u0002\u0007\b\u0002\u0002\u0006\u0002\u0007\u0002\u0002" +
-            "\u0005\u0002\u0002\n\u0003\u0002\u0006\u0002\u0002\u0007\u0002\u0002\f\u0002\u0002\f\u0003\u0002\n" +
-            "\u0002\u0002\t\u0003\u0002\b\u0002\u0002\u0005\b\u0002\b\u0002";
+            "\x3\xAF6F\x8320\x479D\xB75C\x4880\x1605\x191C\xAB37\x2\x19\x1AE\b\x1\b"+
+		"\x1\b\x1\b\x1\b\x1\x4\x2\t\x2\x4\x3\t\x3\x4\x4\t\x4\x4\x5\t\x5\x4\x6\t"+
+		"\x6\x4\a\t\a\x4\b\t\b\x4\t\t\t\x4\n\t\n\x4\v\t\v\x4\f\t\f\x4\r\t\r\x4"+
+		"\xE\t\xE\x4\xF\t\xF\x4\x10\t\x10\x4\x11\t\x11\x4\x12\t\x12\x4\x13\t\x13"+
+		"\x4\x14\t\x14\x4\x15\t\x15\x4\x16\t\x16\x4\x17\t\x17\x4\x18\t\x18\x4\x19"+
+		"\t\x19\x4\x1A\t\x1A\x4\x1B\t\x1B\x4\x1C\t\x1C\x3\x2\x3\x2\x3\x2\x3\x2"+
+		"\a\x2\x42\n\x2\f\x2\xE\x2\x45\v\x2\x3\x2\x3\x2\x3\x3\x3\x3\x3\x3\x3\x3"+
+		"\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\a\x3T\n\x3\f\x3\xE\x3W\v\x3"+
+		"\x3\x3\x3\x3\x3\x3\x3\x3\x3\x3\a\x3^\n\x3\f\x3\xE\x3\x61\v\x3\x3\x3\x3"+
+		"\x3\x3\x3\x3\x3\x3\x3\a\x3h\n\x3\f\x3\xE\x3k\v\x3\x3\x3\x3\x3\x3\x3\x3"+
+		"\x3\x3\x3\a\x3r\n\x3\f\x3\xE\x3u\v\x3\x3\x3\x5\x3x\n\x3\x3\x3\x3\x3\a"+
+		"\x3|\n\x3\f\x3\xE\x3\x7F\v\x3\x3\x3\x3\x3\x3\x3\a\x3\x84\n\x3\f\x3\xE"+
+		"\x3\x87\v\x3\x3\x4\x3\x4\x3\x4\x3\x4\x5\x4\x8D\n\x4\x3\x4\x3\x4\x3\x4"+
+		"\x3\x4\x3\x4\x3\x4\x3\x5\x3\x5\a\x5\x97\n\x5\f\x5\xE\x5\x9A\v\x5\x3\x5"+
+		"\x3\x5\x3\x6\x3\x6\x3\x6\a\x6\xA1\n\x6\f\x6\xE\x6\xA4\v\x6\x3\x6\x3\x6"+
+		"\x3\x6\x3\a\x3\a\x3\a\x3\a\x3\a\x6\a\xAE\n\a\r\a\xE\a\xAF\x3\a\x3\a\a"+
+		"\a\xB4\n\a\f\a\xE\a\xB7\v\a\x3\b\x3\b\x3\b\x3\b\x3\t\x3\t\x5\t\xBF\n\t"+
+		"\x3\t\x3\t\x3\t\x3\t\x3\t\x3\t\x3\n\x3\n\x3\n\x3\n\x3\n\x3\v\x3\v\x3\v"+
+		"\x3\f\x3\f\x3\f\x3\f\x5\f\xD3\n\f\x3\f\x3\f\x3\f\x3\f\x3\f\x3\f\x3\f\x3"+
+		"\f\a\f\xDD\n\f\f\f\xE\f\xE0\v\f\x5\f\xE2\n\f\x3\f\x3\f\x3\f\x3\r\x3\r"+
+		"\a\r\xE9\n\r\f\r\xE\r\xEC\v\r\x3\xE\x5\xE\xEF\n\xE\x3\xE\x3\xE\x5\xE\xF3"+
+		"\n\xE\x3\xF\x3\xF\x3\xF\x3\xF\x3\xF\x3\xF\x3\xF\x3\xF\x3\xF\a\xF\xFE\n"+
+		"\xF\f\xF\xE\xF\x101\v\xF\x5\xF\x103\n\xF\x3\xF\x3\xF\x3\x10\x3\x10\x3"+
+		"\x10\x3\x10\x3\x10\x3\x10\x3\x10\a\x10\x10E\n\x10\f\x10\xE\x10\x111\v"+
+		"\x10\x5\x10\x113\n\x10\x3\x11\x3\x11\x3\x11\x3\x11\x3\x11\x3\x11\x5\x11"+
+		"\x11B\n\x11\x3\x12\x3\x12\x3\x12\x3\x12\x3\x13\x3\x13\x3\x13\x3\x13\x3"+
+		"\x13\x3\x14\x3\x14\x3\x14\x3\x14\x3\x14\x3\x14\x6\x14\x12C\n\x14\r\x14"+
+		"\xE\x14\x12D\x3\x14\x5\x14\x131\n\x14\x3\x15\x3\x15\x3\x15\x3\x15\x3\x15"+
+		"\x3\x15\x3\x16\x3\x16\x3\x16\x3\x16\x3\x16\x3\x17\x3\x17\x3\x17\x3\x17"+
+		"\x3\x17\x3\x17\x3\x17\x3\x17\x3\x17\a\x17\x147\n\x17\f\x17\xE\x17\x14A"+
+		"\v\x17\x3\x17\x3\x17\x3\x17\x3\x17\x3\x17\a\x17\x151\n\x17\f\x17\xE\x17"+
+		"\x154\v\x17\x3\x17\x3\x17\x3\x17\x3\x17\x3\x17\a\x17\x15B\n\x17\f\x17"+
+		"\xE\x17\x15E\v\x17\x3\x17\x3\x17\x3\x17\x3\x17\x3\x17\a\x17\x165\n\x17"+
+		"\f\x17\xE\x17\x168\v\x17\x3\x17\x5\x17\x16B\n\x17\x3\x17\x3\x17\x5\x17"+
+		"\x16F\n\x17\x3\x18\x3\x18\a\x18\x173\n\x18\f\x18\xE\x18\x176\v\x18\x3"+
+		"\x18\x3\x18\a\x18\x17A\n\x18\f\x18\xE\x18\x17D\v\x18\x3\x18\x3\x18\x3"+
+		"\x18\x3\x18\x3\x19\x3\x19\x3\x19\x3\x19\x3\x19\x3\x1A\x3\x1A\x3\x1A\x3"+
+		"\x1A\x3\x1A\x3\x1A\x6\x1A\x18E\n\x1A\r\x1A\xE\x1A\x18F\x3\x1A\x5\x1A\x193"+
+		"\n\x1A\x3\x1B\x3\x1B\a\x1B\x197\n\x1B\f\x1B\xE\x1B\x19A\v\x1B\x3\x1B\x3"+
+		"\x1B\a\x1B\x19E\n\x1B\f\x1B\xE\x1B\x1A1\v\x1B\x3\x1B\x3\x1B\x3\x1B\x3"+
+		"\x1B\x3\x1C\x3\x1C\x6\x1C\x1A9\n\x1C\r\x1C\xE\x1C\x1AA\x5\x1C\x1AD\n\x1C"+
+		"\x3\xA2\x2\x2\x1D\a\x2\x3\t\x2\x4\v\x2\x5\r\x2\x6\xF\x2\a\x11\x2\b\x13"+
+		"\x2\t\x15\x2\n\x17\x2\v\x19\x2\f\x1B\x2\r\x1D\x2\x2\x1F\x2\x2!\x2\x2#"+
+		"\x2\x2%\x2\xE\'\x2\xF)\x2\x10+\x2\x11-\x2\x12/\x2\x13\x31\x2\x14\x33\x2"+
+		"\x15\x35\x2\x16\x37\x2\x17\x39\x2\x18;\x2\x19\a\x2\x3\x4\x5\x6\x16\x4"+
+		"\x2))^^\x5\x2kksuyz\x5\x2\v\f\xF\xF\"\"\x4\x2*+^^\x3\x2]_\x5\x2^^}}\x7F"+
+		"\x7F\x5\x2>>@@^^\x3\x2^^\x3\x2\x63|\x4\x2//\x80\x80\x4\x2\f\f\xF\xF\x6"+
+		"\x2\f\f\xF\xF\x31\x31^^\x5\x2KKSSYY\x3\x2\x43\\\x6\x2\x32;\x43\\\x61\x61"+
+		"\x63|\x5\x2\x43\\\x61\x61\x63|\x4\x2\v\v\"\"\x6\x2\f\f\xF\xF$%^^\x5\x2"+
+		"\f\f\xF\xF^^\x6\x2\f\f\xF\xF%%^^\x1E6\x2\a\x3\x2\x2\x2\x2\t\x3\x2\x2\x2"+
+		"\x2\v\x3\x2\x2\x2\x2\r\x3\x2\x2\x2\x2\xF\x3\x2\x2\x2\x2\x11\x3\x2\x2\x2"+
+		"\x2\x13\x3\x2\x2\x2\x2\x15\x3\x2\x2\x2\x2\x17\x3\x2\x2\x2\x2\x19\x3\x2"+
+		"\x2\x2\x2\x1B\x3\x2\x2\x2\x2%\x3\x2\x2\x2\x3\'\x3\x2\x2\x2\x3)\x3\x2\x2"+
+		"\x2\x3+\x3\x2\x2\x2\x4-\x3\x2\x2\x2\x4/\x3\x2\x2\x2\x4\x31\x3\x2\x2\x2"+
+		"\x5\x33\x3\x2\x2\x2\x5\x35\x3\x2\x2\x2\x5\x37\x3\x2\x2\x2\x6\x39\x3\x2"+
+		"\x2\x2\x6;\x3\x2\x2\x2\a=\x3\x2\x2\x2\tH\x3\x2\x2\x2\v\x88\x3\x2\x2\x2"+
+		"\r\x94\x3\x2\x2\x2\xF\x9D\x3\x2\x2\x2\x11\xA8\x3\x2\x2\x2\x13\xB8\x3\x2"+
+		"\x2\x2\x15\xBC\x3\x2\x2\x2\x17\xC6\x3\x2\x2\x2\x19\xCB\x3\x2\x2\x2\x1B"+
+		"\xCE\x3\x2\x2\x2\x1D\xE6\x3\x2\x2\x2\x1F\xF2\x3\x2\x2\x2!\xF4\x3\x2\x2"+
+		"\x2#\x106\x3\x2\x2\x2%\x11A\x3\x2\x2\x2\'\x11C\x3\x2\x2\x2)\x120\x3\x2"+
+		"\x2\x2+\x130\x3\x2\x2\x2-\x132\x3\x2\x2\x2/\x138\x3\x2\x2\x2\x31\x16E"+
+		"\x3\x2\x2\x2\x33\x170\x3\x2\x2\x2\x35\x182\x3\x2\x2\x2\x37\x192\x3\x2"+
+		"\x2\x2\x39\x194\x3\x2\x2\x2;\x1AC\x3\x2\x2\x2=\x43\a)\x2\x2>?\a^\x2\x2"+
+		"?\x42\v\x2\x2\x2@\x42\n\x2\x2\x2\x41>\x3\x2\x2\x2\x41@\x3\x2\x2\x2\x42"+
+		"\x45\x3\x2\x2\x2\x43\x41\x3\x2\x2\x2\x43\x44\x3\x2\x2\x2\x44\x46\x3\x2"+
+		"\x2\x2\x45\x43\x3\x2\x2\x2\x46G\a)\x2\x2G\b\x3\x2\x2\x2HI\a\'\x2\x2IJ"+
+		"\t\x3\x2\x2JK\x6\x3\x2\x2KL\n\x4\x2\x2L}\x6\x3\x3\x2MN\a^\x2\x2N|\v\x2"+
+		"\x2\x2OU\a*\x2\x2PQ\a^\x2\x2QT\v\x2\x2\x2RT\n\x5\x2\x2SP\x3\x2\x2\x2S"+
+		"R\x3\x2\x2\x2TW\x3\x2\x2\x2US\x3\x2\x2\x2UV\x3\x2\x2\x2VX\x3\x2\x2\x2"+
+		"WU\x3\x2\x2\x2Xx\a+\x2\x2Y_\a]\x2\x2Z[\a^\x2\x2[^\v\x2\x2\x2\\^\n\x6\x2"+
+		"\x2]Z\x3\x2\x2\x2]\\\x3\x2\x2\x2^\x61\x3\x2\x2\x2_]\x3\x2\x2\x2_`\x3\x2"+
+		"\x2\x2`\x62\x3\x2\x2\x2\x61_\x3\x2\x2\x2\x62x\a_\x2\x2\x63i\a}\x2\x2\x64"+
+		"\x65\a^\x2\x2\x65h\v\x2\x2\x2\x66h\n\a\x2\x2g\x64\x3\x2\x2\x2g\x66\x3"+
+		"\x2\x2\x2hk\x3\x2\x2\x2ig\x3\x2\x2\x2ij\x3\x2\x2\x2jl\x3\x2\x2\x2ki\x3"+
+		"\x2\x2\x2lx\a\x7F\x2\x2ms\a>\x2\x2no\a^\x2\x2or\v\x2\x2\x2pr\n\b\x2\x2"+
+		"qn\x3\x2\x2\x2qp\x3\x2\x2\x2ru\x3\x2\x2\x2sq\x3\x2\x2\x2st\x3\x2\x2\x2"+
+		"tv\x3\x2\x2\x2us\x3\x2\x2\x2vx\a@\x2\x2wO\x3\x2\x2\x2wY\x3\x2\x2\x2w\x63"+
+		"\x3\x2\x2\x2wm\x3\x2\x2\x2x|\x3\x2\x2\x2yz\x6\x3\x4\x2z|\n\t\x2\x2{M\x3"+
+		"\x2\x2\x2{w\x3\x2\x2\x2{y\x3\x2\x2\x2|\x7F\x3\x2\x2\x2}{\x3\x2\x2\x2}"+
+		"~\x3\x2\x2\x2~\x80\x3\x2\x2\x2\x7F}\x3\x2\x2\x2\x80\x81\x6\x3\x5\x2\x81"+
+		"\x85\v\x2\x2\x2\x82\x84\t\n\x2\x2\x83\x82\x3\x2\x2\x2\x84\x87\x3\x2\x2"+
+		"\x2\x85\x83\x3\x2\x2\x2\x85\x86\x3\x2\x2\x2\x86\n\x3\x2\x2\x2\x87\x85"+
+		"\x3\x2\x2\x2\x88\x89\a>\x2\x2\x89\x8A\a>\x2\x2\x8A\x8C\x3\x2\x2\x2\x8B"+
+		"\x8D\t\v\x2\x2\x8C\x8B\x3\x2\x2\x2\x8C\x8D\x3\x2\x2\x2\x8D\x8E\x3\x2\x2"+
+		"\x2\x8E\x8F\a)\x2\x2\x8F\x90\x5\x1D\r\x2\x90\x91\a)\x2\x2\x91\x92\b\x4"+
+		"\x2\x2\x92\x93\b\x4\x3\x2\x93\f\x3\x2\x2\x2\x94\x98\a%\x2\x2\x95\x97\n"+
+		"\f\x2\x2\x96\x95\x3\x2\x2\x2\x97\x9A\x3\x2\x2\x2\x98\x96\x3\x2\x2\x2\x98"+
+		"\x99\x3\x2\x2\x2\x99\x9B\x3\x2\x2\x2\x9A\x98\x3\x2\x2\x2\x9B\x9C\x6\x5"+
+		"\x6\x2\x9C\xE\x3\x2\x2\x2\x9D\x9E\x6\x6\a\x2\x9E\xA2\x5!\xF\x2\x9F\xA1"+
+		"\v\x2\x2\x2\xA0\x9F\x3\x2\x2\x2\xA1\xA4\x3\x2\x2\x2\xA2\xA3\x3\x2\x2\x2"+
+		"\xA2\xA0\x3\x2\x2\x2\xA3\xA5\x3\x2\x2\x2\xA4\xA2\x3\x2\x2\x2\xA5\xA6\x6"+
+		"\x6\b\x2\xA6\xA7\x5#\x10\x2\xA7\x10\x3\x2\x2\x2\xA8\xA9\a\x31\x2\x2\xA9"+
+		"\xAD\x6\a\t\x2\xAA\xAB\a^\x2\x2\xAB\xAE\v\x2\x2\x2\xAC\xAE\n\r\x2\x2\xAD"+
+		"\xAA\x3\x2\x2\x2\xAD\xAC\x3\x2\x2\x2\xAE\xAF\x3\x2\x2\x2\xAF\xAD\x3\x2"+
+		"\x2\x2\xAF\xB0\x3\x2\x2\x2\xB0\xB1\x3\x2\x2\x2\xB1\xB5\a\x31\x2\x2\xB2"+
+		"\xB4\t\n\x2\x2\xB3\xB2\x3\x2\x2\x2\xB4\xB7\x3\x2\x2\x2\xB5\xB3\x3\x2\x2"+
+		"\x2\xB5\xB6\x3\x2\x2\x2\xB6\x12\x3\x2\x2\x2\xB7\xB5\x3\x2\x2\x2\xB8\xB9"+
+		"\a$\x2\x2\xB9\xBA\x3\x2\x2\x2\xBA\xBB\b\b\x4\x2\xBB\x14\x3\x2\x2\x2\xBC"+
+		"\xBE\a\'\x2\x2\xBD\xBF\t\xE\x2\x2\xBE\xBD\x3\x2\x2\x2\xBE\xBF\x3\x2\x2"+
+		"\x2\xBF\xC0\x3\x2\x2\x2\xC0\xC1\x6\t\n\x2\xC1\xC2\n\x4\x2\x2\xC2\xC3\b"+
+		"\t\x5\x2\xC3\xC4\x3\x2\x2\x2\xC4\xC5\b\t\x6\x2\xC5\x16\x3\x2\x2\x2\xC6"+
+		"\xC7\a}\x2\x2\xC7\xC8\b\n\a\x2\xC8\xC9\x3\x2\x2\x2\xC9\xCA\b\n\b\x2\xCA"+
+		"\x18\x3\x2\x2\x2\xCB\xCC\a\x7F\x2\x2\xCC\xCD\b\v\t\x2\xCD\x1A\x3\x2\x2"+
+		"\x2\xCE\xCF\a>\x2\x2\xCF\xD0\a>\x2\x2\xD0\xE1\x3\x2\x2\x2\xD1\xD3\t\v"+
+		"\x2\x2\xD2\xD1\x3\x2\x2\x2\xD2\xD3\x3\x2\x2\x2\xD3\xD4\x3\x2\x2\x2\xD4"+
+		"\xD5\a$\x2\x2\xD5\xD6\x5\x1D\r\x2\xD6\xD7\a$\x2\x2\xD7\xE2\x3\x2\x2\x2"+
+		"\xD8\xD9\t\v\x2\x2\xD9\xE2\x5\x1D\r\x2\xDA\xDE\t\xF\x2\x2\xDB\xDD\t\x10"+
+		"\x2\x2\xDC\xDB\x3\x2\x2\x2\xDD\xE0\x3\x2\x2\x2\xDE\xDC\x3\x2\x2\x2\xDE"+
+		"\xDF\x3\x2\x2\x2\xDF\xE2\x3\x2\x2\x2\xE0\xDE\x3\x2\x2\x2\xE1\xD2\x3\x2"+
+		"\x2\x2\xE1\xD8\x3\x2\x2\x2\xE1\xDA\x3\x2\x2\x2\xE2\xE3\x3\x2\x2\x2\xE3"+
+		"\xE4\b\f\n\x2\xE4\xE5\b\f\v\x2\xE5\x1C\x3\x2\x2\x2\xE6\xEA\t\x11\x2\x2"+
+		"\xE7\xE9\t\x10\x2\x2\xE8\xE7\x3\x2\x2\x2\xE9\xEC\x3\x2\x2\x2\xEA\xE8\x3"+
+		"\x2\x2\x2\xEA\xEB\x3\x2\x2\x2\xEB\x1E\x3\x2\x2\x2\xEC\xEA\x3\x2\x2\x2"+
+		"\xED\xEF\a\xF\x2\x2\xEE\xED\x3\x2\x2\x2\xEE\xEF\x3\x2\x2\x2\xEF\xF0\x3"+
+		"\x2\x2\x2\xF0\xF3\a\f\x2\x2\xF1\xF3\a\xF\x2\x2\xF2\xEE\x3\x2\x2\x2\xF2"+
+		"\xF1\x3\x2\x2\x2\xF3 \x3\x2\x2\x2\xF4\xF5\a?\x2\x2\xF5\xF6\a\x64\x2\x2"+
+		"\xF6\xF7\ag\x2\x2\xF7\xF8\ai\x2\x2\xF8\xF9\ak\x2\x2\xF9\xFA\ap\x2\x2\xFA"+
+		"\x102\x3\x2\x2\x2\xFB\xFF\t\x12\x2\x2\xFC\xFE\n\f\x2\x2\xFD\xFC\x3\x2"+
+		"\x2\x2\xFE\x101\x3\x2\x2\x2\xFF\xFD\x3\x2\x2\x2\xFF\x100\x3\x2\x2\x2\x100"+
+		"\x103\x3\x2\x2\x2\x101\xFF\x3\x2\x2\x2\x102\xFB\x3\x2\x2\x2\x102\x103"+
+		"\x3\x2\x2\x2\x103\x104\x3\x2\x2\x2\x104\x105\x5\x1F\xE\x2\x105\"\x3\x2"+
+		"\x2\x2\x106\x107\a?\x2\x2\x107\x108\ag\x2\x2\x108\x109\ap\x2\x2\x109\x10A"+
+		"\a\x66\x2\x2\x10A\x112\x3\x2\x2\x2\x10B\x10F\t\x12\x2\x2\x10C\x10E\n\f"+
+		"\x2\x2\x10D\x10C\x3\x2\x2\x2\x10E\x111\x3\x2\x2\x2\x10F\x10D\x3\x2\x2"+
+		"\x2\x10F\x110\x3\x2\x2\x2\x110\x113\x3\x2\x2\x2\x111\x10F\x3\x2\x2\x2"+
+		"\x112\x10B\x3\x2\x2\x2\x112\x113\x3\x2\x2\x2\x113$\x3\x2\x2\x2\x114\x115"+
+		"\x5\x1F\xE\x2\x115\x116\b\x11\f\x2\x116\x11B\x3\x2\x2\x2\x117\x118\a&"+
+		"\x2\x2\x118\x11B\n\f\x2\x2\x119\x11B\v\x2\x2\x2\x11A\x114\x3\x2\x2\x2"+
+		"\x11A\x117\x3\x2\x2\x2\x11A\x119\x3\x2\x2\x2\x11B&\x3\x2\x2\x2\x11C\x11D"+
+		"\a$\x2\x2\x11D\x11E\x3\x2\x2\x2\x11E\x11F\b\x12\r\x2\x11F(\x3\x2\x2\x2"+
+		"\x120\x121\a%\x2\x2\x121\x122\a}\x2\x2\x122\x123\x3\x2\x2\x2\x123\x124"+
+		"\b\x13\b\x2\x124*\x3\x2\x2\x2\x125\x126\x5\x1F\xE\x2\x126\x127\b\x14\xE"+
+		"\x2\x127\x131\x3\x2\x2\x2\x128\x129\a^\x2\x2\x129\x12C\v\x2\x2\x2\x12A"+
+		"\x12C\n\x13\x2\x2\x12B\x128\x3\x2\x2\x2\x12B\x12A\x3\x2\x2\x2\x12C\x12D"+
+		"\x3\x2\x2\x2\x12D\x12B\x3\x2\x2\x2\x12D\x12E\x3\x2\x2\x2\x12E\x131\x3"+
+		"\x2\x2\x2\x12F\x131\a%\x2\x2\x130\x125\x3\x2\x2\x2\x130\x12B\x3\x2\x2"+
+		"\x2\x130\x12F\x3\x2\x2\x2\x131,\x3\x2\x2\x2\x132\x133\x6\x15\v\x2\x133"+
+		"\x134\v\x2\x2\x2\x134\x135\b\x15\xF\x2\x135\x136\x3\x2\x2\x2\x136\x137"+
+		"\b\x15\r\x2\x137.\x3\x2\x2\x2\x138\x139\a%\x2\x2\x139\x13A\a}\x2\x2\x13A"+
+		"\x13B\x3\x2\x2\x2\x13B\x13C\b\x16\b\x2\x13C\x30\x3\x2\x2\x2\x13D\x13E"+
+		"\x5\x1F\xE\x2\x13E\x13F\b\x17\x10\x2\x13F\x16F\x3\x2\x2\x2\x140\x141\a"+
+		"^\x2\x2\x141\x16F\v\x2\x2\x2\x142\x148\a*\x2\x2\x143\x144\a^\x2\x2\x144"+
+		"\x147\v\x2\x2\x2\x145\x147\n\x5\x2\x2\x146\x143\x3\x2\x2\x2\x146\x145"+
+		"\x3\x2\x2\x2\x147\x14A\x3\x2\x2\x2\x148\x146\x3\x2\x2\x2\x148\x149\x3"+
+		"\x2\x2\x2\x149\x14B\x3\x2\x2\x2\x14A\x148\x3\x2\x2\x2\x14B\x16B\a+\x2"+
+		"\x2\x14C\x152\a]\x2\x2\x14D\x14E\a^\x2\x2\x14E\x151\v\x2\x2\x2\x14F\x151"+
+		"\n\x6\x2\x2\x150\x14D\x3\x2\x2\x2\x150\x14F\x3\x2\x2\x2\x151\x154\x3\x2"+
+		"\x2\x2\x152\x150\x3\x2\x2\x2\x152\x153\x3\x2\x2\x2\x153\x155\x3\x2\x2"+
+		"\x2\x154\x152\x3\x2\x2\x2\x155\x16B\a_\x2\x2\x156\x15C\a}\x2\x2\x157\x158"+
+		"\a^\x2\x2\x158\x15B\v\x2\x2\x2\x159\x15B\n\a\x2\x2\x15A\x157\x3\x2\x2"+
+		"\x2\x15A\x159\x3\x2\x2\x2\x15B\x15E\x3\x2\x2\x2\x15C\x15A\x3\x2\x2\x2"+
+		"\x15C\x15D\x3\x2\x2\x2\x15D\x15F\x3\x2\x2\x2\x15E\x15C\x3\x2\x2\x2\x15F"+
+		"\x16B\a\x7F\x2\x2\x160\x166\a>\x2\x2\x161\x162\a^\x2\x2\x162\x165\v\x2"+
+		"\x2\x2\x163\x165\n\b\x2\x2\x164\x161\x3\x2\x2\x2\x164\x163\x3\x2\x2\x2"+
+		"\x165\x168\x3\x2\x2\x2\x166\x164\x3\x2\x2\x2\x166\x167\x3\x2\x2\x2\x167"+
+		"\x169\x3\x2\x2\x2\x168\x166\x3\x2\x2\x2\x169\x16B\a@\x2\x2\x16A\x142\x3"+
+		"\x2\x2\x2\x16A\x14C\x3\x2\x2\x2\x16A\x156\x3\x2\x2\x2\x16A\x160\x3\x2"+
+		"\x2\x2\x16B\x16F\x3\x2\x2\x2\x16C\x16D\x6\x17\f\x2\x16D\x16F\n\x14\x2"+
+		"\x2\x16E\x13D\x3\x2\x2\x2\x16E\x140\x3\x2\x2\x2\x16E\x16A\x3\x2\x2\x2"+
+		"\x16E\x16C\x3\x2\x2\x2\x16F\x32\x3\x2\x2\x2\x170\x174\x6\x18\r\x2\x171"+
+		"\x173\t\x12\x2\x2\x172\x171\x3\x2\x2\x2\x173\x176\x3\x2\x2\x2\x174\x172"+
+		"\x3\x2\x2\x2\x174\x175\x3\x2\x2\x2\x175\x177\x3\x2\x2\x2\x176\x174\x3"+
+		"\x2\x2\x2\x177\x17B\x5\x1D\r\x2\x178\x17A\t\x12\x2\x2\x179\x178\x3\x2"+
+		"\x2\x2\x17A\x17D\x3\x2\x2\x2\x17B\x179\x3\x2\x2\x2\x17B\x17C\x3\x2\x2"+
+		"\x2\x17C\x17E\x3\x2\x2\x2\x17D\x17B\x3\x2\x2\x2\x17E\x17F\b\x18\x11\x2"+
+		"\x17F\x180\x3\x2\x2\x2\x180\x181\b\x18\r\x2\x181\x34\x3\x2\x2\x2\x182"+
+		"\x183\a%\x2\x2\x183\x184\a}\x2\x2\x184\x185\x3\x2\x2\x2\x185\x186\b\x19"+
+		"\b\x2\x186\x36\x3\x2\x2\x2\x187\x188\x5\x1F\xE\x2\x188\x189\b\x1A\x12"+
+		"\x2\x189\x193\x3\x2\x2\x2\x18A\x18B\a^\x2\x2\x18B\x18E\v\x2\x2\x2\x18C"+
+		"\x18E\n\x15\x2\x2\x18D\x18A\x3\x2\x2\x2\x18D\x18C\x3\x2\x2\x2\x18E\x18F"+
+		"\x3\x2\x2\x2\x18F\x18D\x3\x2\x2\x2\x18F\x190\x3\x2\x2\x2\x190\x193\x3"+
+		"\x2\x2\x2\x191\x193\a%\x2\x2\x192\x187\x3\x2\x2\x2\x192\x18D\x3\x2\x2"+
+		"\x2\x192\x191\x3\x2\x2\x2\x193\x38\x3\x2\x2\x2\x194\x198\x6\x1B\xE\x2"+
+		"\x195\x197\t\x12\x2\x2\x196\x195\x3\x2\x2\x2\x197\x19A\x3\x2\x2\x2\x198"+
+		"\x196\x3\x2\x2\x2\x198\x199\x3\x2\x2\x2\x199\x19B\x3\x2\x2\x2\x19A\x198"+
+		"\x3\x2\x2\x2\x19B\x19F\x5\x1D\r\x2\x19C\x19E\t\x12\x2\x2\x19D\x19C\x3"+
+		"\x2\x2\x2\x19E\x1A1\x3\x2\x2\x2\x19F\x19D\x3\x2\x2\x2\x19F\x1A0\x3\x2"+
+		"\x2\x2\x1A0\x1A2\x3\x2\x2\x2\x1A1\x19F\x3\x2\x2\x2\x1A2\x1A3\b\x1B\x13"+
+		"\x2\x1A3\x1A4\x3\x2\x2\x2\x1A4\x1A5\b\x1B\r\x2\x1A5:\x3\x2\x2\x2\x1A6"+
+		"\x1AD\x5\x1F\xE\x2\x1A7\x1A9\n\f\x2\x2\x1A8\x1A7\x3\x2\x2\x2\x1A9\x1AA"+
+		"\x3\x2\x2\x2\x1AA\x1A8\x3\x2\x2\x2\x1AA\x1AB\x3\x2\x2\x2\x1AB\x1AD\x3"+
+		"\x2\x2\x2\x1AC\x1A6\x3\x2\x2\x2\x1AC\x1A8\x3\x2\x2\x2\x1AD<\x3\x2\x2\x2"+
+		"=\x2\x3\x4\x5\x6\x41\x43SU]_giqsw{}\x85\x8C\x98\xA2\xAD\xAF\xB5\xBE\xD2"+
+		"\xDE\xE1\xEA\xEE\xF2\xFF\x102\x10F\x112\x11A\x12B\x12D\x130\x146\x148"+
+		"\x150\x152\x15A\x15C\x164\x166\x16A\x16E\x174\x17B\x18D\x18F\x192\x198"+
+		"\x19F\x1AA\x1AC\x14\x3\x4\x2\x3\x4\x3\a\x3\x2\x3\t\x4\a\x4\x2\x3\n\x5"+
+		"\a\x2\x2\x3\v\x6\x3\f\a\x3\f\b\x3\x11\t\x6\x2\x2\x3\x14\n\x3\x15\v\x3"+
+		"\x17\f\x3\x18\r\x3\x1A\xE\x3\x1B\xF";
 
         public static readonly ATN _ATN = new ATNDeserializer().Deserialize(_serializedATN.ToCharArray());
 

@@ -4,6 +4,7 @@ using RestSharp;
 using Peldera.SourceResolver.Infrastructure.HttpRequests;
 using Peldera.SourceResolver.Carthage.DTO;
 using Peldera.SourceResolver.Infrastructure.NetRc;
+using IRestClient = Peldera.SourceResolver.Infrastructure.HttpRequests.IRestClient;
 
 namespace Peldera.SourceResolver.Carthage.PackageDownloader.PackageServices;
 

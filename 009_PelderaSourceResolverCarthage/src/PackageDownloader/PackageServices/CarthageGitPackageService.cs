@@ -1,4 +1,3 @@
-using GitHubClientBalancer.Clients;
 using LibGit2Sharp;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Carthage.DTO;

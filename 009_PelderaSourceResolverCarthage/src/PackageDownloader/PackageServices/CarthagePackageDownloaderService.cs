@@ -1,4 +1,3 @@
-using GitHubClientBalancer.Clients;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Carthage.DTO;
 using Peldera.SourceResolver.Carthage.DTO.Enum;

@@ -5,8 +5,8 @@ namespace Peldera.SourceResolver.SwiftPm.Parser.LockFile;
 /// </summary>
 public interface IReportLockFilePin
 {
-    public string Package { get; set; }
-    public string RepositoryUrl { get; set; }
+    public string? Package { get; set; }
+    public string? RepositoryUrl { get; set; }
     public ReportLockFileState State { get; set; }
     public bool IsDirect { get; set; }
 }

@@ -1,0 +1,9 @@
+namespace Peldera.FileHashing.FileHashesCalculator
+{
+    /// <summary>
+    /// Marker type whose assembly the registration in <see cref="ContainerBuilderExtensions"/> scans.
+    /// </summary>
+    internal sealed class AssemblyAnchor
+    {
+    }
+}

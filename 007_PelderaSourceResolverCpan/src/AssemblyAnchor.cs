@@ -1,0 +1,6 @@
+namespace Peldera.SourceResolver.Cpan;
+
+/// <summary>
+/// Marker type whose assembly the registrar module scans.
+/// </summary>
+internal sealed class AssemblyAnchor;

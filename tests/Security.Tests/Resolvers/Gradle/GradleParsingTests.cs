@@ -1,0 +1,130 @@
+using Autofac;
+using Peldera.Logging.Autofac.Extensions;
+using Peldera.SourceResolver.Gradle;
+using Peldera.SourceResolver.Gradle.Models;
+using Peldera.SourceResolver.Infrastructure;
+using Peldera.SourceResolver.PackageManagersDomain;
+using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
+using Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
+using Xunit;
+
+namespace Security.Tests.Resolvers.Gradle;
+
+/// <summary>
+/// What the Gradle resolver (027) rests on: the `gradle dependencies` text tree (one block per
+/// configuration) and the settings.gradle reader.
+/// </summary>
+public sealed class GradleParsingTests : IDisposable
+{
+    private const string Output =
+        "\n------------------------------------------------------------\nRoot project\n" +
+        "------------------------------------------------------------\n\n" +
+        "annotationProcessor - Annotation processors and their dependencies for source set 'main'.\nNo dependencies\n\n" +
+        "compileClasspath - Compile classpath for source set 'main'.\n" +
+        "+--- org.example.demo:liba:1.0.0\n" +
+        "|    \\--- org.example.demo:libc:2.0.0\n" +
+        "+--- org.example.demo:libd:1.+ -> 1.4.0\n" +
+        "\\--- project :lib\n" +
+        "     \\--- org.example.demo:libe:5.0 (*)\n\n" +
+        "implementation - Implementation only dependencies for source set 'main'. (n)\n" +
+        "\\--- org.example.demo:liba:1.0.0 (n)\n\n" +
+        "testCompileClasspath - Compile classpath for source set 'test'.\n" +
+        "+--- org.example.demo:liba:1.0.0\n" +
+        "|    \\--- org.example.demo:libc:2.0.0\n" +
+        "\\--- org.example.demo:libb:1.1.0\n\n" +
+        "(*) - dependencies omitted (listed previously)\n";
+
+    private readonly IContainer _container;
+
+    public GradleParsingTests()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterExtendedLoggerModule();
+        builder.RegisterModule<InfrastructureRegistrar>();
+        builder.RegisterModule<PackageManagersDomainRegistrar>();
+        builder.RegisterModule<GradleRegistrarModule>();
+        _container = builder.Build();
+    }
+
+    public void Dispose() => _container.Dispose();
+
+    private Dictionary<string, ResolvedDependencyV1> Resolve(IEnumerable<IGradleTextTreeRow> rows)
+    {
+        var service = _container.Resolve<IDependencyResolutionService>();
+        TextTreeDependencyResolver<IGradleTextTreeRow>.ResolveTreeDependencies(rows, service);
+        return ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies
+            .ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}");
+    }
+
+    [Fact]
+    public void TextTree_GivesOneTreeOverAllConfigurations()
+    {
+        var parsed = _container.Resolve<IGradleTextTreeRow>().Parse(Output, ignoreFailedDependencies: false);
+        Assert.False(parsed.IsPartialResult);
+
+        var deps = Resolve(parsed.Dependencies);
+
+        // Rows with a ranged requested version ("1.+ -> 1.4.0") keep the selected version; "(n)"
+        // blocks are skipped; a project row is dropped and its children are promoted.
+        Assert.Contains("org.example.demo:libd@1.4.0", deps.Keys);
+        Assert.Contains("org.example.demo:libe@5.0", deps.Keys);
+        Assert.DoesNotContain(deps.Keys, k => k.Contains("project"));
+        Assert.True(deps["org.example.demo:libe@5.0"].IsDirect);
+        var compileLiba = deps.Values.Where(d => d.Id.Name == "org.example.demo:liba").ToList();
+        Assert.All(compileLiba, d => Assert.True(d.IsDirect));
+        Assert.All(compileLiba, d => Assert.Equal("org.example.demo:libc", Assert.Single(d.Children).Name));
+        // Configurations whose name holds "test" give development dependencies.
+        Assert.True(deps["org.example.demo:libb@1.1.0"].IsDevelopment);
+        Assert.Contains(compileLiba, d => !d.IsDevelopment);
+        Assert.Contains(compileLiba, d => d.IsDevelopment);
+        Assert.All(deps.Values, d => Assert.Equal(ResolvingModuleType.Gradle, d.ResolvingModuleType));
+    }
+
+    [Fact]
+    public void ScopeFlags_SelectConfigurationsAndDevelopmentScopes()
+    {
+        var row = _container.Resolve<IGradleTextTreeRow>();
+
+        var included = Resolve(row.Parse(Output, false, includedScopes: new[] { "compileClasspath" }, devDependenciesScopes: new[] { "compileClasspath" }).Dependencies);
+        Assert.DoesNotContain("org.example.demo:libb@1.1.0", included.Keys);
+        Assert.All(included.Values, d => Assert.True(d.IsDevelopment));
+
+        var excluded = Resolve(row.Parse(Output, false, excludedScopes: new[] { "compileClasspath" }).Dependencies);
+        Assert.Equal(new[] { "org.example.demo:liba@1.0.0", "org.example.demo:libb@1.1.0", "org.example.demo:libc@2.0.0" },
+            excluded.Keys.OrderBy(k => k));
+    }
+
+    [Fact]
+    public void FailedRow_ThrowsUnlessFailuresAreIgnored()
+    {
+        const string failed = "compileClasspath - Compile classpath for source set 'main'.\n" +
+                              "+--- org.example.demo:liba:1.0.0\n\\--- org.example.private:gone:3.0 FAILED\n";
+        var row = _container.Resolve<IGradleTextTreeRow>();
+
+        Assert.Throws<PrivateArtifactoryInaccessibleException>(() => row.Parse(failed, ignoreFailedDependencies: false));
+
+        var partial = row.Parse(failed, ignoreFailedDependencies: true);
+        Assert.True(partial.IsPartialResult);
+        Assert.Contains("org.example.private:gone@3.0", Resolve(partial.Dependencies).Keys);
+    }
+
+    [Fact]
+    public async Task SettingsReader_DropsCommentsAndFindsCustomBuildFileNames()
+    {
+        var folder = ProgramRunner.NewFolder();
+        var settings = Path.Combine(folder, "settings.gradle");
+        File.WriteAllText(settings,
+            "// the modules\nrootProject.name = 'demo'\n\ninclude 'app', 'lib' /* two */\n" +
+            "project(':lib').buildFileName = 'lib.gradle'\n");
+        var reader = _container.Resolve<IGradleSettingsFileReader>();
+
+        var content = (await reader.ReadSettingsFileContent(settings)).Select(l => l.Trim()).ToList();
+
+        Assert.Equal(new[] { "rootProject.name = 'demo'", "include 'app', 'lib'", "project(':lib').buildFileName = 'lib.gradle'" }, content);
+        Assert.Equal("lib.gradle", reader.GetModuleCustomBuildFileName(content, "lib"));
+        Assert.Equal(string.Empty, reader.GetModuleCustomBuildFileName(content, "app"));
+        Assert.Empty(await reader.ReadSettingsFileContent(Path.Combine(folder, "missing.gradle")));
+    }
+}

@@ -1,0 +1,105 @@
+using Autofac;
+using Autofac.Features.Indexed;
+using Peldera.Logging.Autofac.Extensions;
+using Peldera.SourceResolver.CommandExecution;
+using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
+using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.ScaResolver;
+
+namespace Security.Tests.Resolvers.Shared;
+
+/// <summary>
+/// The program's resolver registrations (ScaResolverRegistrar), optionally with a stand-in for the
+/// command executor, driven as the source resolver drives them: the analyzers pick manifests, the
+/// resolver each names resolves them. Results use the old tree (children listed per dependency).
+/// </summary>
+public sealed class ResolverHost : IDisposable
+{
+    private readonly IContainer _container;
+
+    public ResolverHost(ICommandExecutor? commandExecutor = null)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterExtendedLoggerModule();
+        builder.RegisterModule<ScaResolverRegistrar>();
+        if (commandExecutor != null)
+        {
+            builder.RegisterInstance(commandExecutor).As<ICommandExecutor>();
+        }
+
+        _container = builder.Build();
+    }
+
+    public ScanArguments Arguments { get; } = new() { ShouldResolvePartialResults = false, ScanTimeoutInSeconds = 600 };
+
+    /// <summary>Runs the analyzer of type T over the folder's files and resolves what it configured.</summary>
+    public async Task<List<DependencyResolutionResult>> Resolve<T>(string folder) where T : IResolveOptionsAnalyzer
+    {
+        // The providers hold the arguments per async flow, so they are set in the caller's flow.
+        _container.Resolve<IScanArgumentsProvider>().SetScanArguments(Arguments);
+        _container.Resolve<ICancellationTokenProvider>().SetScanCancellationToken(Arguments.ScanTimeoutInSeconds);
+        await using var scope = _container.BeginLifetimeScope();
+
+        var files = Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+            .Select(f => Path.GetRelativePath(folder, f)).OrderBy(f => f).ToList();
+        var analyzer = scope.Resolve<IEnumerable<IResolveOptionsAnalyzer>>().OfType<T>().Single();
+        var configuration = await analyzer.GenerateResolveOptions(files, folder);
+        var resolvers = scope.Resolve<IIndex<string, IDependencyResolver>>();
+
+        var results = new List<DependencyResolutionResult>();
+        foreach (var (manifest, options) in configuration.FileResolveConfigurations)
+        {
+            results.AddRange(await resolvers[options.DependencyResolver].ResolveDependencies(folder, manifest, options));
+        }
+
+        return results;
+    }
+
+    public T Get<T>() where T : notnull => _container.Resolve<T>();
+
+    public void Dispose() => _container.Dispose();
+
+    public static string Write(string folder, string relativePath, string content)
+    {
+        var path = Path.Combine(folder, relativePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, content);
+        return path;
+    }
+
+    /// <summary>The dependencies of an old-tree result by name, each with its children's names.</summary>
+    public static Dictionary<string, ResolvedDependencyV1> ByName(DependencyResolutionResult result) =>
+        ((DependencyResolutionResultV1)result).Dependencies.GroupBy(d => d.Id.Name).ToDictionary(g => g.Key, g => g.First());
+}
+
+/// <summary>Answers commands from a table of command prefixes; anything else succeeds with no output.</summary>
+public sealed class FakeCommandExecutor : ICommandExecutor
+{
+    private readonly List<(string Prefix, CommandResult Result)> _answers = [];
+
+    public List<string> Commands { get; } = [];
+
+    public FakeCommandExecutor Answer(string commandPrefix, string output, int exitCode = 0)
+    {
+        _answers.Add((commandPrefix, new CommandResult(output, exitCode == 0 ? "" : "failed", exitCode)));
+        return this;
+    }
+
+    public Task<CommandResult> ExecuteCommand(CommandRequest request)
+    {
+        lock (Commands)
+        {
+            Commands.Add(request.Command);
+        }
+
+        var match = _answers.LastOrDefault(a => request.Command.StartsWith(a.Prefix));
+        return Task.FromResult(match.Result ?? new CommandResult("", "", 0));
+    }
+
+    public Task<CommandResult> ExecuteCommandAndReadOutputFile(CommandRequest request) => ExecuteCommand(request);
+
+    public async Task<bool> IsCommandSuccessfullyExecuted(CommandRequest request) =>
+        (await ExecuteCommand(request)).ExitCode == 0;
+}
