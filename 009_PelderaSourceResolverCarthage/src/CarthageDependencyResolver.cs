@@ -71,13 +71,13 @@ namespace Peldera.SourceResolver.Carthage
             string relativeFilePath, ResolveOptions resolveOptions)
         {
             // A Cartfile with a Cartfile.resolved beside it is not parsed itself; it only reports
-            // NoPackageManagerFile so the resolved file's entry supplies the tree.
+            // FileNotFound so the resolved file's entry supplies the tree.
             if (resolveOptions is not CarthageResolveOptions carthageResolveOption ||
                 carthageResolveOption.FileShouldNotBeResolved)
             {
                 _dependencyResolutionService.SetPackageManagerFile(relativeFilePath);
                 _dependencyResolutionService.SetResolvingModuleType(ResolvingModuleType.Carthage);
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.NoPackageManagerFile);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FileNotFound);
                 _logger.Debug($"{relativeFilePath} will be resolved with Cartfile.resolved");
                 return EndDependencyResolution().ToArray();
             }
@@ -140,12 +140,12 @@ namespace Peldera.SourceResolver.Carthage
                     new CarthageProjectFilesContent(pathProject, carthageManifestFileContents, isPrivate);
                 await _carthageHierarchyBuilder.HierarchyBuilder(_dependencyResolutionService, carthage);
                 // Success is set only after the hierarchy builder completes without throwing.
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Success);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
             }
             catch (Exception ex)
             {
                 _logger.Warning(ex.Message, ex);
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failed);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                 _dependencyResolutionService.SetMessage($"CarthageDependencyResolver failed - {ex.Message}");
             }
         }

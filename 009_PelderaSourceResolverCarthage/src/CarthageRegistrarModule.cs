@@ -1,4 +1,6 @@
 using Autofac;
+using Peldera.Infra;
+using Peldera.SourceResolver.Carthage.Cache;
 using Peldera.SourceResolver.Carthage.Providers;
 using Peldera.SourceResolver.GitHubClientBalancer.Autofac;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
@@ -27,6 +29,7 @@ namespace Peldera.SourceResolver.Carthage
                 .Named<IDependencyResolver>(nameof(CarthageDependencyResolver));
 
             builder.RegisterGithubClientBalancer();
+            builder.RegisterConfiguration<ICarthageCacheConfiguration>();
         }
     }
 }

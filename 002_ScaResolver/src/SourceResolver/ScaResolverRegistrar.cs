@@ -40,6 +40,7 @@ public sealed class ScaResolverRegistrar : Autofac.Module
         builder.RegisterType<SourceResolver>().As<ISourceResolver>().InstancePerLifetimeScope();
 
         // Package-manager resolvers.
+        builder.RegisterModule<Peldera.SourceResolver.Carthage.CarthageRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.CocoaPods.CocoaPodsRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.SwiftPm.SwiftPmRegistrarModule>();
         builder.RegisterModule<Peldera.SourceResolver.GoModules.GoModulesRegistrarModule>();

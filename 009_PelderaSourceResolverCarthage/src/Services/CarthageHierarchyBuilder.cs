@@ -176,9 +176,9 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
                 // A partial success is kept rather than downgraded, so one failed package does not
                 // mark the whole run as failed.
                 if (_dependencyResolutionService.GetDependencyResolverStatus() !=
-                    DependencyResolverStatus.PartialSuccess)
+                    DependencyResolverStatus.PartialResults)
                 {
-                    _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+                    _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                 }
             }
         }
@@ -229,7 +229,7 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
             if (package.RepositoryType is PackageRepositoryType.Github or PackageRepositoryType.Git &&
                 !package.Url.Trim('"').StartsWith("https://github.com/"))
             {
-                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+                _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             }
             
             var packageDependencies = await GetManifestDependencies(package, projectPath);
@@ -251,7 +251,7 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
                     catch (Exception)
                     {
                         _logger.Info($"Failed to resolve dependency for the {dependency.Id}");
-                        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.Failure);
+                        _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
                     }
                 }
             }

@@ -169,6 +169,7 @@ public sealed class SbtFallbackService : ISbtFallbackService
         try
         {
             var filePath = _fileSystem.Path.Combine(fileDir, "ivys", "ivy.xml");
+            _fileSystem.CreateFile(filePath);
             await _fileSystem.WriteFileAsync(filePath, fileContent, _cancellationToken);
         }
         catch (Exception exception)

@@ -30,7 +30,7 @@ public class ProgramStartTests
 
         // The private dependency flags come together, with a known type.
         var folder = ProgramRunner.NewFolder();
-        var badType = ProgramRunner.Run("offline", "-s", folder, "-r", Path.Combine(folder, "out.json"),
+        var badType = ProgramRunner.Run("offline", "-n", "p", "-s", folder, "-r", Path.Combine(folder, "out.json"),
             "--private-dependency-type", "Cobol", "--private-dependency-name", "a", "--private-dependency-version", "1");
         Assert.NotEqual(0, badType.ExitCode);
     }
@@ -41,7 +41,7 @@ public class ProgramStartTests
         var folder = ProgramRunner.NewFolder();
         var ini = Path.Combine(folder, "Configuration.ini");
         File.WriteAllText(ini, "[sca]\nProjectName=a\n");
-        var result = ProgramRunner.Run("offline", "-c", ini, "-s", folder, "-r", Path.Combine(folder, "out.json"), "--logs-path", folder);
+        var result = ProgramRunner.Run("offline", "-n", "p", "-c", ini, "-s", folder, "-r", Path.Combine(folder, "out.json"), "--logs-path", folder);
         Assert.Equal(10, result.ExitCode);
     }
 
@@ -86,12 +86,29 @@ public class ProgramStartTests
         var folder = ProgramRunner.NewFolder();
         var ini = Path.Combine(folder, "Configuration.ini");
         File.WriteAllText(ini, "x");
-        var failing = ProgramRunner.Run("offline", "-c", ini, "-s", folder, "-r", Path.Combine(folder, "o.json"), "--logs-path", folder, "--bypass-exitcode");
+        var failing = ProgramRunner.Run("offline", "-n", "p", "-c", ini, "-s", folder, "-r", Path.Combine(folder, "o.json"), "--logs-path", folder, "--bypass-exitcode");
         // The unsupported configuration exits before the bypass flag applies.
         Assert.Equal(10, failing.ExitCode);
 
-        var sastWithoutResultPath = ProgramRunner.Run("offline", "-s", folder, "-r", Path.Combine(folder, "o.json"), "--logs-path", folder,
+        var sastWithoutResultPath = ProgramRunner.Run("offline", "-n", "p", "-s", folder, "-r", Path.Combine(folder, "o.json"), "--logs-path", folder,
             "--cxserver", "http://127.0.0.1:9", "--cxuser", "u", "--cxpassword", "p", "--cxprojectid", "1");
         Assert.Equal(5, sastWithoutResultPath.ExitCode);
+    }
+
+    [Fact]
+    public void FailedManifestBreaksTheBuildOnlyWhenAsked()
+    {
+        var folder = ProgramRunner.NewFolder();
+        Directory.CreateDirectory(Path.Combine(folder, "Packages"));
+        File.WriteAllText(Path.Combine(folder, "Packages", "manifest.json"), "{\"dependencies\": {");
+        var output = Path.Combine(ProgramRunner.NewFolder(), "r.json");
+        string[] args = ["offline", "-n", "p", "-s", folder, "-r", output, "--logs-path", Path.GetDirectoryName(output)!];
+
+        Assert.Equal(0, ProgramRunner.Run(args).ExitCode);
+        var json = JObject.Parse(File.ReadAllText(output));
+        Assert.Equal("FailedToResolve", (string)json["DependencyResolutionResults"]![0]!["DependencyResolverStatus"]!);
+
+        Assert.Equal(9, ProgramRunner.Run([.. args, "--break-on-manifest-failure"]).ExitCode);
+        Assert.Equal(0, ProgramRunner.Run([.. args, "--break-on-manifest-failure", "--bypass-exitcode"]).ExitCode);
     }
 }

@@ -74,16 +74,22 @@ public sealed class ResolverHost : IDisposable
         ((DependencyResolutionResultV1)result).Dependencies.GroupBy(d => d.Id.Name).ToDictionary(g => g.Key, g => g.First());
 }
 
-/// <summary>Answers commands from a table of command prefixes; anything else succeeds with no output.</summary>
+/// <summary>
+/// Answers commands from a table: the last answer whose text the command contains wins; anything else
+/// succeeds with no output.
+/// </summary>
 public sealed class FakeCommandExecutor : ICommandExecutor
 {
-    private readonly List<(string Prefix, CommandResult Result)> _answers = [];
+    private readonly List<(string Part, CommandResult Result)> _answers = [];
 
     public List<string> Commands { get; } = [];
 
-    public FakeCommandExecutor Answer(string commandPrefix, string output, int exitCode = 0)
+    /// <summary>Called with each command before it is answered, e.g. to look at files it would read.</summary>
+    public Action<CommandRequest>? OnCommand { get; set; }
+
+    public FakeCommandExecutor Answer(string commandPart, string output, int exitCode = 0)
     {
-        _answers.Add((commandPrefix, new CommandResult(output, exitCode == 0 ? "" : "failed", exitCode)));
+        _answers.Add((commandPart, new CommandResult(output, exitCode == 0 ? "" : "failed", exitCode)));
         return this;
     }
 
@@ -94,7 +100,9 @@ public sealed class FakeCommandExecutor : ICommandExecutor
             Commands.Add(request.Command);
         }
 
-        var match = _answers.LastOrDefault(a => request.Command.StartsWith(a.Prefix));
+        OnCommand?.Invoke(request);
+
+        var match = _answers.LastOrDefault(a => request.Command.Contains(a.Part));
         return Task.FromResult(match.Result ?? new CommandResult("", "", 0));
     }
 
