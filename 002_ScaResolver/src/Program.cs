@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -14,6 +15,7 @@ using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.Logging.Apm.Extensions;
 using Peldera.Logging.Logger;
+using Peldera.MicroserviceCommunication.ApiClient;
 using Peldera.MicroserviceCommunication.Mvc.Autofac;
 using Peldera.SastCorrelationInfra;
 using Peldera.SastCorrelationInfra.Interfaces;
@@ -198,7 +200,8 @@ namespace ScaResolver
                 // This exception carries its own exit code instead of a fixed one.
                 BypassExitCode(opts, (int)ex.ErrorCode);
             }
-            catch (ForbiddenException ex)
+            // A 403 answer of the cloud reaches here as the REST client's error, alone or as the cause.
+            catch (Exception ex) when (ex is ForbiddenException || (ex as MicroserviceRequestException ?? ex.InnerException as MicroserviceRequestException)?.StatusCode == HttpStatusCode.Forbidden)
             {
                 _logger.Error(ex.Message, ex);
                 _logger.Debug(ex.StackTrace);
@@ -249,6 +252,13 @@ namespace ScaResolver
                     opts.ScanTags,
                     opts.BreakOnManifestFailure,
                     opts.ContainersResultPath);
+
+            // A local-only run has no cloud scan: only the hint and the saved paths are printed.
+            if (opts.DisableEvidenceCloudAnalysis)
+            {
+                PrintScanSummary(reportResult, opts);
+                return;
+            }
 
             await RunCloudLogic(container, reportResult, opts);
         }

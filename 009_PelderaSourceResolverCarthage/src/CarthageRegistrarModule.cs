@@ -1,5 +1,4 @@
 using Autofac;
-using Peldera.Infra;
 using Peldera.SourceResolver.Carthage.Cache;
 using Peldera.SourceResolver.Carthage.Providers;
 using Peldera.SourceResolver.GitHubClientBalancer.Autofac;
@@ -29,7 +28,7 @@ namespace Peldera.SourceResolver.Carthage
                 .Named<IDependencyResolver>(nameof(CarthageDependencyResolver));
 
             builder.RegisterGithubClientBalancer();
-            builder.RegisterConfiguration<ICarthageCacheConfiguration>();
+            Peldera.Infra.AutofacConfigurationExtensions.RegisterConfiguration<ICarthageCacheConfiguration>(builder);
         }
     }
 }

@@ -95,7 +95,7 @@ public sealed class GoModulesDependencyResolver : IDependencyResolver
         }
         catch (Exception ex)
         {
-            // Without partial results, any other exception ends in a Failure result carrying the
+            // Without partial results, any other exception ends in a FailedToResolve result carrying the
             // exception message.
             if (!_scanArguments.ShouldResolvePartialResults)
             {

@@ -5,7 +5,11 @@
  * providers, policies and licences come from CloudService.data.json, known vulnerabilities from CloudService.advisories.json
  * (folder: setting CloudService:DataPath, default the program's folder). Everything else is computed
  * from what clients send: uploaded scan results are unzipped and matched against the advisories.
- * Settings: CloudService:ScanSeconds (how long a scan stays Scanning after its analysis, default 1).
+ * Settings: CloudService:ScanSeconds (how long a scan stays Scanning after its analysis, default 1),
+ * CloudService:FailProject (a project name whose scans end Failed, to try a failed scan).
+ * Users marked readOnly are answered 403 Forbidden on every change. Single sign-on: external
+ * providers of type SAML sign in on the stand-in's own page (/identity/external/{login}) with a user
+ * of the provider's tenant; see browser/xdg-open, a browser stand-in for the CLI's SAML path.
  */
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -19,6 +23,7 @@ var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 var dataPath = app.Configuration["CloudService:DataPath"] ?? AppContext.BaseDirectory;
 var scanSeconds = app.Configuration.GetValue("CloudService:ScanSeconds", 1.0);
+var failProject = app.Configuration["CloudService:FailProject"];
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 var data = JsonSerializer.Deserialize<CloudData>(File.ReadAllText(Path.Combine(dataPath, "CloudService.data.json")), json)!;
 var advisories = JsonSerializer.Deserialize<List<Advisory>>(File.ReadAllText(Path.Combine(dataPath, "CloudService.advisories.json")), json)!;
@@ -43,6 +48,11 @@ app.Use(async (ctx, next) =>
             return;
         }
         ctx.Items["tenant"] = session.Tenant;
+        if (session.ReadOnly && !HttpMethods.IsGet(ctx.Request.Method))
+        {
+            ctx.Response.StatusCode = StatusCodes.Status403Forbidden;
+            return;
+        }
     }
     await next();
 });
@@ -62,9 +72,43 @@ app.MapPost("/identity/connect/token", async (HttpRequest request) =>
     var user = data.Users.FirstOrDefault(u => u.Tenant.Equals(tenant, IgnoreCase) && u.Username == form["username"] && u.Password == form["password"]);
     if (user is null)
         return Results.Json(new { error = "invalid_grant", error_description = "invalid username or password" }, statusCode: 400);
+    return Results.Json(new Dictionary<string, object> { ["access_token"] = Issue(user), ["token_type"] = "Bearer", ["expires_in"] = 3600, ["scope"] = "sca_api" });
+});
+string Issue(User user)
+{
     var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-    tokens[token] = new Session(user.Tenant, user.Username, DateTime.UtcNow.AddHours(1));
-    return Results.Json(new Dictionary<string, object> { ["access_token"] = token, ["token_type"] = "Bearer", ["expires_in"] = 3600, ["scope"] = "sca_api" });
+    tokens[token] = new Session(user.Tenant, user.Username, DateTime.UtcNow.AddHours(1), user.ReadOnly);
+    return token;
+}
+
+// B1 SSO: the external login sends the browser to the provider's sign-in page; signing in there as a
+// user of the provider's tenant redirects to the client's redirect_uri with the token in the address.
+var logins = new ConcurrentDictionary<string, (AuthProvider Provider, string RedirectUrl)>();
+app.MapPost("/identity/externalLogin", async (HttpRequest request) =>
+{
+    var form = await request.ReadFormAsync();
+    if (data.AuthenticationProviders.FirstOrDefault(p => p.Active && p.IsExternal && p.Id.ToString() == form["providerid"]) is not { } provider)
+        return Results.BadRequest(new { message = $"Unknown provider {form["providerid"]}" });
+    var login = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    logins[login] = (provider, form["redirectUrl"].ToString());
+    return Results.Redirect($"/identity/external/{login}");
+});
+app.MapGet("/identity/external/{login}", (string login) => logins.TryGetValue(login, out var l)
+    ? Results.Content($"<html><body><h1>{l.Provider.Name}</h1><form method=\"post\"><input name=\"username\"/>" +
+                      "<input name=\"password\" type=\"password\"/><button>Sign in</button></form></body></html>", "text/html")
+    : Results.NotFound());
+app.MapPost("/identity/external/{login}", async (string login, HttpRequest request) =>
+{
+    var form = await request.ReadFormAsync();
+    if (!logins.TryGetValue(login, out var l)) return Results.NotFound();
+    if (data.Users.FirstOrDefault(u => u.Tenant.Equals(l.Provider.Tenant, IgnoreCase) && u.Username == form["username"] && u.Password == form["password"]) is not { } user)
+        return Results.Content("<html><body>Wrong user name or password</body></html>", "text/html", statusCode: 401);
+    logins.TryRemove(login, out _);
+    // redirectUrl is the authorize callback; its redirect_uri (http://localhost:8084/#/successLogin?) comes unencoded.
+    var query = l.RedirectUrl[(l.RedirectUrl.IndexOf('?') + 1)..].Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+    string Random() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    return Results.Redirect($"{query["redirect_uri"]}id_token={Random()}&access_token={Issue(user)}&token_type=Bearer&expires_in=3600" +
+                            $"&scope={query.GetValueOrDefault("scope")}&state={query.GetValueOrDefault("state")}&session_state={Random()}");
 });
 
 app.MapGet("/authenticationproviders/{tenant}", (string tenant) =>
@@ -122,12 +166,13 @@ app.MapPost("/api/scans", (HttpContext ctx, ScanBody body) =>
     if (body.Project!.Type != "rm-project") return Results.BadRequest(new { message = $"Unknown project type {body.Project.Type}" });
     var upload = uploads.Values.FirstOrDefault(u => u.Tenant == TenantOf(ctx) && u.Url == body.Project.Handler?.Url);
     if (upload?.Content is not { } zip) return Results.BadRequest(new { message = $"Nothing was uploaded to {body.Project.Handler?.Url}" });
-    var scan = new Scan(Guid.NewGuid(), TenantOf(ctx), projectId, body.Tags ?? new());
+    var scan = new Scan(Guid.NewGuid(), TenantOf(ctx), projectId, body.Tags ?? new(), zip);
     scans[scan.Id] = scan;
     _ = Task.Run(async () =>
     {
         try
         {
+            if (projects[projectId].Name == failProject) throw new InvalidDataException($"The analysis of project {failProject} failed");
             scan.Report = Analyze(zip, scan.Id);
             await Task.Delay(TimeSpan.FromSeconds(scanSeconds));
             scan.Status = "Done";
@@ -139,6 +184,14 @@ app.MapPost("/api/scans", (HttpContext ctx, ScanBody body) =>
         }
     });
     return Results.Created($"/api/scans/{scan.Id}", new { id = scan.Id });
+});
+
+// The scan as created: its project, tags, status and the entries of its upload (name: bytes).
+app.MapGet("/api/scans/{id:guid}", (HttpContext ctx, Guid id) =>
+{
+    if (ScanOf(ctx, id) is not { } scan) return Results.NotFound();
+    using var archive = new ZipArchive(new MemoryStream(scan.Upload));
+    return Results.Ok(new { scan.Id, Project = new { Id = scan.ProjectId }, scan.Tags, Status = scan.Status, Files = archive.Entries.ToDictionary(e => e.FullName, e => e.Length) });
 });
 
 // B4, B5: status, summary, warnings and container counters of a scan's risk report.
@@ -414,8 +467,8 @@ static byte[] Pdf(IEnumerable<string> lines)
     return Encoding.ASCII.GetBytes(pdf.ToString());
 }
 
-record Session(string Tenant, string Username, DateTime Expires);
-record User(string Tenant, string Username, string Password);
+record Session(string Tenant, string Username, DateTime Expires, bool ReadOnly);
+record User(string Tenant, string Username, string Password, bool ReadOnly = false);
 record AuthProvider(string Tenant, int Id, string Name, bool Active, int? ProviderId, bool IsExternal, string ProviderType);
 record PolicyRule(Guid Id, string Name, string? Severity, int? MinCount, string? Package, string? License);
 record Policy(string Tenant, Guid Id, string Name, string? Description, bool BreakBuild, List<PolicyRule> Rules);
@@ -443,7 +496,7 @@ record Upload(Guid Id, string Tenant, string Signature, string UrlBase, string C
     public byte[]? Content { get; set; }
 }
 
-record Scan(Guid Id, string Tenant, Guid ProjectId, Dictionary<string, string> Tags)
+record Scan(Guid Id, string Tenant, Guid ProjectId, Dictionary<string, string> Tags, byte[] Upload)
 {
     public volatile string Status = "Scanning";
     public string? Message { get; set; }

@@ -134,7 +134,7 @@ app.MapGet("/repos/{owner}/{repo}/contents/{**path}", (string owner, string repo
     using var content = new MemoryStream();
     process.StandardOutput.BaseStream.CopyTo(content);
     process.WaitForExit();
-    return process.ExitCode == 0 ? Results.Bytes(content.ToArray(), "application/vnd.github.raw") : NotFound();
+    return process.ExitCode == 0 ? Results.Bytes(content.ToArray(), "application/vnd.github.v3.raw") : NotFound();
 });
 
 app.MapGet("/files/{**path}", (string path) =>

@@ -143,7 +143,8 @@ public sealed class LocalCommandExecutor : ICommandExecutor
                 environmentVariables
             ) ?? throw new InvalidOperationException($"Failed to start: {processName} {args}");
 
-        // Both streams are always drained, so a full pipe never blocks the child.
+        // Both streams are always drained, so a full pipe never blocks the child. The trailing line
+        // break is dropped, so a one-word answer such as "true" compares as it is printed.
         var outputTask = process.StandardOutput.ReadToEndAsync();
         var errorTask = process.StandardError.ReadToEndAsync();
         await process.WaitForExitAsync();
@@ -153,8 +154,8 @@ public sealed class LocalCommandExecutor : ICommandExecutor
         _logger.Debug($"Command: {request.Command} exited with code: {process.ExitCode}");
 
         return new CommandResult(
-            capture.CaptureOutput ? output : string.Empty,
-            capture.CaptureError ? error : string.Empty,
+            capture.CaptureOutput ? output.TrimEnd() : string.Empty,
+            capture.CaptureError ? error.TrimEnd() : string.Empty,
             process.ExitCode
         );
     }

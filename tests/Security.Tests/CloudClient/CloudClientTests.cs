@@ -1,7 +1,4 @@
-using System.Diagnostics;
 using System.IO.Abstractions;
-using System.Net;
-using System.Net.Sockets;
 using Autofac;
 using ImageResolver.Domain;
 using ImageResolver.Domain.Models;
@@ -32,47 +29,11 @@ namespace Security.Tests.CloudClient;
 /// </summary>
 public sealed class CloudServiceFixture : IDisposable
 {
-    private readonly Process _process;
+    private readonly StandInProcess _process = new("CloudService.dll");
 
-    public CloudServiceFixture()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
+    public string Url => _process.Url;
 
-        _process = Process.Start(new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "CloudService.dll"), "--urls", Url },
-            RedirectStandardOutput = true, RedirectStandardError = true
-        })!;
-        _process.OutputDataReceived += (_, _) => { };
-        _process.ErrorDataReceived += (_, _) => { };
-        _process.BeginOutputReadLine();
-        _process.BeginErrorReadLine();
-
-        using var http = new HttpClient();
-        for (var i = 0; i < 100; i++)
-        {
-            try
-            {
-                if (http.GetAsync($"{Url}/authenticationproviders/acme").Result.IsSuccessStatusCode) return;
-            }
-            catch (AggregateException)
-            {
-            }
-            Thread.Sleep(200);
-        }
-        throw new InvalidOperationException("The cloud stand-in did not start");
-    }
-
-    public string Url { get; }
-
-    public void Dispose()
-    {
-        _process.Kill();
-        _process.Dispose();
-    }
+    public void Dispose() => _process.Dispose();
 }
 
 public sealed class CloudClientTests : IClassFixture<CloudServiceFixture>

@@ -16,7 +16,7 @@ public sealed class JavaResolverRun
     {
         var outFolder = ProgramRunner.NewFolder();
         var resultFile = Path.Combine(outFolder, "result.json");
-        var args = new[] { "offline", "-s", scanFolder, "-r", resultFile, "--logs-path", outFolder }.Concat(extraArgs).ToArray();
+        var args = new[] { "offline", "-s", scanFolder, "-r", resultFile, "-n", "demo", "--logs-path", outFolder }.Concat(extraArgs).ToArray();
         var (exitCode, output) = ProgramRunner.Run(environment, args);
         Assert.True(exitCode == 0, output);
         var json = JObject.Parse(File.ReadAllText(resultFile));
@@ -33,9 +33,11 @@ public sealed class JavaResolverRun
 
     public static string Status(JObject manifest) => (string)manifest["DependencyResolverStatus"]!;
 
+    /// <summary>A name@version listed both as a production and a development node gives the production one.</summary>
     public static Dictionary<string, JObject> Dependencies(JObject manifest) =>
         ((JArray)manifest["Dependencies"]!).Cast<JObject>()
-            .ToDictionary(d => $"{d["Id"]!["Name"]}@{d["Id"]!["Version"]}");
+            .GroupBy(d => $"{d["Id"]!["Name"]}@{d["Id"]!["Version"]}")
+            .ToDictionary(g => g.Key, g => g.OrderBy(d => (bool)d["IsDevelopment"]!).First());
 
     public static string[] Children(JObject dependency) =>
         ((JArray)dependency["Children"]!).Select(c => $"{c["Name"]}@{c["Version"]}").OrderBy(n => n).ToArray();

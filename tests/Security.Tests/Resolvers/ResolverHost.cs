@@ -1,5 +1,6 @@
 using Autofac;
 using Autofac.Features.Indexed;
+using Newtonsoft.Json.Linq;
 using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.CommandExecution;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
@@ -7,6 +8,7 @@ using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.ScaResolver;
+using Xunit;
 
 namespace Security.Tests.Resolvers.Shared;
 
@@ -58,6 +60,27 @@ public sealed class ResolverHost : IDisposable
     }
 
     public T Get<T>() where T : notnull => _container.Resolve<T>();
+
+    /// <summary>
+    /// Runs the program (`offline -s folder -r out`) and returns the results by manifest, each
+    /// dependency as "name:version" with its flags and children, e.g. "debug:4.3.4 direct [ms:2.1.2]".
+    /// </summary>
+    public static Dictionary<string, (string Status, List<string> Dependencies)> RunProgram(string folder,
+        IDictionary<string, string>? environment = null, params string[] extraArguments)
+    {
+        var output = ProgramRunner.NewFolder();
+        var run = ProgramRunner.Run(environment,
+            ["offline", "-s", folder, "-r", output, "-n", "e2e", "--logs-path", Path.Combine(output, "logs"), .. extraArguments]);
+        Assert.True(run.ExitCode == 0, run.Output);
+        var json = JObject.Parse(File.ReadAllText(Directory.GetFiles(output, "e2e-sca-*.json").Single()));
+        return ((JArray)json["DependencyResolutionResults"]!).ToDictionary(
+            r => (string)r["PackageManagerFile"]!,
+            r => ((string)r["DependencyResolverStatus"]!, ((JArray)r["Dependencies"]!).Select(d =>
+                    $"{d["Id"]!["Name"]}:{d["Id"]!["Version"]}" +
+                    ((bool)d["IsDirect"]! ? " direct" : "") + ((bool)d["IsDevelopment"]! ? " dev" : "") +
+                    $" [{string.Join(",", d["Children"]!.Select(c => $"{c["Name"]}:{c["Version"]}").Order())}]")
+                .Order().ToList()));
+    }
 
     public void Dispose() => _container.Dispose();
 

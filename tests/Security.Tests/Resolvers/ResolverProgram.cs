@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 
 namespace Security.Tests.Resolvers;
@@ -9,6 +10,9 @@ namespace Security.Tests.Resolvers;
 /// </summary>
 public static class ResolverProgram
 {
+    /// <summary>Debian's tools first (its python3 is the one with virtualenv and pip).</summary>
+    public static readonly string SystemPath = "/usr/bin:/bin:" + Environment.GetEnvironmentVariable("PATH");
+
     public sealed record Dependency(string Name, string Version, bool IsDirect, bool IsDevelopment, string[] Children)
     {
         /// <summary>For example "alpha 1.0 direct dev [beta]".</summary>
@@ -31,7 +35,7 @@ public static class ResolverProgram
         var resultFile = Path.Combine(outFolder, "result.json");
         var env = new Dictionary<string, string>
         {
-            ["PATH"] = "/usr/bin:/bin:" + Environment.GetEnvironmentVariable("PATH"),
+            ["PATH"] = SystemPath,
             ["IsCloud"] = "false",
         };
         foreach (var (key, value) in environment ?? new Dictionary<string, string>())
@@ -69,5 +73,31 @@ public static class ResolverProgram
         var path = Path.Combine(folder, relativePath);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         File.WriteAllText(path, content);
+    }
+
+    /// <summary>Runs a tool to prepare a test, with Debian's PATH; a non-zero exit code fails.</summary>
+    public static void RunTool(string program, IDictionary<string, string>? environment, string? workingDirectory, params string[] args)
+    {
+        var startInfo = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
+        startInfo.WorkingDirectory = workingDirectory ?? Environment.CurrentDirectory;
+        foreach (var arg in args)
+        {
+            startInfo.ArgumentList.Add(arg);
+        }
+
+        startInfo.Environment["PATH"] = SystemPath;
+        foreach (var (key, value) in environment ?? new Dictionary<string, string>())
+        {
+            startInfo.Environment[key] = value;
+        }
+
+        using var process = Process.Start(startInfo)!;
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        if (process.ExitCode != 0)
+        {
+            throw new InvalidOperationException($"{program} {string.Join(' ', args)} failed: {output}{error.Result}");
+        }
     }
 }

@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using Peldera.Logging.Abstractions.Interfaces;
@@ -15,7 +12,7 @@ namespace Security.Tests.Sast;
 /// <summary>Starts the SAST server stand-in (stubs/SastServer) on a free 127.0.0.1 port.</summary>
 public sealed class SastServerFixture : IDisposable
 {
-    private readonly Process _server;
+    private readonly StandInProcess _server;
     private readonly string _dataFile = Path.GetTempFileName();
 
     public SastServerFixture()
@@ -34,37 +31,10 @@ public sealed class SastServerFixture : IDisposable
                 new JObject { ["id"] = "102", ["name"] = "stale", ["scans"] = new JArray(Scan("3", DateTime.UtcNow.AddDays(-30), "XSS")) })
         }.ToString());
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Url = $"http://127.0.0.1:{port}";
-
-        _server = Process.Start(new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "SastServer.dll"), "--urls", Url, "--DataFile", _dataFile },
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        _server.OutputDataReceived += (_, _) => { };
-        _server.ErrorDataReceived += (_, _) => { };
-        _server.BeginOutputReadLine();
-        _server.BeginErrorReadLine();
-
-        for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
-        {
-            try
-            {
-                using var client = new TcpClient("127.0.0.1", port);
-                break;
-            }
-            catch (SocketException) when (DateTime.UtcNow < deadline && !_server.HasExited)
-            {
-            }
-        }
+        _server = new StandInProcess("SastServer.dll", "--DataFile", _dataFile);
     }
 
-    public string Url { get; }
+    public string Url => _server.Url;
 
     private static JObject Scan(string id, DateTime date, string query) => new()
     {
@@ -73,7 +43,6 @@ public sealed class SastServerFixture : IDisposable
 
     public void Dispose()
     {
-        _server.Kill(true);
         _server.Dispose();
         File.Delete(_dataFile);
     }

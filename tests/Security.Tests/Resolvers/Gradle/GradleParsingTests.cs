@@ -50,12 +50,13 @@ public sealed class GradleParsingTests : IDisposable
 
     public void Dispose() => _container.Dispose();
 
+    /// <summary>Keyed by name@version, with " (dev)" for development nodes.</summary>
     private Dictionary<string, ResolvedDependencyV1> Resolve(IEnumerable<IGradleTextTreeRow> rows)
     {
         var service = _container.Resolve<IDependencyResolutionService>();
         TextTreeDependencyResolver<IGradleTextTreeRow>.ResolveTreeDependencies(rows, service);
         return ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies
-            .ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}");
+            .ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}{(d.IsDevelopment ? " (dev)" : "")}");
     }
 
     [Fact]
@@ -68,17 +69,20 @@ public sealed class GradleParsingTests : IDisposable
 
         // Rows with a ranged requested version ("1.+ -> 1.4.0") keep the selected version; "(n)"
         // blocks are skipped; a project row is dropped and its children are promoted.
-        Assert.Contains("org.example.demo:libd@1.4.0", deps.Keys);
-        Assert.Contains("org.example.demo:libe@5.0", deps.Keys);
-        Assert.DoesNotContain(deps.Keys, k => k.Contains("project"));
+        // Configurations whose name holds "test" give development nodes.
+        Assert.Equal(new[]
+        {
+            "org.example.demo:liba@1.0.0", "org.example.demo:liba@1.0.0 (dev)", "org.example.demo:libb@1.1.0 (dev)",
+            "org.example.demo:libc@2.0.0", "org.example.demo:libc@2.0.0 (dev)", "org.example.demo:libd@1.4.0", "org.example.demo:libe@5.0"
+        }, deps.Keys.OrderBy(k => k, StringComparer.Ordinal));
+        // The ranged request "1.+ -> 1.4.0" keeps the selected version; the project row is left
+        // out and its child promoted to direct.
         Assert.True(deps["org.example.demo:libe@5.0"].IsDirect);
-        var compileLiba = deps.Values.Where(d => d.Id.Name == "org.example.demo:liba").ToList();
-        Assert.All(compileLiba, d => Assert.True(d.IsDirect));
-        Assert.All(compileLiba, d => Assert.Equal("org.example.demo:libc", Assert.Single(d.Children).Name));
-        // Configurations whose name holds "test" give development dependencies.
-        Assert.True(deps["org.example.demo:libb@1.1.0"].IsDevelopment);
-        Assert.Contains(compileLiba, d => !d.IsDevelopment);
-        Assert.Contains(compileLiba, d => d.IsDevelopment);
+        Assert.True(deps["org.example.demo:libd@1.4.0"].IsDirect);
+        Assert.True(deps["org.example.demo:liba@1.0.0"].IsDirect);
+        Assert.Equal("org.example.demo:libc", Assert.Single(deps["org.example.demo:liba@1.0.0"].Children).Name);
+        Assert.Equal("org.example.demo:libc", Assert.Single(deps["org.example.demo:liba@1.0.0 (dev)"].Children).Name);
+        Assert.False(deps["org.example.demo:libc@2.0.0"].IsDirect);
         Assert.All(deps.Values, d => Assert.Equal(ResolvingModuleType.Gradle, d.ResolvingModuleType));
     }
 
@@ -88,12 +92,12 @@ public sealed class GradleParsingTests : IDisposable
         var row = _container.Resolve<IGradleTextTreeRow>();
 
         var included = Resolve(row.Parse(Output, false, includedScopes: new[] { "compileClasspath" }, devDependenciesScopes: new[] { "compileClasspath" }).Dependencies);
-        Assert.DoesNotContain("org.example.demo:libb@1.1.0", included.Keys);
-        Assert.All(included.Values, d => Assert.True(d.IsDevelopment));
+        Assert.Equal(new[] { "org.example.demo:liba@1.0.0 (dev)", "org.example.demo:libc@2.0.0 (dev)", "org.example.demo:libd@1.4.0 (dev)", "org.example.demo:libe@5.0 (dev)" },
+            included.Keys.OrderBy(k => k, StringComparer.Ordinal));
 
         var excluded = Resolve(row.Parse(Output, false, excludedScopes: new[] { "compileClasspath" }).Dependencies);
-        Assert.Equal(new[] { "org.example.demo:liba@1.0.0", "org.example.demo:libb@1.1.0", "org.example.demo:libc@2.0.0" },
-            excluded.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "org.example.demo:liba@1.0.0 (dev)", "org.example.demo:libb@1.1.0 (dev)", "org.example.demo:libc@2.0.0 (dev)" },
+            excluded.Keys.OrderBy(k => k, StringComparer.Ordinal));
     }
 
     [Fact]
@@ -116,7 +120,7 @@ public sealed class GradleParsingTests : IDisposable
         var folder = ProgramRunner.NewFolder();
         var settings = Path.Combine(folder, "settings.gradle");
         File.WriteAllText(settings,
-            "// the modules\nrootProject.name = 'demo'\n\ninclude 'app', 'lib' /* two */\n" +
+            "// the modules\nrootProject.name = 'demo'\n\n/* two\n   modules */\ninclude 'app', 'lib' // and more later\n" +
             "project(':lib').buildFileName = 'lib.gradle'\n");
         var reader = _container.Resolve<IGradleSettingsFileReader>();
 

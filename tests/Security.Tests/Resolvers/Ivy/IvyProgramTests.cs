@@ -7,7 +7,7 @@ namespace Security.Tests.Resolvers.Ivy;
 /// `offline -s DIR` on an ivy.xml + build.xml project, resolved by Debian's ant and ivy: the resolver
 /// injects its report target into build.xml, runs ant, reads the reports and gives build.xml back.
 /// The ivysettings.xml beside the project (Ivy's default settings file) names a seeded repository;
-/// `--ivy-parameters "-lib /usr/share/java/ivy.jar"` puts Ivy's antlib on ant's class path.
+/// `--ivy-parameters=-lib /usr/share/java/ivy.jar` puts Ivy's antlib on ant's class path.
 /// </summary>
 public sealed class IvyProgramTests
 {
@@ -71,16 +71,42 @@ public sealed class IvyProgramTests
     public void IvyProject_GivesTheTreeFromTheReports()
     {
         var project = SeedProject();
-        AssertTree(Offline(project, new Dictionary<string, string>(), "--ivy-parameters", "-lib /usr/share/java/ivy.jar"), project);
+        AssertTree(Offline(project, new Dictionary<string, string>(), "--ivy-parameters=-lib /usr/share/java/ivy.jar"), project);
     }
 
     [Fact]
-    public void OnlyOneReportFlag_IsIgnoredAndTheInjectedTargetRuns()
+    public void OnlyOneReportSetting_IsRefusedAsAFlagAndIgnoredFromTheConfigurationFile()
     {
-        // The harmless mistake: --ivy-report-target without --ivy-report-files-dir. Both are needed
-        // for the user's own target, so the resolver keeps to its injected one.
+        // The harmless mistake: a report target without a report files folder. Both are needed
+        // for the user's own target; the command line refuses a lone flag...
         var project = SeedProject();
-        AssertTree(Offline(project, new Dictionary<string, string>(),
-            "--ivy-parameters", "-lib /usr/share/java/ivy.jar", "--ivy-report-target", "myReports"), project);
+        var refused = ProgramRunner.Run("offline", "-s", project, "-r", Path.Combine(ProgramRunner.NewFolder(), "r.json"),
+            "-n", "demo", "--ivy-report-target", "myReports");
+        Assert.Equal(5, refused.ExitCode);
+        Assert.Contains("\"IvyReportFilesDir\" is not configured", refused.Output);
+
+        // ...and the resolver, given it from the configuration file, keeps to its injected target.
+        var config = Path.Combine(ProgramRunner.NewFolder(), "Configuration.yml");
+        File.WriteAllText(config, "IvyReportTarget: myReports\n");
+        AssertTree(Offline(project, new Dictionary<string, string>(), "-c", config, "--ivy-parameters=-lib /usr/share/java/ivy.jar"), project);
+    }
+
+    [Fact]
+    public void BothReportFlags_RunTheUsersOwnTarget()
+    {
+        var project = SeedProject();
+        var buildXml = BuildXml.Replace("</project>",
+            "  <target name=\"myReports\"><ivy:resolve/><ivy:report todir=\"${basedir}/my-reports\" graph=\"false\" xsl=\"false\" xml=\"true\"/></target>\n</project>");
+        File.WriteAllText(Path.Combine(project, "build.xml"), buildXml);
+
+        var run = Offline(project, new Dictionary<string, string>(), "--ivy-parameters=-lib /usr/share/java/ivy.jar",
+            "--ivy-report-target", "myReports", "--ivy-report-files-dir", "my-reports");
+
+        var manifest = run.Manifest("ivy.xml");
+        Assert.True(Status(manifest) == "FullResults", run.Output);
+        Assert.Equal(new[] { "org.demo:liba@1.0.0", "org.demo:libb@1.1.0", "org.demo:libc@2.0.0" }, Dependencies(manifest).Keys.OrderBy(k => k));
+        // No target was injected this time.
+        Assert.Equal(buildXml, File.ReadAllText(Path.Combine(project, "build.xml")));
+        Assert.False(Directory.Exists(Path.Combine(project, "ivyReports")));
     }
 }

@@ -31,8 +31,9 @@ public sealed class MavenProgramTests
         Write(Path.Combine(project, ".cxsca.configurations", "settings.xml"),
             $"<settings>\n  <localRepository>{repository}</localRepository>\n  <mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf>" +
             "<url>file:///usr/share/maven-repo</url></mirror></mirrors>\n</settings>\n");
-        // The harmless mistake: a pom.xml that is not well-formed XML.
-        Write(Path.Combine(project, "broken", "pom.xml"), "<project><modelVersion>4.0.0</modelVersion><dependencies>\n");
+        // The harmless mistake: a pom.xml that is not well-formed XML (an end tag that doesn't
+        // match), which mvn reports as "Non-parseable POM".
+        Write(Path.Combine(project, "broken", "pom.xml"), "<project><modelVersion>4.0.0</modelVersion><dependencies></project>\n");
 
         var run = Offline(project, new Dictionary<string, string> { ["IsCloud"] = "false" });
 

@@ -56,8 +56,11 @@ public sealed class NativeMavenApiRequestTests
         Assert.Equal(DependencyResolverStatus.PartialResults, result.DependencyResolverStatus);
         Assert.Equal(ResolvingModuleType.Gradle, result.ResolvingModuleType);
         var deps = ((DependencyResolutionResultV1)result).Dependencies.ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}");
-        Assert.Equal(new[] { "org.example.demo:liba@1.0.0", "org.example.demo:libb@1.1.0", "org.example.demo:libc@2.0.0" },
+        Assert.Equal(new[] { "org.example.demo:liba@1.0.0", "org.example.demo:libb@1.1.0", "org.example.demo:libc@2.0.0", "org.example.private:gone@3.0" },
             deps.Keys.OrderBy(k => k));
+        Assert.True(deps["org.example.private:gone@3.0"].PotentialPrivate);
+        Assert.Empty(deps["org.example.private:gone@3.0"].Children);
+        Assert.False(deps["org.example.demo:liba@1.0.0"].PotentialPrivate);
         Assert.True(deps["org.example.demo:liba@1.0.0"].IsDirect);
         Assert.Equal("org.example.demo:libc", Assert.Single(deps["org.example.demo:liba@1.0.0"].Children).Name);
         Assert.False(deps["org.example.demo:libc@2.0.0"].IsDirect);

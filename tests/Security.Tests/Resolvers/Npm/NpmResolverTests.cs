@@ -110,6 +110,31 @@ public sealed class NpmResolverTests : IDisposable
         Assert.DoesNotContain(_npm.Commands, c => c.StartsWith("npm ls --package-lock-only"));
     }
 
+    /// <summary>
+    /// Runs the machine's node and npm against the npm registry. npm's signature check reaches
+    /// sigstore, which may be unreachable: its retries are kept short.
+    /// </summary>
+    [Fact]
+    public void Program_ResolvesWithTheNpmRegistry_AndSkipsABrokenPackageJson()
+    {
+        ResolverHost.Write(_folder, "app/package.json",
+            """{ "name": "app", "version": "1.0.0", "dependencies": { "debug": "4.3.4" }, "devDependencies": { "left-pad": "1.3.0" } }""");
+        ResolverHost.Write(_folder, "broken/package.json", """{ "name": "broken", "dependencies": { "ms": """);
+        var environment = new Dictionary<string, string>
+        {
+            ["npm_config_fetch_retries"] = "1",
+            ["npm_config_fetch_retry_mintimeout"] = "1000",
+            ["npm_config_fetch_retry_maxtimeout"] = "2000"
+        };
+
+        var results = ResolverHost.RunProgram(_folder, environment);
+
+        var app = results["app/package.json"];
+        Assert.Equal("FullResults", app.Status);
+        Assert.Equal(["debug:4.3.4 direct [ms:2.1.2]", "left-pad:1.3.0 direct dev []", "ms:2.1.2 []"], app.Dependencies);
+        Assert.False(results.ContainsKey("broken/package.json"));
+    }
+
     [Fact]
     public async Task WithoutNpm_ReportsNpmNotAvailable()
     {

@@ -1,18 +1,14 @@
-using System.Diagnostics;
-
 namespace Security.Tests.Resolvers.Pip;
 
 /// <summary>
 /// A folder of wheels that stands in for PyPI (unreachable here): pip is pointed at it with
 /// "--no-index --find-links". It holds alpha 1.0 (requires beta), beta 2.0, gamma 0.5, and the
-/// resolver's own tools pipdeptree and graphviz, built from Debian's python3-pipdeptree and
-/// python3-graphviz with Debian's python3 (python3-pip, python3-setuptools, python3-wheel).
+/// resolver's own tools pipdeptree, graphviz and importlib_metadata, built from Debian's
+/// python3-pipdeptree, python3-graphviz, python3-importlib-metadata, python3-zipp and
+/// python3-more-itertools with Debian's python3 (python3-pip, python3-setuptools, python3-wheel).
 /// </summary>
 public static class PipLocalIndex
 {
-    /// <summary>Debian's python3 first, so "python3" is the one with virtualenv and pip.</summary>
-    public static readonly string SystemPath = "/usr/bin:/bin:" + Environment.GetEnvironmentVariable("PATH");
-
     /// <summary>Debian ships pipdeptree 2.2.0; the resolver is told to install that version.</summary>
     public const string PipDepTreeVersion = "2.2.0";
 
@@ -21,6 +17,12 @@ public static class PipLocalIndex
     public static string Folder => s_folder.Value;
 
     public static string PipParameters => $"--no-index --find-links {Folder}";
+
+    /// <summary>
+    /// For PIP_FIND_LINKS: the index and Debian's setuptools and wheel wheels, which pip needs to
+    /// build a local project in isolation.
+    /// </summary>
+    public static string FindLinks => $"{Folder} /usr/share/python-wheels";
 
     private static string Build()
     {
@@ -41,15 +43,18 @@ public static class PipLocalIndex
             File.ReadAllText("/usr/lib/python3/dist-packages/pipdeptree.py")
                 .Replace("backend.FORMATS", "__import__('graphviz').FORMATS"));
 
-        var graphviz = Path.Combine(sources, "graphviz");
-        Directory.CreateDirectory(graphviz);
-        File.WriteAllText(Path.Combine(graphviz, "setup.py"),
-            "from setuptools import setup, find_packages\nsetup(name='graphviz', version='0.20.1', packages=find_packages())\n");
-        CopyFolder("/usr/lib/python3/dist-packages/graphviz", Path.Combine(graphviz, "graphviz"));
+        PackageProject(sources, "graphviz", "0.20.1", "");
+        // The setup-tools flow reads extras through importlib_metadata. Debian's zipp 1.0 imports
+        // more_itertools, which zipp's own wheel carries here so that uninstalling zipp leaves
+        // nothing behind (the zipp on PyPI has no dependencies).
+        PackageProject(sources, "importlib_metadata", "4.12.0", "'zipp>=0.5'");
+        var zipp = Project(sources, "zipp", "1.0.0", "", "packages=['more_itertools'], ");
+        File.Copy("/usr/lib/python3/dist-packages/zipp.py", Path.Combine(zipp, "zipp.py"), overwrite: true);
+        CopyFolder("/usr/lib/python3/dist-packages/more_itertools", Path.Combine(zipp, "more_itertools"));
 
         foreach (var project in Directory.GetDirectories(sources))
         {
-            Run("/usr/bin/python3", "-m", "pip", "wheel", "-q", "--no-deps", "--no-build-isolation", "--no-index", "-w", index, project);
+            ResolverProgram.RunTool("/usr/bin/python3", null, null, "-m", "pip", "wheel", "-q", "--no-deps", "--no-build-isolation", "--no-index", "-w", index, project);
         }
 
         return index;
@@ -65,6 +70,16 @@ public static class PipLocalIndex
         return folder;
     }
 
+    /// <summary>A project around a package folder that Debian installed.</summary>
+    private static void PackageProject(string sources, string name, string version, string requires)
+    {
+        var folder = Path.Combine(sources, name);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "setup.py"),
+            $"from setuptools import setup, find_packages\nsetup(name='{name}', version='{version}', packages=find_packages(), install_requires=[{requires}])\n");
+        CopyFolder($"/usr/lib/python3/dist-packages/{name}", Path.Combine(folder, name));
+    }
+
     private static void CopyFolder(string from, string to)
     {
         Directory.CreateDirectory(to);
@@ -76,25 +91,6 @@ public static class PipLocalIndex
         foreach (var folder in Directory.GetDirectories(from).Where(d => Path.GetFileName(d) != "__pycache__"))
         {
             CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
-        }
-    }
-
-    public static void Run(string program, params string[] args)
-    {
-        var startInfo = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in args)
-        {
-            startInfo.ArgumentList.Add(arg);
-        }
-
-        startInfo.Environment["PATH"] = SystemPath;
-        using var process = Process.Start(startInfo)!;
-        var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        if (process.ExitCode != 0)
-        {
-            throw new InvalidOperationException($"{program} {string.Join(' ', args)} failed: {output}{error.Result}");
         }
     }
 }

@@ -34,11 +34,6 @@ public sealed class PipOneByOneInstallTests : IDisposable
         builder.RegisterModule<InfrastructureRegistrar>();
         builder.RegisterModule<LocalCommandExecutorRegistrar>();
         _container = builder.Build();
-        _container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments
-        {
-            ShouldResolvePartialResults = true,
-            EnvironmentVariables = { ["PATH"] = PipLocalIndex.SystemPath },
-        });
     }
 
     /// <summary>The local (non-cloud) Python 3 executable.</summary>
@@ -55,6 +50,12 @@ public sealed class PipOneByOneInstallTests : IDisposable
     [Fact]
     public async Task RequirementThatCannotBeInstalledIsReportedAndTheRestIsInstalled()
     {
+        // Scan arguments are held per async flow, so they are set here in the test's own flow.
+        _container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments
+        {
+            ShouldResolvePartialResults = true,
+            EnvironmentVariables = { ["PATH"] = ResolverProgram.SystemPath },
+        });
         var requirements = Path.Combine(_folder, "requirements.txt");
         File.WriteAllText(requirements, "alpha==1.0\nnot-in-index==3.1\n# a comment\ngamma\n");
         var logger = LogManager.GetLogger(typeof(PipOneByOneInstallTests));

@@ -93,7 +93,7 @@ public sealed class SbtProgramTests
         var manifest = run.Manifest("build.sbt");
         Assert.True(Status(manifest) == "PartialResults", run.Output);
         var deps = Dependencies(manifest);
-        Assert.Equal(new[] { $"{organisation}:gone@3.0", "org.demo:liba@1.0.0", "org.demo:libc@2.0.0" }, deps.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "org.demo:liba@1.0.0", "org.demo:libc@2.0.0", $"{organisation}:gone@3.0" }, deps.Keys.OrderBy(k => k, StringComparer.Ordinal));
         Assert.True((bool)deps[$"{organisation}:gone@3.0"]["IsDirect"]!);
         Assert.Equal(new[] { "org.demo:libc@2.0.0" }, Children(deps["org.demo:liba@1.0.0"]));
         // The stub module is removed afterwards.

@@ -68,6 +68,29 @@ public sealed class UnityResolverTests : IDisposable
     }
 
     [Fact]
+    public void Program_ResolvesAManifestWithItsLockFile_AndOneWithoutDependencies()
+    {
+        ResolverHost.Write(_folder, "Game/Packages/manifest.json",
+            """{ "dependencies": { "com.unity.a": "1.0.0", "com.unity.c": "3.0.0" } }""");
+        ResolverHost.Write(_folder, "Game/Packages/packages-lock.json", """
+            { "dependencies": {
+                "com.unity.a": { "version": "1.0.0", "depth": 0, "source": "registry", "dependencies": { "com.unity.b": "2.0.0" } },
+                "com.unity.b": { "version": "2.0.0", "depth": 1, "source": "registry" },
+                "com.unity.c": { "version": "3.0.0", "depth": 0, "source": "builtin" } } }
+            """);
+        ResolverHost.Write(_folder, "Empty/Packages/manifest.json", """{ "scopedRegistries": [] }""");
+
+        var results = ResolverHost.RunProgram(_folder);
+
+        var game = results["Game/Packages/manifest.json"];
+        Assert.Equal("FullResults", game.Status);
+        Assert.Contains("com.unity.a:1.0.0 direct [com.unity.b:2.0.0]", game.Dependencies);
+        Assert.Contains("com.unity.b:2.0.0 []", game.Dependencies);
+        Assert.Contains("com.unity.c:3.0.0 direct []", game.Dependencies);
+        Assert.Empty(results["Empty/Packages/manifest.json"].Dependencies);
+    }
+
+    [Fact]
     public async Task Client_ReadsManifestAndLockAndIgnoresMissingFiles()
     {
         var client = new Peldera.SourceResolver.Unity.DependencyResolution.UnityPackageManagerClient(new System.IO.Abstractions.FileSystem());

@@ -138,6 +138,27 @@ public sealed class YarnResolverTests : IDisposable
         Assert.DoesNotContain(commands.Commands, c => c.StartsWith("yarn install") || c.StartsWith("yarn add"));
     }
 
+    /// <summary>Needs yarn 1.x on the PATH as `yarn` (npm install -g yarn@1); reads the lock file only.</summary>
+    [Fact]
+    public void Program_ResolvesTheLockFile_WithAnEntryWithoutVersion()
+    {
+        ResolverHost.Write(_folder, "package.json",
+            """{ "name": "app", "dependencies": { "loose-envify": "^1.4.0" }, "devDependencies": { "ms": "^2.1.0", "left-pad": "^1.0.0" } }""");
+        ResolverHost.Write(_folder, "yarn.lock", LockV1);
+
+        var results = ResolverHost.RunProgram(_folder);
+
+        var yarn = results["yarn.lock"];
+        Assert.Equal("FullResults", yarn.Status);
+        Assert.Contains("loose-envify:1.4.0 direct [js-tokens:4.0.0]", yarn.Dependencies);
+        Assert.Contains("js-tokens:4.0.0 []", yarn.Dependencies);
+        Assert.Contains("ms:2.1.3 direct dev []", yarn.Dependencies);
+        // The entry without a version is kept, without a version.
+        Assert.Contains("left-pad: direct dev []", yarn.Dependencies);
+        // The package.json beside a yarn.lock is left to yarn.
+        Assert.Equal("ShouldNotBeResolved", results["package.json"].Status);
+    }
+
     [Fact]
     public async Task Resolver_WithoutYarn_ReportsYarnNotAvailable()
     {
