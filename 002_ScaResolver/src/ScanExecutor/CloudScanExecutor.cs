@@ -333,7 +333,7 @@ public sealed class CloudScanExecutor
                 Directory.CreateDirectory(directoryPath);
             }
 
-            _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath);
+            _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath).Await();
         }
         catch (UnauthorizedAccessException e)
         {
@@ -356,7 +356,7 @@ public sealed class CloudScanExecutor
                 Directory.CreateDirectory(directoryPath);
             }
 
-            _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath);
+            _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath).Await();
         }
         catch (UnauthorizedAccessException e)
         {

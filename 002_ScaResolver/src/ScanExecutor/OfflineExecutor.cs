@@ -215,7 +215,7 @@ public sealed class OfflineScanExecutor
                 Directory.CreateDirectory(directoryName);
             }
 
-            _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath);
+            _customConverter.SerializeToJsonFile(sourceResolverResult, saveEvidencePath).Await();
         }
         catch (UnauthorizedAccessException ex)
         {
@@ -263,7 +263,7 @@ public sealed class OfflineScanExecutor
                 Directory.CreateDirectory(directoryName);
             }
 
-            _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath);
+            _customConverter.SerializeToJsonFile(containerResolution, saveContainersPath).Await();
         }
         catch (UnauthorizedAccessException ex)
         {
