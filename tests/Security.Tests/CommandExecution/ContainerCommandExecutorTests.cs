@@ -58,7 +58,7 @@ public sealed class ContainerCommandExecutorTests : IDisposable
         var result = await executor.ExecuteCommand(
             new CommandRequest(Path.Combine(_scanRoot, "my app"), "pwd && echo \\\"it's $((6 * 7))\\\"", ExecutionEnvironment.Npm7));
         Assert.True(result.Success, result.Error);
-        Assert.Equal($"{_containerRoot}/my app\nit's 42\n", result.Output);
+        Assert.Equal($"{_containerRoot}/my app\nit's 42", result.Output);
 
         var fromFile = await executor.ExecuteCommandAndReadOutputFile(
             new CommandRequest(_scanRoot, "echo from-file", ExecutionEnvironment.Composer));
@@ -66,7 +66,7 @@ public sealed class ContainerCommandExecutorTests : IDisposable
 
         var failure = await executor.ExecuteCommand(
             new CommandRequest(_scanRoot, "echo broken >&2; exit 4", ExecutionEnvironment.Yarn));
-        Assert.Equal((4, "broken\n"), (failure.ExitCode, failure.Error));
+        Assert.Equal((4, "broken"), (failure.ExitCode, failure.Error));
     }
 
     private void SetEnvironment(string name, string value)

@@ -40,11 +40,11 @@ public sealed class LocalCommandExecutorTests : IDisposable
         var result = await Executor.ExecuteCommand(request);
 
         Assert.True(result.Success, result.Error);
-        Assert.Equal($"hello from {_directory}\ntwo  spaces\n", result.Output);
+        Assert.Equal($"hello from {_directory}\ntwo  spaces", result.Output);
 
         var fromFile = await Executor.ExecuteCommandAndReadOutputFile(
             new CommandRequest(_directory, "echo note >&2; printf 'a\\nb'", ExecutionEnvironment.Default));
-        Assert.Equal(("a\nb", "note\n", 0), (fromFile.Output, fromFile.Error, fromFile.ExitCode));
+        Assert.Equal(("a\nb", "note", 0), (fromFile.Output, fromFile.Error, fromFile.ExitCode));
         Assert.True(await Executor.IsCommandSuccessfullyExecuted(new CommandRequest("true", ExecutionEnvironment.Default)));
     }
 
@@ -56,8 +56,8 @@ public sealed class LocalCommandExecutorTests : IDisposable
 
         Assert.False(result.Success);
         Assert.Equal(3, result.ExitCode);
-        Assert.Equal("no such package\n", result.Error);
-        Assert.Equal("partial\n", result.Output);
+        Assert.Equal("no such package", result.Error);
+        Assert.Equal("partial", result.Output);
         Assert.False(await Executor.IsCommandSuccessfullyExecuted(new CommandRequest(_directory, "exit 1", ExecutionEnvironment.Default)));
     }
 
