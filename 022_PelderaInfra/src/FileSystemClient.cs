@@ -60,6 +60,7 @@ namespace Peldera.Infra
             {
                 using var destinationStream = GetWritableFileStream(CreatePath(GetFullPath(relativePath)));
                 await content.CopyToAsync(destinationStream);
+                destinationStream.SetLength(destinationStream.Position);
             }
         }
 

@@ -80,7 +80,6 @@ namespace Peldera.Infra
                 await _minioClient.GetObjectAsync(new GetObjectArgs().WithBucket(_minioStorageConfiguration.BucketName).WithObject(link).WithCallbackStream(
                                                   stream =>
                                                     {
-                                                        stream.Seek(0, SeekOrigin.Begin);
                                                         stream.CopyTo(fileStream);
                                                         stream.Dispose();
                                                     }), 

@@ -2,8 +2,8 @@
  * Stand-in for Amazon S3 / MinIO: a small S3-compatible server (path-style addressing only) that
  * 005's S3StorageService (AWSSDK.S3) and 022's MinioClient (Minio SDK) reach through their own SDKs.
  * Listens where --urls says (e.g. http://127.0.0.1:9000); buckets and objects live in memory.
- * Signatures (Authorization header, or the X-Amz-* query parameters of presigned URLs) are accepted
- * without being checked.
+ * Signatures (the Authorization header, or the query parameters of presigned URLs: X-Amz-* or
+ * AWSAccessKeyId/Expires/Signature) are accepted without being checked.
  *   PUT    /{bucket}                create the bucket (409 BucketAlreadyOwnedByYou when it exists)
  *   HEAD   /{bucket}                200, or 404 when missing
  *   GET    /{bucket}?location       <LocationConstraint/>
@@ -107,9 +107,7 @@ IResult List(string bucket, ConcurrentDictionary<string, StoredObject> objects, 
 
 // The AWS SDK streams uploads as aws-chunked: "<hex size>[;chunk-signature=…]\r\n<bytes>\r\n" up to a
 // zero-size chunk, then optional trailers (checksums).
-static bool IsAwsChunked(HttpRequest request) =>
-    request.Headers["x-amz-content-sha256"].ToString().StartsWith("STREAMING-") ||
-    request.Headers.ContentEncoding.ToString().Contains("aws-chunked");
+static bool IsAwsChunked(HttpRequest request) => request.Headers["x-amz-content-sha256"].ToString().StartsWith("STREAMING-");
 
 static byte[] DecodeAwsChunked(byte[] body)
 {

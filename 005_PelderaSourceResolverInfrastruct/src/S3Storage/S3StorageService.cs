@@ -167,7 +167,7 @@ public sealed class S3StorageService : IS3StorageService
         }
 
         using var s3File = downloadFile.Value;
-        return Maybe<Stream>.Set(await s3File.Stream.CopyToNewMemoryStreamAsync());
+        return Maybe<Stream>.Set(await s3File.Stream.CopyToNewMemoryStreamAsync(false));
     }
 
     /// <summary>

@@ -54,14 +54,12 @@ public sealed class StorageClientTests : IDisposable
 
         // A page size of 1 makes the listing follow the continuation token.
         Assert.Equal(new[] { "results/a.txt", "results/b.json" }, await storage.GetDirectoriesListAsync("results", "scans", 1));
-        using (var kept = new StreamReader((await storage.GetFileStreamAsync("results/a.txt", "scans")).Value))
-        {
-            Assert.Equal("first", await kept.ReadToEndAsync());
-        }
+        using var kept = new StreamReader((await storage.GetFileStreamAsync("results/a.txt", "scans")).Value);
+        Assert.Equal("first", await kept.ReadToEndAsync());
 
         var link = await storage.GenerateFileLinkAsync("results/b.json", "scans", 5, LinkType.Download);
         Assert.StartsWith($"{_server.Url}/scans/results/b.json?", link);
-        Assert.Contains("X-Amz-Signature=", link);
+        Assert.Contains("Signature=", link);
         Assert.Equal(bytes, await http.GetByteArrayAsync(link));
 
         // The harmless mistake: a key that is not there.
@@ -80,10 +78,8 @@ public sealed class StorageClientTests : IDisposable
 
         Assert.True(await client.IsExistsAsync("logs/run.txt"));
         Assert.Equal(new[] { "logs/run.txt" }, await client.GetRecursiveDirectoryListAsync("logs"));
-        using (var file = (await client.GetFileAsync("logs/run.txt")).Value)
-        {
-            Assert.Equal("hello", await new StreamReader(file.Stream).ReadToEndAsync());
-        }
+        using var file = (await client.GetFileAsync("logs/run.txt")).Value;
+        Assert.Equal("hello", await new StreamReader(file.Stream).ReadToEndAsync());
 
         var saved = Path.GetTempFileName();
         Assert.True(await client.GetFileAsync("logs/run.txt", saved));

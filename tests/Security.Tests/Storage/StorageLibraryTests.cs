@@ -22,18 +22,14 @@ namespace Security.Tests.Storage;
 /// </summary>
 public sealed class StorageLibraryTests
 {
-    public sealed class Probe
-    {
-        public int Ticks;
-        public bool Started, Stopped;
-    }
+    public sealed class Probe { public int Ticks; public bool Started, Stopped; }
 
     private sealed class Ticker(Probe probe) : RecurrentWorkerBase(TimeSpan.FromMilliseconds(20))
     {
         public override Task WorkAsync() => Task.FromResult(Interlocked.Increment(ref probe.Ticks));
     }
 
-    public sealed class TickingModule : Module
+    public sealed class TickingModule : Peldera.Infra.Module
     {
         private readonly Probe _probe;
 
@@ -45,7 +41,6 @@ public sealed class StorageLibraryTests
         }
 
         protected override Task OnStartAsync() => Task.FromResult(_probe.Started = true);
-
         protected override Task OnStopAsync() => Task.FromResult(_probe.Stopped = true);
     }
 
@@ -76,6 +71,7 @@ public sealed class StorageLibraryTests
         await client.PutBufferAsObjectAsync("one", "a/b.txt");
         await client.PutBufferAsObjectAsync("two", "a/b.txt");
         await client.UploadFileAsync(new MemoryStream("three"u8.ToArray()), "a/c/d.txt");
+        await client.UploadFileAsync(new MemoryStream("4"u8.ToArray()), "a/c/d.txt", overwrite: true);
 
         Assert.Equal(new[] { "a/b.txt", "a/c/d.txt" }, await client.GetRecursiveDirectoryListAsync("a"));
         using (var file = (await client.GetFileAsync("a/b.txt")).Value)
@@ -83,6 +79,7 @@ public sealed class StorageLibraryTests
             Assert.Equal("one", await new StreamReader(file.Stream).ReadToEndAsync());
         }
 
+        Assert.Equal("4", await File.ReadAllTextAsync(Path.Combine(root, "a", "c", "d.txt")));
         Assert.False((await client.GetFileAsync("a/missing.txt")).HasValue);
         Assert.True(await client.DeleteFileAsync("a/b.txt"));
         Assert.False(await client.IsExistsAsync("a/b.txt"));
@@ -94,10 +91,8 @@ public sealed class StorageLibraryTests
     {
         var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-        using (var entry = new StreamWriter(archive.CreateEntry("src/package.json").Open()))
-        {
-            entry.Write("{\"name\":\"app\"}");
-        }
+        using (var entry = archive.CreateEntry("src/package.json").Open())
+            entry.Write("{\"name\":\"app\"}"u8);
 
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
@@ -109,24 +104,17 @@ public sealed class StorageLibraryTests
         var requests = 0;
         var server = Task.Run(async () =>
         {
-            for (; requests < 2;)
+            // The first request fails, the retry gets the archive.
+            for (; requests < 2; requests++)
             {
-                var context = await listener.GetContextAsync();
-                // The first request fails, the retry gets the archive.
-                context.Response.StatusCode = ++requests == 1 ? 503 : 200;
-                if (requests == 2)
-                {
-                    await context.Response.OutputStream.WriteAsync(zip.ToArray());
-                }
-
-                context.Response.Close();
+                var response = (await listener.GetContextAsync()).Response;
+                response.StatusCode = requests == 0 ? 503 : 200;
+                response.Close(requests == 0 ? [] : zip.ToArray(), false);
             }
         });
         var target = Path.Combine(Directory.CreateTempSubdirectory("project-").FullName, "code");
         var downloader = new ProjectCodeDownloader(LogManager.GetLogger(typeof(ProjectCodeDownloader)), new CancellationTokenProvider(), new FileSystem(), 1);
-
         await downloader.DownloadAndExtractCode(new ScanArguments { ProjectDownloadUrl = new Uri($"http://127.0.0.1:{port}/project.zip") }, target);
-
         await server;
         Assert.Equal(2, requests);
         Assert.Equal("{\"name\":\"app\"}", await File.ReadAllTextAsync(Path.Combine(target, "src", "package.json")));
@@ -141,12 +129,8 @@ public sealed class StorageLibraryTests
 
         await manager.StartAsync();
         Assert.True(probe.Started);
-        for (var deadline = DateTime.UtcNow.AddSeconds(5); Volatile.Read(ref probe.Ticks) < 3 && DateTime.UtcNow < deadline;)
-        {
-            await Task.Delay(20);
-        }
-
-        Assert.True(probe.Ticks >= 3);
+        // The periodic task of the module runs once the manager has started.
+        await Task.Run(async () => { while (Volatile.Read(ref probe.Ticks) < 3) await Task.Delay(20); }).WaitAsync(TimeSpan.FromSeconds(5));
         await Assert.ThrowsAsync<ArgumentException>(manager.StartAsync);
         await manager.StopAsync().WaitAsync(TimeSpan.FromSeconds(5));
         Assert.True(probe.Stopped);
