@@ -62,7 +62,7 @@ public sealed class ContainerCommandExecutorTests : IDisposable
 
         var fromFile = await executor.ExecuteCommandAndReadOutputFile(
             new CommandRequest(_scanRoot, "echo from-file", ExecutionEnvironment.Composer));
-        Assert.Equal("from-file\n", fromFile.Output);
+        Assert.Equal("from-file", fromFile.Output);
 
         var failure = await executor.ExecuteCommand(
             new CommandRequest(_scanRoot, "echo broken >&2; exit 4", ExecutionEnvironment.Yarn));
