@@ -42,10 +42,8 @@ public class ImageSourceCodeResolver : IImageSourceCodeResolver
             _logger.Info($"Start to extract images from source code files and resolve packages with request: {input}");
 
             sw.Start();
-            // The project folder path is passed both as the scanId argument and as the base
-            // directory, so the scan id downstream is the folder path rather than input.ScanId.
             var resolutionResult =
-                await _formatHandler.HandleInputAndResolve(input.ProjectFolderPath, input.TenantId,
+                await _formatHandler.HandleInputAndResolve(input.ScanId.ToString(), input.TenantId,
                     input.ProjectFolderPath,
                     images, input.InputFilesToScan);
             sw.Stop();

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.Zip;
+using LibObjectFile.Ar;
 using Peldera.Infra;
 using SharpCompress.Archives;
 using SharpCompress.Common;
@@ -158,6 +159,20 @@ namespace Peldera.Collectors.Converters
             outputPath += outputFolderName;
             
             Directory.CreateDirectory(outputPath);
+
+            using (var debStream = File.OpenRead(filePath))
+                if (ArArchiveFile.IsAr(debStream))
+                {
+                    debStream.Position = 0;
+                    var arArchive = ArArchiveFile.Read(debStream, new ArArchiveFileReaderOptions(ArArchiveKind.Common) { ProcessObjectFiles = false });
+                    foreach (var member in arArchive.Files.OfType<ArBinaryFile>())
+                    {
+                        using var memberOutput = File.Create(Path.Combine(outputPath, member.Name));
+                        member.Stream.Position = 0;
+                        member.Stream.CopyTo(memberOutput);
+                    }
+                    return outputPath;
+                }
 
             using var archive = ArchiveFactory.Open(filePath);
             archive.WriteToDirectory(outputPath, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });

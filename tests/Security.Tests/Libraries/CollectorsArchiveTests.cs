@@ -126,6 +126,30 @@ public sealed class CollectorsArchiveTests : IDisposable
     }
 
     [Fact]
+    public void ExtractsDebMembers()
+    {
+        var members = new Dictionary<string, byte[]>
+        {
+            ["debian-binary"] = Encoding.ASCII.GetBytes("2.0\n"),
+            ["control.tar.gz"] = Gzip(MakeTar()),
+            ["data.tar.gz"] = Gzip(MakeTar())
+        };
+        var deb = new MemoryStream();
+        deb.Write(Encoding.ASCII.GetBytes("!<arch>\n"));
+        foreach (var (name, content) in members)
+        {
+            deb.Write(Encoding.ASCII.GetBytes($"{name,-16}{0,-12}{0,-6}{0,-6}{"100644",-8}{content.Length,-10}`\n"));
+            deb.Write(content);
+            if (content.Length % 2 == 1) deb.WriteByte((byte)'\n');
+        }
+
+        string folder = ArchiveFormatConverter.ExctractDebFiles(WriteFile("x.deb", deb.ToArray()), _root, "/deb");
+        foreach (var (name, content) in members)
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(folder, name)));
+        AssertExtracted(ArchiveFormatConverter.ExtractTarGz(File.OpenRead(Path.Combine(folder, "data.tar.gz")), _root));
+    }
+
+    [Fact]
     public void ZipsAFolderAndHashesQueries()
     {
         string source = Directory.CreateDirectory(Path.Combine(_root, "src")).FullName;
