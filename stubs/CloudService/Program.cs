@@ -9,7 +9,9 @@
  * CloudService:FailProject (a project name whose scans end Failed, to try a failed scan).
  * Users marked readOnly are answered 403 Forbidden on every change. Single sign-on: external
  * providers of type SAML sign in on the stand-in's own page (/identity/external/{login}) with a user
- * of the provider's tenant; see browser/xdg-open, a browser stand-in for the CLI's SAML path.
+ * of the provider's tenant; see browser/xdg-open, a browser stand-in for the CLI's SAML path. Providers of
+ * type MasterAccessControl are chosen on the login page behind the tenant page at "/" and sign in their
+ * "user" at once, through the authorize callback, back to "/" with the token in the address.
  */
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -37,7 +39,7 @@ const StringComparison IgnoreCase = StringComparison.OrdinalIgnoreCase;
 app.Use(async (ctx, next) =>
 {
     var path = ctx.Request.Path.Value ?? "";
-    var open = path.StartsWith("/identity/") || path.StartsWith("/authenticationproviders/") ||
+    var open = path == "/" || path.StartsWith("/identity/") || path.StartsWith("/authenticationproviders/") ||
                (path.StartsWith("/api/uploads/") && HttpMethods.IsPut(ctx.Request.Method));
     if (!open)
     {
@@ -109,6 +111,37 @@ app.MapPost("/identity/external/{login}", async (string login, HttpRequest reque
     string Random() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
     return Results.Redirect($"{query["redirect_uri"]}id_token={Random()}&access_token={Issue(user)}&token_type=Bearer&expires_in=3600" +
                             $"&scope={query.GetValueOrDefault("scope")}&state={query.GetValueOrDefault("state")}&session_state={Random()}");
+});
+
+// B1 SSO, master access control: the tenant page (and, with the token in the address, the app), the login page
+// with the tenant's providers, and the authorize callback, which needs the login page's cookie.
+app.MapGet("/", (string? access_token) => Results.Content(access_token is null
+    ? "<html><body><form action=\"/identity/login\"><input id=\"txtTenant\" name=\"tenant\"/><button id=\"btnLoginSubmit\">Continue</button></form></body></html>"
+    : "<html><body><div id=\"app\">Signed in</div></body></html>", "text/html"));
+app.MapGet("/identity/login", (HttpContext ctx, string? tenant) =>
+{
+    ctx.Response.Cookies.Append("idsrv.session", Convert.ToHexString(RandomNumberGenerator.GetBytes(16)));
+    return Results.Content("<html><body><form method=\"post\">" + string.Concat(data.AuthenticationProviders
+        .Where(p => p.Active && p.ProviderType == "MasterAccessControl" && p.Tenant.Equals(tenant, IgnoreCase))
+        .Select(p => $"<button name=\"providerid\" value=\"{p.Id}\">{p.Name}</button>")) + "</form></body></html>", "text/html");
+});
+app.MapPost("/identity/login", async (HttpRequest request) =>
+{
+    // The provider's page goes on by itself after a second, as a user would, once the client watches the requests.
+    var form = await request.ReadFormAsync();
+    return Results.Content("<html><head><meta http-equiv=\"refresh\" content=\"1;url=/identity/connect/authorize/callback?client_id=sca_app" +
+                           $"&response_type=id_token%20token&scope=openid%20sca_api&state={Convert.ToHexString(RandomNumberGenerator.GetBytes(8))}" +
+                           $"&providerid={form["providerid"]}\"></head><body>Signing in</body></html>", "text/html");
+});
+app.MapGet("/identity/connect/authorize/callback", (HttpRequest request, string? providerid, string? scope, string? state) =>
+{
+    if (!request.Cookies.ContainsKey("idsrv.session") ||
+        data.AuthenticationProviders.FirstOrDefault(p => p.Active && p.ProviderType == "MasterAccessControl" && p.Id.ToString() == providerid) is not { } provider ||
+        data.Users.FirstOrDefault(u => u.Tenant.Equals(provider.Tenant, IgnoreCase) && u.Username == provider.User) is not { } user)
+        return Results.Unauthorized();
+    string Random() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    return Results.Redirect($"/?id_token={Random()}&access_token={Issue(user)}&token_type=Bearer&expires_in=3600" +
+                            $"&scope={Uri.EscapeDataString(scope ?? "")}&state={state}&session_state={Random()}");
 });
 
 app.MapGet("/authenticationproviders/{tenant}", (string tenant) =>
@@ -469,7 +502,7 @@ static byte[] Pdf(IEnumerable<string> lines)
 
 record Session(string Tenant, string Username, DateTime Expires, bool ReadOnly);
 record User(string Tenant, string Username, string Password, bool ReadOnly = false);
-record AuthProvider(string Tenant, int Id, string Name, bool Active, int? ProviderId, bool IsExternal, string ProviderType);
+record AuthProvider(string Tenant, int Id, string Name, bool Active, int? ProviderId, bool IsExternal, string ProviderType, string? User = null);
 record PolicyRule(Guid Id, string Name, string? Severity, int? MinCount, string? Package, string? License);
 record Policy(string Tenant, Guid Id, string Name, string? Description, bool BreakBuild, List<PolicyRule> Rules);
 record CloudData(List<User> Users, List<AuthProvider> AuthenticationProviders, List<Policy> Policies, Dictionary<string, string> Licenses);

@@ -16,6 +16,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.TempFolderManagement;
 
 namespace Peldera.SourceResolver;
@@ -101,7 +102,17 @@ public sealed class SourceResolver : ISourceResolver
                 var configuration = await optionsAnalyzer.GenerateResolveOptions(relativeFilePaths, scanPath);
                 foreach (var (manifest, resolveOptions) in configuration.FileResolveConfigurations)
                 {
-                    results.AddRange(await ResolveManifest(resolvers, resolveOptions, scanPath, manifest, scanArguments.ShouldUseNewTreeStructure));
+                    var manifestResults = (await ResolveManifest(resolvers, resolveOptions, scanPath, manifest, scanArguments.ShouldUseNewTreeStructure)).ToList();
+                    // Development and test dependencies are dropped here when the user asked to
+                    // ignore them, whatever the resolver reported.
+                    foreach (var manifestResult in manifestResults)
+                    {
+                        manifestResult.RemoveAllDependencies(dependency =>
+                            (scanArguments.IgnoreDevDependencies && dependency.IsDevelopment) ||
+                            (scanArguments.IgnoreTestDependencies && dependency.IsTestDependency));
+                    }
+
+                    results.AddRange(manifestResults);
                 }
             }
 

@@ -8,6 +8,7 @@ using ImageResolver.Domain.ScaResolver;
 using Newtonsoft.Json.Linq;
 using Peldera.Logging.Autofac.Extensions;
 using Xunit;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Containers;
 
@@ -17,21 +18,21 @@ namespace Security.Tests.Containers;
 /// </summary>
 public sealed class ContainerImageResolutionTests : IDisposable
 {
-    private static readonly string SyftStub = Path.Combine(AppContext.BaseDirectory, "stubs", "syft", "syft");
+    private static readonly string SyftStub = Path.Combine(StubFolder("syft"), "syft");
     private readonly string _project = ProgramRunner.NewFolder();
     private readonly string _syftImages = ProgramRunner.NewFolder();
 
     public ContainerImageResolutionTests()
     {
-        Write("app/Dockerfile", "ARG BASE_TAG\nFROM alpine:${BASE_TAG} AS build\nRUN make\nFROM build\n");
-        Write("app/.env", "# build arguments\nBASE_TAG=3.19\n");
-        Write("worker/Dockerfile", "FROM --platform=linux/amd64 \\\n    python:3.12-slim\nFROM scratch\n");
-        Write("notes/Dockerfile", "# no FROM here\nRUN echo hello\n");
-        Write("docker-compose.yml",
+        Write(_project, "app/Dockerfile", "ARG BASE_TAG\nFROM alpine:${BASE_TAG} AS build\nRUN make\nFROM build\n");
+        Write(_project, "app/.env", "# build arguments\nBASE_TAG=3.19\n");
+        Write(_project, "worker/Dockerfile", "FROM --platform=linux/amd64 \\\n    python:3.12-slim\nFROM scratch\n");
+        Write(_project, "notes/Dockerfile", "# no FROM here\nRUN echo hello\n");
+        Write(_project, "docker-compose.yml",
             "services:\n  web:\n    image: nginx:1.25\n  db:\n    image: \"postgres:16\"\n  local:\n    build: .\n");
-        Write("charts/api/Chart.yaml", "apiVersion: v2\nname: api\nversion: 0.1.0\n");
-        Write("charts/api/values.yaml", "image:\n  repository: ghcr.io/acme/api\n  tag: \"2.0.1\"\nreplicaCount: 1\n");
-        Write("charts/api/templates/deployment.yaml",
+        Write(_project, "charts/api/Chart.yaml", "apiVersion: v2\nname: api\nversion: 0.1.0\n");
+        Write(_project, "charts/api/values.yaml", "image:\n  repository: ghcr.io/acme/api\n  tag: \"2.0.1\"\nreplicaCount: 1\n");
+        Write(_project, "charts/api/templates/deployment.yaml",
             "apiVersion: apps/v1\nkind: Deployment\nspec:\n  template:\n    spec:\n      containers:\n" +
             "        - name: api\n          image: \"{{ .Values.image.repository }}:{{ .Values.image.tag | default .Chart.AppVersion }}\"\n");
 
@@ -47,7 +48,6 @@ public sealed class ContainerImageResolutionTests : IDisposable
                     new JObject { ["pomProperties"] = new JObject { ["groupId"] = "com.fasterxml.jackson.core", ["artifactId"] = "jackson-databind" } },
                     "Apache-2.0"))
         }.ToString());
-        File.SetUnixFileMode(SyftStub, File.GetUnixFileMode(SyftStub) | UnixFileMode.UserExecute);
     }
 
     [Fact]
@@ -154,13 +154,6 @@ public sealed class ContainerImageResolutionTests : IDisposable
             builder.RegisterImageResolver(false);
             return builder.Build();
         }
-    }
-
-    private void Write(string relativePath, string content)
-    {
-        var path = Path.Combine(_project, relativePath);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, content);
     }
 
     private static JObject SyftDocument(string imageId, string distroId, string distroVersion, params JObject[] artifacts) => new()

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO.Compression;
 using Xunit;
 using static Security.Tests.Online.OnlineFixture;
@@ -55,5 +56,33 @@ public sealed class ReportsPoliciesSsoTests(OnlineFixture cloud) : IClassFixture
         var saml = cloud.Run(browser, "--sso-provider", "acmesaml", "-s", folder, "-n", "sso", "--report-type", "None");
         Assert.True(saml.ExitCode == 0, saml.Output);
         Assert.Contains("Project sso created", saml.Output);
+    }
+
+    [ChromiumFact]
+    public void SignsInThroughTheMasterAccessControlProviderInChromium()
+    {
+        // A virtual display for the visible browser; Xvfb writes the display number it took on stdout.
+        using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { RedirectStandardOutput = true })!;
+        try
+        {
+            var display = xvfb.StandardOutput.ReadLine();
+            // Bounded: a browser left behind would hold the program's output open; ending Xvfb ends it.
+            var running = Task.Run(() => cloud.Run(new Dictionary<string, string> { ["DISPLAY"] = $":{display}", ["PUPPETEER_EXECUTABLE_PATH"] = "/usr/bin/chromium" },
+                "--sso-provider", "AcmeAccess", "-s", Unity("com.unity.c@3.0.0"), "-n", "sso-mac", "--report-type", "None"));
+            Assert.True(running.Wait(TimeSpan.FromMinutes(2)), "the sign-in in the browser did not finish");
+            var run = running.Result;
+            Assert.True(run.ExitCode == 0, run.Output);
+            Assert.Contains("Project sso-mac created", run.Output);
+        }
+        finally
+        {
+            xvfb.Kill();
+        }
+    }
+
+    private sealed class ChromiumFactAttribute : FactAttribute
+    {
+        public ChromiumFactAttribute() => Skip = File.Exists("/usr/bin/chromium") && File.Exists("/usr/bin/Xvfb")
+            ? null : "needs /usr/bin/chromium and /usr/bin/Xvfb (apt-get install chromium xvfb xauth)";
     }
 }

@@ -1,9 +1,7 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
-using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
 
 namespace Security.Tests.PackageManagersDomain;
@@ -26,19 +24,9 @@ public sealed class TextTreeParserTests
     private static Row R(string name, int depth, bool ignored = false) =>
         new() { Name = name, Hierarchy = depth, ShouldBeIgnored = ignored };
 
-    private static Dictionary<string, ResolvedDependencyV1> Parse(params Row[] rows)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
-
-        TextTreeDependencyResolver<Row>.ResolveTreeDependencies(rows, service);
-
-        var result = (DependencyResolutionResultV1)service.EndDependencyResolutionOldTree();
-        return result.Dependencies.ToDictionary(d => d.Id.Name);
-    }
+    private static Dictionary<string, ResolvedDependencyV1> Parse(params Row[] rows) =>
+        ResolverHost.OldTree(service => TextTreeDependencyResolver<Row>.ResolveTreeDependencies(rows, service))
+            .Dependencies.ToDictionary(d => d.Id.Name);
 
     private static string[] Children(ResolvedDependencyV1 d) => d.Children.Select(c => c.Name).OrderBy(n => n).ToArray();
 

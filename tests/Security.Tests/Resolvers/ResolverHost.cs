@@ -1,14 +1,17 @@
 using Autofac;
 using Autofac.Features.Indexed;
-using Newtonsoft.Json.Linq;
 using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.CommandExecution;
+using Peldera.SourceResolver.Infrastructure.OperatingSystem;
+using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Peldera.SourceResolver.Infrastructure.ScanConfiguration;
+using Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
+using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.ScaResolver;
-using Xunit;
 
 namespace Security.Tests.Resolvers.Shared;
 
@@ -61,40 +64,49 @@ public sealed class ResolverHost : IDisposable
 
     public T Get<T>() where T : notnull => _container.Resolve<T>();
 
-    /// <summary>
-    /// Runs the program (`offline -s folder -r out`) and returns the results by manifest, each
-    /// dependency as "name:version" with its flags and children, e.g. "debug:4.3.4 direct [ms:2.1.2]".
-    /// </summary>
-    public static Dictionary<string, (string Status, List<string> Dependencies)> RunProgram(string folder,
-        IDictionary<string, string>? environment = null, params string[] extraArguments)
+    /// <summary>The user and project contexts the program sets for each scan, in the caller's async flow.</summary>
+    public void SetContexts(string folder)
     {
-        var output = ProgramRunner.NewFolder();
-        var run = ProgramRunner.Run(environment,
-            ["offline", "-s", folder, "-r", output, "-n", "e2e", "--logs-path", Path.Combine(output, "logs"), .. extraArguments]);
-        Assert.True(run.ExitCode == 0, run.Output);
-        var json = JObject.Parse(File.ReadAllText(Directory.GetFiles(output, "e2e-sca-*.json").Single()));
-        return ((JArray)json["DependencyResolutionResults"]!).ToDictionary(
-            r => (string)r["PackageManagerFile"]!,
-            r => ((string)r["DependencyResolverStatus"]!, ((JArray)r["Dependencies"]!).Select(d =>
-                    $"{d["Id"]!["Name"]}:{d["Id"]!["Version"]}" +
-                    ((bool)d["IsDirect"]! ? " direct" : "") + ((bool)d["IsDevelopment"]! ? " dev" : "") +
-                    $" [{string.Join(",", d["Children"]!.Select(c => $"{c["Name"]}:{c["Version"]}").Order())}]")
-                .Order().ToList()));
+        Get<IProjectContextProvider>().SetProjectContext(new ProjectContext(folder, ProgramRunner.NewFolder(), Arguments, null));
+        Get<IUserContextProvider>().SetUserContext(new DefaultUserContext(Arguments, Get<IOperatingSystemProvider>(), Get<System.IO.Abstractions.IFileSystem>()));
     }
 
     public void Dispose() => _container.Dispose();
 
-    public static string Write(string folder, string relativePath, string content)
-    {
-        var path = Path.Combine(folder, relativePath);
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, content);
-        return path;
-    }
-
     /// <summary>The dependencies of an old-tree result by name, each with its children's names.</summary>
     public static Dictionary<string, ResolvedDependencyV1> ByName(DependencyResolutionResult result) =>
         ((DependencyResolutionResultV1)result).Dependencies.GroupBy(d => d.Id.Name).ToDictionary(g => g.Key, g => g.First());
+
+    /// <summary>
+    /// A fresh dependency resolution service (012's registrations only), filled by the caller and
+    /// ended as an old tree.
+    /// </summary>
+    public static DependencyResolutionResultV1 OldTree(Action<IDependencyResolutionService> fill)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterExtendedLoggerModule();
+        builder.RegisterModule<PackageManagersDomainRegistrar>();
+        using var container = builder.Build();
+        var service = container.Resolve<IDependencyResolutionService>();
+        fill(service);
+        return (DependencyResolutionResultV1)service.EndDependencyResolutionOldTree();
+    }
+
+    /// <summary>The dependencies of an old-tree result by "name:version".</summary>
+    public static Dictionary<string, ResolvedDependencyV1> ById(DependencyResolutionResult result) =>
+        ((DependencyResolutionResultV1)result).Dependencies.ToDictionary(d => d.Id.ToString());
+}
+
+/// <summary>A scan folder and a resolver host whose commands the stand-in executor answers.</summary>
+public abstract class FakeExecutorResolverTests : IDisposable
+{
+    protected readonly string _folder = ProgramRunner.NewFolder();
+    protected readonly FakeCommandExecutor _executor = new();
+    protected readonly ResolverHost _host;
+
+    protected FakeExecutorResolverTests() => _host = new ResolverHost(_executor);
+
+    public void Dispose() => _host.Dispose();
 }
 
 /// <summary>

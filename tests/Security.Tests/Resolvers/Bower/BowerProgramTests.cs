@@ -1,8 +1,6 @@
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
-using Security.Tests.Resolvers.Shared;
 using Xunit;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Bower;
 
@@ -12,7 +10,7 @@ namespace Security.Tests.Resolvers.Bower;
 /// </summary>
 public sealed class BowerRegistryFixture : IDisposable
 {
-    private readonly Process _server;
+    private readonly StandInProcess _server;
 
     public BowerRegistryFixture()
     {
@@ -20,45 +18,17 @@ public sealed class BowerRegistryFixture : IDisposable
         Tag("lib-a", "1.0.0", "");
         Tag("lib-a", "1.2.0", "");
         Tag("lib-b", "2.0.0", "\"lib-a\": \"~1.2.0\"");
-
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Url = $"http://127.0.0.1:{port}";
-
-        _server = Process.Start(new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "BowerRegistry.dll"), "--urls", Url, "--Repos", Repos },
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        _server.OutputDataReceived += (_, _) => { };
-        _server.ErrorDataReceived += (_, _) => { };
-        _server.BeginOutputReadLine();
-        _server.BeginErrorReadLine();
-
-        for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
-        {
-            try
-            {
-                using var client = new TcpClient("127.0.0.1", port);
-                break;
-            }
-            catch (SocketException) when (DateTime.UtcNow < deadline && !_server.HasExited)
-            {
-            }
-        }
+        _server = new StandInProcess("BowerRegistry.dll", "--Repos", Repos);
     }
 
-    public string Url { get; }
+    public string Url => _server.Url;
 
     public string Repos { get; }
 
     private void Tag(string name, string version, string dependencies)
     {
         var repo = Path.Combine(Repos, name);
-        ResolverHost.Write(repo, "bower.json", $$"""{ "name": "{{name}}", "version": "{{version}}", "dependencies": { {{dependencies}} } }""");
+        Write(repo, "bower.json", $$"""{ "name": "{{name}}", "version": "{{version}}", "dependencies": { {{dependencies}} } }""");
         if (!Directory.Exists(Path.Combine(repo, ".git")))
         {
             Git(repo, "init", "-q");
@@ -69,26 +39,7 @@ public sealed class BowerRegistryFixture : IDisposable
         Git(repo, "tag", "v" + version);
     }
 
-    private static void Git(string folder, params string[] arguments)
-    {
-        var start = new ProcessStartInfo("git") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var argument in arguments)
-        {
-            start.ArgumentList.Add(argument);
-        }
-
-        using var process = Process.Start(start)!;
-        var error = process.StandardError.ReadToEndAsync();
-        process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        Assert.True(process.ExitCode == 0, error.Result);
-    }
-
-    public void Dispose()
-    {
-        _server.Kill(true);
-        _server.Dispose();
-    }
+    public void Dispose() => _server.Dispose();
 }
 
 /// <summary>Needs bower on the PATH (npm install -g bower) and git.</summary>
@@ -100,12 +51,12 @@ public sealed class BowerProgramTests(BowerRegistryFixture registry) : IClassFix
     public void Program_ResolvesThroughTheRegistry_AndRestoresTheBowerrc()
     {
         var bowerrc = $$"""{ "registry": "{{registry.Url}}" }""";
-        ResolverHost.Write(_folder, ".bowerrc", bowerrc);
-        ResolverHost.Write(_folder, "bower.json",
+        Write(_folder, ".bowerrc", bowerrc);
+        Write(_folder, "bower.json",
             """{ "name": "app", "dependencies": { "lib-b": "2.0.0" }, "devDependencies": { "lib-a": "1.0.0" } }""");
 
         // The parameters are passed on to every bower command; --allow-root lets bower run as root.
-        var results = ResolverHost.RunProgram(_folder, null, "--bower-parameters=--allow-root");
+        var results = Offline(_folder, null, "--bower-parameters=--allow-root").DependencyLines;
 
         var bower = results["bower.json"];
         Assert.Equal("FullResults", bower.Status);
@@ -116,10 +67,10 @@ public sealed class BowerProgramTests(BowerRegistryFixture registry) : IClassFix
     [Fact]
     public void Program_ReportsADependencyThatDoesNotExist()
     {
-        ResolverHost.Write(_folder, ".bowerrc", $$"""{ "registry": "{{registry.Url}}" }""");
-        ResolverHost.Write(_folder, "bower.json", """{ "name": "app", "dependencies": { "lib-a": "1.0.0", "no-such-lib": "1.0.0" } }""");
+        Write(_folder, ".bowerrc", $$"""{ "registry": "{{registry.Url}}" }""");
+        Write(_folder, "bower.json", """{ "name": "app", "dependencies": { "lib-a": "1.0.0", "no-such-lib": "1.0.0" } }""");
 
-        var results = ResolverHost.RunProgram(_folder, null, "--bower-parameters=--allow-root");
+        var results = Offline(_folder, null, "--bower-parameters=--allow-root").DependencyLines;
 
         Assert.Equal("FailedToResolve", results["bower.json"].Status);
         Assert.Empty(results["bower.json"].Dependencies);

@@ -3,6 +3,7 @@ using Peldera.SourceResolver.Infrastructure.HttpRequests;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Resolvers.Bower;
 
@@ -27,7 +28,7 @@ public sealed class BowerResolverTests : IDisposable
     [Fact]
     public async Task InfoOfEachDependency_GivesTheTree()
     {
-        ResolverHost.Write(_folder, "bower.json", """
+        Write(_folder, "bower.json", """
             { "name": "app", "dependencies": { "jquery": "~3.6.0", "bootstrap": "3.4.1" }, "devDependencies": { "qunit": "^2.19.0" } }
             """);
         using var host = new ResolverHost(_bower);
@@ -37,8 +38,7 @@ public sealed class BowerResolverTests : IDisposable
         Assert.Equal("bower.json", result.PackageManagerFile);
         Assert.Equal(ResolvingModuleType.Bower, result.ResolvingModuleType);
         Assert.Equal(DependencyResolverStatus.FullResults, result.DependencyResolverStatus);
-        var deps = ((Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.DependencyResolutionResultV1)result)
-            .Dependencies.ToDictionary(d => d.Id.ToString());
+        var deps = ResolverHost.ById(result);
         Assert.Equal(["bootstrap:3.4.1", "jquery:3.6.4", "jquery:3.7.1", "qunit:2.19.4"], deps.Keys.Order());
         Assert.True(deps["jquery:3.6.4"].IsDirect);
         Assert.True(deps["bootstrap:3.4.1"].IsDirect);
@@ -51,7 +51,7 @@ public sealed class BowerResolverTests : IDisposable
     [Fact]
     public async Task ADependencyThatDoesNotExist_FailsTheManifestWithItsMessage()
     {
-        ResolverHost.Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0", "no-such-package-x": "1.0.0" } }""");
+        Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0", "no-such-package-x": "1.0.0" } }""");
         _bower.Answer("bower info no-such-package-x", "", 1);
         using var host = new ResolverHost(_bower);
 
@@ -65,8 +65,8 @@ public sealed class BowerResolverTests : IDisposable
     [Fact]
     public async Task Proxies_AreWrittenIntoTheBowerrcWhileBowerRuns_ThenTheFileIsRestored()
     {
-        ResolverHost.Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0" } }""");
-        var bowerrc = ResolverHost.Write(_folder, ".bowerrc", """{ "registry": "http://127.0.0.1:1/" }""");
+        Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0" } }""");
+        var bowerrc = Write(_folder, ".bowerrc", """{ "registry": "http://127.0.0.1:1/" }""");
         var seen = new List<string>();
         _bower.OnCommand = request =>
         {
@@ -89,7 +89,7 @@ public sealed class BowerResolverTests : IDisposable
     [Fact]
     public async Task WithoutBower_ReportsBowerNotAvailable()
     {
-        ResolverHost.Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0" } }""");
+        Write(_folder, "bower.json", """{ "dependencies": { "jquery": "~3.6.0" } }""");
         _bower.Answer("bower --version", "", 127);
         using var host = new ResolverHost(_bower);
 

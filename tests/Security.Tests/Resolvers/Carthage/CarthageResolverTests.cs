@@ -1,14 +1,11 @@
-using System.Diagnostics;
 using Peldera.SourceResolver.Carthage;
 using Peldera.SourceResolver.Carthage.DTO.Enum;
 using Peldera.SourceResolver.Carthage.PackageDownloader;
-using Peldera.SourceResolver.Infrastructure.OperatingSystem;
-using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
-using Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Carthage;
 
@@ -30,26 +27,6 @@ public sealed class CarthageResolverTests : IDisposable
     }
 
     public void Dispose() => _api.Dispose();
-
-    /// <summary>The user and project contexts the program sets for each scan, in the caller's async flow.</summary>
-    private void SetContexts(ResolverHost host, string folder)
-    {
-        host.Get<IProjectContextProvider>().SetProjectContext(new ProjectContext(folder, ProgramRunner.NewFolder(), host.Arguments, null));
-        host.Get<IUserContextProvider>().SetUserContext(new DefaultUserContext(host.Arguments, host.Get<IOperatingSystemProvider>(), host.Get<System.IO.Abstractions.IFileSystem>()));
-    }
-
-    private static void Git(string folder, params string[] arguments)
-    {
-        var start = new ProcessStartInfo("git") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var argument in arguments)
-        {
-            start.ArgumentList.Add(argument);
-        }
-
-        using var process = Process.Start(start)!;
-        process.WaitForExit();
-        Assert.True(process.ExitCode == 0, process.StandardError.ReadToEnd());
-    }
 
     /// <summary>A git repository on branch main with an optional Cartfile, one commit and the given tags.</summary>
     private static string Repository(string folder, string? cartfile, params string[] tags)
@@ -90,11 +67,11 @@ public sealed class CarthageResolverTests : IDisposable
         var gitDependency = Repository(Path.Combine(_root, "git", "child"), null, "v1.0.0");
         var parent = Repository(Path.Combine(_root, "git", "parent"), $"git \"file://{gitDependency}\" == 1.0.0\n");
         var project = Path.Combine(_root, "project");
-        ResolverHost.Write(project, "Cartfile", $"git \"file://{parent}\" \"main\"\nsvn \"https://example.org/svn/thing\" ~> 1.0\n# a comment\n");
-        ResolverHost.Write(project, "pinned/Cartfile", "git \"file:///nowhere\" \"main\"\n");
-        ResolverHost.Write(project, "pinned/Cartfile.resolved", $"git \"file://{gitDependency}\" \"v1.0.0\"\n");
+        Write(project, "Cartfile", $"git \"file://{parent}\" \"main\"\nsvn \"https://example.org/svn/thing\" ~> 1.0\n# a comment\n");
+        Write(project, "pinned/Cartfile", "git \"file:///nowhere\" \"main\"\n");
+        Write(project, "pinned/Cartfile.resolved", $"git \"file://{gitDependency}\" \"v1.0.0\"\n");
         using var host = new ResolverHost();
-        SetContexts(host, project);
+        host.SetContexts(project);
 
         var results = (await host.Resolve<CarthageResolveOptionsAnalyzer>(project)).ToDictionary(r => r.PackageManagerFile);
 
@@ -122,16 +99,16 @@ public sealed class CarthageResolverTests : IDisposable
         Repository(Path.Combine(github, "acme", "libb"), null, "v3.1.0");
         Repository(Path.Combine(github, "acme", "libc"), null, "v2.3.1");
         var gitDependency = Repository(Path.Combine(_root, "git", "gitdep"), "github \"acme/libb\"\n");
-        Write(Path.Combine(_root, "files", "Bin.json"), $"{{\"1.0.0\":\"{_apiUrl}/files/Bin-1.0.0.zip\",\"1.2.0\":\"{_apiUrl}/files/Bin-1.2.0.zip\"}}");
+        Write(_root, "files/Bin.json", $"{{\"1.0.0\":\"{_apiUrl}/files/Bin-1.0.0.zip\",\"1.2.0\":\"{_apiUrl}/files/Bin-1.2.0.zip\"}}");
         var project = Path.Combine(_root, "project");
-        Write(Path.Combine(project, "Cartfile"), $"""
+        Write(project, "Cartfile", $"""
             github "acme/liba" ~> 1.0
             github "acme/libb" == 3.1.0
             git "file://{gitDependency}" "main"
             binary "{_apiUrl}/files/Bin.json" == 1.2.0
             svn "https://example.org/svn/thing" ~> 1.0
             """);
-        Write(Path.Combine(project, "Cartfile.private"), "github \"acme/libc\" >= 2.0\n");
+        Write(project, "Cartfile.private", "github \"acme/libc\" >= 2.0\n");
 
         var run = Offline(project, new Dictionary<string, string> { ["GithubApiUrl"] = _apiUrl });
 

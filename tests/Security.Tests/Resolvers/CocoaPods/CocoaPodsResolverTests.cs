@@ -3,21 +3,14 @@ using Peldera.SourceResolver.CocoaPods.Parser;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.CocoaPods;
 
 /// <summary>CocoaPods (021): Podfile with Podfile.lock (lock parser), `pod install` without a lock.</summary>
-public sealed class CocoaPodsResolverTests : IDisposable
+public sealed class CocoaPodsResolverTests : FakeExecutorResolverTests
 {
-    private readonly string _folder = ProgramRunner.NewFolder();
-    private readonly FakeCommandExecutor _executor = new();
-    private readonly ResolverHost _host;
-
-    public CocoaPodsResolverTests() => _host = new ResolverHost(_executor);
-
-    public void Dispose() => _host.Dispose();
-
     private const string Lock = """
         PODS:
           - AFNetworking (4.0.1):
@@ -58,10 +51,10 @@ public sealed class CocoaPodsResolverTests : IDisposable
     [Fact]
     public async Task PodfileWithLock_IsParsedAndTheLockAloneIsSkipped()
     {
-        ResolverHost.Write(_folder, "ios/Podfile", "target 'App' do\n  pod 'AFNetworking'\nend\n");
-        ResolverHost.Write(_folder, "ios/Podfile.lock", Lock);
-        ResolverHost.Write(_folder, "bad/Podfile", "pod 'Broken'\n");
-        ResolverHost.Write(_folder, "bad/Podfile.lock", "PODS:\n  - Good (1.0.0)\n  - Broken\n");
+        Write(_folder, "ios/Podfile", "target 'App' do\n  pod 'AFNetworking'\nend\n");
+        Write(_folder, "ios/Podfile.lock", Lock);
+        Write(_folder, "bad/Podfile", "pod 'Broken'\n");
+        Write(_folder, "bad/Podfile.lock", "PODS:\n  - Good (1.0.0)\n  - Broken\n");
 
         var results = (await _host.Resolve<CocoaPodsResolveOptionsAnalyzer>(_folder)).ToDictionary(r => r.PackageManagerFile);
 
@@ -81,7 +74,7 @@ public sealed class CocoaPodsResolverTests : IDisposable
     public async Task PodfileWithoutLock_RunsPodInstallWithTheUsersParameters()
     {
         _host.Arguments.AdditionalScanArguments[Peldera.SourceResolver.Infrastructure.DependencyType.COCOAPODS] = "--repo-update";
-        ResolverHost.Write(_folder, "Podfile", "pod 'Alamofire'\n");
+        Write(_folder, "Podfile", "pod 'Alamofire'\n");
         _executor.OnCommand = request =>
         {
             if (request.Command.StartsWith("pod install"))
@@ -109,20 +102,20 @@ public sealed class CocoaPodsResolverTests : IDisposable
                      ("LibC", "2.0.0", "{}"), ("LibC", "2.3.1", "{}"), ("LibC", "3.0.0", "{}")
                  })
         {
-            Write(Path.Combine(specs, name, version, name + ".podspec.json"),
+            Write(specs, $"{name}/{version}/{name}.podspec.json",
                 $"{{\"name\":\"{name}\",\"version\":\"{version}\",\"dependencies\":{dependencies}}}");
         }
 
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "app", "Podfile"),
+        Write(project, "app/Podfile",
             $"source '{specs}'\nplatform :ios, '13.0'\ntarget 'App' do\n  pod 'LibA', '~> 1.0'\n  pod 'LibB'\nend\n");
-        Write(Path.Combine(project, "locked", "Podfile"), "target 'App' do\n  pod 'LibB'\nend\n");
+        Write(project, "locked/Podfile", "target 'App' do\n  pod 'LibB'\nend\n");
         // The harmless mistake: a Podfile.lock entry without a version.
-        Write(Path.Combine(project, "locked", "Podfile.lock"), "PODS:\n  - LibB (3.1.0)\n  - Broken\n\nDEPENDENCIES:\n  - LibB\n");
+        Write(project, "locked/Podfile.lock", "PODS:\n  - LibB (3.1.0)\n  - Broken\n\nDEPENDENCIES:\n  - LibB\n");
 
         var run = Offline(project, new Dictionary<string, string>
         {
-            ["PATH"] = $"{StubFolder("pod")}:{Environment.GetEnvironmentVariable("PATH")}"
+            ["PATH"] = PathWithStubFirst("pod")
         });
 
         var app = run.Manifest("app/Podfile");

@@ -1,13 +1,11 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.Composer.Models;
 using Peldera.SourceResolver.Composer.Services;
-using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
-using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.ResolverProgram;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Composer;
 
@@ -49,19 +47,15 @@ public sealed class ComposerTests
             ProdDependencies = json.ParseString<ComposerShowOutput>(NoDev).Dependencies,
             AllDependencies = json.ParseString<ComposerShowOutput>(All).Dependencies,
         };
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
         var extracted = new Dictionary<ResolvedDependencyId, ResolvedDependencyV2>();
 
-        foreach (var dependency in results.DependenciesTree)
-        {
-            new ComposerDependenciesProvider().ResolveDependency(dependency, results, service, extracted);
-        }
-
-        var deps = ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies
+        var deps = ResolverHost.OldTree(service =>
+            {
+                foreach (var dependency in results.DependenciesTree)
+                {
+                    new ComposerDependenciesProvider().ResolveDependency(dependency, results, service, extracted);
+                }
+            }).Dependencies
             .Select(d => $"{d.Id.Name} {d.Id.Version}{(d.IsDirect ? " direct" : "")}{(d.IsDevelopment ? " dev" : "")} [{string.Join(",", d.Children.Select(c => c.Name))}]")
             .OrderBy(d => d, StringComparer.Ordinal);
         // beta's version comes from the installed list, not from alpha's "^2.0" requirement.
@@ -95,7 +89,7 @@ public sealed class ComposerTests
         // A trailing comma and no closing brace.
         Write(scan, "broken/composer.json", "{\n  \"require\": {\"demo/alpha\": \"^1.0\",}\n");
 
-        var (exitCode, output, results) = Offline(scan, new Dictionary<string, string> { ["HOME"] = Path.Combine(root, "home") });
+        var (exitCode, output, results) = Offline(scan, DebianToolsEnvironment(new Dictionary<string, string> { ["HOME"] = Path.Combine(root, "home") }));
 
         Assert.True(exitCode == 0, output);
         var app = results["app/composer.json"];

@@ -7,7 +7,8 @@ using Peldera.SourceResolver.Infrastructure.FeatureFlags;
 using Peldera.SourceResolver.Infrastructure.MetricsCollectors;
 using Peldera.SourceResolver.Infrastructure.ScanArgumentsConfiguration;
 using Xunit;
-using static Security.Tests.Resolvers.ResolverProgram;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 using IFileSystem = System.IO.Abstractions.IFileSystem;
 
 namespace Security.Tests.Resolvers.Cpan;
@@ -114,12 +115,12 @@ public sealed class CpanTests
         };
 
         // The flag off is the default: the manifests are left unresolved.
-        var (exitCode, output, results) = Offline(scan, environment);
+        var (exitCode, output, results) = Offline(scan, DebianToolsEnvironment(environment));
         Assert.True(exitCode == 0, output);
         Assert.Empty(results);
 
         environment["SCA_CPAN_ENABLED"] = "true";
-        (exitCode, output, results) = Offline(scan, environment);
+        (exitCode, output, results) = Offline(scan, DebianToolsEnvironment(environment));
 
         Assert.True(exitCode == 0, output);
         Assert.Equal(new[] { "install/cpanfile", "snapshot/cpanfile", "snapshot/cpanfile.snapshot" }, results.Keys.OrderBy(k => k));

@@ -7,26 +7,19 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.GoModules;
 
 /// <summary>Go modules (032): `go mod graph` reduced to the highest version per module, then parsed.</summary>
-public sealed class GoModulesResolverTests : IDisposable
+public sealed class GoModulesResolverTests : FakeExecutorResolverTests
 {
-    private readonly string _folder = ProgramRunner.NewFolder();
-    private readonly FakeCommandExecutor _executor = new();
-    private readonly ResolverHost _host;
-
-    public GoModulesResolverTests() => _host = new ResolverHost(_executor);
-
-    public void Dispose() => _host.Dispose();
-
     [Fact]
     public async Task Graph_KeepsTheHighestVersionOfEachModule()
     {
-        ResolverHost.Write(_folder, "svc/go.mod", "module example.com/app\n");
-        ResolverHost.Write(_folder, "svc/go.sum", "");
+        Write(_folder, "svc/go.mod", "module example.com/app\n");
+        Write(_folder, "svc/go.sum", "");
         _executor.Answer("go mod graph", string.Join(Environment.NewLine,
             "example.com/app example.com/liba@v1.0.0",
             "example.com/app example.com/libc@v1.0.0",
@@ -56,7 +49,7 @@ public sealed class GoModulesResolverTests : IDisposable
     [Fact]
     public async Task FailingGraphOrMissingGo_GiveTheirStatuses()
     {
-        ResolverHost.Write(_folder, "go.mod", "module example.com/app\n\nrequire example.com/liba\n");
+        Write(_folder, "go.mod", "module example.com/app\n\nrequire example.com/liba\n");
         _executor.Answer("go mod graph", "go: errors parsing go.mod", exitCode: 1);
 
         var failed = Assert.Single(await _host.Resolve<GoModulesResolveOptionsAnalyzer>(_folder));
@@ -74,7 +67,7 @@ public sealed class GoModulesResolverTests : IDisposable
     {
         _host.Arguments.ShouldResolvePartialResults = true;
         const string goMod = "module example.com/app\n\nrequire (\n\texample.com/liba v1.0.0\n\texample.com/bad v1;rm\n)\nrequire example.com/libb v2.0.0 // indirect\n";
-        var path = ResolverHost.Write(_folder, "go.mod", goMod);
+        var path = Write(_folder, "go.mod", goMod);
         _executor.Answer("go mod graph", "bad", exitCode: 1);
         var seenGoMod = new List<string>();
         _executor.OnCommand = request =>
@@ -145,10 +138,10 @@ public sealed class GoModulesResolverTests : IDisposable
         SeedModuleProxy(proxy, "example.com/libc", "v1.0.0", "");
         SeedModuleProxy(proxy, "example.com/libc", "v1.1.0", "");
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "svc", "go.mod"),
+        Write(project, "svc/go.mod",
             "module example.com/app\n\ngo 1.19\n\nrequire (\n\texample.com/liba v1.0.0\n\texample.com/libb v1.2.0\n)\n");
         // The harmless mistake: a require line without a version.
-        Write(Path.Combine(project, "bad", "go.mod"), "module example.com/bad\n\ngo 1.19\n\nrequire example.com/liba\n");
+        Write(project, "bad/go.mod", "module example.com/bad\n\ngo 1.19\n\nrequire example.com/liba\n");
 
         var run = Offline(project, new Dictionary<string, string>
         {

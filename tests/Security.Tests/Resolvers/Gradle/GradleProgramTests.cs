@@ -7,7 +7,8 @@ using Peldera.SourceResolver.Gradle.Models;
 using Peldera.SourceResolver.Infrastructure;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Gradle;
 
@@ -26,15 +27,15 @@ public sealed class GradleProgramTests
         var project = Path.Combine(root, "project");
         SeedMavenRepository(Path.Combine(root, "m2"));
         var repositories = $"repositories {{\n    maven {{ url 'file://{root}/m2' }}\n}}\n";
-        Write(Path.Combine(project, "settings.gradle"), "rootProject.name = 'demo'\ninclude 'lib'\n");
-        Write(Path.Combine(project, "build.gradle"),
+        Write(project, "settings.gradle", "rootProject.name = 'demo'\ninclude 'lib'\n");
+        Write(project, "build.gradle",
             "apply plugin: 'java'\n" + repositories +
             "dependencies {\n    implementation 'org.example.demo:liba:1.0.0'\n    testImplementation 'org.example.demo:libb:1.1.0'\n}\n");
-        Write(Path.Combine(project, "lib", "build.gradle"),
+        Write(project, "lib/build.gradle",
             "apply plugin: 'java'\n" + repositories + "dependencies {\n    implementation 'org.example.demo:libc:2.0.0'\n}\n");
         // The harmless mistake: a build file gradle can't compile (a standalone build of its own).
-        Write(Path.Combine(project, "broken", "settings.gradle"), "rootProject.name = 'broken'\n");
-        Write(Path.Combine(project, "broken", "build.gradle"), "apply plugin: 'java'\ndependencies {\n    implementation 'a:b:1.0'\n");
+        Write(project, "broken/settings.gradle", "rootProject.name = 'broken'\n");
+        Write(project, "broken/build.gradle", "apply plugin: 'java'\ndependencies {\n    implementation 'a:b:1.0'\n");
 
         var run = Offline(project, new Dictionary<string, string>());
 

@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Ivy;
 
@@ -23,7 +24,7 @@ public sealed class IvyProgramTests
         void Module(string name, string revision, string dependencies)
         {
             var folder = Path.Combine(repository, "org.demo", name, revision);
-            Write(Path.Combine(folder, $"ivy-{revision}.xml"),
+            Write(folder, $"ivy-{revision}.xml",
                 $"<ivy-module version=\"2.0\"><info organisation=\"org.demo\" module=\"{name}\" revision=\"{revision}\"/>" +
                 $"<publications><artifact name=\"{name}\" type=\"jar\" ext=\"jar\"/></publications><dependencies>{dependencies}</dependencies></ivy-module>\n");
             WriteJar(Path.Combine(folder, $"{name}-{revision}.jar"));
@@ -34,13 +35,13 @@ public sealed class IvyProgramTests
         Module("libc", "2.0.0", "");
 
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "build.xml"), BuildXml);
-        Write(Path.Combine(project, "ivy.xml"),
+        Write(project, "build.xml", BuildXml);
+        Write(project, "ivy.xml",
             "<ivy-module version=\"2.0\">\n  <info organisation=\"org.example\" module=\"app\"/>\n" +
             "  <configurations>\n    <conf name=\"compile\"/>\n    <conf name=\"test\" extends=\"compile\"/>\n  </configurations>\n" +
             "  <dependencies>\n    <dependency org=\"org.demo\" name=\"liba\" rev=\"1.0.0\" conf=\"compile->default\"/>\n" +
             "    <dependency org=\"org.demo\" name=\"libb\" rev=\"1.1.0\" conf=\"test->default\"/>\n  </dependencies>\n</ivy-module>\n");
-        Write(Path.Combine(project, "ivysettings.xml"),
+        Write(project, "ivysettings.xml",
             $"<ivysettings>\n  <settings defaultResolver=\"seed\"/>\n  <caches defaultCacheDir=\"{root}/ivy-cache\"/>\n" +
             $"  <resolvers>\n    <filesystem name=\"seed\">\n      <ivy pattern=\"{repository}/[organisation]/[module]/[revision]/ivy-[revision].xml\"/>\n" +
             $"      <artifact pattern=\"{repository}/[organisation]/[module]/[revision]/[artifact]-[revision].[ext]\"/>\n" +
@@ -48,7 +49,7 @@ public sealed class IvyProgramTests
         return project;
     }
 
-    private static void AssertTree(JavaResolverRun run, string project)
+    private static void AssertTree(OfflineRun run, string project)
     {
         var manifest = run.Manifest("ivy.xml");
         Assert.True(Status(manifest) == "FullResults", run.Output);

@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Maven;
 
@@ -27,13 +28,13 @@ public sealed class MavenProgramTests
         var project = Path.Combine(root, "project");
         var repository = Path.Combine(root, "m2");
         SeedMavenRepository(repository);
-        Write(Path.Combine(project, "pom.xml"), Pom);
-        Write(Path.Combine(project, ".cxsca.configurations", "settings.xml"),
+        Write(project, "pom.xml", Pom);
+        Write(project, ".cxsca.configurations/settings.xml",
             $"<settings>\n  <localRepository>{repository}</localRepository>\n  <mirrors><mirror><id>debian</id><mirrorOf>*</mirrorOf>" +
             "<url>file:///usr/share/maven-repo</url></mirror></mirrors>\n</settings>\n");
         // The harmless mistake: a pom.xml that is not well-formed XML (an end tag that doesn't
         // match), which mvn reports as "Non-parseable POM".
-        Write(Path.Combine(project, "broken", "pom.xml"), "<project><modelVersion>4.0.0</modelVersion><dependencies></project>\n");
+        Write(project, "broken/pom.xml", "<project><modelVersion>4.0.0</modelVersion><dependencies></project>\n");
 
         var run = Offline(project, new Dictionary<string, string> { ["IsCloud"] = "false" });
 

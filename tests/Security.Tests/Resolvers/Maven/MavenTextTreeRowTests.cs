@@ -1,10 +1,8 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.Maven.Models;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
-using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
 
 namespace Security.Tests.Resolvers.Maven;
@@ -20,17 +18,10 @@ public sealed class MavenTextTreeRowTests
         "|  \\- org.example.demo:libc:jar:2.0.0:runtime\n" +
         "\\- org.example.demo:libb:jar:1.1.0:test\r\n";
 
-    private static Dictionary<string, ResolvedDependencyV1> Resolve(string tree, Dictionary<string, string> potentialPrivate)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
-
-        TextTreeDependencyResolver<MavenTextTreeRow>.ResolveTreeDependencies(MavenTextTreeRow.Parse(potentialPrivate, tree), service);
-        return ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies.ToDictionary(d => d.Id.Name);
-    }
+    private static Dictionary<string, ResolvedDependencyV1> Resolve(string tree, Dictionary<string, string> potentialPrivate) =>
+        ResolverHost.OldTree(service =>
+                TextTreeDependencyResolver<MavenTextTreeRow>.ResolveTreeDependencies(MavenTextTreeRow.Parse(potentialPrivate, tree), service))
+            .Dependencies.ToDictionary(d => d.Id.Name);
 
     [Fact]
     public void TreeRows_GiveDirectTransitiveAndTestScopedDependencies()

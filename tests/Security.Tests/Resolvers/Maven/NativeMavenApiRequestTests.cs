@@ -10,7 +10,8 @@ using Peldera.SourceResolver.PackageManagersDomain.CrossPMCommunication;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.ScaResolver;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Maven;
 
@@ -28,7 +29,7 @@ public sealed class NativeMavenApiRequestTests
         var root = ProgramRunner.NewFolder();
         var project = Path.Combine(root, "project");
         SeedMavenRepository(Path.Combine(root, "m2"));
-        Write(Path.Combine(project, "pom.xml"),
+        Write(project, "pom.xml",
             "<project xmlns=\"http://maven.apache.org/POM/4.0.0\"><modelVersion>4.0.0</modelVersion>" +
             "<groupId>org.example</groupId><artifactId>app</artifactId><version>1.0</version>" +
             $"<repositories><repository><id>seed</id><url>file://{root}/m2</url></repository></repositories><dependencies>" +
@@ -43,7 +44,7 @@ public sealed class NativeMavenApiRequestTests
         await using var container = builder.Build();
         var scanArguments = new ScanArguments
         {
-            EnvironmentVariables = { ["PATH"] = $"{StubFolder("maven-resolver")}:{Environment.GetEnvironmentVariable("PATH")}" }
+            EnvironmentVariables = { ["PATH"] = PathWithStubFirst("maven-resolver") }
         };
         container.Resolve<IScanArgumentsProvider>().SetScanArguments(scanArguments);
         container.Resolve<IUserContextProvider>().SetUserContext(

@@ -2,6 +2,7 @@ using Peldera.SourceResolver.Npm;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Resolvers.Npm;
 
@@ -45,9 +46,9 @@ public sealed class NpmResolverTests : IDisposable
     [Fact]
     public async Task NpmLsTrees_GiveDirectTransitiveAndDevelopmentDependencies()
     {
-        ResolverHost.Write(_folder, "package.json",
+        Write(_folder, "package.json",
             """{ "name": "app", "dependencies": { "debug": "^4.3.0", "ms": "^2.1.3" }, "devDependencies": { "left-pad": "^1.3.0" } }""");
-        ResolverHost.Write(_folder, "package-lock.json", "{}");
+        Write(_folder, "package-lock.json", "{}");
         using var host = new ResolverHost(_npm);
 
         var results = await host.Resolve<NpmResolveOptionsAnalyzer>(_folder);
@@ -55,8 +56,7 @@ public sealed class NpmResolverTests : IDisposable
         var result = results.Single(r => r.PackageManagerFile == "package.json");
         Assert.Equal(ResolvingModuleType.Npm, result.ResolvingModuleType);
         Assert.Equal(DependencyResolverStatus.FullResults, result.DependencyResolverStatus);
-        var deps = ((Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan.DependencyResolutionResultV1)result)
-            .Dependencies.ToDictionary(d => d.Id.ToString());
+        var deps = ResolverHost.ById(result);
         Assert.Equal(["debug:4.3.4", "left-pad:1.3.0", "ms:2.1.2", "ms:2.1.3"], deps.Keys.Order());
         Assert.True(deps["debug:4.3.4"].IsDirect);
         Assert.False(deps["debug:4.3.4"].IsDevelopment);
@@ -78,7 +78,7 @@ public sealed class NpmResolverTests : IDisposable
     [Fact]
     public async Task WithoutLockFile_GeneratesOneFirst_AndAMissingPackageMakesThePartialResult()
     {
-        ResolverHost.Write(_folder, "package.json", """{ "name": "app", "dependencies": { "debug": "^4.3.0", "nope": "^1.0.0" } }""");
+        Write(_folder, "package.json", """{ "name": "app", "dependencies": { "debug": "^4.3.0", "nope": "^1.0.0" } }""");
         _npm.Answer("--omit dev", """
             { "dependencies": { "debug": { "version": "4.3.4" }, "nope": { "required": "^1.0.0", "missing": true } } }
             """).Answer("--include dev", "{}");
@@ -94,11 +94,11 @@ public sealed class NpmResolverTests : IDisposable
     [Fact]
     public async Task SkipRules_YarnOnlyFolderUnityPackagesAndABrokenPackageJson()
     {
-        ResolverHost.Write(_folder, "yarnapp/package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
-        ResolverHost.Write(_folder, "yarnapp/yarn.lock", "# yarn lockfile v1\n");
-        ResolverHost.Write(_folder, "Packages/manifest.json", """{ "dependencies": {} }""");
-        ResolverHost.Write(_folder, "Packages/com.x.tool/package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
-        ResolverHost.Write(_folder, "broken/package.json", """{ "dependencies": { "ms": "^2.1.3" """);
+        Write(_folder, "yarnapp/package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
+        Write(_folder, "yarnapp/yarn.lock", "# yarn lockfile v1\n");
+        Write(_folder, "Packages/manifest.json", """{ "dependencies": {} }""");
+        Write(_folder, "Packages/com.x.tool/package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
+        Write(_folder, "broken/package.json", """{ "dependencies": { "ms": "^2.1.3" """);
         using var host = new ResolverHost(_npm);
 
         var result = Assert.Single(await host.Resolve<NpmResolveOptionsAnalyzer>(_folder));
@@ -117,9 +117,9 @@ public sealed class NpmResolverTests : IDisposable
     [Fact]
     public void Program_ResolvesWithTheNpmRegistry_AndSkipsABrokenPackageJson()
     {
-        ResolverHost.Write(_folder, "app/package.json",
+        Write(_folder, "app/package.json",
             """{ "name": "app", "version": "1.0.0", "dependencies": { "debug": "4.3.4" }, "devDependencies": { "left-pad": "1.3.0" } }""");
-        ResolverHost.Write(_folder, "broken/package.json", """{ "name": "broken", "dependencies": { "ms": """);
+        Write(_folder, "broken/package.json", """{ "name": "broken", "dependencies": { "ms": """);
         var environment = new Dictionary<string, string>
         {
             ["npm_config_fetch_retries"] = "1",
@@ -127,7 +127,7 @@ public sealed class NpmResolverTests : IDisposable
             ["npm_config_fetch_retry_maxtimeout"] = "2000"
         };
 
-        var results = ResolverHost.RunProgram(_folder, environment);
+        var results = OfflineRun.Offline(_folder, environment).DependencyLines;
 
         var app = results["app/package.json"];
         Assert.Equal("FullResults", app.Status);
@@ -138,7 +138,7 @@ public sealed class NpmResolverTests : IDisposable
     [Fact]
     public async Task WithoutNpm_ReportsNpmNotAvailable()
     {
-        ResolverHost.Write(_folder, "package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
+        Write(_folder, "package.json", """{ "dependencies": { "ms": "^2.1.3" } }""");
         _npm.Answer("npm --version", "", 127);
         using var host = new ResolverHost(_npm);
 

@@ -2,13 +2,11 @@ using System.Text.RegularExpressions;
 using Peldera.SourceResolver.Nuget;
 using Peldera.SourceResolver.Nuget.Replacements;
 using Peldera.SourceResolver.Nuget.TargetFramework;
-using Peldera.SourceResolver.Infrastructure.OperatingSystem;
-using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
-using Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Nuget;
 
@@ -16,23 +14,8 @@ namespace Security.Tests.Resolvers.Nuget;
 /// NuGet (010): project files through `dotnet restore --use-lock-file` and the lock-file parser,
 /// packages.config by XML, and the embedded framework lists.
 /// </summary>
-public sealed class NugetResolverTests : IDisposable
+public sealed class NugetResolverTests : FakeExecutorResolverTests
 {
-    private readonly string _folder = ProgramRunner.NewFolder();
-    private readonly FakeCommandExecutor _executor = new();
-    private readonly ResolverHost _host;
-
-    public NugetResolverTests() => _host = new ResolverHost(_executor);
-
-    public void Dispose() => _host.Dispose();
-
-    /// <summary>The user and project contexts the program sets for each scan, in the caller's async flow.</summary>
-    private void SetContexts(ResolverHost host, string folder)
-    {
-        host.Get<IProjectContextProvider>().SetProjectContext(new ProjectContext(folder, ProgramRunner.NewFolder(), host.Arguments, null));
-        host.Get<IUserContextProvider>().SetUserContext(new DefaultUserContext(host.Arguments, host.Get<IOperatingSystemProvider>(), host.Get<System.IO.Abstractions.IFileSystem>()));
-    }
-
     private const string LockFile = """
         { "version": 1, "dependencies": {
           "net6.0": {
@@ -58,7 +41,7 @@ public sealed class NugetResolverTests : IDisposable
     [Fact]
     public async Task LockFile_GivesDirectAndTransitivePackagesPerFramework()
     {
-        ResolverHost.Write(_folder, "app/app.csproj", """
+        Write(_folder, "app/app.csproj", """
             <Project Sdk="Microsoft.NET.Sdk"><ItemGroup>
               <PackageReference Include="Polly" Version="8.4.0" /><PackageReference Include="Private.Lib" Version="1.0.0" />
             </ItemGroup></Project>
@@ -66,7 +49,7 @@ public sealed class NugetResolverTests : IDisposable
         _executor.Answer("restore", "Restored app.csproj");
         RestoreWrites("app", LockFile);
 
-        SetContexts(_host, _folder);
+        _host.SetContexts(_folder);
         var result = Assert.Single(await _host.Resolve<NugetResolveOptionsAnalyzer>(_folder));
 
         Assert.Equal(("app/app.csproj", ResolvingModuleType.Nuget), (result.PackageManagerFile, result.ResolvingModuleType));
@@ -87,10 +70,10 @@ public sealed class NugetResolverTests : IDisposable
     [Fact]
     public async Task FailedRestore_GivesFailedToResolveWithTheMessage()
     {
-        ResolverHost.Write(_folder, "bad.csproj", "<Project><PropertyGroup>");
+        Write(_folder, "bad.csproj", "<Project><PropertyGroup>");
         _executor.Answer("restore", "bad.csproj(1,1): error MSB4025: The project file could not be loaded.", exitCode: 1);
 
-        SetContexts(_host, _folder);
+        _host.SetContexts(_folder);
         var result = Assert.Single(await _host.Resolve<NugetResolveOptionsAnalyzer>(_folder));
 
         Assert.Equal(DependencyResolverStatus.FailedToResolve, result.DependencyResolverStatus);
@@ -100,7 +83,7 @@ public sealed class NugetResolverTests : IDisposable
     [Fact]
     public async Task PackagesConfig_GivesDirectPackagesWithDevelopmentFlags()
     {
-        ResolverHost.Write(_folder, "legacy/packages.config", """
+        Write(_folder, "legacy/packages.config", """
             <?xml version="1.0" encoding="utf-8"?>
             <packages>
               <package id="Newtonsoft.Json" version="12.0.3" targetFramework="net472" />
@@ -108,7 +91,7 @@ public sealed class NugetResolverTests : IDisposable
               <package id="xunit" version="2.4.1" targetFramework="net472" developmentDependency="true" />
             </packages>
             """);
-        ResolverHost.Write(_folder, "broken/packages.config", "<packages><package id=");
+        Write(_folder, "broken/packages.config", "<packages><package id=");
 
         var results = (await _host.Resolve<NugetResolveOptionsAnalyzer>(_folder)).ToDictionary(r => r.PackageManagerFile);
 
@@ -142,7 +125,7 @@ public sealed class NugetResolverTests : IDisposable
     public void Program_ResolvesProjectsAndPackagesConfig()
     {
         var root = ProgramRunner.NewFolder();
-        Write(Path.Combine(root, "app", "app.csproj"), """
+        Write(root, "app/app.csproj", """
             <Project Sdk="Microsoft.NET.Sdk">
               <PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup>
               <ItemGroup>
@@ -152,8 +135,8 @@ public sealed class NugetResolverTests : IDisposable
             </Project>
             """);
         // The harmless mistake: a project file that is not valid XML.
-        Write(Path.Combine(root, "bad", "bad.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n");
-        Write(Path.Combine(root, "legacy", "packages.config"),
+        Write(root, "bad/bad.csproj", "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n");
+        Write(root, "legacy/packages.config",
             "<packages><package id=\"Newtonsoft.Json\" version=\"12.0.3\" targetFramework=\"net472\" /></packages>");
 
         var run = Offline(root, new Dictionary<string, string>());

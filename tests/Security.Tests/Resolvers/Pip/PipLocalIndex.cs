@@ -54,7 +54,7 @@ public static class PipLocalIndex
 
         foreach (var project in Directory.GetDirectories(sources))
         {
-            ResolverProgram.RunTool("/usr/bin/python3", null, null, "-m", "pip", "wheel", "-q", "--no-deps", "--no-build-isolation", "--no-index", "-w", index, project);
+            OfflineRun.RunTool("/usr/bin/python3", null, null, "-m", "pip", "wheel", "-q", "--no-deps", "--no-build-isolation", "--no-index", "-w", index, project);
         }
 
         return index;

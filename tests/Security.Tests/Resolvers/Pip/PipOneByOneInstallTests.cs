@@ -54,7 +54,7 @@ public sealed class PipOneByOneInstallTests : IDisposable
         _container.Resolve<IScanArgumentsProvider>().SetScanArguments(new ScanArguments
         {
             ShouldResolvePartialResults = true,
-            EnvironmentVariables = { ["PATH"] = ResolverProgram.SystemPath },
+            EnvironmentVariables = { ["PATH"] = OfflineRun.SystemPath },
         });
         var requirements = Path.Combine(_folder, "requirements.txt");
         File.WriteAllText(requirements, "alpha==1.0\nnot-in-index==3.1\n# a comment\ngamma\n");

@@ -1,11 +1,9 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.Logging.Logger;
-using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.Pip.Parsers;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
 
 namespace Security.Tests.Resolvers.Pip;
@@ -15,16 +13,8 @@ namespace Security.Tests.Resolvers.Pip;
 /// </summary>
 public sealed class PipParserTests
 {
-    private static Dictionary<string, ResolvedDependencyV1> Build(Action<IDependencyResolutionService> fill)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
-        fill(service);
-        return ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies.ToDictionary(d => d.Id.Name);
-    }
+    private static Dictionary<string, ResolvedDependencyV1> Build(Action<IDependencyResolutionService> fill) =>
+        ResolverHost.OldTree(fill).Dependencies.ToDictionary(d => d.Id.Name);
 
     [Fact]
     public void TextTreeRowsGiveNamesVersionsAndDepth()

@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.ResolverProgram;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Pip;
 
@@ -36,7 +37,7 @@ public sealed class PipProgramTests
         File.WriteAllText(config, $"PipDepTreeVersion: \"{PipLocalIndex.PipDepTreeVersion}\"\n");
         var environment = new Dictionary<string, string> { ["PIP_NO_INDEX"] = "1", ["PIP_FIND_LINKS"] = PipLocalIndex.FindLinks };
 
-        var (exitCode, output, results) = Offline(folder, environment, "-c", config, "--pip-parameters=" + PipLocalIndex.PipParameters);
+        var (exitCode, output, results) = Offline(folder, DebianToolsEnvironment(environment), "-c", config, "--pip-parameters=" + PipLocalIndex.PipParameters);
 
         Assert.True(exitCode == 0, output);
         var app = results["app/requirements.txt"];

@@ -7,6 +7,7 @@ using Peldera.SourceResolver.Poetry.Models;
 using Peldera.SourceResolver.Poetry.Services;
 using Xunit;
 using IFileSystem = System.IO.Abstractions.IFileSystem;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Resolvers.Poetry;
 
@@ -43,9 +44,9 @@ public sealed class PoetryParserTests
     public async Task PyprojectWithoutToolPoetryIsLeftToPip()
     {
         var folder = ProgramRunner.NewFolder();
-        ResolverProgram.Write(folder, "app/pyproject.toml", "[tool.poetry]\nname = \"app\"\n");
-        ResolverProgram.Write(folder, "app/poetry.lock", "");
-        ResolverProgram.Write(folder, "plain/pyproject.toml", "[project]\nname = \"plain\"\nversion = \"1.0\"\n");
+        Write(folder, "app/pyproject.toml", "[tool.poetry]\nname = \"app\"\n");
+        Write(folder, "app/poetry.lock", "");
+        Write(folder, "plain/pyproject.toml", "[project]\nname = \"plain\"\nversion = \"1.0\"\n");
         using var services = new ResolverServices().Begin();
         var store = new ResolverServices.ManifestStore();
         var analyzer = new PoetryResolveOptionsAnalyzer(services.Resolve<IFileSystem>(), LogManager.GetLogger(typeof(PoetryParserTests)),

@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.ResolverProgram;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Poetry;
 
@@ -54,7 +55,7 @@ public sealed class PoetryProgramTests
         // No [tool.poetry]: the pip resolver takes it (and fails at once, pip having no index).
         Write(scan, "plain/pyproject.toml", "[project]\nname = \"plain\"\nversion = \"1.0\"\n");
 
-        var (exitCode, output, results) = Offline(scan, new Dictionary<string, string> { ["HOME"] = home, ["PIP_NO_INDEX"] = "1" });
+        var (exitCode, output, results) = Offline(scan, DebianToolsEnvironment(new Dictionary<string, string> { ["HOME"] = home, ["PIP_NO_INDEX"] = "1" }));
 
         Assert.True(exitCode == 0, output);
         var app = results["app/pyproject.toml"];

@@ -1,11 +1,9 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.Logging.Logger;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
-using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.RubyGems.LockFileProcessor.Parser;
 using Peldera.SourceResolver.RubyGems.LockFileProcessor.Parser.BundlerSource;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
 
 namespace Security.Tests.Resolvers.RubyGems;
@@ -60,15 +58,8 @@ public sealed class RubyGemsLockFileTests
 
     private static Dictionary<string, ResolvedDependencyV1> Convert(RubyGemsLockFileParser parser, out DependencyResolverStatus status)
     {
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
-
-        new RubyGemsLockFileConverter(LogManager.GetLogger(typeof(RubyGemsLockFileTests))).FillDependencies(parser, service, false);
-
-        var result = (DependencyResolutionResultV1)service.EndDependencyResolutionOldTree();
+        var result = ResolverHost.OldTree(service =>
+            new RubyGemsLockFileConverter(LogManager.GetLogger(typeof(RubyGemsLockFileTests))).FillDependencies(parser, service, false));
         status = result.DependencyResolverStatus;
         return result.Dependencies.ToDictionary(d => d.Id.Name);
     }

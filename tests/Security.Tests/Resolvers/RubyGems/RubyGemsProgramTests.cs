@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.ResolverProgram;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.RubyGems;
 
@@ -59,7 +60,7 @@ public sealed class RubyGemsProgramTests
         Write(folder, "broken/Gemfile", "gem \"rack\"\n");
         Write(folder, "broken/Gemfile.lock", "GEM\n  remote: https://rubygems.org/\n  specs:\n      orphan (1.0)\n    rack (2.2.8)\n\nDEPENDENCIES\n  rack\n");
 
-        var (exitCode, output, results) = Offline(folder);
+        var (exitCode, output, results) = Offline(folder, DebianToolsEnvironment());
 
         Assert.True(exitCode == 0, output);
         Assert.Equal(new[] { "broken/Gemfile", "locked/Gemfile", "unlocked/Gemfile" }, results.Keys.OrderBy(k => k));

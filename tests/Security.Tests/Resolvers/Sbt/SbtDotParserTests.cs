@@ -1,10 +1,8 @@
-using Autofac;
-using Peldera.Logging.Autofac.Extensions;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
-using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.PackageManagersDomain.TextTreeParser;
 using Peldera.SourceResolver.Sbt.Models;
+using Security.Tests.Resolvers.Shared;
 using Xunit;
 
 namespace Security.Tests.Resolvers.Sbt;
@@ -20,17 +18,9 @@ public sealed class SbtDotParserTests
         "    \"org.example:app_2.13:1.0\"[label=<org.example<BR/><B>app_2.13</B><BR/>1.0> style=\"\"]\n" +
         string.Concat(edges.Select(e => "    " + e + "\n")) + "}\n";
 
-    private static Dictionary<string, ResolvedDependencyV1> Resolve(IEnumerable<SbtTextTreeRow> rows)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterExtendedLoggerModule();
-        builder.RegisterModule<PackageManagersDomainRegistrar>();
-        using var container = builder.Build();
-        var service = container.Resolve<IDependencyResolutionService>();
-        TextTreeDependencyResolver<SbtTextTreeRow>.ResolveTreeDependencies(rows, service);
-        return ((DependencyResolutionResultV1)service.EndDependencyResolutionOldTree()).Dependencies
-            .ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}");
-    }
+    private static Dictionary<string, ResolvedDependencyV1> Resolve(IEnumerable<SbtTextTreeRow> rows) =>
+        ResolverHost.OldTree(service => TextTreeDependencyResolver<SbtTextTreeRow>.ResolveTreeDependencies(rows, service))
+            .Dependencies.ToDictionary(d => $"{d.Id.Name}@{d.Id.Version}");
 
     [Fact]
     public void Edges_GiveDirectAndTransitiveRows()

@@ -1,5 +1,6 @@
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.Sbt;
 
@@ -18,7 +19,7 @@ public sealed class SbtProgramTests
         void Module(string name, string revision, string dependencies)
         {
             var folder = Path.Combine(repository, "org.demo", name, revision);
-            Write(Path.Combine(folder, "ivys", "ivy.xml"),
+            Write(folder, "ivys/ivy.xml",
                 $"<ivy-module version=\"2.0\"><info organisation=\"org.demo\" module=\"{name}\" revision=\"{revision}\"/>" +
                 $"<dependencies>{dependencies}</dependencies></ivy-module>\n");
             WriteJar(Path.Combine(folder, "jars", $"{name}.jar"));
@@ -40,14 +41,14 @@ public sealed class SbtProgramTests
         var root = ProgramRunner.NewFolder();
         var repository = SeedIvyRepository(root);
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "build.sbt"), BuildSbt(repository,
+        Write(project, "build.sbt", BuildSbt(repository,
             "libraryDependencies += \"org.demo\" % \"liba\" % \"1.0.0\"\nlibraryDependencies += \"org.demo\" % \"libb\" % \"1.1.0\" % Test\n"));
         // The harmless mistake: a build.sbt that declares no dependencies.
-        Write(Path.Combine(project, "empty", "build.sbt"), BuildSbt(repository, string.Empty));
+        Write(project, "empty/build.sbt", BuildSbt(repository, string.Empty));
 
         var run = Offline(project, new Dictionary<string, string>
         {
-            ["PATH"] = $"{StubFolder("sbt")}:{Environment.GetEnvironmentVariable("PATH")}"
+            ["PATH"] = PathWithStubFirst("sbt")
         });
 
         var manifest = run.Manifest("build.sbt");
@@ -80,13 +81,13 @@ public sealed class SbtProgramTests
         var root = ProgramRunner.NewFolder();
         var repository = SeedIvyRepository(root);
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "build.sbt"), BuildSbt(repository,
+        Write(project, "build.sbt", BuildSbt(repository,
             "libraryDependencies += \"org.demo\" % \"liba\" % \"1.0.0\"\n" +
             $"libraryDependencies += \"{organisation}\" % \"gone\" % \"3.0\"\n"));
 
         var run = Offline(project, new Dictionary<string, string>
         {
-            ["PATH"] = $"{StubFolder("sbt")}:{Environment.GetEnvironmentVariable("PATH")}",
+            ["PATH"] = PathWithStubFirst("sbt"),
             ["HOME"] = home
         });
 

@@ -1,11 +1,9 @@
-using Peldera.SourceResolver.Infrastructure.OperatingSystem;
-using Peldera.SourceResolver.Infrastructure.ProjectContextConfiguration;
-using Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.SwiftPm;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
-using static Security.Tests.Resolvers.JavaResolverRun;
+using static Security.Tests.ProgramRunner;
+using static Security.Tests.Resolvers.OfflineRun;
 
 namespace Security.Tests.Resolvers.SwiftPm;
 
@@ -13,33 +11,18 @@ namespace Security.Tests.Resolvers.SwiftPm;
 /// SwiftPM (020): Package.swift through `swift package show-dependencies --format json`, and a lone
 /// Package.resolved (format 1 or 2) by the lock parser.
 /// </summary>
-public sealed class SwiftPmResolverTests : IDisposable
+public sealed class SwiftPmResolverTests : FakeExecutorResolverTests
 {
-    private readonly string _folder = ProgramRunner.NewFolder();
-    private readonly FakeCommandExecutor _executor = new();
-    private readonly ResolverHost _host;
-
-    public SwiftPmResolverTests() => _host = new ResolverHost(_executor);
-
-    public void Dispose() => _host.Dispose();
-
-    /// <summary>The user and project contexts the program sets for each scan, in the caller's async flow.</summary>
-    private void SetContexts(ResolverHost host, string folder)
-    {
-        host.Get<IProjectContextProvider>().SetProjectContext(new ProjectContext(folder, ProgramRunner.NewFolder(), host.Arguments, null));
-        host.Get<IUserContextProvider>().SetUserContext(new DefaultUserContext(host.Arguments, host.Get<IOperatingSystemProvider>(), host.Get<System.IO.Abstractions.IFileSystem>()));
-    }
-
     [Fact]
     public async Task LockFiles_V1AndV2_GiveEveryPinAsDirect()
     {
-        ResolverHost.Write(_folder, "v1/Package.resolved", """
+        Write(_folder, "v1/Package.resolved", """
             { "object": { "pins": [
               { "package": "Leaf", "repositoryURL": "https://github.com/acme/Leaf.git", "state": { "branch": null, "revision": "a1", "version": "1.4.0" } },
               { "package": "Dev", "repositoryURL": "https://git.example.org/dev.git", "state": { "branch": "develop", "revision": "b2", "version": null } } ] },
               "version": 1 }
             """);
-        ResolverHost.Write(_folder, "v2/Package.resolved", """
+        Write(_folder, "v2/Package.resolved", """
             { "pins": [ { "identity": "util", "kind": "remoteSourceControl", "location": "https://github.com/acme/Util", "state": { "revision": "c3", "version": "2.1.0" } } ],
               "version": 2 }
             """);
@@ -61,10 +44,10 @@ public sealed class SwiftPmResolverTests : IDisposable
     public async Task LockFile_OfUnknownVersion_IsReadAsFormatOneAndAnUnreadableOneFails()
     {
         // Pins at the top level as in format 2, but under another version: read as format 1, it has none.
-        ResolverHost.Write(_folder, "v3/Package.resolved", """
+        Write(_folder, "v3/Package.resolved", """
             { "pins": [ { "identity": "util", "location": "https://github.com/acme/Util", "state": { "version": "2.1.0" } } ], "version": 3 }
             """);
-        ResolverHost.Write(_folder, "odd/Package.resolved", """{ "pins": [], "version": "two" }""");
+        Write(_folder, "odd/Package.resolved", """{ "pins": [], "version": "two" }""");
 
         var results = (await _host.Resolve<SwiftPmResolveOptionsAnalyzer>(_folder)).ToDictionary(r => r.PackageManagerFile);
 
@@ -78,8 +61,8 @@ public sealed class SwiftPmResolverTests : IDisposable
     [Fact]
     public async Task Manifest_ReadsTheToolReportAndSkipsTheLockBesideIt()
     {
-        ResolverHost.Write(_folder, "app/Package.swift", "let package = Package(name: \"App\", targets: [ .target(name: \"App\") ])\n");
-        ResolverHost.Write(_folder, "app/Package.resolved", """{ "pins": [], "version": 2 }""");
+        Write(_folder, "app/Package.swift", "let package = Package(name: \"App\", targets: [ .target(name: \"App\") ])\n");
+        Write(_folder, "app/Package.resolved", """{ "pins": [], "version": 2 }""");
         _executor.Answer("show-dependencies", """
             Fetching https://github.com/acme/Core.git
             Computing version for https://github.com/acme/Core.git
@@ -96,7 +79,7 @@ public sealed class SwiftPmResolverTests : IDisposable
             }
             """);
 
-        SetContexts(_host, _folder);
+        _host.SetContexts(_folder);
         var results = (await _host.Resolve<SwiftPmResolveOptionsAnalyzer>(_folder)).ToDictionary(r => r.PackageManagerFile);
 
         Assert.Equal(DependencyResolverStatus.ShouldNotBeResolved, results["app/Package.resolved"].DependencyResolverStatus);
@@ -120,10 +103,10 @@ public sealed class SwiftPmResolverTests : IDisposable
     {
         var root = ProgramRunner.NewFolder();
         var core = Path.Combine(root, "packages", "core");
-        Write(Path.Combine(core, "Package.swift"),
+        Write(core, "Package.swift",
             "let package = Package(name: \"Core\", dependencies: [ .package(url: \"https://github.com/acme/Util.git\", from: \"2.0.0\") ])\n");
         var project = Path.Combine(root, "project");
-        Write(Path.Combine(project, "app", "Package.swift"), $$"""
+        Write(project, "app/Package.swift", $$"""
             let package = Package(name: "App",
                 dependencies: [
                     .package(url: "https://github.com/acme/Leaf.git", from: "1.0.0"),
@@ -131,22 +114,22 @@ public sealed class SwiftPmResolverTests : IDisposable
                 ],
                 targets: [ .target(name: "App", dependencies: ["Leaf", "Core"]) ])
             """);
-        Write(Path.Combine(project, "app", "Package.resolved"), $$"""
+        Write(project, "app/Package.resolved", $$"""
             { "pins": [
               { "identity": "leaf", "location": "https://github.com/acme/Leaf.git", "state": { "revision": "a1", "version": "1.4.0" } },
               { "identity": "core", "location": "{{core}}", "state": { "branch": "main", "revision": "b2" } },
               { "identity": "util", "location": "https://github.com/acme/Util.git", "state": { "revision": "c3", "version": "2.1.0" } } ],
               "version": 2 }
             """);
-        Write(Path.Combine(project, "lock", "Package.resolved"), """
+        Write(project, "lock/Package.resolved", """
             { "object": { "pins": [ { "package": "Leaf", "repositoryURL": "https://github.com/acme/Leaf.git", "state": { "version": "1.4.0" } } ] }, "version": 1 }
             """);
         // The harmless mistake: a Package.resolved of a version the parser does not know.
-        Write(Path.Combine(project, "odd", "Package.resolved"), """{ "pins": [], "version": "next" }""");
+        Write(project, "odd/Package.resolved", """{ "pins": [], "version": "next" }""");
 
         var run = Offline(project, new Dictionary<string, string>
         {
-            ["PATH"] = $"{StubFolder("swift")}:{Environment.GetEnvironmentVariable("PATH")}"
+            ["PATH"] = PathWithStubFirst("swift")
         });
 
         var app = run.Manifest("app/Package.swift");

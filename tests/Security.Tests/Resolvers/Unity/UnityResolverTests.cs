@@ -2,6 +2,7 @@ using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.Unity;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Resolvers.Unity;
 
@@ -16,9 +17,9 @@ public sealed class UnityResolverTests : IDisposable
     [Fact]
     public async Task LockFile_GivesEveryLockedPackageWithItsChildren()
     {
-        ResolverHost.Write(_folder, "Packages/manifest.json",
+        Write(_folder, "Packages/manifest.json",
             """{ "dependencies": { "com.unity.a": "1.0.0", "com.unity.c": "3.0.0" } }""");
-        ResolverHost.Write(_folder, "Packages/packages-lock.json", """
+        Write(_folder, "Packages/packages-lock.json", """
             { "dependencies": {
                 "com.unity.a": { "version": "1.0.0", "depth": 0, "source": "registry", "dependencies": { "com.unity.b": "2.0.0" } },
                 "com.unity.b": { "version": "2.0.0", "depth": 1, "source": "registry" },
@@ -40,9 +41,9 @@ public sealed class UnityResolverTests : IDisposable
     [Fact]
     public async Task WithoutLockFile_BundledPackageJsonGivesTheChildren()
     {
-        ResolverHost.Write(_folder, "Packages/manifest.json",
+        Write(_folder, "Packages/manifest.json",
             """{ "dependencies": { "com.x.embedded": "file:com.x.embedded", "com.unity.c": "3.0.0" } }""");
-        ResolverHost.Write(_folder, "Packages/com.x.embedded/package.json",
+        Write(_folder, "Packages/com.x.embedded/package.json",
             """{ "name": "com.x.embedded", "dependencies": { "com.unity.b": "2.0.0" } }""");
 
         var result = Assert.Single(await _host.Resolve<UnityResolveOptionsAnalyzer>(_folder));
@@ -59,7 +60,7 @@ public sealed class UnityResolverTests : IDisposable
     [Fact]
     public async Task ManifestWithoutDependencies_GivesAnEmptyResult()
     {
-        ResolverHost.Write(_folder, "Packages/manifest.json", """{ "scopedRegistries": [] }""");
+        Write(_folder, "Packages/manifest.json", """{ "scopedRegistries": [] }""");
 
         var result = Assert.Single(await _host.Resolve<UnityResolveOptionsAnalyzer>(_folder));
 
@@ -70,17 +71,17 @@ public sealed class UnityResolverTests : IDisposable
     [Fact]
     public void Program_ResolvesAManifestWithItsLockFile_AndOneWithoutDependencies()
     {
-        ResolverHost.Write(_folder, "Game/Packages/manifest.json",
+        Write(_folder, "Game/Packages/manifest.json",
             """{ "dependencies": { "com.unity.a": "1.0.0", "com.unity.c": "3.0.0" } }""");
-        ResolverHost.Write(_folder, "Game/Packages/packages-lock.json", """
+        Write(_folder, "Game/Packages/packages-lock.json", """
             { "dependencies": {
                 "com.unity.a": { "version": "1.0.0", "depth": 0, "source": "registry", "dependencies": { "com.unity.b": "2.0.0" } },
                 "com.unity.b": { "version": "2.0.0", "depth": 1, "source": "registry" },
                 "com.unity.c": { "version": "3.0.0", "depth": 0, "source": "builtin" } } }
             """);
-        ResolverHost.Write(_folder, "Empty/Packages/manifest.json", """{ "scopedRegistries": [] }""");
+        Write(_folder, "Empty/Packages/manifest.json", """{ "scopedRegistries": [] }""");
 
-        var results = ResolverHost.RunProgram(_folder);
+        var results = OfflineRun.Offline(_folder).DependencyLines;
 
         var game = results["Game/Packages/manifest.json"];
         Assert.Equal("FullResults", game.Status);
@@ -94,8 +95,8 @@ public sealed class UnityResolverTests : IDisposable
     public async Task Client_ReadsManifestAndLockAndIgnoresMissingFiles()
     {
         var client = new Peldera.SourceResolver.Unity.DependencyResolution.UnityPackageManagerClient(new System.IO.Abstractions.FileSystem());
-        ResolverHost.Write(_folder, "manifest.json", """{ "dependencies": { "a": "1" } }""");
-        ResolverHost.Write(_folder, "packages-lock.json", """{ "dependencies": { "a": { "version": "1" } } }""");
+        Write(_folder, "manifest.json", """{ "dependencies": { "a": "1" } }""");
+        Write(_folder, "packages-lock.json", """{ "dependencies": { "a": { "version": "1" } } }""");
 
         Assert.Equal("1", (await client.Resolve(_folder, "manifest.json"))["a"]);
         Assert.Empty((await client.ResolveLock(_folder, "packages-lock.json"))["a"].Dependencies);

@@ -3,6 +3,7 @@ using Peldera.SourceResolver.Yarn;
 using Peldera.SourceResolver.Yarn.DependencyProvider;
 using Security.Tests.Resolvers.Shared;
 using Xunit;
+using static Security.Tests.ProgramRunner;
 
 namespace Security.Tests.Resolvers.Yarn;
 
@@ -69,7 +70,7 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public void V1Parser_ReadsEntries_AndKeepsAnEntryWithoutVersion()
     {
-        var lockFile = ResolverHost.Write(_folder, "yarn.lock", LockV1);
+        var lockFile = Write(_folder, "yarn.lock", LockV1);
         var parser = new YarnLockParser();
 
         Assert.True(parser.ValidateFile(lockFile));
@@ -89,7 +90,7 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public void V2Parser_DropsTheProtocolAndSplitsOptionalDependencies()
     {
-        var lockFile = ResolverHost.Write(_folder, "yarn.lock", LockV2);
+        var lockFile = Write(_folder, "yarn.lock", LockV2);
         var parser = new YarnLockParserV2();
 
         Assert.False(new YarnLockParser().ValidateFile(lockFile));
@@ -106,7 +107,7 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public void Strategy_RefusesAnUnknownFormat()
     {
-        var lockFile = ResolverHost.Write(_folder, "yarn.lock", "{}\n");
+        var lockFile = Write(_folder, "yarn.lock", "{}\n");
         var strategy = new YarnLockStrategy([new YarnLockParser(), new YarnLockParserV2()]);
 
         Assert.Throws<Exception>(() => strategy.ParseFile(lockFile));
@@ -115,9 +116,9 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public async Task Resolver_WithLockFile_MarksDirectAndDevelopmentWithoutInstalling()
     {
-        ResolverHost.Write(_folder, "package.json",
+        Write(_folder, "package.json",
             """{ "name": "app", "dependencies": { "loose-envify": "^1.4.0" }, "devDependencies": { "ms": "^2.1.0" } }""");
-        ResolverHost.Write(_folder, "yarn.lock", LockV1);
+        Write(_folder, "yarn.lock", LockV1);
         var commands = new FakeCommandExecutor().Answer("yarn --version", "1.22.22");
         using var host = new ResolverHost(commands);
 
@@ -142,11 +143,11 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public void Program_ResolvesTheLockFile_WithAnEntryWithoutVersion()
     {
-        ResolverHost.Write(_folder, "package.json",
+        Write(_folder, "package.json",
             """{ "name": "app", "dependencies": { "loose-envify": "^1.4.0" }, "devDependencies": { "ms": "^2.1.0", "left-pad": "^1.0.0" } }""");
-        ResolverHost.Write(_folder, "yarn.lock", LockV1);
+        Write(_folder, "yarn.lock", LockV1);
 
-        var results = ResolverHost.RunProgram(_folder);
+        var results = OfflineRun.Offline(_folder).DependencyLines;
 
         var yarn = results["yarn.lock"];
         Assert.Equal("FullResults", yarn.Status);
@@ -162,8 +163,8 @@ public sealed class YarnResolverTests : IDisposable
     [Fact]
     public async Task Resolver_WithoutYarn_ReportsYarnNotAvailable()
     {
-        ResolverHost.Write(_folder, "package.json", """{ "dependencies": { "ms": "^2.1.0" } }""");
-        ResolverHost.Write(_folder, "yarn.lock", LockV1);
+        Write(_folder, "package.json", """{ "dependencies": { "ms": "^2.1.0" } }""");
+        Write(_folder, "yarn.lock", LockV1);
         using var host = new ResolverHost(new FakeCommandExecutor().Answer("yarn --version", "", 127));
 
         var result = Assert.Single(await host.Resolve<YarnResolveOptionsAnalyzer>(_folder));

@@ -138,6 +138,20 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
 
         private async Task<IBrowser> LaunchBrowser()
         {
+            // A browser named by PUPPETEER_EXECUTABLE_PATH (Puppeteer's convention) is used as installed, without a download.
+            var executablePath = Environment.GetEnvironmentVariable("PUPPETEER_EXECUTABLE_PATH");
+            if (!string.IsNullOrEmpty(executablePath))
+            {
+                _logger.Info($"Using browser: {executablePath}");
+                return await Puppeteer.LaunchAsync(new LaunchOptions
+                {
+                    Headless = false,
+                    ExecutablePath = executablePath,
+                    // Chromium refuses to start as root with its sandbox on.
+                    Args = Environment.UserName == "root" ? new[] { "--no-sandbox" } : Array.Empty<string>()
+                });
+            }
+
             var downloadPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local-chromium");
             _logger.Info($"Downloading browser to: {downloadPath}");
 
