@@ -63,5 +63,9 @@ public sealed class PoetryProgramTests
         Assert.Equal(new[] { "alpha 1.0.0 direct [beta]", "beta 2.0.0 []", "gamma 0.5.0 direct dev []" }, app.All());
         Assert.Equal(("ShouldNotBeResolved", "Poetry"), (results["app/poetry.lock"].Status, results["app/poetry.lock"].ModuleType));
         Assert.Equal("Pip", results["plain/pyproject.toml"].ModuleType);
+
+        // -i drops the development dependencies from the result.
+        var withoutDev = Offline(scan, DebianToolsEnvironment(new Dictionary<string, string> { ["HOME"] = home, ["PIP_NO_INDEX"] = "1" }), "-i");
+        Assert.Equal(new[] { "alpha 1.0.0 direct [beta]", "beta 2.0.0 []" }, withoutDev.Results["app/pyproject.toml"].All());
     }
 }
