@@ -3,7 +3,7 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using Amazon.S3.Util;
-using Peldera.AwsInfra.Utils.Extensions;
+using static Peldera.Collectors.Extensions.UriExtensions;
 using Peldera.FileHashing.Extensions;
 using Peldera.Infra;
 using Peldera.Logging.Abstractions.Interfaces;
