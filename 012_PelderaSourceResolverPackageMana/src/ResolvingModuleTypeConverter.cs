@@ -30,6 +30,8 @@ namespace Peldera.SourceResolver.PackageManagersDomain
                 DependencyType.GOMODULES => ResolvingModuleType.GoModules,
                 DependencyType.RUBYGEMS => ResolvingModuleType.RubyGems,
                 DependencyType.POETRY => ResolvingModuleType.Poetry,
+                DependencyType.UNITY => ResolvingModuleType.Unity,
+                DependencyType.CPAN => ResolvingModuleType.Cpan,
                 _ => ResolvingModuleType.Unknown
             };
     }

@@ -2,6 +2,7 @@ using Autofac;
 using Peldera.Distributed.Cache;
 using Peldera.FeatureFlags;
 using Peldera.Infra;
+using Peldera.SourceResolver.CommandExecution.Decorators;
 using Peldera.SourceResolver.CommandExecution.Local;
 using Peldera.SourceResolver.FolderAnalysis;
 using Peldera.SourceResolver.Infrastructure;
@@ -29,8 +30,16 @@ public sealed class ScaResolverRegistrar : Autofac.Module
         builder.RegisterModule<LocalCommandExecutorRegistrar>();
 
         builder.RegisterConfiguration<ISourceResolverConfiguration>();
-        // The tool stores nothing in the cloud: the storage service is the no-op one 005 provides.
-        builder.RegisterType<S3StorageServiceStub>().As<IS3StorageService>().SingleInstance();
+        // With cloud storage on, each command's record goes to the bucket through 005's S3 storage
+        // service; otherwise the tool stores nothing and the storage service is the stub 005 provides.
+        if (builder.RegisterConfiguration<IS3Configuration>().UseCloudStorage)
+        {
+            builder.RegisterModule<S3StorageServiceRegistrar>();
+        }
+        else
+        {
+            builder.RegisterType<S3StorageServiceStub>().As<IS3StorageService>().SingleInstance();
+        }
         // Scans run as the current user, so no permissions are reassigned.
         builder.RegisterType<EmptyPermissionsManager>().As<IPermissionsManager>().SingleInstance();
         builder.RegisterType<EnvironmentFeatureFlagsEvaluator>().As<IContextFeatureFlagsEvaluator>().SingleInstance();

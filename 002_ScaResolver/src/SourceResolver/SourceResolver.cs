@@ -14,7 +14,9 @@ using Peldera.SourceResolver.Infrastructure.UserContextConfiguration;
 using Peldera.SourceResolver.Infrastructure.Utils;
 using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
+using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
 using Peldera.SourceResolver.PackageManagersDomain.Models;
+using Peldera.SourceResolver.PackageManagersDomain.Models.ContainerScan;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 using Peldera.SourceResolver.TempFolderManagement;
@@ -96,12 +98,22 @@ public sealed class SourceResolver : ISourceResolver
             }
 
             var results = new List<DependencyResolutionResult>();
+            var containerResults = new ContainerResolutionResult();
             var resolvers = scope.Resolve<IIndex<string, IDependencyResolver>>();
+            var containerResolvers = scope.Resolve<IIndex<string, IContainerResolver>>();
             foreach (var optionsAnalyzer in scope.Resolve<IEnumerable<IResolveOptionsAnalyzer>>())
             {
                 var configuration = await optionsAnalyzer.GenerateResolveOptions(relativeFilePaths, scanPath);
                 foreach (var (manifest, resolveOptions) in configuration.FileResolveConfigurations)
                 {
+                    // Options for a container resolver (container scanning on) go to it, not to a
+                    // dependency resolver.
+                    if (containerResolvers.TryGetValue(resolveOptions.DependencyResolver, out var containerResolver))
+                    {
+                        containerResults = await containerResolver.ResolveContainers(scanPath, resolveOptions);
+                        continue;
+                    }
+
                     var manifestResults = (await ResolveManifest(resolvers, resolveOptions, scanPath, manifest, scanArguments.ShouldUseNewTreeStructure)).ToList();
                     // Development and test dependencies are dropped here when the user asked to
                     // ignore them, whatever the resolver reported.
@@ -110,6 +122,10 @@ public sealed class SourceResolver : ISourceResolver
                         manifestResult.RemoveAllDependencies(dependency =>
                             (scanArguments.IgnoreDevDependencies && dependency.IsDevelopment) ||
                             (scanArguments.IgnoreTestDependencies && dependency.IsTestDependency));
+                        if (manifestResult is DependencyResolutionResultV2 resultV2)
+                        {
+                            PrunePaths(resultV2.DependenciesPath, resultV2.Dependencies.Select(dependency => dependency.Id.NodeId).ToHashSet());
+                        }
                     }
 
                     results.AddRange(manifestResults);
@@ -129,7 +145,8 @@ public sealed class SourceResolver : ISourceResolver
                     PackageType = privateDependencyInfo?.PrivateDependencyType
                 },
                 AnalyzedFiles = analyzedFiles.OrderBy(file => file.RelativePath).ToList(),
-                DependencyResolutionResults = results
+                DependencyResolutionResults = results,
+                ContainerResolutionResults = containerResults
             };
             sourceResolverResult.LogResults(_logger);
 
@@ -144,8 +161,25 @@ public sealed class SourceResolver : ISourceResolver
         }
     }
 
+    /// <summary>Drops the path nodes, with what lies under them, of dependencies no longer in the result.</summary>
+    private static void PrunePaths(IDictionary<Guid, DependencyPath> paths, ISet<Guid> keptNodeIds)
+    {
+        foreach (var nodeId in paths.Keys.ToList())
+        {
+            if (!keptNodeIds.Contains(nodeId))
+            {
+                paths.Remove(nodeId);
+            }
+            else
+            {
+                PrunePaths(paths[nodeId].Children, keptNodeIds);
+            }
+        }
+    }
+
     /// <summary>
-    /// A resolver that throws fails only its own manifest, which is reported as failed to resolve.
+    /// A resolver that throws fails only its own manifest, which is reported with the module type of
+    /// its dependency type and, for a package-manager failure, the status that failure carries.
     /// </summary>
     private async Task<IEnumerable<DependencyResolutionResult>> ResolveManifest(IIndex<string, IDependencyResolver> resolvers,
         ResolveOptions resolveOptions, string scanPath, string manifest, bool newTree)
@@ -163,7 +197,8 @@ public sealed class SourceResolver : ISourceResolver
             _logger.Error($"Failed to resolve {manifest}", ex);
             DependencyResolutionResult failed = newTree ? new DependencyResolutionResultV2() : new DependencyResolutionResultV1();
             failed.PackageManagerFile = manifest;
-            failed.DependencyResolverStatus = DependencyResolverStatus.FailedToResolve;
+            failed.ResolvingModuleType = resolveOptions.DependencyType.DependencyTypeToResolvingModuleType();
+            failed.DependencyResolverStatus = (ex as PackageManagerException)?.Status ?? DependencyResolverStatus.FailedToResolve;
             failed.Message = ex.Message;
             return [failed];
         }
