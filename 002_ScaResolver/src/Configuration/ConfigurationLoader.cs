@@ -12,6 +12,9 @@ public class ConfigurationLoader : IConfigurationLoader
 {
     public bool IsConfigurationValid { get; private set; }
     public bool IsConfigurationSupported { get; private set; }
+
+    /// <summary>The property names the last YAML file read gives a value to.</summary>
+    private ICollection<string> _namesInFile = new List<string>();
     
     private enum ConfigurationFileType
     {
@@ -91,6 +94,7 @@ public class ConfigurationLoader : IConfigurationLoader
             }
 
             IsConfigurationValid = true;
+            _namesInFile = yamlDeserializer.Deserialize<Dictionary<string, object>>(yaml).Keys;
             return configurationFile;
         }
         catch (global::YamlDotNet.Core.YamlException ex)
@@ -109,8 +113,8 @@ public class ConfigurationLoader : IConfigurationLoader
 
     /// <summary>
     /// Applies DefaultValue attributes from the configuration interface and its base interfaces,
-    /// but only to properties still null or at their type default, so values set by the file are
-    /// kept.
+    /// but only to properties still null or at their type default that the file read does not
+    /// name, so values set by the file (Low, Verbose, false, 0 included) are kept.
     /// </summary>
     public void SetPropertiesDefaultValues(IScaResolverConfiguration scaResolverConfiguration)
     {
@@ -130,9 +134,9 @@ public class ConfigurationLoader : IConfigurationLoader
 
             var value = property.GetValue(scaResolverConfiguration);
             var defaultValue = GetDefaultValue(property.PropertyType);
-            // A value type at its default, e.g. 0 or false, is treated as unset and overwritten,
-            // so an explicit false or 0 in the file cannot survive a non-default attribute.
-            if (!(value?.Equals(defaultValue) ?? true))
+            // Null, or a value type at its default (e.g. 0 or false) that the file does not name,
+            // is unset.
+            if (value != null && (!value.Equals(defaultValue) || _namesInFile.Contains(prop.Name)))
             {
                 continue;
             }

@@ -24,7 +24,7 @@ public interface IMultiSourceConfiguration
     LogEventLevel LogLevel { get; }
 
     /// <summary>
-    /// Defaults to None here, while HandleScaConfiguration falls back to Low.
+    /// Defaults to None when neither the flag nor the file gives it.
     /// </summary>
     [DefaultValue(SeverityThreshold.None)]
     SeverityThreshold SeverityThreshold { get; }

@@ -5,7 +5,6 @@
  */
 using System.Net;
 using Autofac;
-using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SastCorrelationInfra.Interfaces;
 using Peldera.SastCorrelationInfra.Model;
 
@@ -28,21 +27,19 @@ public sealed class ClientsProvider : IClientsProvider
 }
 
 /// <summary>
-/// Runs at most ParallelScans fetches at a time, each within ScanTimeoutInMinutes; any failure is
-/// logged and gives an empty result.
+/// Runs at most ParallelScans fetches at a time, each within ScanTimeoutInMinutes; a failure (a
+/// refused sign-in, an unreachable server, a timeout) is thrown to the caller.
 /// </summary>
 public sealed class SastProxyProvider : ISastProxyProvider
 {
     private readonly ISastServerProvider _serverProvider;
     private readonly ISastClientConfiguration _configuration;
-    private readonly IExtendedLogger _logger;
     private readonly SemaphoreSlim _parallelScans;
 
-    public SastProxyProvider(ISastServerProvider serverProvider, ISastClientConfiguration configuration, IExtendedLogger logger)
+    public SastProxyProvider(ISastServerProvider serverProvider, ISastClientConfiguration configuration)
     {
         _serverProvider = serverProvider;
         _configuration = configuration;
-        _logger = logger;
         _parallelScans = new SemaphoreSlim(configuration.ParallelScans);
     }
 
@@ -53,11 +50,6 @@ public sealed class SastProxyProvider : ISastProxyProvider
         {
             using var scanTimeout = new CancellationTokenSource(SastServerProvider.Minutes(_configuration.ScanTimeoutInMinutes));
             return await _serverProvider.GetLatestResultsAsync(request.ServerSettings, _configuration, scanTimeout.Token).ConfigureAwait(false);
-        }
-        catch (Exception ex)
-        {
-            _logger.Error("Unable to get SAST results", ex);
-            return string.Empty;
         }
         finally
         {

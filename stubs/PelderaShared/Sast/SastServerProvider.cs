@@ -6,6 +6,7 @@
  *   GET  {server}/api/{version}/projects/{id}/results/latest (Bearer)
  *        -> {"projectId","projectName","scanId","scanDate","results"} | 404 when there is none
  */
+using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -17,7 +18,7 @@ namespace Peldera.SastCorrelationInfra;
 
 /// <summary>
 /// Logs in, finds the project by id (else by name) and returns its latest results as JSON text
-/// when they are not older than the threshold; empty otherwise.
+/// when they are not older than the threshold; empty otherwise. A refused sign-in throws.
 /// </summary>
 public sealed class SastServerProvider : ISastServerProvider
 {
@@ -53,8 +54,7 @@ public sealed class SastServerProvider : ISastServerProvider
         }, configuration.Retries, TimeSpan.Zero, sendTimeout, cancellationToken).ConfigureAwait(false);
         if (token == null)
         {
-            _logger.Error($"SAST login failed for user {settings.User}");
-            return string.Empty;
+            throw new HttpRequestException($"SAST login failed for user {settings.User}", null, HttpStatusCode.Unauthorized);
         }
 
         var accessToken = (string)JObject.Parse(token)["accessToken"];

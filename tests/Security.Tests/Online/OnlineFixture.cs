@@ -38,10 +38,11 @@ public sealed class OnlineFixture : IDisposable
 
     public static readonly string[] Alice = ["-u", "alice", "-p", "alice-secret"];
 
-    /// <summary>Runs the program with the verb and arguments given, against the stand-ins.</summary>
+    /// <summary>Runs the program with the verb and arguments given (its own -c, if given, replaces the fixture's), against the stand-ins.</summary>
     public (int ExitCode, string Output) Run(IDictionary<string, string> environment, params string[] args) =>
         ProgramRunner.Run(environment, [.. args, "-a", "acme", "--server-url", Cloud.Url, "--authentication-server-url", Cloud.Url,
-            "--sca-app-url", Cloud.Url, "-c", Path.Combine(_folder, "Configuration.yml"), "--logs-path", Path.Combine(_folder, "logs"),
+            "--sca-app-url", Cloud.Url, .. args.Contains("-c") ? Array.Empty<string>() : ["-c", Path.Combine(_folder, "Configuration.yml")],
+            "--logs-path", Path.Combine(_folder, "logs"),
             .. args.Contains("--report-path") ? Array.Empty<string>() : ["--report-path", Path.Combine(_folder, "reports")]]);
 
     public (int ExitCode, string Output) Run(params string[] args) => Run(null, args);

@@ -42,6 +42,19 @@ public sealed class ReportsPoliciesSsoTests(OnlineFixture cloud) : IClassFixture
     }
 
     [Fact]
+    public void LowThreshold_FromTheFlagOrTheFile_FailsOnAMediumFinding()
+    {
+        var folder = Unity("System.Data.SqlClient@4.8.0");
+        var flag = cloud.Run([.. Alice, "-s", folder, "-n", "low", "--severity-threshold", "Low", "--report-type", "None"]);
+        Assert.True(flag.ExitCode == 6, flag.Output);
+
+        var configuration = ProgramRunner.Write(ProgramRunner.NewFolder(), "Configuration.yml",
+            "SeverityThreshold: Low\nScanReportWaitForFinishDelayInSeconds: 1\n");
+        var file = cloud.Run([.. Alice, "-s", folder, "-n", "low", "-c", configuration, "--report-type", "None"]);
+        Assert.True(file.ExitCode == 6, file.Output);
+    }
+
+    [Fact]
     public void SignsInThroughTheSamlProviderInTheBrowser_UnknownProviderExitsThree()
     {
         var folder = Unity("com.unity.c@3.0.0");

@@ -8,16 +8,23 @@ namespace Security.Tests.Online;
 public sealed class SastTests(OnlineFixture cloud) : IClassFixture<OnlineFixture>
 {
     [Fact]
-    public void OnlineZipsTheSastResultAndTurnsExploitablePathOn_OffWithoutSast()
+    public void OnlineZipsTheSastResultAndTurnsExploitablePathOn_OffWithoutSastOrWithAFailedSignIn()
     {
         var folder = Unity("com.unity.c@3.0.0");
-        var run = cloud.Run([.. Alice, "-s", folder, "-n", "sast", "--report-type", "None",
-            "--cxserver", cloud.Sast.Url, "--cxuser", "alice", "--cxpassword", "pw", "--cxprojectid", "101"]);
+        string[] withSast(string password) => [.. Alice, "-s", folder, "-n", "sast", "--report-type", "None",
+            "--cxserver", cloud.Sast.Url, "--cxuser", "alice", "--cxpassword", password, "--cxprojectid", "101"];
+        var run = cloud.Run(withSast("pw"));
         Assert.True(run.ExitCode == 0, run.Output);
         Assert.True((int)cloud.Get($"/api/scans/{ScanId(run.Output)}")["files"]![".dormevia-sast-results.json"] > 0);
         var settings = $"/settings/projects/{cloud.Project("sast")["id"]}";
         Assert.True((bool)cloud.Get(settings)["enableExploitablePath"]);
 
+        // A refused sign-in: the scan goes on without SAST.
+        var wrongPassword = cloud.Run(withSast("wrong"));
+        Assert.True(wrongPassword.ExitCode == 0, wrongPassword.Output);
+        Assert.False((bool)cloud.Get(settings)["enableExploitablePath"]);
+
+        Assert.Equal(0, cloud.Run(withSast("pw")).ExitCode);
         Assert.Equal(0, cloud.Run([.. Alice, "-s", folder, "-n", "sast", "--report-type", "None"]).ExitCode);
         Assert.False((bool)cloud.Get(settings)["enableExploitablePath"]);
     }

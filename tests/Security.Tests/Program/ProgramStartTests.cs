@@ -81,6 +81,20 @@ public class ProgramStartTests
     }
 
     [Fact]
+    public void LogLevelFlagWinsOverTheFile_AndVerboseIsKeptFromEither()
+    {
+        var folder = ProgramRunner.NewFolder();
+        var config = ProgramRunner.Write(folder, "settings.yml", "LogLevel: Verbose\n");
+        string[] args = ["offline", "-n", "p", "-s", ProgramRunner.NewFolder(), "-r", Path.Combine(folder, "r.json"), "--logs-path", folder];
+
+        Assert.Contains("[VRB]", ProgramRunner.Run([.. args, "--log-level", "Verbose"]).Output);
+        Assert.Contains("[VRB]", ProgramRunner.Run([.. args, "-c", config]).Output);
+        var debug = ProgramRunner.Run([.. args, "-c", config, "--log-level", "Debug"]).Output;
+        Assert.Contains("[DBG]", debug);
+        Assert.DoesNotContain("[VRB]", debug);
+    }
+
+    [Fact]
     public void BypassExitCodeTurnsFailureIntoSuccess()
     {
         var folder = ProgramRunner.NewFolder();

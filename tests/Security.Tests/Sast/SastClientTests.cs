@@ -85,9 +85,10 @@ public sealed class SastClientTests : IClassFixture<SastServerFixture>
     }
 
     [Fact]
-    public async Task WrongPassword_ReturnsEmpty()
+    public async Task WrongPassword_Throws()
     {
-        Assert.Equal(string.Empty, await Run("wrong", "101", null));
+        var refused = await Assert.ThrowsAsync<HttpRequestException>(() => Run("wrong", "101", null));
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, refused.StatusCode);
     }
 
     [Fact]

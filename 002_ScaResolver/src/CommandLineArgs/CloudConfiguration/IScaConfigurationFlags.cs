@@ -50,5 +50,5 @@ public interface IScaConfigurationFlags
     /// This takes the enum member name. Scans at or above this level produce an error exit code.
     /// </summary>
     [Option("severity-threshold", HelpText = "The vulnerability severity level from which to return an error exit code")]
-    SeverityThreshold SeverityThreshold { get; set; }
+    SeverityThreshold? SeverityThreshold { get; set; }
 }

@@ -35,8 +35,8 @@ public static class ScaConfigurationExtensions
         configurationsToBePopulated.ScanTags = flags.ScanTags.Trim().EmptyIfNull().ToList();
         configurationsToBePopulated.ScaAppUrl = flags.ScaAppUrl.Or(configurationFile.ScaAppUrl).ThrowIfNull(nameof(flags.ScaAppUrl));
         configurationsToBePopulated.ScanReportMaxRetries = configurationFile.ScanReportMaxRetries;
-        // Falls back to Low when neither the flag nor the file supplies a value.
-        configurationsToBePopulated.SeverityThreshold = flags.SeverityThreshold.Or(configurationFile.SeverityThreshold, SeverityThreshold.Low);
+        // A flag given wins over the file, which holds its default (None) when it does not say.
+        configurationsToBePopulated.SeverityThreshold = flags.SeverityThreshold ?? configurationFile.SeverityThreshold;
         configurationsToBePopulated.ScanReportWaitForFinishDelayInSeconds = configurationFile.ScanReportWaitForFinishDelayInSeconds;
     }
 

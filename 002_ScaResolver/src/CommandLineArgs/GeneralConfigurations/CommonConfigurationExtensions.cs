@@ -10,7 +10,7 @@ public static class CommonConfigurationExtensions
 {
     /// <summary>
     /// Project name and logs directory are mandatory after merging flag and file values; log level
-    /// falls back to Verbose.
+    /// falls back to the file's, whose default is Information.
     /// </summary>
     public static void HandleCommonConfigurationFlags(
         this ICommonConfigurationFlags flags,
@@ -18,7 +18,7 @@ public static class CommonConfigurationExtensions
         IScaResolverConfiguration configurationFile)
     {
         configurationsToBePopulated.Quiet = flags.IsQuiet;
-        configurationsToBePopulated.LogLevel = flags.LogLevel.Or(configurationFile.LogLevel).Or(LogEventLevel.Verbose);
+        configurationsToBePopulated.LogLevel = flags.LogLevel ?? configurationFile.LogLevel;
         configurationsToBePopulated.ProjectName = flags.ProjectName.Or(configurationFile.ProjectName).ThrowIfNull(nameof(flags.ProjectName));
         configurationsToBePopulated.LogsDirectory = flags.LogsDirectory.Or(configurationFile.LogsDirectory).ThrowIfNull(nameof(flags.LogsDirectory));
         configurationsToBePopulated.BypassExitCode = flags.BypassExitCode.Or(configurationFile.BypassExitCode);

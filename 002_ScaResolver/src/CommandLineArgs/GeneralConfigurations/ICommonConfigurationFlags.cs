@@ -17,7 +17,7 @@ public interface ICommonConfigurationFlags
     string LogsDirectory { get; set; }
 
     [Option("log-level", HelpText = "Logging level")]
-    LogEventLevel LogLevel { get; set; }
+    LogEventLevel? LogLevel { get; set; }
 
     [Option('q', "quiet", HelpText = "If set, logs will not be written to stdout")]
     bool IsQuiet { get; set; }

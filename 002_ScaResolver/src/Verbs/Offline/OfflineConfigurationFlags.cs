@@ -131,7 +131,7 @@ public sealed class OfflineConfigurationFlags :
 
     public string LogsDirectory { get; set; }
 
-    public LogEventLevel LogLevel { get; set; }
+    public LogEventLevel? LogLevel { get; set; }
 
     public bool IsQuiet { get; set; }
 

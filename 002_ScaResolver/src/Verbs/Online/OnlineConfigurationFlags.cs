@@ -78,7 +78,7 @@ public class OnlineConfigurationFlags :
     /// <summary>
     /// Used with ScanRiskCalculator to decide whether the run fails.
     /// </summary>
-    public SeverityThreshold SeverityThreshold { get; set; }
+    public SeverityThreshold? SeverityThreshold { get; set; }
 
     public string SsoProviderName { get; set; }
 
@@ -197,7 +197,7 @@ public class OnlineConfigurationFlags :
 
     public string LogsDirectory { get; set; }
 
-    public LogEventLevel LogLevel { get; set; }
+    public LogEventLevel? LogLevel { get; set; }
 
     public bool IsQuiet { get; set; }
 

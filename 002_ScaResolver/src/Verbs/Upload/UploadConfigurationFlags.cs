@@ -78,7 +78,7 @@ public sealed class UploadConfigurationFlags :
     /// <summary>
     /// A run counts as failed when the risk summary reaches this level; see ScanRiskCalculator.
     /// </summary>
-    public SeverityThreshold SeverityThreshold { get; set; }
+    public SeverityThreshold? SeverityThreshold { get; set; }
 
     public string SsoProviderName { get; set; }
 
@@ -115,7 +115,7 @@ public sealed class UploadConfigurationFlags :
 
     public string LogsDirectory { get; set; }
 
-    public LogEventLevel LogLevel { get; set; }
+    public LogEventLevel? LogLevel { get; set; }
 
     public bool IsQuiet { get; set; }
 
