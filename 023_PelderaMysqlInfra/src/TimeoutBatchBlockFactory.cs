@@ -1,13 +1,14 @@
 using Peldera.MysqlInfra.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace Peldera.MysqlInfra
 {
     /// <summary>
-    /// Keeps one batching block per pair of delegate type and item type, and disposes them in
+    /// Keeps one batching block per pair of delegate method and item type, and disposes them in
     /// reverse order of creation.
     /// </summary>
     public sealed class TimeoutBatchBlockFactory : ITimeoutBatchBlockFactory, IDisposable
@@ -15,14 +16,14 @@ namespace Peldera.MysqlInfra
         private readonly object _lockObject = new object();
         private readonly IBulkRepositoryConfiguration _configuration;
         private readonly CancellationToken _cancellationToken;
-        private readonly Dictionary<int, object> _timeoutBatchBlocks;
+        private readonly Dictionary<(MethodInfo, Type), object> _timeoutBatchBlocks;
         private readonly Stack<Action> _disposeFunctions;
 
         public TimeoutBatchBlockFactory(IBulkRepositoryConfiguration configuration, CancellationToken cancellationToken)
         {
             _configuration = configuration;
             _cancellationToken = cancellationToken;
-            _timeoutBatchBlocks = new Dictionary<int, object>();
+            _timeoutBatchBlocks = new Dictionary<(MethodInfo, Type), object>();
             _disposeFunctions = new Stack<Action>();
         }
 
@@ -30,13 +31,11 @@ namespace Peldera.MysqlInfra
         {
             lock (_lockObject)
             {
-                // The key combines the delegate's runtime type with T. Two different lambdas
-                // compile to different closure types, so each call site gets its own block. Two
-                // unrelated pairs whose XORed hash codes happen to match would map to the same
-                // key.
-                var key = func.GetType().GetHashCode() ^ typeof(T).GetHashCode();
+                // The key is the delegate's method with T. Each lambda compiles to its own method,
+                // so each call site gets its own block.
+                var key = (func.Method, typeof(T));
 
-                // Any later callback with the same key reuses the block built with the first
+                // A later callback from the same call site reuses the block built with the first
                 // callback, so only that first delegate is ever run.
                 if (_timeoutBatchBlocks.ContainsKey(key))
                 return (TimeoutBatchActionBlock<T>)_timeoutBatchBlocks[key];

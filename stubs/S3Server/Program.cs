@@ -9,6 +9,8 @@
  *   GET    /{bucket}?location       <LocationConstraint/>
  *   GET    /{bucket}?list-type=2    ListObjectsV2 XML: prefix, max-keys, continuation-token, start-after
  *   PUT    /{bucket}/{key}          store the body (plain or aws-chunked); 404 NoSuchBucket
+ *          with x-amz-copy-source: /{bucket}/{key}: copy that object's bytes instead, answer the
+ *          CopyObjectResult XML; 404 NoSuchBucket / NoSuchKey when the source is missing
  *   GET    /{bucket}/{key}          the stored bytes (also for presigned GET URLs); 404 NoSuchKey
  *   HEAD   /{bucket}/{key}          the same headers without a body
  *   DELETE /{bucket}/{key}          204, also for a missing key as S3 does
@@ -58,6 +60,22 @@ app.MapMethods("/{bucket}/{**key}", new[] { "GET", "HEAD", "PUT", "DELETE" }, as
 
     switch (request.Method)
     {
+        case "PUT" when request.Headers.ContainsKey("x-amz-copy-source"):
+            var source = Uri.UnescapeDataString(request.Headers["x-amz-copy-source"].ToString().Split('?')[0]).TrimStart('/').Split('/', 2);
+            if (!buckets.TryGetValue(source[0], out var sourceObjects))
+            {
+                return Error(404, "NoSuchBucket", source[0]);
+            }
+
+            if (source.Length < 2 || !sourceObjects.TryGetValue(source[1], out var original))
+            {
+                return Error(404, "NoSuchKey", $"/{string.Join('/', source)}");
+            }
+
+            var copy = objects[key] = original with { LastModified = DateTime.UtcNow };
+            return Results.Content(new XElement(ns + "CopyObjectResult",
+                new XElement(ns + "LastModified", copy.LastModified.ToString("yyyy-MM-ddTHH:mm:ss.fffZ")),
+                new XElement(ns + "ETag", copy.ETag)).ToString(), "application/xml");
         case "PUT":
             var body = new MemoryStream();
             await request.Body.CopyToAsync(body);

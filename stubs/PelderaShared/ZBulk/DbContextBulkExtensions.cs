@@ -59,9 +59,13 @@ namespace Z.EntityFramework.Extensions
             Action<BulkOperation<T>> options = null, CancellationToken cancellationToken = default) where T : class
         {
             CreateOperation(options);
+            // Only the rows that exist are updated; the rest are left alone.
             foreach (var entity in entities)
             {
-                context.Entry(entity).State = EntityState.Modified;
+                if (await ExistsAsync(context, entity, cancellationToken))
+                {
+                    context.Entry(entity).State = EntityState.Modified;
+                }
             }
 
             await context.SaveChangesAsync(cancellationToken);

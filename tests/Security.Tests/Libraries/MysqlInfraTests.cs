@@ -121,16 +121,33 @@ public sealed class MysqlInfraTests : IDisposable
         Assert.Equal(new[] { ("a", "1"), ("b", "1"), ("c", "1") }, Stored());
     }
 
+    /// <summary>The rows once the queued batches are written (within ten seconds).</summary>
+    private async Task<List<(string, string)>> StoredOnceFlushed(params (string, string)[] expected)
+    {
+        for (int i = 0; i < 100 && !Stored().SequenceEqual(expected); i++)
+            await Task.Delay(100);
+
+        return Stored();
+    }
+
     [Fact]
     public async Task QueuedInsertsAreWrittenWhenTheFlushIntervalPasses()
     {
         await _repository.InsertBatchIfNotExistAsync(new Row { Name = "x", Version = "1" }, SameName);
         await _repository.InsertBatchIfNotExistAsync(new Row { Name = "y", Version = "1" }, SameName);
 
-        for (int i = 0; i < 100 && Stored().Count < 2; i++)
-            await Task.Delay(100);
+        Assert.Equal(new[] { ("x", "1"), ("y", "1") }, await StoredOnceFlushed(("x", "1"), ("y", "1")));
+    }
 
-        Assert.Equal(new[] { ("x", "1"), ("y", "1") }, Stored());
+    [Fact]
+    public async Task EachBatchedOperationOfOneEntityTypeHasItsOwnBlock()
+    {
+        await _repository.InsertBatchIfNotExistAsync(new Row { Name = "x", Version = "1" }, SameName);
+        Assert.Equal(new[] { ("x", "1") }, await StoredOnceFlushed(("x", "1")));
+
+        await _repository.UpsertBatchAsync(new Row { Name = "x", Version = "2" }, SameName, (left, right) => left.Version = right.Version);
+
+        Assert.Equal(new[] { ("x", "2") }, await StoredOnceFlushed(("x", "2")));
     }
 
     [Fact]
@@ -150,7 +167,8 @@ public sealed class MysqlInfraTests : IDisposable
         await _repository.InsertIfNotExistAsync(new[] { new Row { Name = "a", Version = "1" }, new Row { Name = "b", Version = "1" } },
             SameName, 1);
 
-        await _repository.UpdateAsync(new[] { new Row { Name = "b", Version = "7" } }, SameName, 1);
+        // A row missing from the table is left out; the rows that exist are still updated.
+        await _repository.UpdateAsync(new[] { new Row { Name = "b", Version = "7" }, new Row { Name = "z", Version = "1" } }, SameName, 1);
 
         Assert.Equal(new[] { ("a", "1"), ("b", "7") }, Stored());
     }

@@ -62,6 +62,11 @@ public sealed class StorageClientTests : IDisposable
         Assert.Contains("Signature=", link);
         Assert.Equal(bytes, await http.GetByteArrayAsync(link));
 
+        // A copy holds the source's bytes; a source that is not there is not copied.
+        Assert.True(await storage.CopyFileAsync("results/b.json", "copies/b.json", "scans", "scans"));
+        Assert.Equal(bytes, await http.GetByteArrayAsync($"{_server.Url}/scans/copies/b.json"));
+        Assert.False(await storage.CopyFileAsync("results/missing.json", "copies/m.json", "scans", "scans"));
+
         // The harmless mistake: a key that is not there.
         Assert.False((await storage.GetFileAsync("results/missing.json", "scans")).HasValue);
         Assert.False(await storage.ExistAsync("results/missing.json", "scans"));

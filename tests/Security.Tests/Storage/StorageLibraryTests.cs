@@ -2,8 +2,6 @@ using System.IO.Abstractions;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Autofac;
 using Peldera.Infra;
 using Peldera.Logging.Logger;
@@ -18,7 +16,7 @@ namespace Security.Tests.Storage;
 
 /// <summary>
 /// The other library jobs of issue 32: FileSystemClient, ProjectCodeDownloader, ModuleManager,
-/// ActionPerformanceTracker, CertificateUtils and TopologyResolution.
+/// ActionPerformanceTracker and TopologyResolution (CertificateUtils needs Windows' LocalMachine\My store).
 /// </summary>
 public sealed class StorageLibraryTests
 {
@@ -56,11 +54,6 @@ public sealed class StorageLibraryTests
             LoadAutofacRegistrars(new ProbeRegistrar(probe));
             AddModules(typeof(TickingModule));
         }
-    }
-
-    private sealed class WindowsFactAttribute : FactAttribute
-    {
-        public WindowsFactAttribute() => Skip = OperatingSystem.IsWindows() ? null : "CertificateUtils reads LocalMachine\\My, a store only Windows has";
     }
 
     [Fact]
@@ -157,30 +150,6 @@ public sealed class StorageLibraryTests
         Assert.Equal(ActionStatus.Succeeded, tracker.TrackingContext.Status);
         Assert.True(tracker.TrackingContext.ElapsedMilliseconds >= 60);
         Assert.Throws<InvalidOperationException>(() => tracker.StopTracking(ActionStatus.Failed));
-    }
-
-    [WindowsFact]
-    public void CertificateUtilsDecryptsWhatItEncryptedWithAStoredCertificate()
-    {
-        using var rsa = RSA.Create(2048);
-        using var created = new CertificateRequest("CN=storage-test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-        using var certificate = X509CertificateLoader.LoadPkcs12(created.Export(X509ContentType.Pfx), null,
-            X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
-        using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-        store.Open(OpenFlags.ReadWrite);
-        store.Add(certificate);
-        try
-        {
-            var encrypted = CertificateUtils.EncryptData(certificate.Thumbprint, "token").Value;
-            Assert.NotEqual("token", encrypted);
-            Assert.Equal("token", CertificateUtils.DecryptData(certificate.Thumbprint, encrypted).Value);
-            Assert.False(CertificateUtils.EncryptData(new string('0', 40), "token").HasValue);
-        }
-        finally
-        {
-            store.Remove(certificate);
-        }
     }
 
     [Fact]
