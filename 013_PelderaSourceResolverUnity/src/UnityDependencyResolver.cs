@@ -135,20 +135,26 @@ public sealed class UnityDependencyResolver : IDependencyResolver
         // existence check.
         var lockFile = _client.ResolveLock(baseDirectory, unityResolveOptions.LockFile!).Result;
 
+        // Every entry gets its node first, direct at depth 0, so that a child link always reaches
+        // the entry's own node, the one that carries the entry's children.
         foreach (var (name, lockFileDependency) in lockFile)
         {
             var rootDependency = new ResolvedDependencyV2(
                 Guid.NewGuid(),
                 name,
                 lockFileDependency.Version,
-                true,
+                lockFileDependency.Depth == 0,
                 false,
                 ResolvingModuleType.Unity);
             // Keyed by Id.ToString(), unlike the manifest path, so lookups here only match entries
             // added in this method.
             dependencies[rootDependency.Id.ToString()] = rootDependency;
             _resolutionService.AddDependency(rootDependency);
+        }
 
+        foreach (var (name, lockFileDependency) in lockFile)
+        {
+            var rootDependency = dependencies[$"{name}:{lockFileDependency.Version}"];
             foreach (var (childName, childVersion) in lockFileDependency.Dependencies)
             {
                 var childDependency = new ResolvedDependencyV2(
@@ -159,7 +165,7 @@ public sealed class UnityDependencyResolver : IDependencyResolver
                     false,
                     ResolvingModuleType.Unity);
 
-                // A child already seen, as a root or another child, reuses that instance so the
+                // A child already seen, as an entry or another child, reuses that instance so the
                 // tree shares one node per key.
                 if (dependencies.TryGetValue(childDependency.Id.ToString(), out var dependency))
                 {

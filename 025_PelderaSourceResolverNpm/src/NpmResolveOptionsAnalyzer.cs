@@ -131,11 +131,11 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
                 packageJsons.Remove(currentPackageJson);
 
-                // A hoisted lerna root, or a workspace root with yarn.lock, resolves its nested
-                // packages itself. Manifests under its folder are therefore ignored instead of
-                // being resolved twice.
-                var shouldIgnorePackages = (isLerna && _scanArguments.ShouldUseHoistFlagWhenUseLerna)
-                                           || (hasWorkspaces && ExistsYarnLockInDirectory(workingDirectory));
+                // A workspace root with yarn.lock resolves its nested packages itself (yarn).
+                // Manifests under its folder are therefore ignored instead of being resolved twice.
+                // The packages of a lerna root are listed by no command of the root, so each is
+                // resolved as its own manifest.
+                var shouldIgnorePackages = hasWorkspaces && ExistsYarnLockInDirectory(workingDirectory);
                 if (shouldIgnorePackages)
                 {
                     // The match is a plain string prefix on directory names, so a root at "a" also

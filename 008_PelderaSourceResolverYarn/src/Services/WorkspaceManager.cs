@@ -91,15 +91,17 @@ public sealed class WorkspaceManager : IWorkspaceManager
     }
 
     /// <summary>
-    /// Lockfile keys look like "lodash@^4.17.0". The resolved version comes from the lock entry,
-    /// not from the range in the manifest.
+    /// Lockfile keys look like "lodash@^4.17.0" or list several specifiers, "lodash@^4.0.0,
+    /// lodash@^4.17.0"; the entry that lists name@range is used, as YarnDependenciesProvider does.
+    /// The resolved version comes from the lock entry, not from the range in the manifest.
     /// </summary>
     private ResolvedDependencyId ResolvedDependency(KeyValuePair<string, string> dependency, IDictionary<string, YarnPackageLockDependency> yarnLock)
     {
         var (name, version) = dependency;
         var id = $"{name}@{version}";
 
-        if (!yarnLock.TryGetValue(id, out var dp))
+        var dp = yarnLock.FirstOrDefault(k => k.Key.Split(", ").Contains(id)).Value;
+        if (dp is null)
         {
             return null;
         }

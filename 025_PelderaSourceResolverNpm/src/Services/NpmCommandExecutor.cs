@@ -26,7 +26,8 @@ namespace Peldera.SourceResolver.Npm.Services
     /// </summary>
     public class NpmCommandExecutor : INpmCommandExecutor
     {
-        private const string CommandGetPackageLockConfigValue = "config get package-lock";
+        // npm 7 and later refuse `config` in a workspace folder (ENOWORKSPACES) unless workspaces are off.
+        private const string CommandGetPackageLockConfigValue = "config get package-lock --workspaces=false";
         private const string CommandGetPackageLockFolder = "ls -ps";
         private const string FlagGetVersion = "--version";
         private const string PrivateArtifactoryGitNotFoundErrorRegex = "fatal: unable to look up (.*?) \\(port";

@@ -135,6 +135,38 @@ public sealed class NpmResolverTests : IDisposable
         Assert.False(results.ContainsKey("broken/package.json"));
     }
 
+    /// <summary>
+    /// A Lerna monorepo and an npm workspace (a package depending on its sibling by a file: path),
+    /// with the machine's npm against the npm registry: every package is resolved as its own manifest.
+    /// </summary>
+    [Fact]
+    public void Program_ResolvesTheLernaPackagesAndTheNpmWorkspaces()
+    {
+        Write(_folder, "lerna/lerna.json", """{ "packages": ["packages/*"], "version": "1.0.0" }""");
+        Write(_folder, "lerna/package.json", """{ "name": "root", "version": "1.0.0", "private": true, "dependencies": { "ms": "2.1.3" } }""");
+        Write(_folder, "lerna/packages/a/package.json", """{ "name": "a", "version": "1.0.0", "dependencies": { "debug": "4.3.4" } }""");
+        Write(_folder, "lerna/packages/b/package.json", """{ "name": "b", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
+        Write(_folder, "ws/package.json", """{ "name": "ws", "version": "1.0.0", "private": true, "workspaces": ["packages/*"] }""");
+        Write(_folder, "ws/packages/c/package.json", """{ "name": "c", "version": "1.0.0", "dependencies": { "debug": "4.3.4", "d": "file:../d" } }""");
+        Write(_folder, "ws/packages/d/package.json", """{ "name": "d", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
+        var environment = new Dictionary<string, string>
+        {
+            ["npm_config_fetch_retries"] = "1",
+            ["npm_config_fetch_retry_mintimeout"] = "1000",
+            ["npm_config_fetch_retry_maxtimeout"] = "2000"
+        };
+
+        var results = OfflineRun.Offline(_folder, environment).DependencyLines;
+
+        Assert.Equal(["ms:2.1.3 direct []"], results["lerna/package.json"].Dependencies);
+        string[] isOdd = ["is-number:6.0.0 []", "is-odd:3.0.1 direct [is-number:6.0.0]"];
+        Assert.Equal(["debug:4.3.4 direct [ms:2.1.2]", "ms:2.1.2 []"], results["lerna/packages/a/package.json"].Dependencies);
+        Assert.Equal(isOdd, results["lerna/packages/b/package.json"].Dependencies);
+        Assert.Equal(["d:1.0.0 direct [is-odd:3.0.1]", "debug:4.3.4 direct [ms:2.1.2]", "is-number:6.0.0 []", "is-odd:3.0.1 [is-number:6.0.0]",
+            "ms:2.1.2 []"], results["ws/packages/c/package.json"].Dependencies);
+        Assert.Equal(isOdd, results["ws/packages/d/package.json"].Dependencies);
+    }
+
     [Fact]
     public async Task WithoutNpm_ReportsNpmNotAvailable()
     {

@@ -72,12 +72,13 @@ public sealed class UnityResolverTests : IDisposable
     public void Program_ResolvesAManifestWithItsLockFile_AndOneWithoutDependencies()
     {
         Write(_folder, "Game/Packages/manifest.json",
-            """{ "dependencies": { "com.unity.a": "1.0.0", "com.unity.c": "3.0.0" } }""");
+            """{ "dependencies": { "com.unity.textmeshpro": "3.0.6", "com.unity.ugui": "1.0.0" } }""");
+        // Entries at depth 0 are direct; ugui is both direct and textmeshpro's child, one node with its own child.
         Write(_folder, "Game/Packages/packages-lock.json", """
             { "dependencies": {
-                "com.unity.a": { "version": "1.0.0", "depth": 0, "source": "registry", "dependencies": { "com.unity.b": "2.0.0" } },
-                "com.unity.b": { "version": "2.0.0", "depth": 1, "source": "registry" },
-                "com.unity.c": { "version": "3.0.0", "depth": 0, "source": "builtin" } } }
+                "com.unity.modules.ui": { "version": "1.0.0", "depth": 1, "source": "builtin", "dependencies": {} },
+                "com.unity.textmeshpro": { "version": "3.0.6", "depth": 0, "source": "registry", "dependencies": { "com.unity.ugui": "1.0.0" } },
+                "com.unity.ugui": { "version": "1.0.0", "depth": 0, "source": "builtin", "dependencies": { "com.unity.modules.ui": "1.0.0" } } } }
             """);
         Write(_folder, "Empty/Packages/manifest.json", """{ "scopedRegistries": [] }""");
 
@@ -85,9 +86,8 @@ public sealed class UnityResolverTests : IDisposable
 
         var game = results["Game/Packages/manifest.json"];
         Assert.Equal("FullResults", game.Status);
-        Assert.Contains("com.unity.a:1.0.0 direct [com.unity.b:2.0.0]", game.Dependencies);
-        Assert.Contains("com.unity.b:2.0.0 []", game.Dependencies);
-        Assert.Contains("com.unity.c:3.0.0 direct []", game.Dependencies);
+        Assert.Equal(["com.unity.modules.ui:1.0.0 []", "com.unity.textmeshpro:3.0.6 direct [com.unity.ugui:1.0.0]",
+            "com.unity.ugui:1.0.0 direct [com.unity.modules.ui:1.0.0]"], game.Dependencies);
         Assert.Empty(results["Empty/Packages/manifest.json"].Dependencies);
     }
 

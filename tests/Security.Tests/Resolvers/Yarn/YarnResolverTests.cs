@@ -160,6 +160,28 @@ public sealed class YarnResolverTests : IDisposable
         Assert.Equal("ShouldNotBeResolved", results["package.json"].Status);
     }
 
+    /// <summary>Workspace packages looked up in an entry that lists several specifiers.</summary>
+    [Fact]
+    public void Program_ResolvesEachWorkspace_FromAnEntryListingSeveralRanges()
+    {
+        Write(_folder, "package.json", """{ "name": "root", "private": true, "workspaces": ["packages/*"] }""");
+        Write(_folder, "packages/a/package.json", """{ "name": "a", "dependencies": { "is-number": "7.0.0", "ms": "^2.1.0" } }""");
+        Write(_folder, "packages/b/package.json", """{ "name": "b", "dependencies": { "is-number": "^7.0.0", "loose-envify": "^1.4.0" } }""");
+        Write(_folder, "yarn.lock", LockV1 + """
+
+
+            is-number@7.0.0, is-number@^7.0.0:
+              version "7.0.0"
+              resolved "https://registry.yarnpkg.com/is-number/-/is-number-7.0.0.tgz"
+            """);
+
+        var results = OfflineRun.Offline(_folder).DependencyLines;
+
+        Assert.Equal(["is-number:7.0.0 direct []", "ms:2.1.3 direct []"], results["packages/a/package.json"].Dependencies);
+        // A workspace's result lists the packages its manifest names, each with its children.
+        Assert.Equal(["is-number:7.0.0 direct []", "loose-envify:1.4.0 direct [js-tokens:4.0.0]"], results["packages/b/package.json"].Dependencies);
+    }
+
     [Fact]
     public async Task Resolver_WithoutYarn_ReportsYarnNotAvailable()
     {
