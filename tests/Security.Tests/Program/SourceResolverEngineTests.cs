@@ -19,16 +19,14 @@ public sealed class SourceResolverEngineTests
     [Fact]
     public void AResolverThatThrows_KeepsItsModuleTypeAndStatus()
     {
+        // A malformed pom.xml (InvalidFile, Maven): MavenProgramTests.
         var folder = NewFolder();
-        Write(folder, "mvn/pom.xml", "<project><modelVersion>4.0.0</modelVersion><groupId>x</artifactId></project>\n");
         Write(folder, "ios/Podfile", "target 'App' do\n  pod 'LibB'\nend\n");
         Write(folder, "unity/Packages/manifest.json", """{ "dependencies": { "com.unity.ugui": """);
         Write(folder, "unity/ProjectSettings/ProjectVersion.txt", "m_EditorVersion: 2021.3.1f1\n");
 
         var results = OfflineRun.Offline(folder, OfflineRun.DebianToolsEnvironment()).Results;
 
-        Assert.Equal(("InvalidFile", "Maven", "Invalid POM file"),
-            (results["mvn/pom.xml"].Status, results["mvn/pom.xml"].ModuleType, results["mvn/pom.xml"].Message));
         Assert.Equal(("PrerequisiteFailed", "CocoaPods"), (results["ios/Podfile"].Status, results["ios/Podfile"].ModuleType));
         var unity = results["unity/Packages/manifest.json"];
         Assert.Equal(("FailedToResolve", "Unity"), (unity.Status, unity.ModuleType));

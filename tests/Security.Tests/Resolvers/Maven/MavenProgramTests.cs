@@ -54,7 +54,8 @@ public sealed class MavenProgramTests
         Assert.False(File.Exists(Path.Combine(project, "dependency_tree.txt")));
 
         var broken = run.Manifest(Path.Combine("broken", "pom.xml"));
-        Assert.Equal("FailedToResolve", Status(broken));
+        // The resolver's own status and module type are kept when it throws.
+        Assert.Equal(("InvalidFile", "Maven"), (Status(broken), (string)broken["ResolvingModuleType"]!));
         Assert.Contains("Invalid POM file", (string)broken["Message"]!);
         Assert.Empty(Dependencies(broken));
     }
