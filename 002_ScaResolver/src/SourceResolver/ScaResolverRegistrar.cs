@@ -32,7 +32,8 @@ public sealed class ScaResolverRegistrar : Autofac.Module
         builder.RegisterConfiguration<ISourceResolverConfiguration>();
         // With cloud storage on, each command's record goes to the bucket through 005's S3 storage
         // service; otherwise the tool stores nothing and the storage service is the stub 005 provides.
-        if (builder.RegisterConfiguration<IS3Configuration>().UseCloudStorage)
+        // LocalCommandExecutorRegistrar registers IS3Configuration; it is only read here.
+        if (new ConfigurationProvider().LoadFromEnvironmentVariables<IS3Configuration>().UseCloudStorage)
         {
             builder.RegisterModule<S3StorageServiceRegistrar>();
         }

@@ -94,10 +94,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
     {
         foreach (var packageKey in prodKeys)
         {
-            // A lock key like "lodash@^4.0.0, lodash@^4.17.0" lists each specifier, so it is split
-            // on ", " before matching; only the first matching entry is used.
-            var (dependencyKey, dependency) =
-                dependencies.FirstOrDefault(k => k.Key.Split(", ").Contains(packageKey));
+            var (dependencyKey, dependency) = FindLockEntry(dependencies, packageKey);
 
             // An entry already marked production is not visited again, which also stops recursion
             // on dependency cycles.
@@ -117,8 +114,7 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
     {
         foreach (var packageKey in devKeys)
         {
-            var (dependencyKey, dependency) =
-                dependencies.FirstOrDefault(k => k.Key.Split(", ").Contains(packageKey));
+            var (dependencyKey, dependency) = FindLockEntry(dependencies, packageKey);
 
             // Skipping production entries keeps a shared package production, and skipping
             // development ones ends cycles.
@@ -131,6 +127,14 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
             MarkDevPackages(dependency.AllDependencies, dependencies, false);
         }
     }
+
+    /// <summary>
+    /// A lock key like "lodash@^4.0.0, lodash@^4.17.0" lists each specifier, so it is split on ", "
+    /// before matching; only the first matching entry is used, and none gives the default pair.
+    /// </summary>
+    public static KeyValuePair<string, YarnPackageLockDependency> FindLockEntry(
+        IEnumerable<KeyValuePair<string, YarnPackageLockDependency>> lockEntries, string packageKey) =>
+        lockEntries.FirstOrDefault(k => k.Key.Split(", ").Contains(packageKey));
 
     private static string GeneratePackageKey(KeyValuePair<string, string> package)
     {

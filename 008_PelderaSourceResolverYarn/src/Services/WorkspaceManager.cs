@@ -91,16 +91,16 @@ public sealed class WorkspaceManager : IWorkspaceManager
     }
 
     /// <summary>
-    /// Lockfile keys look like "lodash@^4.17.0" or list several specifiers, "lodash@^4.0.0,
-    /// lodash@^4.17.0"; the entry that lists name@range is used, as YarnDependenciesProvider does.
-    /// The resolved version comes from the lock entry, not from the range in the manifest.
+    /// Lockfile keys look like "lodash@^4.17.0" or list several specifiers; the entry that lists
+    /// name@range is used. The resolved version comes from the lock entry, not from the range in
+    /// the manifest.
     /// </summary>
     private ResolvedDependencyId ResolvedDependency(KeyValuePair<string, string> dependency, IDictionary<string, YarnPackageLockDependency> yarnLock)
     {
         var (name, version) = dependency;
         var id = $"{name}@{version}";
 
-        var dp = yarnLock.FirstOrDefault(k => k.Key.Split(", ").Contains(id)).Value;
+        var dp = YarnDependenciesProvider.FindLockEntry(yarnLock, id).Value;
         if (dp is null)
         {
             return null;

@@ -40,13 +40,8 @@ public sealed class SourceResolverEngineTests
             """{ "name": "app", "version": "1.0.0", "dependencies": { "debug": "4.3.4" }, "devDependencies": { "is-odd": "3.0.1" } }""");
         var configuration = Write(NewFolder(), "Configuration.yml", "ShouldUseNewTreeStructure: true\n");
 
-        // npm's signature check may not reach sigstore: its retries are kept short.
-        var npmRetries = new Dictionary<string, string>
-        {
-            ["npm_config_fetch_retries"] = "1", ["npm_config_fetch_retry_mintimeout"] = "1000", ["npm_config_fetch_retry_maxtimeout"] = "2000"
-        };
-
-        var app = OfflineRun.Offline(folder, npmRetries, "-c", configuration, "-i").Manifest("app/package.json");
+        var app = OfflineRun.Offline(folder, Resolvers.Npm.NpmResolverTests.ShortFetchRetries(), "-c", configuration, "-i")
+            .Manifest("app/package.json");
 
         var nodes = ((JArray)app["Dependencies"]!).ToDictionary(d => (string)d["Id"]!["Name"]!, d => (string)d["Id"]!["NodeId"]!);
         Assert.Equal(["debug", "ms"], nodes.Keys.Order());

@@ -111,23 +111,23 @@ public sealed class NpmResolverTests : IDisposable
     }
 
     /// <summary>
-    /// Runs the machine's node and npm against the npm registry. npm's signature check reaches
-    /// sigstore, which may be unreachable: its retries are kept short.
+    /// npm's signature check reaches sigstore, which may be unreachable: its retries are kept short.
     /// </summary>
+    public static Dictionary<string, string> ShortFetchRetries() => new()
+    {
+        ["npm_config_fetch_retries"] = "1",
+        ["npm_config_fetch_retry_mintimeout"] = "1000",
+        ["npm_config_fetch_retry_maxtimeout"] = "2000"
+    };
+
+    /// <summary>Runs the machine's node and npm against the npm registry.</summary>
     [Fact]
     public void Program_ResolvesWithTheNpmRegistry_AndSkipsABrokenPackageJson()
     {
         Write(_folder, "app/package.json",
             """{ "name": "app", "version": "1.0.0", "dependencies": { "debug": "4.3.4" }, "devDependencies": { "left-pad": "1.3.0" } }""");
         Write(_folder, "broken/package.json", """{ "name": "broken", "dependencies": { "ms": """);
-        var environment = new Dictionary<string, string>
-        {
-            ["npm_config_fetch_retries"] = "1",
-            ["npm_config_fetch_retry_mintimeout"] = "1000",
-            ["npm_config_fetch_retry_maxtimeout"] = "2000"
-        };
-
-        var results = OfflineRun.Offline(_folder, environment).DependencyLines;
+        var results = OfflineRun.Offline(_folder, ShortFetchRetries()).DependencyLines;
 
         var app = results["app/package.json"];
         Assert.Equal("FullResults", app.Status);
@@ -149,14 +149,7 @@ public sealed class NpmResolverTests : IDisposable
         Write(_folder, "ws/package.json", """{ "name": "ws", "version": "1.0.0", "private": true, "workspaces": ["packages/*"] }""");
         Write(_folder, "ws/packages/c/package.json", """{ "name": "c", "version": "1.0.0", "dependencies": { "debug": "4.3.4", "d": "file:../d" } }""");
         Write(_folder, "ws/packages/d/package.json", """{ "name": "d", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
-        var environment = new Dictionary<string, string>
-        {
-            ["npm_config_fetch_retries"] = "1",
-            ["npm_config_fetch_retry_mintimeout"] = "1000",
-            ["npm_config_fetch_retry_maxtimeout"] = "2000"
-        };
-
-        var results = OfflineRun.Offline(_folder, environment).DependencyLines;
+        var results = OfflineRun.Offline(_folder, ShortFetchRetries()).DependencyLines;
 
         Assert.Equal(["ms:2.1.3 direct []"], results["lerna/package.json"].Dependencies);
         string[] isOdd = ["is-number:6.0.0 []", "is-odd:3.0.1 direct [is-number:6.0.0]"];
