@@ -29,6 +29,7 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
         private readonly IAccessControlTokenParser _accessControlTokenParser;
         private readonly IExtendedLogger _logger;
         private readonly RestClient _restClient;
+        private string _state;
 
         /// <summary>
         /// Must match both the listener prefix and the redirect_uri built in CreateExternalLogin.
@@ -67,6 +68,7 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
             var responseUrl = LocalServer + "#/successLogin?";
             // State and nonce are fresh per login, 32 hex characters each with the "N" format.
             var state = Guid.NewGuid().ToString("N");
+            _state = state;
             var nonce = Guid.NewGuid().ToString("N");
             var redirectUrl = $"{_clientConfiguration.AuthenticationServerUrl}/identity/connect/authorize/callback?client_id=ScaApp" +
                               $"&redirect_uri={responseUrl}&response_type=id_token+token" +
@@ -79,6 +81,10 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
             request.AddParameter("providerid", authProvider.Id, "application/x-www-form-urlencoded", ParameterType.GetOrPost);
 
             var response = await _restClient.ExecuteAsync(request);
+            if (!response.IsSuccessful || response.ResponseUri == null)
+            {
+                throw new AuthenticationFailedException(response.ErrorException ?? new Exception($"External login request failed with status {response.StatusCode}."));
+            }
             // The final address after redirects is the external login page the browser is sent to.
             return response.ResponseUri.ToString();
         }
@@ -86,10 +92,11 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
         private AccessControlToken OpenBrowser(string url)
         {
             AccessControlToken accessControlToken = null;
+            HttpListener http = null;
 
             try
             {
-                var http = new HttpListener();
+                http = new HttpListener();
                 http.Prefixes.Add(LocalServer);
                 // The listener starts before the browser opens so the callback cannot arrive
                 // unheard.
@@ -104,13 +111,15 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
                     var context = http.GetContext();
                     accessControlToken = HandleRequest(context);
                 }
-
-                http.Close();
             }
             catch (Exception e)
             {
                 _logger.Error("An error occurred while processing the authentication request in the browser.", e);
                 throw new AuthenticationFailedException(e);
+            }
+            finally
+            {
+                http?.Close();
             }
 
             return accessControlToken;
@@ -132,7 +141,8 @@ namespace ScaAppClient.ServiceClients.AccessControl.ExternalAuthentication
             {
                 var rawResponse = GetRequestPostData(context.Request);
                 var responseObject = JObject.Parse(rawResponse);
-                if (responseObject.TryGetValue("location", out var location) && location.Type == JTokenType.String)
+                if (responseObject.TryGetValue("location", out var location) && location.Type == JTokenType.String &&
+                    _state != null && location.ToString().Contains("state=" + _state))
                 {
                     return _accessControlTokenParser.ParseToken(location.ToString());
                 }
