@@ -60,9 +60,9 @@ public sealed class ScanRunnerClient : IScanRunnerClient
 
         var client = await _restClientService.CreateRestClient();
 
-        // Tags arrive as "key=value" strings; for "env=prod" the key is "env" and the value is
-        // "prod". A tag without '=' throws IndexOutOfRangeException, a duplicate key throws
-        // ArgumentException, and a null tag list leaves Tags null.
+        // Tags arrive as "key=value" or "key:value" strings, split at the first separator; for
+        // "env=prod" the key is "env" and the value is "prod". A tag without a separator gets an
+        // empty value, a repeated key keeps its last value, and a null tag list leaves Tags null.
         var newScanRequest = new ScanCreationRequest
         {
             Project = new ScanProject
@@ -74,7 +74,8 @@ public sealed class ScanRunnerClient : IScanRunnerClient
                     Url = uploadUrl.Split('?')[0]
                 }
             },
-            Tags = tags?.ToDictionary(t => t.Split('=')[0], t => t.Split('=')[1])
+            Tags = tags?.Select(t => t.Split(new[] { '=', ':' }, 2)).GroupBy(p => p[0])
+                .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? g.Last()[1] : string.Empty)
         };
 
         var request = new RestRequest("scans");
