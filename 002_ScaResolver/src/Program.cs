@@ -380,7 +380,7 @@ namespace ScaResolver
             // code is PolicyFailure.
             if (PolicyViolationCalculator.ShouldBreakBuild(reportResult.PolicyEvaluation))
             {
-                var breakingPolicies = reportResult.PolicyEvaluation.Where(p => p.Actions.BreakBuild).ToList();
+                var breakingPolicies = reportResult.PolicyEvaluation.Where(p => p.IsViolated && p.Actions.BreakBuild).ToList();
 
                 // With two breaking policies this logs "Policies violated! ... violating defined
                 // policies"; with one it uses "Policy" and "policy".
