@@ -61,7 +61,14 @@ public sealed class SastService : ISastService
             _logger.Error("Unable to scan SAST scan", ex);
             if (!scaProjectId.Equals(default))
             {
-                await ToggleExploitablePath(scaProjectId, false);
+                try
+                {
+                    await ToggleExploitablePath(scaProjectId, false);
+                }
+                catch (Exception toggleEx)
+                {
+                    _logger.Error("Unable to disable exploitable path", toggleEx);
+                }
             }
 
             return string.Empty;
@@ -74,6 +81,12 @@ public sealed class SastService : ISastService
     /// </summary>
     public async Task ToggleExploitablePath(Guid scaProjectId, bool enableExploitablePath)
     {
+        if (_scaAppClient == null)
+        {
+            _logger.Warning("SCA app client is not available, exploitable path setting not updated");
+            return;
+        }
+
         var settings = await _scaAppClient.GetProjectSettings(scaProjectId);
         if (settings.EnableExploitablePath != enableExploitablePath)
         {
