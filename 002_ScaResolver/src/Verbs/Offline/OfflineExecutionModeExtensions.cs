@@ -66,9 +66,9 @@ public static class OfflineExecutionModeExtensions
 
         path = Path.GetFullPath(path);
 
-        // The check matches ".json" anywhere in the path, such as "a.json/b", and it creates the
-        // parent folder.
-        if (path.Contains(".json"))
+        // The check matches a path ending in ".json" that is not an existing directory, and it
+        // creates the parent folder.
+        if (path.EndsWith(".json") && !Directory.Exists(path))
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path) ?? string.Empty);
             return path;
