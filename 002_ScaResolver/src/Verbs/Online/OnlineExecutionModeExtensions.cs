@@ -48,7 +48,7 @@ public static class OnlineExecutionModeExtensions
 
     /// <summary>
     /// Example: "out/" becomes "out/evidence-20240101-120000123.json". A path ending in ".json" is
-    /// kept as it is, and so is a non-json name whose parent folder is missing.
+    /// kept as it is, and so is a non-json name that is not an existing directory.
     /// </summary>
     private static string AdjustEvidencePath(string path, string filePrefix)
     {
@@ -65,9 +65,8 @@ public static class OnlineExecutionModeExtensions
             return path;
         }
 
-        // A name without ".json" whose parent folder exists is treated as a directory, even if
-        // that directory does not exist.
-        if (fileName.IsNullOrWhitespace() || Directory.Exists(Path.GetDirectoryName(path)))
+        // A name without ".json" that names an existing directory is treated as a directory.
+        if (fileName.IsNullOrWhitespace() || Directory.Exists(path))
         {
             var file = $"{filePrefix}-{DateTime.Now:yyyyMMdd-HHmmssfff}.json";
             return Path.Combine(path, file);
