@@ -33,7 +33,7 @@ internal sealed class MavenCommandGenerator : IMavenCommandGenerator
             _configuration.IsCloud
                 ? MavenDependencyTreeCommandFormatCloud
                 : MavenDependencyTreeCommandFormatOnPrem,
-            configFilePath == null ? string.Empty : $@"-s {configFilePath}",
+            configFilePath == null ? string.Empty : $"-s {PathUtil.SanitizeFilePath(_operatingSystemProvider, configFilePath)}",
             $"\"{Constants.MavenDependencyTreeOutputFile}\"",
             additionalArguments);
         return command.Trim();
