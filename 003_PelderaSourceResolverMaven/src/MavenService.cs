@@ -53,10 +53,10 @@ namespace Peldera.SourceResolver.Maven
 
         private readonly IExtendedLogger _logger;
         /// <summary>
-        /// Group 1 captures the repository id up to the first "w" and group 2 the URL inside the
+        /// Group 1 captures the repository id up to the first space and group 2 the URL inside the
         /// parentheses; both feed ExtractUnresolvedRepositories.
         /// </summary>
-        private const string PrivateArtifactoryErrorRegex = "Could not transfer artifact [^\\(]*from/to ([^w]*) \\((.*?)\\):";
+        private const string PrivateArtifactoryErrorRegex = "Could not transfer artifact [^\\(]*from/to ([^ ]*) \\((.*?)\\):";
         private const string BadPomFiles = "Non-parseable POM ";
 
         public MavenService(
@@ -391,7 +391,9 @@ namespace Peldera.SourceResolver.Maven
                     processOutput);
             }
 
-            IEnumerable<string> unresolvedRepositories = ExtractUnresolvedRepositories(result);
+            IEnumerable<string> unresolvedRepositories = Regex.Matches(processOutput, PrivateArtifactoryErrorRegex)
+                .Cast<Match>()
+                .SelectMany(ExtractUnresolvedRepositories);
 
             return new PrivateArtifactoryInaccessibleException(
                 $"{"Failed to install dependencies"} {Environment.NewLine} {string.Join(Environment.NewLine, unresolvedRepositories)}",
