@@ -73,14 +73,15 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
     }
 
     /// <summary>
-    /// Each attempt creates a new temporary file, so files from failed attempts are not removed by
-    /// the cleanup in the caller.
+    /// Each attempt creates a new temporary file, and a failed attempt deletes its own file before
+    /// rethrowing.
     /// </summary>
     private async Task<string> DownloadProjectArchive(IScanArguments scanArguments)
     {
+        string tempFile = null;
         try
         {
-            var tempFile = _fileSystem.Path.GetTempFileName();
+            tempFile = _fileSystem.Path.GetTempFileName();
             using var client = new HttpClient();
             var elapsed = ExtractElapsedTime(scanArguments.RequestTimestampUtc);
             // The elapsed time is logged and sent as a metric on every attempt, so retries report
@@ -94,8 +95,24 @@ public sealed class ProjectCodeDownloader : IProjectCodeDownloader
         catch (Exception e)
         {
             _logger.Warning($"Failed to download the project from the supplied URL: {scanArguments.ProjectDownloadUrl}", e);
+            TryDeleteTempFile(tempFile);
             // Rethrown so the retry policy sees the failure and can try again.
             throw;
+        }
+    }
+
+    private void TryDeleteTempFile(string tempFile)
+    {
+        try
+        {
+            if (!tempFile.IsNullOrWhitespace() && _fileSystem.File.Exists(tempFile))
+            {
+                _fileSystem.File.Delete(tempFile);
+            }
+        }
+        catch (Exception e)
+        {
+            _logger.Warning($"Failed to delete the temporary project archive file from {tempFile}", e);
         }
     }
 
