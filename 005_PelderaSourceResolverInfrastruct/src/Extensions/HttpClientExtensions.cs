@@ -14,9 +14,9 @@ public static class HttpClientExtensions
             System.Uri uri, string fileName, CancellationToken cancellationToken)
         {
             await using var s = await client.GetStreamAsync(uri, cancellationToken);
-            // OpenOrCreate does not truncate, so a shorter download over an existing longer file
-            // leaves old bytes at the end.
-            await using var fs = fileSystem.FileStream.New(fileName, System.IO.FileMode.OpenOrCreate);
+            // Create truncates an existing file, so a shorter download over an existing longer file
+            // leaves no old bytes at the end.
+            await using var fs = fileSystem.FileStream.New(fileName, System.IO.FileMode.Create);
             await s.CopyToAsync(fs, cancellationToken);
         }
 }
