@@ -111,6 +111,7 @@ public static class FileExtensions
         catch (Exception e)
         {
             logger.Warning($"Failed to decompress stream to {filePath} due to an error", e);
+            throw;
         }
     }
 
