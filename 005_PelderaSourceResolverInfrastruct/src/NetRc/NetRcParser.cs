@@ -160,6 +160,6 @@ public sealed class NetRcParser : INetRcParser
             return;
         }
 
-        credentials.RemoveAll(x => x.IsDefault && x != lastDefault);
+        credentials.RemoveAll(x => x.IsDefault && !ReferenceEquals(x, lastDefault));
     }
 }
