@@ -338,7 +338,10 @@ public sealed class S3StorageService : IS3StorageService
     {
         try
         {
-            var request = new ListObjectsV2Request { BucketName = bucketName, Prefix = relativePath };
+            var prefix = string.IsNullOrEmpty(relativePath) || relativePath.EndsWith('/')
+                ? relativePath
+                : $"{relativePath}/";
+            var request = new ListObjectsV2Request { BucketName = bucketName, Prefix = prefix };
 
             ListObjectsV2Response response;
 
@@ -429,7 +432,7 @@ public sealed class S3StorageService : IS3StorageService
 
     /// <summary>
     /// Anything not starting with "http" is treated as a bare key. For http and https URLs only the
-    /// escaped path is kept, and its leading slash is kept too.
+    /// unescaped path is kept, and its leading slash is kept too.
     /// </summary>
     private static string ExtractRelativePathFromLink(string fileUrl)
     {
@@ -440,6 +443,6 @@ public sealed class S3StorageService : IS3StorageService
         }
 
         var uri = new Uri(fileUrl);
-        return uri.GetComponents(UriComponents.Path, UriFormat.UriEscaped);
+        return uri.GetComponents(UriComponents.Path, UriFormat.Unescaped);
     }
 }
