@@ -12,7 +12,7 @@ public sealed class CancellationTokenProvider : ICancellationTokenProvider
     }
 
     /// <summary>
-    /// Zero means no timeout; otherwise seconds become milliseconds, so values above int.MaxValue /
+    /// Zero means no timeout and a negative value cancels at once; otherwise seconds become milliseconds, so values above int.MaxValue /
     /// 1000 overflow.
     /// </summary>
     public void SetScanCancellationToken(int scanTimeoutInSeconds)
@@ -20,7 +20,9 @@ public sealed class CancellationTokenProvider : ICancellationTokenProvider
         // The source is never disposed or kept; its timer cancels the token after the delay.
         _scanCancellationToken.Value = scanTimeoutInSeconds == 0
             ? CancellationToken.None
-            : new CancellationTokenSource(scanTimeoutInSeconds * 1000).Token;
+            : scanTimeoutInSeconds < 0
+                ? new CancellationToken(true)
+                : new CancellationTokenSource(scanTimeoutInSeconds * 1000).Token;
     }
 
     public CancellationToken GetScanCancellationToken()
