@@ -42,11 +42,10 @@ public sealed class DefaultUserContext : IUserContext, ICommandExecutionIntercep
     public string GetRandomFileName() => _fileSystem.Path.GetRandomFileName();
 
     /// <summary>
-    /// Non-Windows home is built from Username, so it is always /home/root rather than the real
-    /// home.
+    /// Non-Windows home is the real home folder of the current user.
     /// </summary>
     public string GetUserFilePath() =>
-        _operatingSystemProvider.IsWindows() ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : "/home/" + Username;
+        Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
     public string GetUserTempPath() => _fileSystem.Path.GetTempPath();
 
