@@ -71,8 +71,8 @@ public sealed class CpanTreeRow : ITextTreeRow
         var strategy = StrategyBasedOnLastSectionContainingNumbers(packageIndication);
         // For "(Foo-Bar-1.23)" the version is "1.23", found at index 9. Stepping back over the
         // separator gives 8, so the name is Substring(1, 7) = "Foo-Bar".
-        var packageFirstCharIndex = packageIndication.IndexOf(strategy, StringComparison.InvariantCulture);
-        packageFirstCharIndex = packageFirstCharIndex < 1 ? packageIndication.Length - 2 : packageFirstCharIndex - 1;
+        var packageFirstCharIndex = strategy.Length == 0 ? 0 : packageIndication.LastIndexOf(strategy, StringComparison.InvariantCulture);
+        packageFirstCharIndex = packageFirstCharIndex < 1 ? packageIndication.Length - 1 : packageFirstCharIndex - 1;
 
         var name = packageIndication.Substring(1, packageFirstCharIndex - 1);
 
@@ -98,7 +98,7 @@ public sealed class CpanTreeRow : ITextTreeRow
                 return part;
         }
         
-        // An empty result means no section had a digit. IndexOf then returns 0, sending
+        // An empty result means no section had a digit. The index is then taken as 0, sending
         // GetDependency to its fallback branch.
         return string.Empty;
     }
