@@ -49,6 +49,10 @@ public sealed class CpanService : ICpanService
             if (_fileSystem.File.Exists(cpanfileSnapshotPath))
             {
                 var cpanTreeResult = await _cpanCommandExecutor.ExecuteCpanCommand(workingDirectory, _cartonPath, "tree");
+                if (cpanTreeResult.ExitCode != 0)
+                {
+                    throw new InvalidOperationException($"Cpan tree command exited with code {cpanTreeResult.ExitCode}.");
+                }
                 // This path records only the file name, whereas the install path below records the
                 // full path.
                 PopulateDependencyResolutionService(dependencyResolutionService, manifestFileName, cpanTreeResult.Output);
@@ -67,10 +71,8 @@ public sealed class CpanService : ICpanService
         // failure.
         await InstallDependencies(workingDirectory);
 
-        _scanArguments.AdditionalScanArguments.TryGetValue(DependencyType.CPAN, out var cpanAdditionalScanArguments);
-        // Trim removes the trailing space when no extra arguments exist; the executor appends the
-        // same extra arguments again.
-        var installCommand = $"tree {cpanAdditionalScanArguments}".Trim();
+        // The executor appends the extra arguments itself, so they are not added here.
+        var installCommand = "tree";
         var installCpanDependenciesResult = await _cpanCommandExecutor.ExecuteCpanCommand(workingDirectory, _cartonPath, installCommand);
 
         // Status and message are set before throwing so the resolver's catch overwrites them with
