@@ -98,6 +98,8 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
 
             // An entry already marked production is not visited again, which also stops recursion
             // on dependency cycles.
+            if (isDirect && !string.IsNullOrWhiteSpace(dependencyKey) && dependency.IsProd)
+                dependencies[dependencyKey].IsDirect = true;
             if (string.IsNullOrWhiteSpace(dependencyKey) || dependency.IsProd)
                 continue;
 
@@ -118,6 +120,8 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
 
             // Skipping production entries keeps a shared package production, and skipping
             // development ones ends cycles.
+            if (isDirect && !string.IsNullOrWhiteSpace(dependencyKey) && dependency.IsDevelopment && !dependency.IsProd)
+                dependencies[dependencyKey].IsDirect = true;
             if (string.IsNullOrWhiteSpace(dependencyKey) || dependency.IsProd || dependency.IsDevelopment)
                 continue;
 
