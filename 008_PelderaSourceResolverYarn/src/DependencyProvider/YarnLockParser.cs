@@ -27,8 +27,9 @@ public sealed class YarnLockParser : IYarnLockParser
 	{
 		using (var reader = new StreamReader(lockFilePath))
 		{
-			// The first line is discarded without being checked; ValidateFile is where the format
+			// The first two lines are discarded without being checked; ValidateFile is where the format
 			// is confirmed.
+			reader.ReadLine();
 			reader.ReadLine();
 			string? row = reader.ReadLine();
 
@@ -46,10 +47,10 @@ public sealed class YarnLockParser : IYarnLockParser
 				}
 				else if (packageRows.Count > 0 && !row.StartsWith(" "))
 				{
-					// The header row that closes the pending entry is never added to packageRows,
-					// so the entry it starts is lost unless a blank line came before it.
+					// The header row that closes the pending entry also starts the next one.
 					ParsePackageString(packageRows, dependencies);
 					packageRows.Clear();
+					packageRows.Add(row);
 				}
 				else
 					packageRows.Add(row);

@@ -76,9 +76,9 @@ public sealed class YarnResolverTests : IDisposable
         Assert.True(parser.ValidateFile(lockFile));
         var entries = parser.ParseFile(lockFile);
 
-        // The "# yarn lockfile v1" row comes back as an entry without '@', which the resolver skips.
+        // The "# yarn lockfile v1" row is no entry.
         Assert.Equal(["js-tokens@^4.0.0", "left-pad@^1.0.0", "loose-envify@^1.1.0, loose-envify@^1.4.0", "ms@^2.1.0"],
-            entries.Keys.Where(k => k.Contains('@')).Order());
+            entries.Keys.Order());
         var looseEnvify = entries["loose-envify@^1.1.0, loose-envify@^1.4.0"];
         Assert.Equal("1.4.0", looseEnvify.Version);
         Assert.Equal(["js-tokens@^4.0.0"], looseEnvify.Dependencies);
