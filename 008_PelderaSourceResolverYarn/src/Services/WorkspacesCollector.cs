@@ -92,9 +92,8 @@ public sealed class WorkspacesCollector : IWorkspacesCollector
                 ? matchedFile.Path.Replace("/", "\\")
                 : matchedFile.Path.Replace("\\", "/");
 
-            // Add throws on a duplicate key, so overlapping patterns that match the same file
-            // abort the caller's handling of this lockfile.
-            workspacesFiles.Add(_fileSystem.Path.Combine(currentDirectory, formatedPath), content);
+            // Overlapping patterns that match the same file keep a single entry for it.
+            workspacesFiles[_fileSystem.Path.Combine(currentDirectory, formatedPath)] = content;
         }
     }
 
