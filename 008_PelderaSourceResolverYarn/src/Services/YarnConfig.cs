@@ -132,9 +132,9 @@ public sealed class YarnConfig : IYarnConfig
 
         var envVar = match.Groups["envvar"].Value;
 
-        // Variables whose name contains "-fallback" are kept on the assumption they resolve
+        // Variables written with a default value ("-" or ":-") are kept on the assumption they resolve
         // without the environment.
-        if (envVar.Contains("-fallback"))
+        if (envVar.Contains('-'))
         {
             return false;
         }
@@ -178,10 +178,10 @@ public sealed class YarnConfig : IYarnConfig
             var fileContent = await FileExtensions.ReadFileAsync(_fileSystem, config, _logger,
                 _cancellationToken);
 
-            // Existing lines containing "proxy " are dropped before the new entries are appended
+            // Existing lines containing "proxy " or "proxy:" are dropped before the new entries are appended
             // so only one value of each key remains; empty lines are lost in the rewrite.
             var lines = fileContent.Split(["\r\n", "\n", Environment.NewLine], StringSplitOptions.RemoveEmptyEntries)
-                .Where(line => !line.Contains("proxy "))
+                .Where(line => !line.Contains("proxy ") && !line.Contains("proxy:"))
                 .Concat(proxiesToAdd);
 
             await FileExtensions.WriteFileAsync(_fileSystem, config, string.Join(Environment.NewLine, lines.ToArray()), _cancellationToken);
