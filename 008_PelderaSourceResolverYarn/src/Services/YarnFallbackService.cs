@@ -78,7 +78,10 @@ public sealed class YarnFallbackService(
         }
         finally
         {
-            RestoreFiles(packageJsonFilePath, originalFileContent, workspacesFiles);
+            RestoreFiles(
+                packageJsonFilePath,
+                originalFileContent,
+                workspacesFiles.ToDictionary(file => ResolveWorkspaceFilePath(workingDirectory, file.Key), file => file.Value));
         }
 
         return failedToInstall;
@@ -94,12 +97,29 @@ public sealed class YarnFallbackService(
 
         foreach (var (workspaceFile, fileContent) in workspacesFiles)
         {
-            // Workspace files are resolved against the parent of the working directory, whereas
-            // RestoreFiles writes back to the raw keys.
-            var path = _fileSystem.Path.Combine(_fileSystem.Path.GetDirectoryName(workingDirectory) ?? string.Empty, workspaceFile);
+            // Workspace files are resolved against the scan root, the same way as when they are
+            // restored.
+            var path = ResolveWorkspaceFilePath(workingDirectory, workspaceFile);
 
             CleanPackageDependencies(path, fileContent);
         }
+    }
+
+    /// <summary>
+    /// Keys are relative to the scan root, which is the working directory or one of its parents.
+    /// </summary>
+    string ResolveWorkspaceFilePath(string workingDirectory, string workspaceFile)
+    {
+        for (var root = workingDirectory; !string.IsNullOrEmpty(root); root = _fileSystem.Path.GetDirectoryName(root))
+        {
+            var path = _fileSystem.Path.Combine(root, workspaceFile);
+            if (_fileSystem.File.Exists(path))
+            {
+                return path;
+            }
+        }
+
+        return _fileSystem.Path.Combine(workingDirectory, workspaceFile);
     }
 
     void RestoreFiles(
