@@ -118,12 +118,16 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
             await _yarnConfig.CleanYarnConfig(configList);
         }
 
-        // Returns early without touching config files, so no restore is needed on this path.
+        // Returns early; config files cleaned above are restored before returning.
         if (!await _yarnCommandExecutor.IsInstalled())
         {
             const string message = "Yarn package manager is not installed";
             _logger.Error(message, null, null);
-            return _dependencyResolutionService.EndDependencyResolution(null!, null!).ToArray();
+            await _fileSystem.RestoreContentAsync(yarnRcYmlFile, ymlConfigOriginalContent, _logger, _cancellationToken);
+            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
+            return _scanArguments.ShouldUseNewTreeStructure
+                ? _dependencyResolutionService.EndDependencyResolution(null!, null!).ToArray()
+                : _dependencyResolutionService.EndDependencyResolutionOldTree(null!, null!).ToArray();
         }
 
         // Proxy settings are written into the config files, which are restored afterwards.
@@ -157,9 +161,10 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         finally
         {
             // Runs on success and failure alike, so edits to the yarn config never outlive this
-            // scan.
-            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
+            // scan. The .yarnrc.yml entry goes first: without one it names the .yarnrc path with
+            // empty content, which deletes the file until the .yarnrc entry writes it back.
             await _fileSystem.RestoreContentAsync(yarnRcYmlFile, ymlConfigOriginalContent, _logger, _cancellationToken);
+            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
         }
 
         return results ?? (_scanArguments.ShouldUseNewTreeStructure

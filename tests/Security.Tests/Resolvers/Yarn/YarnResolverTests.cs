@@ -146,6 +146,7 @@ public sealed class YarnResolverTests : IDisposable
         Write(_folder, "package.json",
             """{ "name": "app", "dependencies": { "loose-envify": "^1.4.0" }, "devDependencies": { "ms": "^2.1.0", "left-pad": "^1.0.0" } }""");
         Write(_folder, "yarn.lock", LockV1);
+        Write(_folder, ".yarnrc", "network-timeout 600000\n");
 
         var results = OfflineRun.Offline(_folder).DependencyLines;
 
@@ -158,6 +159,8 @@ public sealed class YarnResolverTests : IDisposable
         Assert.Contains("left-pad: direct dev []", yarn.Dependencies);
         // The package.json beside a yarn.lock is left to yarn.
         Assert.Equal("ShouldNotBeResolved", results["package.json"].Status);
+        // The user's .yarnrc is left as it was.
+        Assert.Equal("network-timeout 600000\n", File.ReadAllText(Path.Combine(_folder, ".yarnrc")));
     }
 
     /// <summary>Workspace packages looked up in an entry that lists several specifiers.</summary>
