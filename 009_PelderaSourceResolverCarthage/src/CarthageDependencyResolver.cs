@@ -110,7 +110,7 @@ namespace Peldera.SourceResolver.Carthage
             // This reads through the static File API, not the injected file system, so an
             // in-memory file system does not affect this read.
             if (!string.IsNullOrWhiteSpace(optionalPath) && File.Exists(optionalPath))
-                return new StreamReader(optionalPath).ReadToEndAsync();
+                return File.ReadAllTextAsync(optionalPath);
             return string.Empty.ToTask();
         }
 
