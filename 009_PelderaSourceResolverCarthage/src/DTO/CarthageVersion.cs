@@ -124,7 +124,7 @@ namespace Peldera.SourceResolver.Carthage.DTO
             //compare prerelease tag
             var prTag =  string.Compare(PreReleaseTag, other.PreReleaseTag, StringComparison.InvariantCulture);
             if (prTag != 0)
-                return prTag;
+                return PreReleaseTag.Length == 0 || other.PreReleaseTag.Length == 0 ? -prTag : prTag;
 
             // When this instance has no modifier, the result is null and the comparison falls
             // through to the numbers even if the other instance has one.
@@ -175,7 +175,7 @@ namespace Peldera.SourceResolver.Carthage.DTO
         /// </summary>
         /// <param name="other">Another object to test.</param>
         /// <returns>True if objects are equal, false otherwise.</returns>
-        public bool Equals(CarthageVersion other) => CompareTo(other) == 0;
+        public bool Equals(CarthageVersion other) => !(other is null) && CompareTo(other) == 0;
         /// <summary>
         /// Tries to parse a Carthage version from a string.
         /// </summary>
