@@ -43,7 +43,7 @@ namespace Peldera.SourceResolver.Carthage.DTO.VersionConstraint
             if (!(obj is IVersionConstraint constraint))
                 return 1;
             if (!(obj is ExactlyVersion version))
-                return constraint.Kind().CompareTo(Kind());
+                return Kind().CompareTo(constraint.Kind());
             return string.Compare(_versionReference, version._versionReference, StringComparison.InvariantCulture);
         }
     }
