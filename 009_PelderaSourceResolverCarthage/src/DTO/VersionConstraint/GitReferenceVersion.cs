@@ -33,15 +33,15 @@ namespace Peldera.SourceResolver.Carthage.DTO.VersionConstraint
         public override string ToString() => $"{PackageVersionConstraint.GitReference.ToConstraintString()} {_versionReference}";
 
         /// <summary>
-        /// A non-constraint ranks lower. A different kind is ordered by its enum value against this
-        /// one, and the same kind by culture-aware text comparison of the references.
+        /// A non-constraint ranks lower. A different kind is ordered by this one's enum value against
+        /// its own, and the same kind by culture-aware text comparison of the references.
         /// </summary>
         public int CompareTo(object obj)
         {
             if (!(obj is IVersionConstraint constraint))
                 return 1;
             if (!(obj is GitReferenceVersion reference))
-                return constraint.Kind().CompareTo(Kind());
+                return Kind().CompareTo(constraint.Kind());
             return string.Compare(_versionReference, reference._versionReference, StringComparison.InvariantCulture);
         }
     }
