@@ -72,7 +72,11 @@ public sealed class CarthageGitPackageService : ICarthageGitPackageService
 
                 foreach (var item in items)
                 {
-                    var file = GetContentLines(((Blob)item.Target).GetContentStream());
+                    var buffer = new MemoryStream();
+                    using (var blobStream = ((Blob)item.Target).GetContentStream())
+                        blobStream.CopyTo(buffer);
+                    buffer.Position = 0;
+                    var file = GetContentLines(buffer);
                     results.Add(new CarthageManifestFile(item.Name.ToCarthagePackageOrigin(), ManifestOrigin.Git, item.Path, file));
                 }
             }
