@@ -114,9 +114,10 @@ public sealed class CarthageGithubPackageService : ICarthageGithubPackageService
         // most recently published release.
         var allReleasesDescendingOrdered = allReleases.OrderByDescending(release => release.PublishedAt)
             .ToImmutableList();
-        // Tags are sorted by name as strings, so "v10.0" sorts before "v9.0" only by character
-        // order, not by numeric version.
-        var allTagsDescendingOrdered = (await GetAllTagsFromRepository(repositoryId)).OrderByDescending(t => t.Name)
+        // Tags are sorted by numeric version, newest first; names that do not parse as a version
+        // come last, ordered by name.
+        var allTagsDescendingOrdered = (await GetAllTagsFromRepository(repositoryId)).OrderByDescending(t => Version.TryParse(t.Name.TrimStart('v'), out Version? tagVersion) ? tagVersion : null)
+            .ThenByDescending(t => t.Name)
             .ToImmutableList();
 
         // An empty constraint means "latest", which resolves to the newest published release if
@@ -173,7 +174,7 @@ public sealed class CarthageGithubPackageService : ICarthageGithubPackageService
             return tag.Name;
         }
 
-        // Final fallback order: newest release, then the first tag in descending ordinal name
+        // Final fallback order: newest release, then the first tag in descending version
         // order, then the repository's default branch, then "master". This makes an unmatched
         // constraint always resolve to some reference instead of failing.
         return allReleasesDescendingOrdered.Count > 0 ? allReleasesDescendingOrdered[0].TagName : (allTagsDescendingOrdered.Count > 0 ? allTagsDescendingOrdered[0].Name : (!string.IsNullOrWhiteSpace(repository.DefaultBranch) ? repository.DefaultBranch : "master"));
@@ -224,8 +225,10 @@ public sealed class CarthageGithubPackageService : ICarthageGithubPackageService
         }
 
         (string owner, string name) = GetRepositoryNameParts(package.Url);
-        long repositoryId = await GetGithubRepositoryId(owner, name);
-        return new Repository(repositoryId);
+        GithubServiceClient client = _clientBalancer.GetClient();
+        Repository repository = await client.Client.Repository.Get(owner, name);
+        _clientBalancer.UpdateClient(client.Id, DateTime.UtcNow);
+        return repository;
     }
 
     private (string, string) GetRepositoryNameParts(string url)
@@ -274,7 +277,7 @@ public sealed class CarthageGithubPackageService : ICarthageGithubPackageService
         if (min.Success)
         {
             string minor = min.Groups["version"].Value;
-            var constraints = new Version(minor);
+            var constraints = new Version(min.Groups["minor"].Success ? minor : minor + ".0");
 
             // TakeWhile stops at the first release whose tag does not parse as a Version or is
             // below the constraint. Its last element is the lowest qualifying release in that

@@ -95,7 +95,8 @@ public sealed class CarthageResolverTests : IDisposable
     public void Program_ResolvesCartfilesThroughTheGitHubApi()
     {
         var github = Path.Combine(_root, "github");
-        Repository(Path.Combine(github, "acme", "liba"), "github \"acme/libc\" ~> 2.0\n", "v1.0.0");
+        // A bare major version constrains as "~> 2.0" does.
+        Repository(Path.Combine(github, "acme", "liba"), "github \"acme/libc\" ~> 2\n", "v1.0.0");
         Repository(Path.Combine(github, "acme", "libb"), null, "v3.1.0");
         Repository(Path.Combine(github, "acme", "libc"), null, "v2.3.1");
         var gitDependency = Repository(Path.Combine(_root, "git", "gitdep"), "github \"acme/libb\"\n");
