@@ -12,7 +12,7 @@ namespace Peldera.SourceResolver.Carthage.PackageDownloader.PackageServices;
 
 public sealed class CarthagePackageDownloaderService : ICarthagePackageDownloaderService
 {
-    private static readonly Regex GithubSourceRecognizer = new(@"^(https://(www\.)?github\.com/|git@)(?<path>[\w\-_\.]+/(\w|-|_|(?!\.git$)\.)+)(\.git)?$", RegexOptions.Compiled);
+    private static readonly Regex GithubSourceRecognizer = new(@"^(https://(www\.)?github\.com/|git@github\.com:)(?<path>[\w\-_\.]+/(\w|-|_|(?!\.git$)\.)+)(\.git)?$", RegexOptions.Compiled);
     private readonly ICarthageGithubPackageService _githubService;
     private readonly ICarthageGitPackageService _gitService;
 
