@@ -81,7 +81,7 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
     private bool PackageAlreadyDownloaded(string projectPath, CarthagePackage package, out string downloadedPath)
     {
         downloadedPath = _fileSystem.Path.Combine(projectPath, CarthageCheckouts, package.FolderPath());
-        return _fileSystem.File.Exists(downloadedPath);
+        return _fileSystem.Directory.Exists(downloadedPath);
     }
     
     private async Task<CarthageProjectFilesContent> GetTransitiveProjectFilesContent(string localPath)
@@ -124,8 +124,8 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
         {
             try
             {
-                return await _fileSystem.ReadFileAsync(localFilePath, _logger, _cancellationToken)
-                    .ContinueWith(content => (content.Result, isPrivate));
+                var content = await _fileSystem.ReadFileAsync(localFilePath, _logger, _cancellationToken);
+                return (content, isPrivate);
             }
             catch (IOException ex)
             {
