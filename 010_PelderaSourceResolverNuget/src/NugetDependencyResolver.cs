@@ -124,7 +124,7 @@ public sealed class NugetDependencyResolver : IDependencyResolver
         if (invalidNugetPath)
         {
             _logger.Error("Nuget package manager is not installed");
-            return _dependencyResolutionService.EndDependencyResolution().ToArray();
+            return EndDependencyResolution(useNewTree);
         }
 
         try
@@ -340,7 +340,7 @@ public sealed class NugetDependencyResolver : IDependencyResolver
         {
             if (!lockFileDependencies.TryGetValue(packageName, out var child))
             {
-                return childrenIds;
+                continue;
             }
 
             var version = GetFinalVersion(frameworkDependencies, versionsReplaced, ref numberOfOverrides, packageName,
