@@ -42,7 +42,7 @@ public sealed class DotNetInfoService : IDotNetInfoService
     {
         var commandResult = await _nugetCommandExecutor.GetDotNetInfo();
 
-        var basePath = ExtractGroupFromRegexMatch(_regexDotNetPathExtractor, commandResult.Output, PathGroupKey);
+        var basePath = ExtractGroupFromRegexMatch(_regexDotNetPathExtractor, commandResult.Output, PathGroupKey).Trim();
         // GetFullPath resolves the ".." segments so the result is an absolute path without them.
         basePath = _fileSystem.Path.GetFullPath(_fileSystem.Path.Combine(basePath, "..", ".."));
         basePath = _fileSystem.Path.Combine(basePath, "packs");
