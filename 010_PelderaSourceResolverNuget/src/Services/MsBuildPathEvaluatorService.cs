@@ -59,11 +59,12 @@ public sealed class MsBuildPathEvaluatorService: IMsBuildPathEvaluatorService
 
         // Each SDK line such as "6.0.202 [/usr/share/dotnet/sdk]" maps version 6.0.202 to
         // /usr/share/dotnet/sdk/6.0.202. The version key is only the numeric part, so a preview
-        // suffix is dropped; two SDKs with the same numeric part would make ToDictionary throw.
+        // suffix is dropped; SDKs with the same numeric part are kept once.
         var sdkVersionAndPath =
             listSdksResult.Output.Split('\n')
                           .Select(s => s.Trim())
                           .SelectMany(s => DotnetListSdksPattern.Matches(s))
+                          .DistinctBy(m => new Version(m.Groups["version"].Value))
                           .ToDictionary(
                               m => new Version(m.Groups["version"].Value),
                               m => _fileSystem.Path.Combine(m.Groups["path"].Value,
