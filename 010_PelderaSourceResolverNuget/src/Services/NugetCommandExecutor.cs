@@ -153,9 +153,9 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
     {
         var commandBuilder = new StringBuilder("dotnet ");
         // The MSBuild DLL route is used only in hosted scans, when the latest SDK was not
-        // requested and the installed SDK is newer than 6.0.202. If MsBuildDllPath returns null,
-        // the command is built as "dotnet  /t:Restore" with no DLL.
-        if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired())
+        // requested, the installed SDK is newer than 6.0.202 and an MSBuild DLL path is found.
+        // Otherwise the command uses dotnet restore.
+        if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired() && await _msbuildService.MsBuildDllPath() != null)
         {
             commandBuilder.Append(await _msbuildService.MsBuildDllPath()).Append(" /t:Restore");
         }
@@ -181,10 +181,10 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
         if (!string.IsNullOrEmpty(nugetConfigPath))
         {
             var configPath = PathUtil.SanitizeFilePath(_operatingSystemProvider, nugetConfigPath);
-            // This repeats the same three-part check as the base command, so the option syntax
+            // This repeats the same check as the base command, so the option syntax
             // always matches the form chosen there: MSBuild properties for the DLL route, and
             // dotnet restore flags otherwise.
-            if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired())
+            if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired() && await _msbuildService.MsBuildDllPath() != null)
             {
                 command.Append($"-property:RestoreConfigFile={configPath} ");
             }
@@ -196,7 +196,7 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
 
         // The MSBuild properties mirror the dotnet restore flags in the else branch: ignore failed
         // sources, non-recursive, force evaluate, and write the lock file to the given path.
-        if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired())
+        if (IsCloud && !shouldUseLatestSdk && await _msbuildService.MsBuildRequired() && await _msbuildService.MsBuildDllPath() != null)
         {
             command.Append("-property:RestoreIgnoreFailedSources=true -property:RestoreRecursive=false "+
                            "-property:RestoreForceEvaluate=true ");
