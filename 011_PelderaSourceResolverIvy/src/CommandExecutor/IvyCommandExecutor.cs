@@ -99,7 +99,7 @@ public sealed class IvyCommandExecutor : IIvyCommandExecutor
         if (result.ExitCode != 0)
         {
             throw new SourceResolver.PackageManagersDomain.Exceptions.InstallDependenciesFailureException(
-                $"Failed to run \"{buildCommand}\" command", ResolvingModuleType.Ivy, BuildCommand,
+                $"Failed to run \"{buildCommand}\" command", ResolvingModuleType.Ivy, buildCommand,
                 result.Error, result.Output);
         }
     }
