@@ -111,8 +111,8 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var ivyRelativeFile = RemoveBaseDirectory(baseDirectory, ivyFileRelativePath);
                 var ivyResolveOptions = new IvyResolveOptions(relativeIvyFileParentDir, relativeParentDir);
 
-                // A failure for one ivy.xml, including a duplicate key or an unparsable build
-                // file, is logged and the loop moves on to the next manifest.
+                // A failure for one ivy.xml, including a duplicate key, is logged and the loop
+                // moves on to the next manifest.
                 dependencyResolutionConfiguration.FileResolveConfigurations.Add(ivyRelativeFile, ivyResolveOptions);
             }
             catch (Exception ex)
@@ -158,8 +158,8 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 return (buildFileParentDir, buildFileRelativePath);
             }
 
-            // A build file that fails to parse rethrows, which stops the search over the remaining
-            // build files for this ivy.xml.
+            // A build file that fails to parse yields no match, and the search moves on to the
+            // remaining build files for this ivy.xml.
             var (resultFileParentDir, buildFileResult) = await ParseBuildFileToFindIvyFile(baseDirectory,
                 ivyFileRelativePath, buildFileRelativePath);
             if (resultFileParentDir != null && buildFileResult != null)
@@ -242,10 +242,9 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         }
         catch (Exception ex)
         {
-            // Rethrows after logging, so the caller's per-ivy-file catch decides what happens
-            // next.
+            // Reports no match after logging, so the caller goes on with the next build file.
             _logger.Warning($"Could not parse {buildFileRelativePath} file", ex);
-            throw;
+            return (null, null);
         }
 
         return (null, null);
