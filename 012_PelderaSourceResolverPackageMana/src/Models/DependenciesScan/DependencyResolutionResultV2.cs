@@ -109,26 +109,27 @@ public sealed class DependencyResolutionResultV2 : DependencyResolutionResult
     private static void BuildDependencyPath(DependencyResolutionResultV1 dependencyResolutionResult,
         Dictionary<Guid, DependencyPath> paths)
     {
-        var stack = new Stack<Dictionary<Guid, DependencyPath>>();
-        stack.Push(paths);
+        var stack = new Stack<(Dictionary<Guid, DependencyPath> Level, HashSet<Guid> Ancestors)>();
+        stack.Push((paths, new HashSet<Guid>()));
 
         while (stack.Any())
         {
-            var current = stack.Pop();
+            var (current, ancestors) = stack.Pop();
             foreach (var (key, value) in current)
             {
                 // Linear search per node, so a result with n dependencies costs about n squared
                 // lookups.
                 var dependency = dependencyResolutionResult.Dependencies.FirstOrDefault(a => a.Id.NodeId == key);
 
-                if (dependency is null)
+                if (dependency is null || ancestors.Contains(key))
                 {
                     continue;
                 }
 
-                // A dependency listing the same child NodeId twice makes ToDictionary throw.
+                // A child NodeId listed more than once is kept only once.
                 var nested = dependency.Children.Select(k => new KeyValuePair<Guid, DependencyPath>(k.NodeId,
                         new DependencyPath()))
+                    .DistinctBy(k => k.Key)
                     .ToDictionary(k => k.Key, d => d.Value);
 
                 // Only non-empty levels are pushed, so the loop ends once every branch reaches a
@@ -136,7 +137,7 @@ public sealed class DependencyResolutionResultV2 : DependencyResolutionResult
                 if (nested.Any())
                 {
                     value.Children.AddRange(nested);
-                    stack.Push(nested);
+                    stack.Push((nested, new HashSet<Guid>(ancestors) { key }));
                 }
             }
         }
