@@ -164,7 +164,18 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
             _dependencyNodes.Remove(key);
             // TryAdd keeps an existing node with the new hash, so a node that becomes equivalent
             // to another is dropped from the map.
-            _dependencyNodes.TryAdd(value, dependencyNode);
+            if (!_dependencyNodes.TryAdd(value, dependencyNode))
+            {
+                var existingNode = _dependencyNodes[value];
+                var oldNodeId = dependencyNode.ResolvedDependency.Id.NodeId;
+                var newNodeId = existingNode.ResolvedDependency.Id.NodeId;
+                existingNode.Children.UnionWith(dependencyNode.Children);
+                foreach (var node in _dependencyNodes.Values)
+                {
+                    if (node.Children.Remove(oldNodeId))
+                        node.Children.Add(newNodeId);
+                }
+            }
         }
     }
 }
