@@ -479,8 +479,9 @@ public sealed class DependencyResolutionService : IDependencyResolutionService
         IEnumerable<Guid> nonOrphanedDependencies, IEnumerable<ResolvedDependencyId> dependencies,
         IEnumerable<ResolvedDependencyId> devDependencies)
     {
-        // Every id here must be a key in nodes, otherwise the indexer throws.
-        var dependencyNodes = nonOrphanedDependencies.Select(nonOrphanedDependency => nodes[nonOrphanedDependency])
+        // Ids that are not keys in nodes are skipped.
+        var dependencyNodes = nonOrphanedDependencies.Where(nodes.ContainsKey)
+            .Select(nonOrphanedDependency => nodes[nonOrphanedDependency])
             .ToList();
         var notNullFiltered = new List<DependencyNode>();
 
