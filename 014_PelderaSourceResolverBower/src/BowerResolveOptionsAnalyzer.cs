@@ -142,9 +142,12 @@ public sealed class BowerResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 return configFile;
             }
 
-            // Ordinal, exact comparison: a trailing separator or different case in baseDirectory
-            // means this never matches and the walk continues to the root.
-            if (baseDirectory.Equals(manifestFileDir))
+            // Compared ignoring trailing separators and letter case, so the walk stops at
+            // baseDirectory however it was written.
+            if (string.Equals(
+                    baseDirectory.TrimEnd(_fileSystem.Path.DirectorySeparatorChar, _fileSystem.Path.AltDirectorySeparatorChar),
+                    manifestFileDir.TrimEnd(_fileSystem.Path.DirectorySeparatorChar, _fileSystem.Path.AltDirectorySeparatorChar),
+                    StringComparison.OrdinalIgnoreCase))
             {
                 return string.Empty;
             }
