@@ -78,7 +78,7 @@ public class BowerConfigHandler : IBowerConfigHandler
         }
     }
 
-    public async void RestoreOriginalState(string workingDirectory, string configFilePath)
+    public async Task RestoreOriginalState(string workingDirectory, string configFilePath)
     {
         if (_originalFileContent.IsNullOrEmpty())
         {

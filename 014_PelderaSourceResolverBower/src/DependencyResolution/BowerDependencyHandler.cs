@@ -83,7 +83,7 @@ public sealed class BowerDependencyHandler : IBowerDependencyHandler
         }
         finally
         {
-            _bowerConfigHandler.RestoreOriginalState(workingDirectory, configFilePath);
+            await _bowerConfigHandler.RestoreOriginalState(workingDirectory, configFilePath);
         }
     }
 

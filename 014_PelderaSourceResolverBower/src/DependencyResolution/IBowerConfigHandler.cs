@@ -4,5 +4,5 @@ public interface IBowerConfigHandler
 {
     Task PrepareDependencyResolution(string workingDirectory, string configFilePath);
 
-    void RestoreOriginalState(string workingDirectory, string configFilePath);
+    Task RestoreOriginalState(string workingDirectory, string configFilePath);
 }
