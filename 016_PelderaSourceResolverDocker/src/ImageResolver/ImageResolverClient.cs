@@ -83,7 +83,7 @@ public sealed class ImageResolverClient : IImageResolverClient
 
         // Uses the random generated file name to avoid a name clash
         var outputFile = _fileSystem.Path.Combine(baseDirectory, _userContext.GetRandomFileName());
-        // Wrapped so the output file can be deleted, which happens only on the success path below.
+        // Wrapped so the output file can be deleted once resolution finishes, on every path below.
         var disposableOutputFile = new Disposable(() => _fileSystem.DeleteFile(outputFile, _logger), _logger);
 
         DisposableFolder disposableCacheFolderPath = null;
@@ -106,28 +106,33 @@ public sealed class ImageResolverClient : IImageResolverClient
             _imageResolverCommandGenerator.BuildDockerFilesResolutionCommand(
                 baseDirectory, scanId, tenantId, outputFile, dockerFiles, settingsFiles, proxyVariables, cachePathFromArgs);
 
-        var processOutput = await _imageResolverCommandExecutor.InvokeCli(command);
-        // A null result skips log collection and the exit-code check, and the output file is still
-        // read.
-        if (processOutput != null)
+        try
         {
-            var logsDirectory = _imageResolverCommandGenerator.GetLogsDirectory();
-            await _logHandler.CollectLogFiles(logsDirectory, processOutput.Output);
-        }
+            var processOutput = await _imageResolverCommandExecutor.InvokeCli(command);
+            // A null result skips log collection and the exit-code check, and the output file is still
+            // read.
+            if (processOutput != null)
+            {
+                var logsDirectory = _imageResolverCommandGenerator.GetLogsDirectory();
+                await _logHandler.CollectLogFiles(logsDirectory, processOutput.Output);
+            }
 
-        // On a non-zero exit the output and cache are not disposed before returning.
-        if (processOutput != null && processOutput.ExitCode != 0)
+            // On a non-zero exit the output and cache are disposed in the finally block.
+            if (processOutput != null && processOutput.ExitCode != 0)
+            {
+                _logger.Warning($"ImageResolverCli dependency resolution step has failed with exit code {processOutput.ExitCode}, output error: {processOutput.Error}");
+                return resolvedDependencies;
+            }
+
+            // Deserialization errors surface as JsonSerializationException; the cleanup in the finally
+            // block still runs.
+            resolvedDependencies = await ReadContainerResolutionResult(outputFile);
+        }
+        finally
         {
-            _logger.Warning($"ImageResolverCli dependency resolution step has failed with exit code {processOutput.ExitCode}, output error: {processOutput.Error}");
-            return resolvedDependencies;
+            disposableOutputFile.Dispose();
+            disposableCacheFolderPath?.Dispose();
         }
-
-        // Deserialization errors surface as JsonSerializationException, so the cleanup after this
-        // line is skipped.
-        resolvedDependencies = await ReadContainerResolutionResult(outputFile);
-
-        disposableOutputFile.Dispose();
-        disposableCacheFolderPath?.Dispose();
 
         return resolvedDependencies;
     }
