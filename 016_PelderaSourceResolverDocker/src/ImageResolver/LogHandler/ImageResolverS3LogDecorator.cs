@@ -36,16 +36,16 @@ public sealed class ImageResolverS3LogDecorator : IImageResolverLogHandler
     public async Task CollectLogFiles(string logsDirectory, string processOutput)
     {
         var bucket = _s3Configuration.BucketName;
-        // One remote path per call, so every log file from this run is uploaded to the same object
+        // Remote path for the process output; each log file from this run gets its own object
         // key.
         var filePath = GenerateRemotePath();
 
         var logFiles = EnumerateLogFiles(logsDirectory);
         if (logFiles.Any())
         {
-            // Blocks until all uploads finish or the scan is cancelled. ContinueWith yields the
-            // upload task without awaiting it.
-            Task.WaitAll(logFiles.Select(file => HandleLog(file, filePath, bucket)).ToArray(), _cancellationToken);
+            // Blocks until all uploads finish or the scan is cancelled. Unwrap yields the
+            // upload task itself, so it is waited on.
+            Task.WaitAll(logFiles.Select(file => HandleLog(file, GenerateRemotePath(), bucket)).ToArray(), _cancellationToken);
         }
         else
         {
@@ -66,7 +66,7 @@ public sealed class ImageResolverS3LogDecorator : IImageResolverLogHandler
 
         // content.Result rethrows if the read faulted, so that upload is skipped and the error
         // lands in the continuation.
-        return _fileSystem.ReadFileAsync(logFile, _logger, _cancellationToken).ContinueWith(content => UploadLog(content.Result, filePath, bucket), _cancellationToken);
+        return _fileSystem.ReadFileAsync(logFile, _logger, _cancellationToken).ContinueWith(content => UploadLog(content.Result, filePath, bucket), _cancellationToken).Unwrap();
     }
 
     private string GenerateRemotePath()
