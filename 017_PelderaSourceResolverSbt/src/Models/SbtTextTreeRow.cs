@@ -102,9 +102,9 @@ namespace Peldera.SourceResolver.Sbt.Models
                     continue;
 
                 var sourceDependency = GetNode(allDependencies, source) ?? CreateNode(allDependencies, source, true);
-                // Eviction is set from every edge where the node is the source, so the last such
-                // edge decides it.
-                sourceDependency.Evicted = !string.IsNullOrEmpty(evicted);
+                // Eviction is set from every edge where the node is the source, so any such
+                // edge marked as evicted decides it.
+                sourceDependency.Evicted |= !string.IsNullOrEmpty(evicted);
 
                 var targetDependency = GetNode(allDependencies, target) ?? CreateNode(allDependencies, target, false);
                 // Any node that appears as a target is no longer a root, even if it was created
