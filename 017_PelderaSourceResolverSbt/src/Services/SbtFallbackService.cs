@@ -54,7 +54,8 @@ public sealed class SbtFallbackService : ISbtFallbackService
         var failedModules = GetFailedModules(commandOutput);
         var ivyTemplate = await ReadIvyDependencyTemplate();
         // Folders are created concurrently; skipped modules yield null and are filtered out. Only
-        // the organisation folder is returned, so removal deletes the whole organisation subtree.
+        // the highest folder each placeholder created is returned, so removal deletes only what it
+        // added.
         var createdFolders = await failedModules.Select(failedModule => CreateDependencyFolder(failedModule, ivyTemplate)).WhenAllAsync();
         return createdFolders.OfType<string>().ToList();
     }
@@ -103,11 +104,16 @@ public sealed class SbtFallbackService : ISbtFallbackService
             return null;
         }
 
-        // Write failures are logged inside the helpers, so the folder is still returned and
-        // scheduled for removal.
+        // The highest folder this placeholder creates is returned, so removal never deletes
+        // modules or revisions that were already in the local repository. Write failures are
+        // logged inside the helpers, so the folder is still returned and scheduled for removal.
+        var moduleFolder = _fileSystem.Path.Combine(depFolder, module);
+        var createdFolder = !_fileSystem.Directory.Exists(depFolder) ? depFolder
+            : !_fileSystem.Directory.Exists(moduleFolder) ? moduleFolder
+            : depInnerFolders;
         await WriteDependencyXmlFile(depInnerFolders, ivyFileContent);
         await WriteDependencyJarFile(depInnerFolders, module);
-        return depFolder;
+        return createdFolder;
     }
 
     private string CreateDependencyFolder(string organization) => 

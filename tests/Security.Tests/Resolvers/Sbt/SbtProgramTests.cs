@@ -75,9 +75,11 @@ public sealed class SbtProgramTests
     public void MissingModule_IsStubbedInTheLocalIvyRepositoryAndTheRerunIsPartial()
     {
         // The resolver writes its stub module (Resources/ivy.xml + Resources/jar-file.jar) under
-        // /home/<user>/.ivy2/local, so the stand-in is run with that home.
-        const string home = "/home/root";
+        // the user's ~/.ivy2/local, which already holds another module of the same organisation.
+        var home = ProgramRunner.NewFolder();
         var organisation = "org.missing" + Guid.NewGuid().ToString("N")[..8];
+        var kept = Path.Combine(home, ".ivy2", "local", organisation, "kept", "1.0");
+        Write(kept, "ivys/ivy.xml", "<ivy-module version=\"2.0\"/>\n");
         var root = ProgramRunner.NewFolder();
         var repository = SeedIvyRepository(root);
         var project = Path.Combine(root, "project");
@@ -97,7 +99,8 @@ public sealed class SbtProgramTests
         Assert.Equal(new[] { "org.demo:liba@1.0.0", "org.demo:libc@2.0.0", $"{organisation}:gone@3.0" }, deps.Keys.OrderBy(k => k, StringComparer.Ordinal));
         Assert.True((bool)deps[$"{organisation}:gone@3.0"]["IsDirect"]!);
         Assert.Equal(new[] { "org.demo:libc@2.0.0" }, Children(deps["org.demo:liba@1.0.0"]));
-        // The stub module is removed afterwards.
-        Assert.False(Directory.Exists(Path.Combine(home, ".ivy2", "local", organisation)));
+        // The stub module is removed afterwards; the user's own module stays.
+        Assert.False(Directory.Exists(Path.Combine(home, ".ivy2", "local", organisation, "gone")));
+        Assert.True(File.Exists(Path.Combine(kept, "ivys", "ivy.xml")));
     }
 }
