@@ -236,21 +236,26 @@ public sealed class SbtService : ISbtService
 
         _logger.Debug("Enforcing Ivy resolver for SBT");
 
-        // The original content is used, so this second write replaces the proxy lines written just
-        // above.
+        // The original content is used and the proxy lines are appended to it, so this second
+        // write keeps the proxy lines written just above.
         var options = contentSbtOpts;
-        // Existing settings are flipped in place; other non-empty content without these flags is
-        // written back unchanged.
+        // Existing settings are flipped in place; otherwise the flags are added to the content.
         if (options.Contains("Dsbt.ivy=false") || options.Contains("Dsbt.coursier=true"))
         {
             options = options.Replace("-Dsbt.ivy=false", "-Dsbt.ivy=true");
             options = options.Replace("-Dsbt.coursier=true", "-Dsbt.coursier=false");
         }
-        else if (string.IsNullOrEmpty(contentSbtOpts))
+        else
         {
-            options = "-Dsbt.ivy=true"
+            options = (string.IsNullOrEmpty(contentSbtOpts) ? string.Empty : contentSbtOpts + Environment.NewLine)
+                      + "-Dsbt.ivy=true"
                       + Environment.NewLine
                       + "-Dsbt.coursier=false";
+        }
+
+        if (!proxiesParameters.IsNullOrEmpty())
+        {
+            options = options + Environment.NewLine + proxiesParameters.Replace(" ", "\n");
         }
 
         await _fileSystem.WriteFileAsync(fileName, options, _cancellationToken);
