@@ -112,7 +112,9 @@ public class HelmYamlImageExtractor : IYamlImageExtractor
 
                 if (helmChartValuesYaml != null)
                 {
-                    allTagsFoundInValuesYaml.AddRange(images);
+                    // This file's values are looked up first; earlier files only fill in what it
+                    // leaves unset.
+                    allTagsFoundInValuesYaml.InsertRange(0, images);
 
                     if (helmChartValuesYaml as Dictionary<string, string> != null)
                     {
