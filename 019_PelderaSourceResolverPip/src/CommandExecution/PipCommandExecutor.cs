@@ -116,7 +116,8 @@ namespace Peldera.SourceResolver.Pip.CommandExecution
             Dictionary<string, string> dependencyList, string additionalParameters, string workingFolder,
             string venvPath, CancellationToken cancellationToken)
         {
-            var scriptTemplateReader = await new StreamReader(_embeddedResourceProvider.GetResourceStream<AssemblyAnchor>("Templates.InstallOneByOne.sh"))
+            using var templateStreamReader = new StreamReader(_embeddedResourceProvider.GetResourceStream<AssemblyAnchor>("Templates.InstallOneByOne.sh"));
+            var scriptTemplateReader = await templateStreamReader
                 .ReadToEndAsync(cancellationToken);
 
             var scriptFile = _fileSystem.Path.Combine(workingFolder, _fileSystem.Path.GetRandomFileName());
@@ -134,15 +135,21 @@ namespace Peldera.SourceResolver.Pip.CommandExecution
 
             scriptTemplateReader = scriptTemplateReader.Replace("{packages}", installationCommands.ToString());
             scriptTemplateReader = scriptTemplateReader.Replace("{packagesCount}", index.ToString());
-            await _fileSystem.File.WriteAllTextAsync(scriptFile, scriptTemplateReader, cancellationToken);
-            var command = "bash " + scriptFile;
-            _logger.Info($"Executing `{command}` in {nameof(workingFolder)}={workingFolder}");
+            try
+            {
+                await _fileSystem.File.WriteAllTextAsync(scriptFile, scriptTemplateReader, cancellationToken);
+                var command = "bash " + scriptFile;
+                _logger.Info($"Executing `{command}` in {nameof(workingFolder)}={workingFolder}");
 
-            var commandRequest = new CommandRequest(workingFolder, command, proxyEnvVars, _commandsProvider.ExecutionEnvironment);
-            var result = await _commandExecutor.ExecuteCommand(commandRequest);
-            disposableScriptFile.Dispose();
+                var commandRequest = new CommandRequest(workingFolder, command, proxyEnvVars, _commandsProvider.ExecutionEnvironment);
+                var result = await _commandExecutor.ExecuteCommand(commandRequest);
 
-            return result;
+                return result;
+            }
+            finally
+            {
+                disposableScriptFile.Dispose();
+            }
         }
 
         public async Task<CommandResult> GenerateDependencyTree(string venvPath,
