@@ -78,10 +78,6 @@ internal sealed class SetupToolsResolution : IPipResolutionService
         var virtualEnvFolder = _fileSystem.Path.Combine(_temporaryFilesPath, virtualEnvName);
         var baseVenvDirectory = _fileSystem.Path.Combine(baseDirectory, _fileSystem.Path.GetDirectoryName(manifestFilePath) ?? string.Empty);
 
-        // This runs before the try block, so a failure here is not caught below and no folder
-        // cleanup is registered.
-        await commandExecutor.CreateVirtualEnv(virtualEnvFolder, baseVenvDirectory);
-
         var manifestDirectoryAbsolutePath = _fileSystem.Path.GetDirectoryName(manifestFilePath) ?? ".";
 
         var manifestDirectoryRelativePath = manifestDirectoryAbsolutePath != "."
@@ -101,6 +97,8 @@ internal sealed class SetupToolsResolution : IPipResolutionService
             // The folder wrapper is created inside the try so that the finally block always
             // disposes it once it exists.
             envFolder = CreateEnvFolder(virtualEnvFolder);
+
+            await commandExecutor.CreateVirtualEnv(virtualEnvFolder, baseVenvDirectory);
 
             await commandExecutor.InstallPipDependencyTreeModule(proxyEnvVars, virtualEnvFolder, baseDirectory);
 
@@ -378,7 +376,7 @@ internal sealed class SetupToolsResolution : IPipResolutionService
 
         foreach (Match dependency in dependenciesMatch)
         {
-            projectName = Regex.Replace(projectName, @$"\b{dependency.Groups["dependency"].Value.Trim()}\b", " ");
+            projectName = Regex.Replace(projectName, @$"\b{Regex.Escape(dependency.Groups["dependency"].Value.Trim())}\b", " ");
         }
 
         return projectName.Trim();
