@@ -20,9 +20,9 @@ internal sealed class SetupToolsRequirement
 
     public override int GetHashCode()
     {
-        // The name is lowercased so the hash agrees with the case-insensitive name comparison in
-        // Equals; otherwise equal requirements could land in different hash buckets.
-        return HashCode.Combine(PackageName.ToLower(), IsOptional);
+        // The name is hashed with the same case-insensitive comparer used in Equals so the hash
+        // agrees with it; otherwise equal requirements could land in different hash buckets.
+        return HashCode.Combine(StringComparer.InvariantCultureIgnoreCase.GetHashCode(PackageName), IsOptional);
     }
 
     private bool Equals(SetupToolsRequirement other)
