@@ -13,7 +13,7 @@ namespace Peldera.SourceResolver.Pip.Parsers;
 public sealed class PipOutputGraphParser : IPipOutputGraphParser
 {
     private const string MatchEdgesRegex = "\"*(?<source>[^\"\\s]+)\"*\\s+->\\s+\"*(?<target>[^\"\\s]+)\"*"; // source -> target;
-    private const string MatchNodesRegex = "\\s+\"*(?<package>[^\\\"]+)\"*\\s+\\[label=\"(?<name>\\S+)\\\\n(?<version>\\S+)\"\\]"; // source [label="name\nversion"];
+    private const string MatchNodesRegex = "\\s+\"*(?<package>[^\\\"\\s]+)\"*\\s+\\[label=\"(?<name>\\S+)\\\\n(?<version>\\S+)\"\\]"; // source [label="name\nversion"];
 
     private readonly IExtendedLogger _logger;
 
@@ -89,13 +89,13 @@ public sealed class PipOutputGraphParser : IPipOutputGraphParser
     private static IDictionary<string, (string name, string version)> GetNodes(string input)
     {
         var result = new Dictionary<string, (string name, string version)>();
-        // Keys are the lowercased label names rather than the quoted node ids, so edges only match
-        // when their ids equal the names. Versions are lowercased, names keep their case.
+        // Keys are the lowercased quoted node ids, so they match the ids used by edges.
+        // Versions are lowercased, names keep their case.
         foreach (Match match in Regex.Matches(input, MatchNodesRegex))
         {
             var name = match.Groups["name"].Value.Trim();
-            // Add throws if two nodes share a lowercased name.
-            result.Add(name.ToLower(), (name, match.Groups["version"].Value.Trim().ToLower()));
+            // Add throws if two nodes share a lowercased id.
+            result.Add(match.Groups["package"].Value.Trim().ToLower(), (name, match.Groups["version"].Value.Trim().ToLower()));
         }
 
         return result;
