@@ -15,9 +15,9 @@ public sealed class PipRequirementsParser : IPipRequirementsParser
                 continue;
             }
 
-            // Splitting on these characters breaks each specifier and environment marker into its
-            // own piece.
-            var separatedByComma = line.Split(new[] { ',', ';', '&', '|' });
+            // Only the text before the first of these characters is kept, so further specifiers
+            // and environment markers are dropped.
+            var separatedByComma = new[] { line.Split(new[] { ',', ';', '&', '|' })[0] };
             foreach (var sub in separatedByComma)
             {
                 if (string.IsNullOrWhiteSpace(sub))
@@ -38,10 +38,10 @@ public sealed class PipRequirementsParser : IPipRequirementsParser
                 continue;
             }
 
-            // Everything from the first operator character, "@" or "#" onward is removed, "_"
+            // Everything from the first operator character, "[", "@" or "#" onward is removed, "_"
             // becomes "-", and the result is lowercased. Pieces that begin with an operator
             // produce an empty name.
-            var withoutVersions = line.Split(new[] { '=', '>', '<', '~', '!', '@', '#' })[0].Replace("_", "-").ToLower().Trim();
+            var withoutVersions = line.Split(new[] { '=', '>', '<', '~', '!', '@', '#', '[' })[0].Replace("_", "-").ToLower().Trim();
             linesWithoutVersions.Add(withoutVersions);
         }
 

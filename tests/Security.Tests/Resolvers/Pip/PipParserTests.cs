@@ -76,6 +76,6 @@ public sealed class PipParserTests
             "typing_extensions~=4.0",
         }).Where(n => n.Length > 0);
 
-        Assert.Equal(new[] { "alpha", "sqlalchemy", "requests[security]", "fastapi", "python-version", "typing-extensions" }, names);
+        Assert.Equal(new[] { "alpha", "sqlalchemy", "requests", "fastapi", "typing-extensions" }, names);
     }
 }
