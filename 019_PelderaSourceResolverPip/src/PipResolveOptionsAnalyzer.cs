@@ -229,6 +229,11 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 }
 
                 var referencedFilePath = GetRelativePath(parentDirectory, lineContent[1], baseDirectory);
+                if (referencedFiles.Contains(referencedFilePath))
+                {
+                    continue;
+                }
+
                 referencedFiles.Add(referencedFilePath);
                 referencedFiles = await CheckForReferencedFiles(referencedFilePath, baseDirectory, referencedFiles);
             }
@@ -254,7 +259,8 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
     private string GetRelativePath(string parentDirectoryNameInConfig, string referencedFilePath, string baseDirectory)
     {
-        // Makes the path relative by removing the base directory text and any leading separators.
-        return _fileSystem.Path.GetFullPath(_fileSystem.Path.Combine(baseDirectory, parentDirectoryNameInConfig, referencedFilePath)).Replace(baseDirectory, string.Empty).TrimStart('\\').TrimStart('/');
+        // Makes the path relative to the full path of the base directory.
+        var baseFullPath = _fileSystem.Path.GetFullPath(string.IsNullOrEmpty(baseDirectory) ? RootConfigProjectPath : baseDirectory);
+        return _fileSystem.Path.GetRelativePath(baseFullPath, _fileSystem.Path.GetFullPath(_fileSystem.Path.Combine(baseDirectory, parentDirectoryNameInConfig, referencedFilePath)));
     }
 }
