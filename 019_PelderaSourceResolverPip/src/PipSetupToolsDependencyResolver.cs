@@ -80,7 +80,7 @@ internal sealed class PipSetupToolsDependencyResolver : IDependencyResolver
         SetupDependencyResolutionService(relativeFilePath);
         var pipResolveOptions = (PipResolveOptions)resolveOptions;
         //returns no dependencies
-        if (pipResolveOptions.FileShouldNotBeResolved || _scanArguments.ShouldResolvePartialResults)
+        if (pipResolveOptions.FileShouldNotBeResolved)
         {
             _dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.PartialResults);
             return EndDependencyResolution();
