@@ -13,7 +13,7 @@ public sealed class ReportLockFileConverter : JsonConverter
     }
 
     /// <summary>
-    /// Format 2 keeps pins at the top level. Any other or missing version is read as format 1, with
+    /// Formats 2 and 3 keep pins at the top level. Any other or missing version is read as format 1, with
     /// pins under "object".
     /// </summary>
     public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
@@ -22,7 +22,7 @@ public sealed class ReportLockFileConverter : JsonConverter
         // Property lookups ignore case. A missing version yields null and takes the format 1 path.
         var version = obj.GetValue(nameof(ReportLockFile.Version), StringComparison.OrdinalIgnoreCase)?.ToObject<int>();
 
-        if (version == 2)
+        if (version == 2 || version == 3)
         {
             return new ReportLockFileV2(obj
                 .GetValue(nameof(ReportLockFileV2.Pins), StringComparison.OrdinalIgnoreCase)?

@@ -41,9 +41,9 @@ public sealed class SwiftPmResolverTests : FakeExecutorResolverTests
     }
 
     [Fact]
-    public async Task LockFile_OfUnknownVersion_IsReadAsFormatOneAndAnUnreadableOneFails()
+    public async Task LockFile_OfFormatThree_KeepsTopLevelPinsAndAnUnreadableOneFails()
     {
-        // Pins at the top level as in format 2, but under another version: read as format 1, it has none.
+        // Format 3 keeps its pins at the top level, as format 2 does.
         Write(_folder, "v3/Package.resolved", """
             { "pins": [ { "identity": "util", "location": "https://github.com/acme/Util", "state": { "version": "2.1.0" } } ], "version": 3 }
             """);
@@ -52,7 +52,7 @@ public sealed class SwiftPmResolverTests : FakeExecutorResolverTests
         var results = (await _host.Resolve<SwiftPmResolveOptionsAnalyzer>(_folder)).ToDictionary(r => r.PackageManagerFile);
 
         Assert.Equal(DependencyResolverStatus.FullResults, results["v3/Package.resolved"].DependencyResolverStatus);
-        Assert.Empty(ResolverHost.ByName(results["v3/Package.resolved"]));
+        Assert.Equal(["acme:Util"], ResolverHost.ByName(results["v3/Package.resolved"]).Keys);
         var odd = results["odd/Package.resolved"];
         Assert.Equal(DependencyResolverStatus.PartialResults, odd.DependencyResolverStatus);
         Assert.Contains("Package.resolved", odd.Message);
