@@ -23,7 +23,7 @@ namespace Peldera.SourceResolver.SwiftPm.Parser;
 public sealed class SwiftPmReportParser : ISwiftPmReportParser
 {
     private readonly IExtendedLogger _logger;
-    private readonly Regex _githubRegex = new ("(?<=https://github.com/)(.*?)(?=.git|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+    private readonly Regex _githubRegex = new ("(?<=https://github.com/)(.*?)(?=\\.git$|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
     /// <summary>
     /// With Multiline, this removes each progress line from its first keyword or bracketed token to
     /// the end of that line, so only the JSON text remains.

@@ -72,7 +72,7 @@ public sealed class SwiftPmResolverTests : FakeExecutorResolverTests
                 {
                   "name": "core", "url": "https://github.com/acme/Core.git", "version": "3.0.0",
                   "dependencies": [
-                    { "name": "util", "url": "https://github.com/acme/Util.git", "version": "2.1.0", "dependencies": [] }
+                    { "name": "legit-util", "url": "https://github.com/acme/legit-util.git", "version": "2.1.0", "dependencies": [] }
                   ]
                 }
               ]
@@ -87,8 +87,9 @@ public sealed class SwiftPmResolverTests : FakeExecutorResolverTests
         Assert.True(app.DependencyResolverStatus == DependencyResolverStatus.FullResults, app.Message);
         var deps = ResolverHost.ByName(app);
         Assert.True(deps["acme:Core"].IsDirect);
-        Assert.False(deps["acme:Util"].IsDirect);
-        Assert.Equal(("acme:Util", "2.1.0"), (deps["acme:Core"].Children.Single().Name, deps["acme:Core"].Children.Single().Version));
+        // A "git" inside the repository name does not end it.
+        Assert.False(deps["acme:legit-util"].IsDirect);
+        Assert.Equal(("acme:legit-util", "2.1.0"), (deps["acme:Core"].Children.Single().Name, deps["acme:Core"].Children.Single().Version));
         // Target folders the manifest names are made before the tool runs.
         Assert.True(Directory.Exists(Path.Combine(_folder, "app", "Sources", "App")));
 
