@@ -12,15 +12,26 @@ namespace Peldera.Infra
             Ensure.NotNullOrWhitespace(nameof(certificateThumbprint), certificateThumbprint);
             var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
-            var x509Certificate2Collection = store.Certificates.Find(X509FindType.FindByThumbprint, certificateThumbprint, false);
+            var storeCertificates = store.Certificates;
+            var x509Certificate2Collection = storeCertificates.Find(X509FindType.FindByThumbprint, certificateThumbprint, false);
             X509Certificate2 certificate = null;
             if (x509Certificate2Collection.Count == 1)
             {
-                certificate = x509Certificate2Collection[0];
+                certificate = new X509Certificate2(x509Certificate2Collection[0]);
             }
 
+            DisposeAll(x509Certificate2Collection);
+            DisposeAll(storeCertificates);
             store.Close();
             return certificate.ToMaybe();
+        }
+
+        private static void DisposeAll(X509Certificate2Collection certificates)
+        {
+            foreach (var item in certificates)
+            {
+                item.Dispose();
+            }
         }
 
         public static Maybe<string> EncryptData(string certificateThumbprint, string input)
@@ -34,6 +45,7 @@ namespace Peldera.Infra
                 return Maybe<string>.None;
             }
 
+            using var certificateValue = certificate.Value;
             using var publicKey = certificate.Value.GetRSAPublicKey();
             var buffer = Encoding.UTF8.GetBytes(input);
             return Convert.ToBase64String(publicKey.Encrypt(buffer, RSAEncryptionPadding.OaepSHA1)).ToMaybe();
@@ -50,6 +62,7 @@ namespace Peldera.Infra
                 return Maybe<string>.None;
             }
 
+            using var certificateValue = certificate.Value;
             using var privateKey = certificate.Value.GetRSAPrivateKey();
             var buffer = Convert.FromBase64String(input);
             var enc = privateKey.Decrypt(buffer, RSAEncryptionPadding.OaepSHA1);
