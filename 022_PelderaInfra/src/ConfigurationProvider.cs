@@ -140,7 +140,7 @@ public class ConfigurationProvider
         {
             // The boxed value is compared with a fresh default, so 0 for an int or TimeSpan.Zero
             // counts as missing even when set on purpose.
-            isDefault = propertyValue.Equals(Activator.CreateInstance(property.PropertyType));
+            isDefault = propertyValue == null || propertyValue.Equals(Activator.CreateInstance(property.PropertyType));
         }
         else if (property.PropertyType == typeof(string))
         {
@@ -155,7 +155,7 @@ public class ConfigurationProvider
 
         if (isDefault)
         {
-            var fullKeyName = string.Join('.', parentKeyName, property.Name);
+            var fullKeyName = parentKeyName.JoinIgnoreNull(property.Name, '.');
             throw new Exception($"Error - illegal default value in configuration.  [{nameof(declaredType)}={declaredType}, " +
                                 $"Config key name: {nameof(fullKeyName)}={fullKeyName}, {nameof(propertyValue)}={propertyValue}]");
         }
