@@ -12,7 +12,7 @@ public static class DateTimeExtensions
     /// Fractional seconds are truncated toward zero, so a time 90.9 seconds past UnixMinTime gives
     /// 90.
     /// </summary>
-    public static long ToUnixTime(this DateTime value) => (long) value.Subtract(UnixMinTime).TotalSeconds;
+    public static long ToUnixTime(this DateTime value) => (long) (value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value).Subtract(UnixMinTime).TotalSeconds;
 
     public static DateTime FromUnixTimeSeconds(this long unixTime) =>
         DateTimeOffset.FromUnixTimeSeconds(unixTime).UtcDateTime;
