@@ -39,7 +39,10 @@ namespace Peldera.Infra
             string normalizedFilePath = NormalizePath(filePath);
 
             int rootDirectoryPathStartIndex = normalizedFilePath.IndexOf(normalizedRootDirectory, StringComparison.InvariantCultureIgnoreCase);
-            Ensure.That("rootDirectory must be at the start of filePath", rootDirectoryPathStartIndex == 0);
+            Ensure.That("rootDirectory must be at the start of filePath", rootDirectoryPathStartIndex == 0
+                && (normalizedFilePath.Length == normalizedRootDirectory.Length
+                    || normalizedRootDirectory.EndsWith('/')
+                    || normalizedFilePath[normalizedRootDirectory.Length] == '/'));
             return normalizedFilePath[normalizedRootDirectory.Length..].TrimStart('/');
         }
 
