@@ -47,7 +47,13 @@ namespace Peldera.Infra
         public Task<Maybe<Stream>> GetFileStreamAsync(string relativePath)
         {
             Ensure.NotNullOrWhitespace(nameof(relativePath), relativePath);
-            return Task.FromResult(Maybe<Stream>.Set(File.OpenRead(GetFullPath(relativePath))));
+            var fullPath = GetFullPath(relativePath);
+            if (!File.Exists(fullPath))
+            {
+                return Task.FromResult(Maybe<Stream>.None);
+            }
+
+            return Task.FromResult(Maybe<Stream>.Set(File.OpenRead(fullPath)));
         }
 
         public async Task UploadFileAsync(Stream content, string relativePath, bool overwrite = false)
@@ -116,7 +122,8 @@ namespace Peldera.Infra
             var file = await GetFileStreamAsync(relativePath);
             if (file.HasValue)
             {
-                await UploadFileAsync(file.Value, destRelativePath, overwrite);
+                using var sourceStream = file.Value;
+                await UploadFileAsync(sourceStream, destRelativePath, overwrite);
             }
 
             return true;
