@@ -2,8 +2,8 @@
  * Parses and compares semver-like version strings: a strict pattern for major.minor.patch with
  * optional pre-release and build parts, or a loose default pattern that also accepts wildcard
  * parts. A single-character wildcard part is stored as -1 and compares equal to any number, so
- * 1.x.0 equals 1.5.0. Ordering checks major, minor, patch, then revision and build text, and
- * finally GlobalPreReleaseVersion.Compare; equality and the operators are all built on CompareTo.
+ * 1.x.0 equals 1.5.0. Ordering checks major, minor, patch, then GlobalPreReleaseVersion.Compare on
+ * the revision, and finally build text; equality and the operators are all built on CompareTo.
  */
 using System;
 using System.Collections.Generic;
@@ -123,15 +123,13 @@ public sealed class GlobalVersion : IComparable<GlobalVersion>, IEquatable<Globa
 
     public override int GetHashCode()
     {
-        // Build is left out of the hash, so versions differing only in build share a hash code.
-        var hash =
-            ((391 + Major.GetHashCode())
-                * 23 + Minor.GetHashCode())
-                * 23 + Patch.GetHashCode();
+        // Only Build goes into the hash: a wildcard part equals any number, and revision equality
+        // is decided by GlobalPreReleaseVersion.Compare.
+        var hash = 391;
 
-        if (Revision != null)
+        if (Build != null)
         {
-            hash = hash * 23 + Revision.GetHashCode();
+            hash = hash * 23 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(Build);
         }
 
         return hash;
@@ -225,7 +223,7 @@ public sealed class GlobalVersion : IComparable<GlobalVersion>, IEquatable<Globa
         yield return Minor == DefaultValue || other.Minor == DefaultValue ? 0 : Minor.CompareTo(other.Minor);
         yield return Patch == DefaultValue || other.Patch == DefaultValue ? 0 : Patch.CompareTo(other.Patch);
 
-        yield return string.Compare(Revision, other.Revision, StringComparison.InvariantCultureIgnoreCase);
+        yield return GlobalPreReleaseVersion.Compare(Revision, other.Revision);
 
         // lexicographical comparison
         yield return string.Compare(Build, other.Build, StringComparison.InvariantCultureIgnoreCase);
