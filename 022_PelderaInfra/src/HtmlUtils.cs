@@ -8,7 +8,7 @@ namespace Peldera.Infra
 
         public static string StripHtmlTags(string htmlPage)
         {
-            return Regex.Replace(htmlPage, HtmlTagRegEx, "");
+            return Regex.Replace(htmlPage, HtmlTagRegEx, "", RegexOptions.Singleline);
         }
     }
 }
