@@ -7,15 +7,13 @@ namespace Peldera.Infra
 {
     public static class UriExtensions
     {
-        private static readonly Random Random = new Random();
-
         public static Uri AddRandomFragment(this Uri url)
         {
             Uri uri = url;
             
             // The fragment is the ToUnixTime value of UtcNow followed by a random number from 0 to
             // 999998 padded to six digits.
-            return new Uri(uri, $"#{DateTime.UtcNow.ToUnixTime()}{Random.Next(0, 999999).ToString().PadLeft(6, '0')}");
+            return new Uri(uri, $"#{DateTime.UtcNow.ToUnixTime()}{Random.Shared.Next(0, 999999).ToString().PadLeft(6, '0')}");
         }
 
         public static Uri AddGetParameters(this Uri url, Dictionary<string, string> parameters)
