@@ -100,7 +100,7 @@ namespace Peldera.MysqlInfra
                    {
                        using (var context = _dbContextFactory.Invoke())
                        {
-                           data = InMemoryDistinct(data, keyEquals);
+                           data = InMemoryDistinctMerge(data, keyEquals, updateLeftWithRightAction);
 
                            await context.BulkMergeAsync(data);
                            await context.BulkSaveChangesAsync();
@@ -148,6 +148,22 @@ namespace Peldera.MysqlInfra
             {
                 if (!keyEquals(memoryData, memoryBatchDataDistinct))
                     memoryBatchDataDistinct.Add(memoryData);
+            }
+
+            return memoryBatchDataDistinct;
+        }
+
+        private static IReadOnlyCollection<T> InMemoryDistinctMerge<T>(IReadOnlyCollection<T> memoryBatchData, Func<T, IReadOnlyCollection<T>, bool> keyEquals, Action<T, T> updateLeftWithRightAction)
+        {
+            var memoryBatchDataDistinct = new List<T>();
+
+            foreach (var memoryData in memoryBatchData)
+            {
+                var index = memoryBatchDataDistinct.FindIndex(kept => keyEquals(memoryData, new[] { kept }));
+                if (index < 0)
+                    memoryBatchDataDistinct.Add(memoryData);
+                else
+                    updateLeftWithRightAction(memoryBatchDataDistinct[index], memoryData);
             }
 
             return memoryBatchDataDistinct;

@@ -155,10 +155,11 @@ public sealed class MysqlInfraTests : IDisposable
     {
         await _repository.InsertIfNotExistAsync(new[] { new Row { Name = "a", Version = "1" } }, SameName, 1);
 
-        await _repository.UpsertAsync(new[] { new Row { Name = "a", Version = "5" }, new Row { Name = "d", Version = "1" } },
+        // Of two rows with one key in the batch, the later one's values win.
+        await _repository.UpsertAsync(new[] { new Row { Name = "a", Version = "5" }, new Row { Name = "d", Version = "1" }, new Row { Name = "a", Version = "6" } },
             SameName, (left, right) => left.Version = right.Version, 1);
 
-        Assert.Equal(new[] { ("a", "5"), ("d", "1") }, Stored());
+        Assert.Equal(new[] { ("a", "6"), ("d", "1") }, Stored());
     }
 
     [Fact]
