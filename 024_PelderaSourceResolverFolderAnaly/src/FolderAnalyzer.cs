@@ -72,7 +72,10 @@ public sealed class FolderAnalyzer(
 		Ensure.DirectoryExists(projectPath);
 		_logger.StartMessage(nameof(FolderAnalyzer), nameof(CollectFilesList), null, new { projectPath });
 
-		await _compressedFileExtractor.ExtractArchives(projectPath);
+		var extractedFoldersPath = await _compressedFileExtractor.ExtractArchives(projectPath);
+		var disposableFolders = new DisposableFolders(extractedFoldersPath, _logger, _fileSystem);
+		_projectContext.AddOrUpdateContextValue("DELETE_EXTRACTED_FOLDERS", () => disposableFolders,
+			(_) => disposableFolders);
 
 		var filesList = _fileSystem.Directory.GetFiles(projectPath, "*.*", SearchOption.AllDirectories).Where(s => ShouldAnalyzeFile(s, parameters)).ToList();
 		_logger.Info($"Found a total of {filesList.Count} files to analyze");
