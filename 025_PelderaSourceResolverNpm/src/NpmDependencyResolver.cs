@@ -162,21 +162,26 @@ public sealed class NpmDependencyResolver : IDependencyResolver
                                  status != DependencyResolverStatus.HttpRequestFailed &&
                                  status != DependencyResolverStatus.PartialResults;
 
-        if (_scanArguments.ShouldResolvePartialResults && isFallbackRequired)
+        try
         {
-            await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
-                () => this.TryFallback(npmResolveOptions, baseDirectory, relativeFilePath),
-                "DependencyResolver",
-                relativeFilePath,
-                ResolvingModuleType.Npm.ToString(),
-                true);
+            if (_scanArguments.ShouldResolvePartialResults && isFallbackRequired)
+            {
+                await _executionTimeCollector.CollectExecutionTimeForManifestFileByFlowAsync(
+                    () => this.TryFallback(npmResolveOptions, baseDirectory, relativeFilePath),
+                    "DependencyResolver",
+                    relativeFilePath,
+                    ResolvingModuleType.Npm.ToString(),
+                    true);
+            }
         }
-
-        // The restore uses the same conditions under which the file may have been edited. A .npmrc
-        // that was never touched is left alone.
-        if (_fileSystem.File.Exists(configFile) && (_scanArguments.ShouldResolvePartialResults || !_scanArguments.Proxies.IsNullOrEmpty()))
+        finally
         {
-            await _fileSystem.RestoreContentAsync(configFile, configFileOriginalContent, _logger, _cancellationToken);
+            // The restore uses the same conditions under which the file may have been edited. A .npmrc
+            // that was never touched is left alone.
+            if (_fileSystem.File.Exists(configFile) && (_scanArguments.ShouldResolvePartialResults || !_scanArguments.Proxies.IsNullOrEmpty()))
+            {
+                await _fileSystem.RestoreContentAsync(configFile, configFileOriginalContent, _logger, _cancellationToken);
+            }
         }
 
         return this.EndDependencyResolution();
@@ -322,7 +327,7 @@ public sealed class NpmDependencyResolver : IDependencyResolver
             // entries were dropped (missing or versionless). The result is then reported as
             // partial.
             this._dependencyResolutionService.SetDependencyResolverStatus(
-                npmListResult.Dependencies.Count > allDependencies.Count
+                (npmListResult.Dependencies?.Count ?? 0) > allDependencies.Count
                     ? DependencyResolverStatus.PartialResults
                     : DependencyResolverStatus.FullResults);
         }
