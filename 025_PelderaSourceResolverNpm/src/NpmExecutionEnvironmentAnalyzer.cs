@@ -48,7 +48,7 @@ internal sealed class NpmExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
                 // ToList copies the matches first so that removing from packageJsons does not
                 // disturb the enumeration. The matches always include json itself, so the loop
                 // always shrinks the list.
-                foreach (var package in packageJsons.Where(s => GetGrandParent(s).StartsWith(GetGrandParent(json))).ToList())
+                foreach (var package in packageJsons.Where(s => IsSameOrNestedPath(GetGrandParent(s), GetGrandParent(json))).ToList())
                 {
                     packageJsons.Remove(package);
                 }
@@ -77,6 +77,14 @@ internal sealed class NpmExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
     private string GetGrandParent(string path)
     {
         return _fileSystem.Path.GetDirectoryName(_fileSystem.Path.GetDirectoryName(path) ?? string.Empty) ?? string.Empty;
+    }
+
+    private bool IsSameOrNestedPath(string path, string root)
+    {
+        return root.Length == 0
+               || path == root
+               || path.StartsWith(root + _fileSystem.Path.DirectorySeparatorChar)
+               || path.StartsWith(root + _fileSystem.Path.AltDirectorySeparatorChar);
     }
 
     private bool ExistsUnityManifestOnParentFolder(string pathDirectory)
