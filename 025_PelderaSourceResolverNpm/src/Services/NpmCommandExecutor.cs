@@ -268,12 +268,12 @@ namespace Peldera.SourceResolver.Npm.Services
         /// </summary>
         private static Exception ParseCreatePackageLockFileError(CommandResult processOutput, string command)
         {
-            var errorMatch = Regex.Match(processOutput.Error, PrivateArtifactoryGitNotFoundErrorRegex);
+            var errorMatches = Regex.Matches(processOutput.Error, PrivateArtifactoryGitNotFoundErrorRegex);
 
-            if (!errorMatch.Success)
+            if (errorMatches.Count == 0)
             {
-                errorMatch = Regex.Match(processOutput.Error, PrivateArtifactoryNotFoundErrorRegex);
-                if (!errorMatch.Success)
+                errorMatches = Regex.Matches(processOutput.Error, PrivateArtifactoryNotFoundErrorRegex);
+                if (errorMatches.Count == 0)
                 {
                     return new InstallDependenciesFailureException("Failed to create package lock file", ResolvingModuleType.Npm, command, processOutput.Error, processOutput.Output);
                 }
@@ -281,7 +281,7 @@ namespace Peldera.SourceResolver.Npm.Services
 
             // Group 1 holds the host text captured between the fixed prefix and suffix, each
             // rendered as one "Can't access host" line.
-            var uriCaptures = errorMatch.Groups[1].Captures.Select(x => $"Can't access host: {x.Value}");
+            var uriCaptures = errorMatches.Cast<Match>().Select(x => $"Can't access host: {x.Groups[1].Value}");
 
             return new PrivateArtifactoryInaccessibleException($"{"Failed to create package lock file"} {Environment.NewLine} {string.Join(Environment.NewLine, uriCaptures)}", ResolvingModuleType.Npm, command, processOutput.Error, processOutput.Output);
         }
