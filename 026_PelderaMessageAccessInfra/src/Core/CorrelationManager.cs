@@ -120,8 +120,7 @@ public sealed class CorrelationManager : ICorrelationManager
     {
         Ensure.NotNull(nameof(text), text);
 
-        // ASCII encoding turns every non-ASCII character into '?', so texts that differ only there
-        // hash the same.
-        return Sha512(Encoding.ASCII.GetBytes(text));
+        // UTF-8 encoding keeps non-ASCII characters distinct and matches ASCII bytes for ASCII text.
+        return Sha512(Encoding.UTF8.GetBytes(text));
     }
 }
