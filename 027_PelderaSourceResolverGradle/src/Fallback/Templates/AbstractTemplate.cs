@@ -158,7 +158,11 @@ public abstract class AbstractTemplate : IFallbackTemplate
                     break;
                 default:
                 {
-                    if (node.Name.Contains("ext"))
+                    if (node.Name.Contains("apply plugin:"))
+                    {
+                        applyPlugins.Add(node.Name);
+                    }
+                    else if (node.Name.Contains("ext"))
                     {
                         ExtractExtVariables(node, extVars);
                     }
@@ -167,10 +171,6 @@ public abstract class AbstractTemplate : IFallbackTemplate
                         // A top-level def is kept as its raw node name with no indentation, while
                         // ext and plugin lines carry the four-space prefix.
                         defVars.Add(node.Name);
-                    }
-                    else if (node.Name.Contains("apply plugin:"))
-                    {
-                        applyPlugins.Add(node.Name);
                     }
                     else if (node.Name.Contains("plugins"))
                     {
