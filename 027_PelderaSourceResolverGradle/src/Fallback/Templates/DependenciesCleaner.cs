@@ -8,8 +8,8 @@ namespace Peldera.SourceResolver.Gradle.Fallback.Templates;
 
 public sealed class DependenciesCleaner : IDependenciesCleaner
 {
-    private const string DependencyVariablePattern = @"\$\{?(?<var>(.*?)+)[\'\""\}]"; //$variable, ${variable}, "$variable", '$variable' , "${variable}"
-    private const string DependencyVariableWithBracketsPattern = @"\$\{(?<var>(.*?)+)\}";
+    private const string DependencyVariablePattern = @"\$\{?(?<var>.*?)[\'\""\}]"; //$variable, ${variable}, "$variable", '$variable' , "${variable}"
+    private const string DependencyVariableWithBracketsPattern = @"\$\{(?<var>.*?)\}";
 
     /// <summary>
     /// Lines are checked in order; a line is kept if it has no '$' or if its variable is in the
