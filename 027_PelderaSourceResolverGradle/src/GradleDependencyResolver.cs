@@ -250,9 +250,8 @@ public sealed class GradleDependencyResolver : IDependencyResolver
         {
             // Module manifests and gradle.properties are read before the fallback generators run,
             // so the finally block can restore them afterwards.
-            await Task.WhenAll(new List<Task>  {
-                KeepModuleFiles(originalContentOfFiles, projectDirectory, modules),
-                KeepPropertiesFile(originalContentOfFiles, projectDirectory) });
+            await KeepModuleFiles(originalContentOfFiles, projectDirectory, modules);
+            await KeepPropertiesFile(originalContentOfFiles, projectDirectory);
 
             var results = new List<DependencyResolutionResult>();
             // The Maven template is used only when its feature flag is on and the project is not
