@@ -46,8 +46,8 @@ public sealed class GradleSettingsFileReader : IGradleSettingsFileReader
         // matching line wins. The text after the last '=' is the value.
         var customBuildFiles = settingsFileContent.Where(line => line.Contains(moduleName) && line.Contains(".buildFileName")).Select(line => line.Split("=").LastOrDefault());
         var buildFileName = customBuildFiles.FirstOrDefault();
-        // Single quotes become spaces and are trimmed away, e.g. " 'lib.gradle'" becomes
+        // Single and double quotes become spaces and are trimmed away, e.g. " 'lib.gradle'" becomes
         // "lib.gradle". Returns empty when no line matches.
-        return $"{buildFileName?.Replace('\'', ' ').Trim() ?? string.Empty}";
+        return $"{buildFileName?.Replace('\'', ' ').Replace('"', ' ').Trim() ?? string.Empty}";
     }
 }
