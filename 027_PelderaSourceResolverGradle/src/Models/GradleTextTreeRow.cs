@@ -256,7 +256,7 @@ namespace Peldera.SourceResolver.Gradle.Models
                 }
                 version = CleanVersion(array3[1]);
             }
-            if (array.Length == 2 && array[0].EndsWith("project"))
+            if (array.Length == 2 && array[0].TrimEnd().EndsWith("project"))
             {
                 artifactId = array[1];
             }
