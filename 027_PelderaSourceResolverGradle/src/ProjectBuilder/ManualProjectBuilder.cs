@@ -125,9 +125,9 @@ public sealed class ManualProjectBuilder : BaseProjectBuilder
 
                     foreach (var name in matchedModule)
                     {
-                        // Contains is a substring test, so name "a" can match a findProject line
-                        // for "ab"; the first line that matches is used.
-                        var findProjectLine = findProjectLines.FirstOrDefault(line => line.Contains(name)) ?? string.Empty;
+                        // The project path in the findProject line must equal the name exactly;
+                        // the first line that matches is used.
+                        var findProjectLine = findProjectLines.FirstOrDefault(line => Regex.IsMatch(line, $@"Project\((?<d>'''|""""""|['""/]):*{Regex.Escape(name)}\k<d>\)", RegexOptions.IgnoreCase)) ?? string.Empty;
                         var matchAlias = Regex.Match(findProjectLine, RegexModuleAliasExtractor, RegexOptions.IgnoreCase);
                         
                         _logger.Debug($"[{name}] matched ModuleAlias: {matchAlias.Success}");
