@@ -264,8 +264,8 @@ public sealed class RubyGemsLockFileParser : IRubyGemsLockFileParser
 
         if (!string.IsNullOrEmpty(version))
         {
-            // A requirement such as "~> 1.2, >= 1.2.3" becomes "~> 1.2.>= 1.2.3".
-            version = string.Join('.', version.Split(',').Select(s => s.Trim()));
+            // A requirement such as "~> 1.2,>= 1.2.3" becomes "~> 1.2, >= 1.2.3".
+            version = string.Join(", ", version.Split(',').Select(s => s.Trim()));
         }
 
         var dep = new GemDependency(name, new GemVersion(version));
@@ -283,14 +283,14 @@ public sealed class RubyGemsLockFileParser : IRubyGemsLockFileParser
 
         var pinnedVersionPattern = new Regex("^\\s*=(.+)\\s*$");
 
-        // Only a one-character version reaches the pinned-version pattern.
-        if (version.Length == 1)
+        // Only a version with a single requirement reaches the pinned-version pattern.
+        if (version.Split(',').Length == 1)
         {
-            var pinnedVersionMatch = pinnedVersionPattern.Match(version.First().ToString());
-            if (pinnedVersionMatch is { Success: true } && dep.Source.Name != null)
+            var pinnedVersionMatch = pinnedVersionPattern.Match(version);
+            if (pinnedVersionMatch is { Success: true } && dep.Source?.Name != null)
             {
                 dep.Source.Name = name;
-                dep.Source.Version = new GemVersion(pinnedVersionMatch.Groups[1].Value);
+                dep.Source.Version = new GemVersion(pinnedVersionMatch.Groups[1].Value.Trim());
             }
         }
 
