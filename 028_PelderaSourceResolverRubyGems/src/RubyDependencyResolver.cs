@@ -147,13 +147,17 @@ public sealed class RubyGemsDependencyResolver(
             }
 
             var lockFilePath = this._fileSystem.Path.Combine(Path.GetDirectoryName(fullManifestPath) ?? string.Empty, manifestLockFile);
-            this._lockFileProcessor.ProcessLockFile(this._dependencyResolutionService, lockFilePath, false);
-
-            // The temporary lock file is deleted only after a successful parse; an exception skips
-            // this step.
-            if (this._fileSystem.File.Exists(lockFilePath))
+            try
             {
-                this._fileSystem.DeleteFile(lockFilePath, this._logger);
+                this._lockFileProcessor.ProcessLockFile(this._dependencyResolutionService, lockFilePath, false);
+            }
+            finally
+            {
+                // The temporary lock file is deleted whether or not the parse succeeds.
+                if (this._fileSystem.File.Exists(lockFilePath))
+                {
+                    this._fileSystem.DeleteFile(lockFilePath, this._logger);
+                }
             }
         }
         catch (Exception ex)
