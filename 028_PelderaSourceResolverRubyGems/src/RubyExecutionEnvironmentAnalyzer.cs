@@ -11,8 +11,8 @@ using Peldera.SourceResolver.Infrastructure.Utils;
 namespace Peldera.SourceResolver.RubyGems;
 
 /// <summary>
-/// Reports the RubyGems environment as soon as one Gemfile has a sibling Gemfile.lock on disk;
-/// otherwise reports none.
+/// Reports the RubyGems environment as soon as one Gemfile is found, with or without a sibling
+/// Gemfile.lock; otherwise reports none.
 /// </summary>
 [ExcludeFromCodeCoverage]
 internal sealed class RubyExecutionEnvironmentAnalyzer(
