@@ -10,8 +10,8 @@ using Peldera.SourceResolver.PackageManagersDomain.Extensions;
 namespace Peldera.SourceResolver.Poetry;
 
 /// <summary>
-/// Tells the scan that a Poetry environment is needed when a Poetry manifest sits next to an
-/// existing poetry.lock.
+/// Tells the scan that a Poetry environment is needed when a Poetry manifest other than
+/// poetry.lock itself is found, with or without a poetry.lock beside it.
 /// </summary>
 [ExcludeFromCodeCoverage]
 internal sealed class PoetryExecutionEnvironmentAnalyzer : IExecutionEnvironmentAnalyzer
@@ -45,7 +45,7 @@ internal sealed class PoetryExecutionEnvironmentAnalyzer : IExecutionEnvironment
 
             var lockFilePath = GetLockFilePath(manifestFilePath);
             // The manifest itself is the lock file, so it adds no environment; a pyproject.toml
-            // whose lock file exists counts.
+            // counts whether or not its lock file exists.
             var shouldNotUseLockFile = manifestFilePath == lockFilePath;
             if (!shouldNotUseLockFile)
             {
