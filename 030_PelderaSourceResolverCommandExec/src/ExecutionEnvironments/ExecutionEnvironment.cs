@@ -114,7 +114,7 @@ public abstract class ExecutionEnvironment : Enumeration
     /// Used when CpuRequest is null or empty.
     /// </summary>
     public string GetCpuRequest() =>
-        !string.IsNullOrEmpty(CpuRequest) ? CpuRequest.Trim() : "200Mi";
+        !string.IsNullOrEmpty(CpuRequest) ? CpuRequest.Trim() : "200m";
 
     /// <summary>
     /// Only an exact "name:tag" form is split. For example, "cx-yarn-cli:a39fa97" gives
