@@ -87,7 +87,7 @@ namespace Peldera.SourceResolver.CommandExecution.Container
 
             // The path is built from the host's temp directory, but the redirect and the cat below
             // both run inside the container. The file is never deleted here.
-            var fileFullPath = _fileSystem.Path.Combine(_fileSystem.Path.GetTempPath(), _fileSystem.Path.GetTempFileName());
+            var fileFullPath = _fileSystem.Path.Combine(_fileSystem.Path.GetTempPath(), _fileSystem.Path.GetRandomFileName());
 
             // The redirect appends (>>), so any content already in the file is kept ahead of the
             // new output.
