@@ -75,7 +75,7 @@ public sealed class GoModulesFallbackService : IGoModulesFallbackService
 
     private static void GetDependenciesFromRequiredLines(string originalFileContent, ICollection<string> dependencies)
     {
-        var dependenciesFromRequiredLine = Regex.Matches(originalFileContent, "require(?<dependencies>[^\n\\(]*)");
+        var dependenciesFromRequiredLine = Regex.Matches(originalFileContent, "(?m)^[ \\t]*require(?=[ \\t(])(?<dependencies>[^\n\\(]*)");
         foreach (Match match in dependenciesFromRequiredLine)
         {
             if (match.Groups.TryGetValue("dependencies", out var dependencyMatches))
@@ -121,7 +121,7 @@ public sealed class GoModulesFallbackService : IGoModulesFallbackService
 
         content = Regex.Replace(
             content,
-            "require[^\n\\(]*",
+            "(?m)^[ \\t]*require(?=[ \\t(])[^\n\\(]*",
             string.Empty);
 
         _fileSystem.WriteFile(manifestFilePath, content);
