@@ -148,6 +148,12 @@ public sealed class GraphGeneratorService : IGraphGeneratorService
             }
 
             var childModule = GetGoModule(modulesDict, childModuleName, childModuleVersion);
+            if (childModule == null && SemanticVersion.TryParse(childModuleVersion.TrimStart('v'), out _))
+            {
+                // An older child version points at the kept (highest) version.
+                childModule = modulesDict[childModuleName];
+            }
+
             if (childModule == null)
             {
                 continue;
