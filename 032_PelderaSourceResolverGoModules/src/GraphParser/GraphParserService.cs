@@ -74,8 +74,9 @@ public sealed class GraphParserService : IGraphParserService
 
             var parentKey = GetElementAtOrDefault(lineItems, 0);
             var childKey = GetElementAtOrDefault(lineItems, 1);
-            // Only the child key drops "+incompatible", so a parent token that still carries it
-            // gets a different key from the same module seen as a child.
+            // Both keys drop "+incompatible", so a module gets the same key whether it is seen
+            // as a parent or as a child.
+            parentKey = CleanChildKey(parentKey);
             childKey = CleanChildKey(childKey);
 
             resolvedDependencies.TryGetValue(parentKey, out var parentDependency);
