@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO.Abstractions;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac.Features.Indexed;
@@ -42,9 +43,9 @@ public sealed class GradleSettingsFileReader : IGradleSettingsFileReader
 
     public string GetModuleCustomBuildFileName(IEnumerable<string> settingsFileContent, string moduleName)
     {
-        // Matching is by substring, so module "app" also matches a line for "app-core"; the first
-        // matching line wins. The text after the last '=' is the value.
-        var customBuildFiles = settingsFileContent.Where(line => line.Contains(moduleName) && line.Contains(".buildFileName")).Select(line => line.Split("=").LastOrDefault());
+        // The project path in the line must equal the module name exactly; the first matching line
+        // wins. The text after the last '=' is the value.
+        var customBuildFiles = settingsFileContent.Where(line => Regex.IsMatch(line, $@"Project\((?<d>'''|""""""|['""/]):*{Regex.Escape(moduleName)}\k<d>\)", RegexOptions.IgnoreCase) && line.Contains(".buildFileName")).Select(line => line.Split("=").LastOrDefault());
         var buildFileName = customBuildFiles.FirstOrDefault();
         // Single and double quotes become spaces and are trimmed away, e.g. " 'lib.gradle'" becomes
         // "lib.gradle". Returns empty when no line matches.

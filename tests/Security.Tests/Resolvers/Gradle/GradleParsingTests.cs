@@ -121,13 +121,14 @@ public sealed class GradleParsingTests : IDisposable
         var settings = Path.Combine(folder, "settings.gradle");
         File.WriteAllText(settings,
             "// the modules\nrootProject.name = 'demo'\n\n/* two\n   modules */\ninclude 'app', 'lib' // and more later\n" +
-            "project(':lib').buildFileName = 'lib.gradle'\n");
+            "project(':lib').buildFileName = 'lib.gradle'\nproject(':app-core').buildFileName = \"core.gradle\"\n");
         var reader = _container.Resolve<IGradleSettingsFileReader>();
 
         var content = (await reader.ReadSettingsFileContent(settings)).Select(l => l.Trim()).ToList();
 
-        Assert.Equal(new[] { "rootProject.name = 'demo'", "include 'app', 'lib'", "project(':lib').buildFileName = 'lib.gradle'" }, content);
+        Assert.Equal(new[] { "rootProject.name = 'demo'", "include 'app', 'lib'", "project(':lib').buildFileName = 'lib.gradle'", "project(':app-core').buildFileName = \"core.gradle\"" }, content);
         Assert.Equal("lib.gradle", reader.GetModuleCustomBuildFileName(content, "lib"));
+        Assert.Equal("core.gradle", reader.GetModuleCustomBuildFileName(content, "app-core"));
         Assert.Equal(string.Empty, reader.GetModuleCustomBuildFileName(content, "app"));
         Assert.Empty(await reader.ReadSettingsFileContent(Path.Combine(folder, "missing.gradle")));
     }
