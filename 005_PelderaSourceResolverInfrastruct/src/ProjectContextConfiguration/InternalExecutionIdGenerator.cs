@@ -10,18 +10,13 @@ public static class InternalExecutionIdGenerator
         return $"{GenerateUniqueSuffix(4)}-{GenerateUniqueSuffix(4)}-{GenerateUniqueSuffix(2)}";
     }
 
-    /// <summary>
-    /// A shared Random instance, and System.Random is not thread-safe for concurrent calls.
-    /// </summary>
-    private static readonly Random Random = new();
-
     private static string GenerateUniqueSuffix(int length = 4)
     {
         return new string(
             Enumerable.Range(0, length)
                 .Select(_ =>
                 {
-                    var chars = Random.Next(36);
+                    var chars = Random.Shared.Next(36);
                     // Values 0–25 map to 'a'–'z' and 26–35 map to '0'–'9', e.g. 27 gives '1'.
                     return (char)(chars < 26 ? 'a' + chars : '0' + chars - 26);
                 })
