@@ -79,7 +79,7 @@ namespace ScaAppClient
                 // Each field is overwritten only when its configured value is non-empty. For
                 // example, configured tags with no teams keep the project's current teams.
                 request.AssignedTeams = !_scaAppConfiguration.ProjectTeams.IsNullOrEmpty() ? _scaAppConfiguration.ProjectTeams : request.AssignedTeams;
-                // Tags go through TagsParser, so duplicate tag keys in configuration throw.
+                // Tags go through TagsParser, so a repeated tag key keeps its last value.
                 request.Tags = !_scaAppConfiguration.ProjectTags.IsNullOrEmpty() ? TagsParser.Parse(_scaAppConfiguration.ProjectTags) : request.Tags;
                 await _projectManagementServiceClient.UpdateProjectAsync(existingProject.Id, request);
             }

@@ -6,7 +6,7 @@ internal static class TagsParser
 {
     /// <summary>
     /// Splits each tag on ':'. For example, "env:prod" maps to ("env", "prod") and "env" maps to
-    /// ("env", null). Text after a second colon is dropped, and duplicate keys throw.
+    /// ("env", null). Text after a second colon is dropped, and a repeated key keeps its last value.
     /// </summary>
     public static Dictionary<string, string> Parse(IEnumerable<string> tags)
     {
@@ -21,7 +21,7 @@ internal static class TagsParser
                 value = splitTag[1];
             }
 
-            tagsDictionary.Add(key, value);
+            tagsDictionary[key] = value;
         }
 
         return tagsDictionary;

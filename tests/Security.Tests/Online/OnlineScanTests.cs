@@ -13,7 +13,7 @@ public sealed class OnlineScanTests(OnlineFixture cloud) : IClassFixture<OnlineF
         var one = Unity("System.Data.SqlClient@4.8.0", "com.unity.c@3.0.0");
         Assert.Equal(3, cloud.Run("-u", "alice", "-p", "wrong", "-s", one, "-n", "one").ExitCode);
 
-        var first = cloud.Run([.. Alice, "-s", one, "-n", "one", "-t", "red,blue", "--project-tags", "env:prod,owner", "--scan-tags", "k=v"]);
+        var first = cloud.Run([.. Alice, "-s", one, "-n", "one", "-t", "red,blue", "--project-tags", "env:dev,owner,env:prod", "--scan-tags", "k=v,env:prod,flag"]);
         Assert.True(first.ExitCode == 0, first.Output);
         Assert.Contains("Dependencies Found :\t\t\t2 (from which 2 are direct)", first.Output);
         Assert.Contains("Medium severity vulnerabilities:\t1", first.Output);
@@ -22,7 +22,8 @@ public sealed class OnlineScanTests(OnlineFixture cloud) : IClassFixture<OnlineF
         Assert.Equal(["red", "blue"], project["assignedTeams"]!.Values<string>());
         Assert.Equal("prod", (string)project["tags"]!["env"]);
         var scan = cloud.Get($"/api/scans/{ScanId(first.Output)}");
-        Assert.Equal("v", (string)scan["tags"]!["k"]);
+        // Tags in the colon form, without a value, or with a repeated key are kept.
+        Assert.Equal(("v", "prod", ""), ((string)scan["tags"]!["k"], (string)scan["tags"]!["env"], (string)scan["tags"]!["flag"]));
         Assert.NotNull(scan["files"]!["Packages/manifest.json"]);
 
         // The rescan updates the tags, keeps the teams and, asked to, leaves the manifests out.
