@@ -2,7 +2,6 @@ using System;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.Infrastructure.HttpRequests;
 using System.Net;
-using Peldera.SourceResolver.Infrastructure.HttpRequests;
 
 namespace ScaAppClient;
 
@@ -34,7 +33,7 @@ public class ClientProxyService : IClientProxyService
             // Credentials are attached only when both user and password are non-empty. Otherwise
             // the proxy is used without authentication.
             if (!string.IsNullOrEmpty(proxy.User) && !string.IsNullOrEmpty(proxy.Password))
-                webProxy.Credentials = (ICredentials) new NetworkCredential(proxy.User, proxy.Password);
+                webProxy.Credentials = new NetworkCredential(proxy.User, proxy.Password);
             return webProxy;
         }
         catch (Exception ex)

@@ -119,16 +119,16 @@ namespace ScaAppClient
 
             // The summary comes from the risk management service. Container counts from the BFF
             // service are then written onto the same object.
-            var riskReportSummery = await _riskManagementServiceClient.GetRiskReportSummaryAsync(riskReportId);
+            var riskReportSummary = await _riskManagementServiceClient.GetRiskReportSummaryAsync(riskReportId);
             
-            await EnrichWithContainersResults(riskReportId, riskReportSummery);
+            await EnrichWithContainersResults(riskReportId, riskReportSummary);
             
-            return riskReportSummery;
+            return riskReportSummary;
         }
 
-        private async Task EnrichWithContainersResults(Guid reportSummaryDto, RiskReportSummaryDto riskReportSummaryDto)
+        private async Task EnrichWithContainersResults(Guid riskReportId, RiskReportSummaryDto riskReportSummaryDto)
         {
-            var containerVulnerabilities = await GetContainersRiskCountersAsync(reportSummaryDto);
+            var containerVulnerabilities = await GetContainersRiskCountersAsync(riskReportId);
             // When the BFF service returns no counters, the summary keeps whatever container
             // counts it already had.
             if (containerVulnerabilities == null) return;
