@@ -81,7 +81,7 @@ namespace ScaResolver
             {
                 // Configuration parsing threw before the assignment, so the configuration is still
                 // null and the bypass flag cannot apply; this always exits with 5.
-                BypassExitCode(scaResolverConfiguration, 5);
+                BypassExitCode(scaResolverConfiguration, (int)ErrorCodes.ParsingError);
 
                 return;
             }
@@ -89,7 +89,7 @@ namespace ScaResolver
             {
                 Console.WriteLine(ex.Message);
                 // The logger is not set up yet, so the message can only go to the console.
-                BypassExitCode(scaResolverConfiguration, 5);
+                BypassExitCode(scaResolverConfiguration, (int)ErrorCodes.ParsingError);
 
                 return;
             }
@@ -108,7 +108,7 @@ namespace ScaResolver
                     _logger.Error("The configuration file provided is not supported. Please update the configuration file to Yaml format. If using the ini format note that it has been deprecated and not supported since 28 February 2023.");
                     // Short pause before the hard exit, which skips all later code in Main.
                     Task.Delay(500).Await();
-                    Environment.Exit(10);
+                    Environment.Exit((int)ErrorCodes.ConfigurationNotSupported);
                 }
 
                 RunLogic(scaResolverConfiguration).Await();

@@ -298,9 +298,7 @@ public static class SourceResolverResultValidator
         List<string> invalidResults = [];
         foreach (DependencyResolutionResult dependencyResolutionResult in result.DependencyResolutionResults)
         {
-            // Despite its name, the helper returns true for failing statuses, so this branch
-            // handles the errors.
-            if (ValidResolverStatus(dependencyResolutionResult.DependencyResolverStatus))
+            if (IsFailedResolverStatus(dependencyResolutionResult.DependencyResolverStatus))
             {
                 logger.Warning($"The {dependencyResolutionResult.PackageManagerFile} file has a resolution error [{dependencyResolutionResult.DependencyResolverStatus}]");
                 invalidResults.Add(dependencyResolutionResult.PackageManagerFile);
@@ -314,7 +312,7 @@ public static class SourceResolverResultValidator
     /// True for FailedToResolve, PartialResults, VulnerabilityDbError and MissingLicenseDb; any other
     /// status is treated as resolved.
     /// </summary>
-    private static bool ValidResolverStatus(DependencyResolverStatus dependencyResolverStatus)
+    private static bool IsFailedResolverStatus(DependencyResolverStatus dependencyResolverStatus)
     {
         return dependencyResolverStatus is
             DependencyResolverStatus.FailedToResolve

@@ -30,8 +30,8 @@ public sealed class ScaResolverRegistrar : Autofac.Module
         builder.RegisterModule<LocalCommandExecutorRegistrar>();
 
         builder.RegisterConfiguration<ISourceResolverConfiguration>();
-        // With cloud storage on, each command's record goes to the bucket through 005's S3 storage
-        // service; otherwise the tool stores nothing and the storage service is the stub 005 provides.
+        // With cloud storage on, each command's record goes to the bucket through the S3 storage
+        // service; otherwise the tool stores nothing and the storage service is a stub.
         // LocalCommandExecutorRegistrar registers IS3Configuration; it is only read here.
         if (new ConfigurationProvider().LoadFromEnvironmentVariables<IS3Configuration>().UseCloudStorage)
         {

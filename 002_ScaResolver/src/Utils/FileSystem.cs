@@ -14,8 +14,7 @@ public class FileSystem : IFileSystem
         // A missing directory yields an empty sequence instead of throwing.
         if (Directory.Exists(path))
         {
-            var filesPath = Directory.EnumerateFiles(path, searchPattern);
-            return filesPath;
+            return Directory.EnumerateFiles(path, searchPattern);
         }
 
         return Enumerable.Empty<string>();
