@@ -22,8 +22,7 @@ internal sealed class MavenExecutionEnvironmentAnalyzer : IExecutionEnvironmentA
             return Task.FromResult(ExecutionEnvironment.Maven.ToSingleItemArray().AsEnumerable());
         }
 
-        Task<IEnumerable<ExecutionEnvironment>> ret = Enumerable.Empty<ExecutionEnvironment>().ToTask();
-        return ret;
+        return Enumerable.Empty<ExecutionEnvironment>().ToTask();
     }
 
     private static IEnumerable<string> GetManifests(IEnumerable<string> relativeFilePaths)

@@ -396,7 +396,7 @@ namespace Peldera.SourceResolver.Maven
                 .SelectMany(ExtractUnresolvedRepositories);
 
             return new PrivateArtifactoryInaccessibleException(
-                $"{"Failed to install dependencies"} {Environment.NewLine} {string.Join(Environment.NewLine, unresolvedRepositories)}",
+                $"Failed to install dependencies {Environment.NewLine} {string.Join(Environment.NewLine, unresolvedRepositories)}",
                 ResolvingModuleType.Maven,
                 command,
                 processError,

@@ -47,7 +47,6 @@ internal sealed class PrivateRepositoryChecker : IPrivateRepositoryChecker
         _commandGenerator = commandGenerator;
         _restClient = restClient;
         _fileSystem = fileSystem;
-        _operatingSystemProvider = operatingSystemProvider;
         _logger = logger;
     }
 
