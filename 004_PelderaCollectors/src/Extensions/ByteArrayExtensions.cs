@@ -20,22 +20,22 @@ namespace Peldera.Collectors.Extensions
         public static bool IsTarGz(
             this byte[] byteArray)
         {
-            return GetByteArrayExtension(byteArray, FileSignatures.TarGzSignature);
+            return StartsWithSignature(byteArray, FileSignatures.TarGzSignature);
         }
 
         public static bool IsDll(
             this byte[] byteArray)
         {
-            return GetByteArrayExtension(byteArray, FileSignatures.DllSignature);
+            return StartsWithSignature(byteArray, FileSignatures.DllSignature);
         }
 
         public static bool IsZip(
             this byte[] byteArray)
         {
-            return GetByteArrayExtension(byteArray, FileSignatures.ZipSignature);
+            return StartsWithSignature(byteArray, FileSignatures.ZipSignature);
         }
 
-        private static bool GetByteArrayExtension(
+        private static bool StartsWithSignature(
             IReadOnlyList<byte> fileBytes,
             byte[] fileSignature)
         {
