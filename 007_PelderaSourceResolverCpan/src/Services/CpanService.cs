@@ -72,22 +72,22 @@ public sealed class CpanService : ICpanService
         await InstallDependencies(workingDirectory);
 
         // The executor appends the extra arguments itself, so they are not added here.
-        var installCommand = "tree";
-        var installCpanDependenciesResult = await _cpanCommandExecutor.ExecuteCpanCommand(workingDirectory, _cartonPath, installCommand);
+        var treeCommand = "tree";
+        var treeResult = await _cpanCommandExecutor.ExecuteCpanCommand(workingDirectory, _cartonPath, treeCommand);
 
         // Status and message are set before throwing so the resolver's catch overwrites them with
         // its own generic failure values.
-        if (installCpanDependenciesResult.ExitCode != 0)
+        if (treeResult.ExitCode != 0)
         {
             dependencyResolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FailedToResolve);
             dependencyResolutionService.SetMessage("Failed to install dependencies for CPAN.");
 
-            throw ParseInstallCommandError(installCpanDependenciesResult, installCommand);
+            throw ParseInstallCommandError(treeResult, treeCommand);
         }
 
         try
         {
-            PopulateDependencyResolutionService(dependencyResolutionService, fullFilePath, installCpanDependenciesResult.Output);
+            PopulateDependencyResolutionService(dependencyResolutionService, fullFilePath, treeResult.Output);
         }
         catch (Exception e)
         {
