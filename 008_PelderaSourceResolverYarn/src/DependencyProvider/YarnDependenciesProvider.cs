@@ -194,10 +194,10 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
 
         foreach (string dep in valueDependencies.EmptyIfNull())
         {
-            (var lvalue, string? childName) = SearchLockDependencies(lockDependencies, dep);
+            (var childLockKey, string? childName) = SearchLockDependencies(lockDependencies, dep);
             
             // Child specifiers with no matching lock entry are skipped.
-            if (string.IsNullOrEmpty(lvalue))
+            if (string.IsNullOrEmpty(childLockKey))
                 continue;
             
             // A child with no name ends the whole call with null, so none of this parent's
@@ -205,26 +205,26 @@ public sealed class YarnDependenciesProvider : IYarnDependenciesProvider
             if (string.IsNullOrEmpty(childName))
                 return null;
 
-            YarnPackageLockDependency lockDependency = lockDependencies[lvalue];
+            YarnPackageLockDependency lockDependency = lockDependencies[childLockKey];
             string resolvedUrl = GetUrlFromResolved(lockDependency);
             
             var dependencyChildren = lockDependency.AllDependencies?
                 .Select(
-                    dep =>
+                    grandchildSpecifier =>
                     {
-                        (var dvalue, string? dname) = SearchLockDependencies(lockDependencies, dep);
+                        (var grandchildLockKey, string? grandchildName) = SearchLockDependencies(lockDependencies, grandchildSpecifier);
 
-                        if (string.IsNullOrEmpty(dvalue))
+                        if (string.IsNullOrEmpty(grandchildLockKey))
                         {
-                            _logger.Warning("Not found yarn dependency named " + dep);
+                            _logger.Warning("Not found yarn dependency named " + grandchildSpecifier);
                             return null;
                         }
 
                         // The grandchild version comes from its lock entry, not from the specifier
                         // range.
-                        string childVersion = lockDependencies[dvalue].Version;
+                        string childVersion = lockDependencies[grandchildLockKey].Version;
 
-                        return new ChildDependencyId(dname, childVersion);
+                        return new ChildDependencyId(grandchildName, childVersion);
                     })
                 .Where(d => d != null);
 

@@ -69,7 +69,7 @@ public sealed class YarnConfig : IYarnConfig
         {
             // A line is dropped if it points yarn at a missing binary or references an environment
             // variable without a fallback, because either would make yarn fail to start.
-            if (CheckYarnPathEnvVarExistsAndIsInvalid(line, config))
+            if (IsYarnPathMissing(line, config))
             {
                 toRemove.Add(line);
             }
@@ -88,7 +88,7 @@ public sealed class YarnConfig : IYarnConfig
         }
     }
 
-    bool CheckYarnPathEnvVarExistsAndIsInvalid(string line, string config)
+    bool IsYarnPathMissing(string line, string config)
     {
         var match = _yarnPathRegex.Match(line);
 
