@@ -82,10 +82,10 @@ namespace Peldera.SourceResolver.Carthage
                 return EndDependencyResolution().ToArray();
             }
 
-            (string? isolatedCarthageManifestFileContent, bool isPrivate) =
+            (string? isolatedCarthageManifestFilePath, bool isPrivate) =
                 GetCarthageManifests(carthageResolveOption, baseDirectory, relativeFilePath);
             await PopulateDependencyResolutionServiceTree(baseDirectory, relativeFilePath,
-                (isolatedCarthageManifestFileContent, isPrivate));
+                (isolatedCarthageManifestFilePath, isPrivate));
             return EndDependencyResolution().ToArray();
         }
 
@@ -131,11 +131,11 @@ namespace Peldera.SourceResolver.Carthage
             string pathProject =
                 _fileSystem.Path.Combine(baseDirectory, _fileSystem.Path.GetDirectoryName(relativeFilePath) ?? string.Empty);
 
-            (string? isolatedCarthageManifestFileContent, bool isPrivate) = manifests;
+            (string? isolatedCarthageManifestFilePath, bool isPrivate) = manifests;
             try
             {
                 string? carthageManifestFileContents =
-                    await GetContentFromOptionalManifestFile(isolatedCarthageManifestFileContent);
+                    await GetContentFromOptionalManifestFile(isolatedCarthageManifestFilePath);
                 var carthage =
                     new CarthageProjectFilesContent(pathProject, carthageManifestFileContents, isPrivate);
                 await _carthageHierarchyBuilder.HierarchyBuilder(_dependencyResolutionService, carthage);

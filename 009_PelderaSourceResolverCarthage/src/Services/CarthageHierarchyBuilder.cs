@@ -242,9 +242,8 @@ public sealed class CarthageHierarchyBuilder:ICarthageHierarchyBuilder
                     try
                     {
                         var depUrl = dep.Url.Trim('"','\'');
-                        var url = depUrl;
                         var folderOffset = 1 + depUrl.LastIndexOf('/');
-                        var folderName = url.Substring(folderOffset, url.Length - folderOffset);
+                        var folderName = depUrl.Substring(folderOffset, depUrl.Length - folderOffset);
                         var path = _fileSystem.Path.Combine(projectPath, CarthageCheckouts, folderName);
                         await RecursiveBuildDependenciesTree(dep, path, dependency);
                     }
