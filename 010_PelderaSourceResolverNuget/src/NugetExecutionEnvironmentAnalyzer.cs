@@ -37,7 +37,7 @@ internal sealed class NugetExecutionEnvironmentAnalyzer : IExecutionEnvironmentA
     }
         
     /// <inheritdoc />
-    public Task<IEnumerable<ExecutionEnvironment>> GetExecutionEnvironment(IEnumerable<string> relativeFilePaths, string c)
+    public Task<IEnumerable<ExecutionEnvironment>> GetExecutionEnvironment(IEnumerable<string> relativeFilePaths, string baseDirectory)
     {
         // Matches the file name exactly, ignoring case. Longest path first means the deepest
         // config directory is checked first.

@@ -157,8 +157,8 @@ namespace Peldera.SourceResolver.Nuget.Replacements
                 return _fileSystem.Path.Combine(refDirectoryPath, version);
             }
 
-            var maxSemanticVersion = new SemanticVersion(0, 0, 0);
-            var semanticVersion = maxSemanticVersion;
+            var initialSemanticVersion = new SemanticVersion(0, 0, 0);
+            var maxSemanticVersion = initialSemanticVersion;
 
             foreach (var versionPath in versionDirectories)
             {
@@ -167,18 +167,18 @@ namespace Peldera.SourceResolver.Nuget.Replacements
                     return null;
                 }
 
-                semanticVersion = GetPacksDotNetVersion(version, semanticVersion, targetSemanticVersion);
+                maxSemanticVersion = GetPacksDotNetVersion(version, maxSemanticVersion, targetSemanticVersion);
             }
 
             // The starting 0.0.0 value means no folder matched the major version. The result path
             // is rebuilt from the parsed version's string, which assumes the folder name
             // round-trips.
-            if (semanticVersion.Equals(maxSemanticVersion))
+            if (maxSemanticVersion.Equals(initialSemanticVersion))
             {
                 return null;
             }
 
-            return _fileSystem.Path.Combine(refDirectoryPath, semanticVersion.ToString());
+            return _fileSystem.Path.Combine(refDirectoryPath, maxSemanticVersion.ToString());
         }
 
         /// <summary>

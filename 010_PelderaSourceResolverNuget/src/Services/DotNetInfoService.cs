@@ -16,11 +16,11 @@ public sealed class DotNetInfoService : IDotNetInfoService
     private readonly INugetCommandExecutor _nugetCommandExecutor;
     private readonly IFileSystem _fileSystem;
 
-    public DotNetInfoService(INugetCommandExecutor nugetNugetCommandExecutor, IFileSystem fileSystem)
+    public DotNetInfoService(INugetCommandExecutor nugetCommandExecutor, IFileSystem fileSystem)
     {
         _regexDotNetVersionExtractor = new Regex(StringRegexDotNetVersionExtractor, RegexOptions.Compiled);
         _regexDotNetPathExtractor = new Regex(StringRegexDotNetPathExtractor, RegexOptions.Compiled);
-        _nugetCommandExecutor = nugetNugetCommandExecutor;
+        _nugetCommandExecutor = nugetCommandExecutor;
         _fileSystem = fileSystem;
     }
 

@@ -26,14 +26,14 @@ public sealed class NugetCommandExecutor : INugetCommandExecutor
     private readonly MsBuildPathEvaluatorService _msbuildService;
     private readonly IFeatureFlags _featureFlags;
 
-    public NugetCommandExecutor(ICommandExecutor commandCommandExecutor,
+    public NugetCommandExecutor(ICommandExecutor commandExecutor,
         IOperatingSystemProvider operatingSystemProvider,
         IScanArgumentsProvider scanArgumentsProvider,
         IFileSystem fileSystem,
         IFeatureFlagsProvider featureFlagsProvider
         )
     {
-        _commandExecutor = commandCommandExecutor;
+        _commandExecutor = commandExecutor;
         _operatingSystemProvider = operatingSystemProvider;
         _scanArguments = scanArgumentsProvider.GetScanArguments();
         // The MSBuild evaluator is given this executor, so its dotnet --info and --list-sdks calls

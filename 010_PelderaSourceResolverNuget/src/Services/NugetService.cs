@@ -50,13 +50,13 @@ namespace Peldera.SourceResolver.Nuget.Services
         private readonly IFileSystem _fileSystem;
         private readonly CancellationToken _cancellationToken;
 
-        public NugetService(INugetCommandExecutor nugetNugetCommandExecutor, IScanArgumentsProvider scanArgumentsProvider,
+        public NugetService(INugetCommandExecutor nugetCommandExecutor, IScanArgumentsProvider scanArgumentsProvider,
             IUserContextProvider userContextProvider, IProxyBuilder proxyBuilder, IFileSystem fileSystem,
             IExtendedLogger logger, ICancellationTokenProvider cancellationTokenProvider)
         {
             _scanArguments = scanArgumentsProvider.GetScanArguments();
             _userContext = userContextProvider.GetUserContext();
-            _nugetCommandExecutor = nugetNugetCommandExecutor;
+            _nugetCommandExecutor = nugetCommandExecutor;
             _shouldResolvePartialResults = _scanArguments.ShouldResolvePartialResults;
             _proxyBuilder = proxyBuilder;
             _fileSystem = fileSystem;
