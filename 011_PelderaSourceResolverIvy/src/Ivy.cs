@@ -175,7 +175,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
 
     internal string GetIvyReportFilesDirectory(string baseDirectory, IvyResolveOptions options)
     {
-        if (IvyFlagsFilled())
+        if (IvyFlagsMissing())
         {
             return GetIvyReportFilesDirectory(baseDirectory, options, "ivyReports");
         }
@@ -205,7 +205,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
     private async Task GenerateReportFiles(string baseDirectory, string relativeFilePath,
         string buildFileRelativePath, string ivyReportFilesDir)
     {
-        if (IvyFlagsFilled())
+        if (IvyFlagsMissing())
         {
             // The build file must contain the added target before the build tool is run, so no
             // target name is passed. The prepared target writes to "./ivyReports", relative to the
@@ -222,7 +222,7 @@ public sealed class IvyDependencyResolver : IDependencyResolver
         }
     }
 
-    private bool IvyFlagsFilled()
+    private bool IvyFlagsMissing()
     {
         // True when either scan argument is blank. Then the scan's own report target is added to
         // the build file and reports go under "ivyReports". Both arguments must be set for the
@@ -506,26 +506,26 @@ public sealed class IvyFileUtils : IIvyFileUtils
         // to the configurations found, and todir sets where the files are written.
         var report = doc.CreateElement("ivy", "report", "antlib:org.apache.ivy.ant");
 
-        var xsl = doc.CreateAttribute("graph");
-        xsl.Value = "false";
+        var graphAttribute = doc.CreateAttribute("graph");
+        graphAttribute.Value = "false";
 
-        var xml = doc.CreateAttribute("xsl");
-        xml.Value = "false";
+        var xslAttribute = doc.CreateAttribute("xsl");
+        xslAttribute.Value = "false";
 
-        var conf = doc.CreateAttribute("xml");
-        conf.Value = "true";
+        var xmlAttribute = doc.CreateAttribute("xml");
+        xmlAttribute.Value = "true";
 
-        var conf1 = doc.CreateAttribute("conf");
-        conf1.Value = ivyConfigurations;
+        var confAttribute = doc.CreateAttribute("conf");
+        confAttribute.Value = ivyConfigurations;
 
-        var todir = doc.CreateAttribute("todir");
-        todir.Value = ivyReportsFileDir;
+        var todirAttribute = doc.CreateAttribute("todir");
+        todirAttribute.Value = ivyReportsFileDir;
 
-        report.Attributes.Append(xsl);
-        report.Attributes.Append(xml);
-        report.Attributes.Append(conf);
-        report.Attributes.Append(conf1);
-        report.Attributes.Append(todir);
+        report.Attributes.Append(graphAttribute);
+        report.Attributes.Append(xslAttribute);
+        report.Attributes.Append(xmlAttribute);
+        report.Attributes.Append(confAttribute);
+        report.Attributes.Append(todirAttribute);
 
         return report;
     }

@@ -95,7 +95,7 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         {
             try
             {
-                var (relatedBuildFile, ivyFileParentDir) =
+                var (ivyFileParentDir, relatedBuildFile) =
                     await RelateBuildFileToIvyFile(baseDirectory, ivyFileRelativePath, buildFiles);
                 // An ivy.xml with no matching build file is skipped without a warning and gets no
                 // resolve configuration.
@@ -104,12 +104,12 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                     continue;
                 }
 
-                _logger.Debug($"{BuildFileName} file: {ivyFileParentDir} resolves {ManifestFileName} file: {ivyFileRelativePath}");
+                _logger.Debug($"{BuildFileName} file: {relatedBuildFile} resolves {ManifestFileName} file: {ivyFileRelativePath}");
 
-                var relativeParentDir = RemoveBaseDirectory(baseDirectory, relatedBuildFile);
                 var relativeIvyFileParentDir = RemoveBaseDirectory(baseDirectory, ivyFileParentDir);
+                var relativeBuildFile = RemoveBaseDirectory(baseDirectory, relatedBuildFile);
                 var ivyRelativeFile = RemoveBaseDirectory(baseDirectory, ivyFileRelativePath);
-                var ivyResolveOptions = new IvyResolveOptions(relativeIvyFileParentDir, relativeParentDir);
+                var ivyResolveOptions = new IvyResolveOptions(relativeBuildFile, relativeIvyFileParentDir);
 
                 // A failure for one ivy.xml, including a duplicate key, is logged and the loop
                 // moves on to the next manifest.
@@ -138,11 +138,9 @@ public sealed class IvyResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         fullFilePath.Replace(baseDirectory, string.Empty).TrimStart(_fileSystem.Path.DirectorySeparatorChar);
 
     /// <summary>
-    /// Returns the first build file that resolves the ivy.xml, in list order. Tuple element names
-    /// do not match what is returned: the first item is a directory and the second the build file's
-    /// relative path.
+    /// Returns the first build file that resolves the ivy.xml, in list order.
     /// </summary>
-    private async Task<(string? BuildFileEnclosingDirectory, string? BuildFileRelativePath)>
+    private async Task<(string? IvyFileParentDir, string? BuildFileRelativePath)>
         RelateBuildFileToIvyFile(
             string baseDirectory,
             string ivyFileRelativePath,
