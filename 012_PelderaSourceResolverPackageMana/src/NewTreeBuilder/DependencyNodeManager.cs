@@ -155,18 +155,18 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
         {
             // The key must be taken before IsDirect changes, since the flag affects the hash and
             // the old entry could not be found afterwards.
-            var key = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
+            var oldKey = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
 
             dependencyNode.ResolvedDependency.IsDirect = true;
 
-            var value = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
+            var newKey = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
 
-            _dependencyNodes.Remove(key);
+            _dependencyNodes.Remove(oldKey);
             // TryAdd keeps an existing node with the new hash, so a node that becomes equivalent
             // to another is dropped from the map.
-            if (!_dependencyNodes.TryAdd(value, dependencyNode))
+            if (!_dependencyNodes.TryAdd(newKey, dependencyNode))
             {
-                var existingNode = _dependencyNodes[value];
+                var existingNode = _dependencyNodes[newKey];
                 var oldNodeId = dependencyNode.ResolvedDependency.Id.NodeId;
                 var newNodeId = existingNode.ResolvedDependency.Id.NodeId;
                 existingNode.Children.UnionWith(dependencyNode.Children);
