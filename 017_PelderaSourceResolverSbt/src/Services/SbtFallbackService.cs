@@ -92,7 +92,7 @@ public sealed class SbtFallbackService : ISbtFallbackService
         var ivyFileContent = ivyTemplate.Replace("@module", module);
         ivyFileContent = ivyFileContent.Replace("@revision", revision);
         ivyFileContent = ivyFileContent.Replace("@organization", organization);
-        var depFolder = CreateDependencyFolder(organization);
+        var depFolder = GetOrganizationFolder(organization);
         var depInnerFolders = _fileSystem.Path.Combine(depFolder, module, revision);
         // Module text comes from tool output, so both the organisation folder and the
         // module/revision path must resolve strictly inside their parent; otherwise segments such
@@ -116,7 +116,7 @@ public sealed class SbtFallbackService : ISbtFallbackService
         return createdFolder;
     }
 
-    private string CreateDependencyFolder(string organization) => 
+    private string GetOrganizationFolder(string organization) => 
         _fileSystem.Path.Combine(GetLocalRepositoryFolder(), organization);
 
     private string GetLocalRepositoryFolder() =>
