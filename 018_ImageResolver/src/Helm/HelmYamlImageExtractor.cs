@@ -9,7 +9,6 @@ using ImageResolver.Domain.Consts;
 using Constants = ImageResolver.Domain.Consts.Constants;
 using ImageResolver.Helm.Contracts;
 using YamlDotNet.Core;
-using System.Text.RegularExpressions;
 
 namespace ImageResolver.Helm;
 
@@ -305,21 +304,21 @@ public class HelmYamlImageExtractor : IYamlImageExtractor
 
         // Splitting on ':' means a registry with a port, as in "host:5000/app", already counts as
         // two parts and never gets ":latest" appended.
-        var resultLen = resultName.Split(":", StringSplitOptions.None).ToList();
-        switch (resultLen.Count)
+        var nameParts = resultName.Split(":", StringSplitOptions.None).ToList();
+        switch (nameParts.Count)
         {
             // "app" has no tag and becomes "app:latest".
             case 1:
                 resultName += ":latest";
                 break;
             // "app:" has an empty tag and becomes "app:latest".
-            case 2 when string.IsNullOrWhiteSpace(resultLen[1]):
+            case 2 when string.IsNullOrWhiteSpace(nameParts[1]):
                 resultName += "latest";
                 break;
             // A tag still carrying a "default" placeholder, as in "app:default", is replaced,
             // giving "app:latest".
-            case 2 when resultLen[1].Contains("default"):
-                resultName = resultLen[0] + ":latest";
+            case 2 when nameParts[1].Contains("default"):
+                resultName = nameParts[0] + ":latest";
                 break;
             default:
                 break;
