@@ -16,7 +16,7 @@ public sealed class PipRegistrarModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
-        Autofac.RegistrationExtensions.AsImplementedInterfaces(Autofac.RegistrationExtensions.RegisterAssemblyTypes(builder, typeof(AssemblyAnchor).Assembly)).InstancePerDependency();
+        builder.RegisterAssemblyTypes(typeof(AssemblyAnchor).Assembly).AsImplementedInterfaces().InstancePerDependency();
 
         // These names must match the resolver strings carried in resolve options, such as the
         // PipResolveOptions default.

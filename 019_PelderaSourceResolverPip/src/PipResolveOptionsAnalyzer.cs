@@ -120,7 +120,7 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var fileFullPath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
                 if (!string
                         .IsNullOrEmpty(
-                            (await Infrastructure.FileSystem.FileExtensions.ReadFileAsync(_fileSystem, fileFullPath, _logger, _cancellationToken))
+                            (await _fileSystem.ReadFileAsync(fileFullPath, _logger, _cancellationToken))
                             .Split(new[] { "\r\n", "\n", Environment.NewLine },
                                 StringSplitOptions.RemoveEmptyEntries)
                             .ToList()
@@ -212,7 +212,7 @@ internal sealed class PipResolveOptionsAnalyzer : IResolveOptionsAnalyzer
     {
         ICollection<string> referencedFiles = referencedFileCollection ?? new List<string>();
         var filePath = _fileSystem.Path.Combine(baseDirectory, relativeFilePath);
-        var fileLines = (await Infrastructure.FileSystem.FileExtensions.ReadFileAsync(_fileSystem, filePath, _logger, _cancellationToken))
+        var fileLines = (await _fileSystem.ReadFileAsync(filePath, _logger, _cancellationToken))
             .Split(new[] { "\r\n", "\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToList();
         foreach (var fileLine in fileLines)
         {

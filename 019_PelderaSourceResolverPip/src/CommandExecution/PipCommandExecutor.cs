@@ -117,7 +117,7 @@ namespace Peldera.SourceResolver.Pip.CommandExecution
             string venvPath, CancellationToken cancellationToken)
         {
             using var templateStreamReader = new StreamReader(_embeddedResourceProvider.GetResourceStream<AssemblyAnchor>("Templates.InstallOneByOne.sh"));
-            var scriptTemplateReader = await templateStreamReader
+            var scriptContent = await templateStreamReader
                 .ReadToEndAsync(cancellationToken);
 
             var scriptFile = _fileSystem.Path.Combine(workingFolder, _fileSystem.Path.GetRandomFileName());
@@ -133,11 +133,11 @@ namespace Peldera.SourceResolver.Pip.CommandExecution
                 index++;
             }
 
-            scriptTemplateReader = scriptTemplateReader.Replace("{packages}", installationCommands.ToString());
-            scriptTemplateReader = scriptTemplateReader.Replace("{packagesCount}", index.ToString());
+            scriptContent = scriptContent.Replace("{packages}", installationCommands.ToString());
+            scriptContent = scriptContent.Replace("{packagesCount}", index.ToString());
             try
             {
-                await _fileSystem.File.WriteAllTextAsync(scriptFile, scriptTemplateReader, cancellationToken);
+                await _fileSystem.File.WriteAllTextAsync(scriptFile, scriptContent, cancellationToken);
                 var command = "bash " + scriptFile;
                 _logger.Info($"Executing `{command}` in {nameof(workingFolder)}={workingFolder}");
 
@@ -261,18 +261,18 @@ namespace Peldera.SourceResolver.Pip.CommandExecution
 
         private async Task UninstallPipMetadataModule(IDictionary<string, string> proxyEnvVars, string venvPath, string workingFolder)
         {
-            var installMetadataModuleCommand = CombineCommandWithActivation(venvPath, UninstallMetadataModuleCommand);
+            var uninstallMetadataModuleCommand = CombineCommandWithActivation(venvPath, UninstallMetadataModuleCommand);
 
-            var metadataModuleInstallationResult = await _commandExecutor.ExecuteCommand(
-                new CommandRequest(workingFolder, installMetadataModuleCommand, proxyEnvVars,
+            var metadataModuleUninstallationResult = await _commandExecutor.ExecuteCommand(
+                new CommandRequest(workingFolder, uninstallMetadataModuleCommand, proxyEnvVars,
                     _commandsProvider.ExecutionEnvironment));
 
-            if (metadataModuleInstallationResult.ExitCode != 0)
+            if (metadataModuleUninstallationResult.ExitCode != 0)
             {
                 throw new PrerequisiteException(
                     "Failed to uninstall pip metadata module",
-                    ResolvingModuleType.Pip, UninstallMetadataModuleCommand, metadataModuleInstallationResult.Error,
-                    metadataModuleInstallationResult.Output);
+                    ResolvingModuleType.Pip, UninstallMetadataModuleCommand, metadataModuleUninstallationResult.Error,
+                    metadataModuleUninstallationResult.Output);
             }
         }
 

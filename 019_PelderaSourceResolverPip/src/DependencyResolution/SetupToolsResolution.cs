@@ -119,14 +119,12 @@ internal sealed class SetupToolsResolution : IPipResolutionService
 
             var requiredDependenciesOutput = await commandExecutor.GenerateDependencyTree(virtualEnvFolder, baseDirectory, projectName);
 
-            (string OptionalScopes, IReadOnlySet<SetupToolsRequirement> Requirements) = await GetProjectMetadata(
+            var (optionalScopes, projectRequirements) = await GetProjectMetadata(
                 proxyEnvVars,
                 commandExecutor,
                 baseDirectory,
                 projectName,
                 virtualEnvFolder);
-            var optionalScopes = OptionalScopes;
-            var projectRequirements = Requirements;
 
             PopulateDependencyResolution(
                 dependencyResolutionService,
