@@ -42,11 +42,11 @@ internal sealed class SwiftPmExecutionEnvironmentAnalyzer : IExecutionEnvironmen
 
             // This holds the sibling Package.resolved path, or null if it does not exist. It
             // equals absoluteFilePath only when the manifest itself is a Package.resolved.
-            var packageSwiftPath = GetSiblingFile(absoluteFilePath, "Package.resolved");
+            var packageResolvedPath = GetSiblingFile(absoluteFilePath, "Package.resolved");
 
             // A Package.resolved with no Package.swift beside it is skipped here. Every other
             // manifest adds the environment.
-            if (absoluteFilePath == packageSwiftPath && !PackageSwiftExists(absoluteFilePath))
+            if (absoluteFilePath == packageResolvedPath && !PackageSwiftExists(absoluteFilePath))
             {
                 continue;
             }

@@ -58,7 +58,7 @@ public sealed class SwiftPmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
 
                 // This holds the sibling Package.resolved path, or null. It equals
                 // absoluteFilePath only when the manifest itself is a Package.resolved.
-                var packageSwiftPath = GetSiblingFile(absoluteFilePath, "Package.resolved");
+                var packageResolvedPath = GetSiblingFile(absoluteFilePath, "Package.resolved");
 
                 var shouldExecuteCommand = true;
                 var shouldBeIgnored = false;
@@ -66,13 +66,13 @@ public sealed class SwiftPmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 // A lock file is read, never run through the tool. It is ignored when a
                 // Package.swift sits beside it, so that folder is resolved once, through the
                 // manifest.
-                if (absoluteFilePath == packageSwiftPath)
+                if (absoluteFilePath == packageResolvedPath)
                 {
                     shouldExecuteCommand = false;
                     shouldBeIgnored = PackageSwiftExists(absoluteFilePath);
                 }
 
-                var swiftPmResolveOptions = new SwiftPmResolveOptions(absoluteFilePath, packageSwiftPath, shouldBeIgnored, shouldExecuteCommand);
+                var swiftPmResolveOptions = new SwiftPmResolveOptions(absoluteFilePath, packageResolvedPath, shouldBeIgnored, shouldExecuteCommand);
 
                 // Keys are the relative paths given by the caller. A duplicate path throws, and
                 // the catch below only logs and skips that entry.

@@ -143,7 +143,7 @@ public sealed class SwiftPmCommandExecutor : ISwiftPmCommandExecutor
         // names are skipped and no folder is created.
         if (IsInsideFolder(baseFolder, pathFolder))
         {
-            CheckFolderPremisses(pathFolder);
+            EnsureFolderExists(pathFolder);
         }
     }
 
@@ -160,7 +160,7 @@ public sealed class SwiftPmCommandExecutor : ISwiftPmCommandExecutor
                && !_fileSystem.Path.IsPathRooted(relative);
     }
 
-    private void CheckFolderPremisses(string pathFolder)
+    private void EnsureFolderExists(string pathFolder)
     {
         if (!string.IsNullOrEmpty(pathFolder) && !_fileSystem.Directory.Exists(pathFolder))
         {
