@@ -127,7 +127,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
         var podfileLockPath = string.Empty;
         try
         {
-            podfileLockPath = await GeneratePodfile(baseDirectory, relativeFilePath, resolveOptions);
+            podfileLockPath = await GetPodfileLockPath(baseDirectory, relativeFilePath, resolveOptions);
         }
         catch (Exception e)
         {
@@ -147,7 +147,7 @@ public sealed class CocoaPodsDependencyResolver : IDependencyResolver
     /// uses the found one. With base "/src" and manifest "App/Podfile", the generated lock is
     /// expected at "/src/App/Podfile.lock".
     /// </summary>
-    private async Task<string> GeneratePodfile(string baseDirectory, string relativeFilePath, CocoaPodsResolveOptions resolveOptions)
+    private async Task<string> GetPodfileLockPath(string baseDirectory, string relativeFilePath, CocoaPodsResolveOptions resolveOptions)
     {
         var manifestFileDirectory =
             _fileSystem.Path.Combine(baseDirectory, _fileSystem.Path.GetDirectoryName(relativeFilePath) ?? string.Empty);

@@ -48,7 +48,7 @@ public sealed class PodfileLockParser : IPodfileLockParser
         var currentSectionIsDirectDeps = false;
         var finishedReadingLines = false;
         var allElementsInPodsSection = new List<string>();
-        var allElementsInSpecReposSection = new HashSet<string>();
+        var allElementsInDependenciesSection = new HashSet<string>();
 
         foreach (var line in fileLines)
         {
@@ -65,7 +65,7 @@ public sealed class PodfileLockParser : IPodfileLockParser
                     break;
                 default:
                     if (currentSectionIsDirectDeps)
-                        allElementsInSpecReposSection.Add(ParseDirectPodLine(line));
+                        allElementsInDependenciesSection.Add(ParseDirectPodLine(line));
                     else if (currentSectionIsPods)
                         allElementsInPodsSection.Add(line);
                     break;
@@ -74,7 +74,7 @@ public sealed class PodfileLockParser : IPodfileLockParser
                 break;
         }
 
-        return (allElementsInPodsSection, allElementsInSpecReposSection);
+        return (allElementsInPodsSection, allElementsInDependenciesSection);
     }
 
     private static IDictionary<string, PodfileLockDependency> ProcessDependencyLines(IEnumerable<string> allDependenciesLines, IEnumerable<string> allDirectPodsLines)
