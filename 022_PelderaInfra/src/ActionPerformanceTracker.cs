@@ -119,12 +119,12 @@ public sealed class TrackingSample
     public TimeSpan TimeFromStart { get; }
     public int TimeFromStartMillisecond => (int)TimeFromStart.TotalMilliseconds;
 
-    public TrackingSample(string sampleName, TimeSpan sampleSampleInterval, DateTime startTime)
+    public TrackingSample(string sampleName, TimeSpan sampleInterval, DateTime startTime)
     {
         // Both SampleTaken and TimeFromStart use the moment this sample is created.
         SampleTaken    = DateTime.UtcNow;
         Name           = sampleName;
-        SampleInterval = sampleSampleInterval;
+        SampleInterval = sampleInterval;
         TimeFromStart  = SampleTaken - startTime;
     }
 }
