@@ -51,15 +51,15 @@ namespace Peldera.MysqlInfra
         /// </summary>
         public async Task InsertBatchIfNotExistAsync<T>(T data, Func<T, IReadOnlyCollection<T>, bool> keyEquals)
             where T : class =>
-            await _timeoutBatchBlockFactory.SendAsync(data, async @_ => await InsertIfNotExistAsync(@_, keyEquals, _bulkRetries));
+            await _timeoutBatchBlockFactory.SendAsync(data, async batch => await InsertIfNotExistAsync(batch, keyEquals, _bulkRetries));
 
         public async Task UpsertBatchAsync<T>(T data, Func<T, IReadOnlyCollection<T>, bool> keyEquals, Action<T, T> updateLeftWithRightAction)
            where T : class =>
-           await _timeoutBatchBlockFactory.SendAsync(data, as_ =>
+           await _timeoutBatchBlockFactory.SendAsync(data, batch =>
            {
                // The upsert is waited on synchronously, so a worker thread stays blocked for the
                // whole write, including every retry pause.
-               UpsertAsync(as_, keyEquals, updateLeftWithRightAction, _bulkRetries).Wait();
+               UpsertAsync(batch, keyEquals, updateLeftWithRightAction, _bulkRetries).Wait();
            });
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Peldera.MysqlInfra
 
         public async Task UpdateBatchAsync<T>(T data, Func<T, IReadOnlyCollection<T>, bool> keyEquals, Action<BulkOperation<T>> options = null)
             where T : class =>
-            await _timeoutBatchBlockFactory.SendAsync(data, async @_ => await UpdateAsync(@_, keyEquals, _bulkRetries, options));
+            await _timeoutBatchBlockFactory.SendAsync(data, async batch => await UpdateAsync(batch, keyEquals, _bulkRetries, options));
 
         /// <summary>
         /// This takes no save call, unlike insert and upsert; the bulk update is sent directly by
