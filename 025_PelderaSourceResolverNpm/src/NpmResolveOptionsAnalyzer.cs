@@ -127,7 +127,7 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var hasWorkspaces = ExistsWorkspaces(_fileSystem.Path.Combine(baseDirectory, currentPackageJson));
                 // Add throws on a duplicate key. The general catch would then log it and continue.
                 configuration.FileResolveConfigurations.Add(currentPackageJson,
-                    (ResolveOptions)new NpmResolveOptions(isLerna, useLernaHoist, hasWorkspaces, packageLockFolder, packageLockOnlyNotAllowed, isWorkingDirectoryPackageLockFolder, npmConfigurationFilePath));
+                    new NpmResolveOptions(isLerna, useLernaHoist, hasWorkspaces, packageLockFolder, packageLockOnlyNotAllowed, isWorkingDirectoryPackageLockFolder, npmConfigurationFilePath));
 
                 packageJsons.Remove(currentPackageJson);
 

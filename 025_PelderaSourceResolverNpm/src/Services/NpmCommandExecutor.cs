@@ -14,8 +14,7 @@ using Peldera.SourceResolver.Npm.Models;
 using Peldera.SourceResolver.PackageManagersDomain.Exceptions;
 using Peldera.SourceResolver.PackageManagersDomain.Extensions;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
-using Infra = Peldera.Infra;
-using SourceResolverFileSystem = System.IO.Abstractions.IFileSystem;
+using IFileSystem = System.IO.Abstractions.IFileSystem;
 using ResolvingModuleType = Peldera.SourceResolver.PackageManagersDomain.ResolvingModuleType;
 
 namespace Peldera.SourceResolver.Npm.Services
@@ -38,7 +37,7 @@ namespace Peldera.SourceResolver.Npm.Services
         private readonly ICommandExecutor _commandExecutor;
         private readonly IJsonFileParser _jsonParser;
         private readonly IExtendedLogger _logger;
-        private readonly SourceResolverFileSystem _fileSystem;
+        private readonly IFileSystem _fileSystem;
         private readonly IScanArguments _scanArguments;
 
         public NpmCommandExecutor(IIndex<string, INpmCommandProvider> npmCommandProviders,
@@ -46,7 +45,7 @@ namespace Peldera.SourceResolver.Npm.Services
             ICommandExecutor commandExecutor,
             IJsonFileParser jsonParser,
             IExtendedLogger logger,
-            SourceResolverFileSystem fileSystem,
+            IFileSystem fileSystem,
             INpmCommandProvider npmCommandProvider = null
             )
         {
@@ -94,7 +93,7 @@ namespace Peldera.SourceResolver.Npm.Services
             return true;
         }
 
-        public async Task<global::Peldera.SourceResolver.Npm.Models.PackageVersion> NpmVersion(string npmPath)
+        public async Task<PackageVersion> NpmVersion(string npmPath)
         {
             var command = $"{npmPath} {FlagGetVersion}";
             _logger.PackageManagerExecutingCommand(ResolvingModuleType.Npm.ToString(), command);
@@ -110,7 +109,7 @@ namespace Peldera.SourceResolver.Npm.Services
             // non-numeric parts throws on parse instead of returning null.
             var versionString = commandResult.Output.Split('.');
             return commandResult.Success
-                ? new global::Peldera.SourceResolver.Npm.Models.PackageVersion(int.Parse(versionString[0]),
+                ? new PackageVersion(int.Parse(versionString[0]),
                     int.Parse(versionString[1]))
                 : null;
         }
@@ -178,7 +177,7 @@ namespace Peldera.SourceResolver.Npm.Services
         public async Task<NpmListResult> GenerateDependencyTree(string npmPath, string dirPath, bool hasWorkspaces, bool isWorkspace, bool isPackageLockNotAllowed)
         {
 
-            Infra.Ensure.NotNullOrWhitespace(nameof(dirPath), dirPath);
+            Ensure.NotNullOrWhitespace(nameof(dirPath), dirPath);
             // The dev tree runs first and the production tree second; production entries win on
             // duplicate names because TryAdd never overwrites.
             var devDependencies = await this.GetDependencies(dirPath, _npmCommandProvider.BuildDependencyTreeJsonCommand(npmPath, hasWorkspaces, isWorkspace, isPackageLockNotAllowed, true), isWorkspace);
