@@ -67,7 +67,7 @@ internal sealed class GradleExecutionEnvironmentAnalyzer : IExecutionEnvironment
             {
                 var gradleVersion = _util.EvaluateGradleVersionInUse(workingDir);
                 // A version of zero or below is also treated as old and sent to JDK 8.
-                if (gradleVersion <= 0 || gradleVersion < 5)
+                if (gradleVersion < Constants.MinGradleVersionForJavaAbove8)
                 {
                     AddExecutionEnvironment(executionEnvironments, ExecutionEnvironment.Gradle7Jdk8);
                     return Task.FromResult<IEnumerable<ExecutionEnvironment>>(executionEnvironments);

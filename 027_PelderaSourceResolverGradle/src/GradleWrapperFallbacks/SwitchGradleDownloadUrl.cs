@@ -25,15 +25,12 @@ public sealed class SwitchGradleDownloadUrl : IFallback
 
     public void Apply()
     {
-        var distributionEntry = _util.GetDistributionUrlEntry(_projectRoot);
-        (string line, int index) tuple = distributionEntry;
-        string item = tuple.line;
-        int item2 = tuple.index;
+        var (line, index) = _util.GetDistributionUrlEntry(_projectRoot);
         string lastPart;
         if (string.IsNullOrEmpty(_gradleVersion))
         {
-            // If no distributionUrl line exists, item is null and this throws.
-            lastPart = item.Split("/").Last();
+            // If no distributionUrl line exists, line is null and this throws.
+            lastPart = line.Split("/").Last();
         }
         else
         {
@@ -43,6 +40,6 @@ public sealed class SwitchGradleDownloadUrl : IFallback
 
         // The colon is escaped as "\:" because that is how properties-file syntax writes it.
         string replacement = @"distributionUrl=https\://services.gradle.org/distributions/" + lastPart;
-        _util.ReplaceLine(_projectRoot, replacement, item2);
+        _util.ReplaceLine(_projectRoot, replacement, index);
     }
 }

@@ -93,10 +93,10 @@ namespace Peldera.SourceResolver.Gradle.Models
         /// </summary>
         private IEnumerable<GroupDependencies> SplitGradleOutputByDependencyConfigurations(IReadOnlyCollection<string> gradleOutput, ICollection<string>? excludedScopes, ICollection<string>? includedScopes)
         {
-            List<GroupDependencies> groupDependencies2 = new List<GroupDependencies>();
+            List<GroupDependencies> groupDependencies = new List<GroupDependencies>();
             if (gradleOutput == null || gradleOutput.Count == 0)
             {
-                return groupDependencies2;
+                return groupDependencies;
             }
             if (excludedScopes == null)
             {
@@ -117,7 +117,7 @@ namespace Peldera.SourceResolver.Gradle.Models
                     string dependencyGroup = ParseConfigurationName(firstLine);
                     if (includedScopes.Count > 0 && includedScopes.Contains(dependencyGroup) || (!includedScopes.Any() && !excludedScopes.Contains(dependencyGroup)))
                     {
-                        groupDependencies2.Add(new GroupDependencies
+                        groupDependencies.Add(new GroupDependencies
                         {
                             Group = dependencyGroup,
                             DependencyTextRows = groupStr.Skip(1).ToList()
@@ -128,7 +128,7 @@ namespace Peldera.SourceResolver.Gradle.Models
                 index += groupStr.Count;
             }
 
-            return groupDependencies2;
+            return groupDependencies;
         }
         /// <summary>
         /// Returns the line before the first tree line, which is taken to be its configuration
@@ -167,7 +167,7 @@ namespace Peldera.SourceResolver.Gradle.Models
             {
                 pluginDependenciesScopes = new List<string>();
             }
-            bool flag = pluginDependenciesScopes.Contains(dependencyGroup);
+            bool isPlugin = pluginDependenciesScopes.Contains(dependencyGroup);
             if (groupId.EqualsIgnoreCase("project"))
             {
                 return (fail: false, row: new GradleTextTreeRow
@@ -177,14 +177,14 @@ namespace Peldera.SourceResolver.Gradle.Models
                     Version = "1",
                     Hierarchy = hierarchyIndex,
                     Development = true,
-                    Plugin = flag,
+                    Plugin = isPlugin,
                     ShouldBeIgnored = true
                 });
             }
             // Rows with an empty or ranged version return a null row without failing, so they
             // never count toward a partial result.
-            bool flag2 = version.Any((char c) => _versionRangeDeclaration.Contains(c));
-            if (version.IsNullOrWhitespace() || flag2)
+            bool hasVersionRange = version.Any((char c) => _versionRangeDeclaration.Contains(c));
+            if (version.IsNullOrWhitespace() || hasVersionRange)
             {
                 return (fail: false, row: null);
             }
@@ -207,7 +207,7 @@ namespace Peldera.SourceResolver.Gradle.Models
                 Version = version,
                 Hierarchy = hierarchyIndex,
                 Development = isDev,
-                Plugin = flag
+                Plugin = isPlugin
             };
             return (fail, row);
         }
@@ -219,7 +219,7 @@ namespace Peldera.SourceResolver.Gradle.Models
         /// </summary>
         private void ExtractGradleDependencyProperties(string flatDependencyLine, out string groupId, out string artifactId, out string version, out int hierarchyIndex, out bool fail)
         {
-            string[] array = flatDependencyLine.TrimEnd().Split(':');
+            string[] parts = flatDependencyLine.TrimEnd().Split(':');
             hierarchyIndex = GetHierarchyLevel(flatDependencyLine);
             artifactId = string.Empty;
             groupId = string.Empty;
@@ -229,36 +229,36 @@ namespace Peldera.SourceResolver.Gradle.Models
             {
                 return;
             }
-            groupId = array[0].Trim(_dependencyCharsPrefix).Substring(hierarchyIndex).Trim();
-            if (array.Length == 3)
+            groupId = parts[0].Trim(_dependencyCharsPrefix).Substring(hierarchyIndex).Trim();
+            if (parts.Length == 3)
             {
-                artifactId = array[1].Trim();
-                string[] array2 = array[2].Split("->");
-                if (array2.Last().EndsWith("FAILED", StringComparison.OrdinalIgnoreCase))
+                artifactId = parts[1].Trim();
+                string[] versionParts = parts[2].Split("->");
+                if (versionParts.Last().EndsWith("FAILED", StringComparison.OrdinalIgnoreCase))
                 {
                     fail = true;
                 }
-                version = CleanVersion(array2.Last());
+                version = CleanVersion(versionParts.Last());
             }
-            else if (array.Length < 2)
+            else if (parts.Length < 2)
             {
                 return;
             }
-            // For three parts, array[1] holds no "->", so this block leaves the values already set
+            // For three parts, parts[1] holds no "->", so this block leaves the values already set
             // untouched.
-            string[] array3 = array[1].Split("->");
-            if (array3.Length == 2)
+            string[] artifactParts = parts[1].Split("->");
+            if (artifactParts.Length == 2)
             {
-                artifactId = array3[0].Trim();
-                if (array3[1].EndsWith("FAILED", StringComparison.OrdinalIgnoreCase))
+                artifactId = artifactParts[0].Trim();
+                if (artifactParts[1].EndsWith("FAILED", StringComparison.OrdinalIgnoreCase))
                 {
                     fail = true;
                 }
-                version = CleanVersion(array3[1]);
+                version = CleanVersion(artifactParts[1]);
             }
-            if (array.Length == 2 && array[0].TrimEnd().EndsWith("project"))
+            if (parts.Length == 2 && parts[0].TrimEnd().EndsWith("project"))
             {
-                artifactId = array[1];
+                artifactId = parts[1];
             }
         }
 
@@ -280,12 +280,12 @@ namespace Peldera.SourceResolver.Gradle.Models
         /// </summary>
         private int GetHierarchyLevel(string flatDependencyLine)
         {
-            int num = flatDependencyLine.Trim(_dependencyCharsPrefix).IndexOf("-- ", StringComparison.Ordinal);
-            if (num < 0)
+            int markerIndex = flatDependencyLine.Trim(_dependencyCharsPrefix).IndexOf("-- ", StringComparison.Ordinal);
+            if (markerIndex < 0)
             {
-                return num;
+                return markerIndex;
             }
-            return num + "-- ".Length;
+            return markerIndex + "-- ".Length;
         }
 
         /// <summary>
@@ -294,12 +294,12 @@ namespace Peldera.SourceResolver.Gradle.Models
         /// </summary>
         private static string ParseConfigurationName(string firstLine)
         {
-            int num = firstLine.IndexOf(" - ", StringComparison.Ordinal);
-            if (num < 1)
+            int separatorIndex = firstLine.IndexOf(" - ", StringComparison.Ordinal);
+            if (separatorIndex < 1)
             {
                 return firstLine;
             }
-            return firstLine.Substring(0, num);
+            return firstLine.Substring(0, separatorIndex);
         }
 
         private sealed class GroupDependencies

@@ -81,9 +81,9 @@ public sealed class GradleWrapperUtil
     /// </summary>
     public void ReplaceLine(string basePath, string text, int index)
     {
-        string[] array = ReadLines(basePath);
-        array[index] = text;
-        WriteLines(basePath, array);
+        string[] lines = ReadLines(basePath);
+        lines[index] = text;
+        WriteLines(basePath, lines);
     }
 
     private string[] ReadLines(string basePath)

@@ -154,11 +154,11 @@ public sealed class ManualProjectBuilder : BaseProjectBuilder
                     break;
                 }
                 
-                var nextLine = settingsFileContent[includeLineIndex + includeLinesOffset + 1]
+                var nextLineFirstChar = settingsFileContent[includeLineIndex + includeLinesOffset + 1]
                     .Replace("\r", string.Empty)
                     .TrimStart(" \r\n\t".ToCharArray()).FirstOrDefault();
 
-                if ("\"',".ToCharArray().Contains(nextLine))
+                if ("\"',".ToCharArray().Contains(nextLineFirstChar))
                 {
                     includeLinesOffset++;
                 }
@@ -232,16 +232,16 @@ public sealed class ManualProjectBuilder : BaseProjectBuilder
         var moduleIncludeFlat = string.Format(RegexIncludeFlatModule, Regex.Escape(module));
         var includeFlatRegex = new Regex(moduleIncludeFlat, RegexOptions.Compiled);
         var isFlatModule = settingsContent.Any(s => includeFlatRegex.IsMatch(s));
-        var fileExtensions = new List<string> { "build.gradle", "build.gradle.kts" };
+        var buildFileNames = new List<string> { "build.gradle", "build.gradle.kts" };
         
-        foreach (var fileExtension in fileExtensions)
+        foreach (var buildFileName in buildFileNames)
         {
             var buildFileElements = !isFlatModule
                 ? new List<string> { basePath }
                 : new List<string> { _fileSystem.Path.GetDirectoryName(basePath)! };
             
             buildFileElements.AddRange(module.Split(':'));
-            buildFileElements.Add(fileExtension);
+            buildFileElements.Add(buildFileName);
             var possibleBuildPath = _fileSystem.Path.Combine(buildFileElements.ToArray());
             var possibleFullPath = _fileSystem.Path.Combine(projectPath, possibleBuildPath);
             

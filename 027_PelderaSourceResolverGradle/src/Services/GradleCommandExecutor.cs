@@ -175,7 +175,7 @@ public sealed class GradleCommandExecutor(
         
         // Built before the version check but used only on the Java-detection path further down.
         var javaVersionCommand = GenerateJavaVersionCommand(currentJavaHome);
-        if (gradleVersion > 0 && gradleVersion >= 5)
+        if (gradleVersion >= Constants.MinGradleVersionForJavaAbove8)
         {
             // No environment change required
             return;
@@ -193,7 +193,7 @@ public sealed class GradleCommandExecutor(
         // Throws PrerequisiteException if java -version fails, which aborts the installation
         // check.
         var javaVersion = await EvaluateJavaVersionInUse(baseDirectory, javaVersionCommand);
-        if (javaVersion <= 8)
+        if (javaVersion <= Constants.Java8Version)
         {
             // No environment change required
             return;

@@ -22,8 +22,8 @@ public sealed class AndroidTemplate : AbstractTemplate
     /// </summary>
     protected override async Task<string> ReadFallbackTemplate()
     {
-        await using var workflowFile = ((EmbeddedResourceKey)new EmbeddedResourceKey<NamespaceProvider>("Resources.AndroidTemplate.gradle")).OpenResourceStream();
-        using var reader = new StreamReader(workflowFile);
+        await using var templateStream = new EmbeddedResourceKey<NamespaceProvider>("Resources.AndroidTemplate.gradle").OpenResourceStream();
+        using var reader = new StreamReader(templateStream);
         return await reader.ReadToEndAsync();
     }
 
