@@ -51,13 +51,13 @@ public sealed class RubyGemsCommandExecutorService : IRubyGemsCommandExecutorSer
         string[] includeScopes = null, string[] excludeScopes = null)
     {
 		// Quotes are stripped from the path because the format already wraps it in quotes.
-		var commandFormat = GenerateLockCommand.FormatWith(lockFilePath?.Replace("\"", string.Empty));
+		var command = GenerateLockCommand.FormatWith(lockFilePath?.Replace("\"", string.Empty));
 		// The working directory is the manifest's folder under the project path; a bare file name
 		// gives the project path itself.
-		var strings = manifestFilePath.Split(_fileSystem.Path.DirectorySeparatorChar).ToArray();
-		var current = string.Join(_fileSystem.Path.DirectorySeparatorChar, strings[..^1]);
-		var workingDirectory = _fileSystem.Path.Combine(_projectPath, current);
-		var commandRequest = new CommandRequest(workingDirectory, commandFormat, _environmentVariables, ExecutionEnvironment.RubyGems);
+		var pathSegments = manifestFilePath.Split(_fileSystem.Path.DirectorySeparatorChar);
+		var manifestDirectory = string.Join(_fileSystem.Path.DirectorySeparatorChar, pathSegments[..^1]);
+		var workingDirectory = _fileSystem.Path.Combine(_projectPath, manifestDirectory);
+		var commandRequest = new CommandRequest(workingDirectory, command, _environmentVariables, ExecutionEnvironment.RubyGems);
 
         return _commandExecutor.ExecuteCommand(commandRequest);
     }

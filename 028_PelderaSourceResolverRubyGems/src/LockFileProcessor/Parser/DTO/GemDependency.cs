@@ -18,7 +18,6 @@ public sealed class GemDependency
 
     public GemDependency(string name, GemVersion version, IBundlerSource source = null)
     {
-        Version = version;
         Dependencies = new List<GemDependency>();
         Name = name;
         Version = version;
