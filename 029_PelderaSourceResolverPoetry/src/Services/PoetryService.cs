@@ -43,8 +43,8 @@ public sealed class PoetryService : IPoetryService
 
         // Commands run in the manifest's folder, under the base directory.
         var workingDirectory = _fileSystem.Path.Combine(baseDirectory, _fileSystem.Path.GetDirectoryName(relativeFilePath) ?? string.Empty);
-        var shoouldGetDependencyFromLockFile = resolveOptions.LockFile != null;
-        if (!shoouldGetDependencyFromLockFile)
+        var shouldGetDependenciesFromLockFile = resolveOptions.LockFile != null;
+        if (!shouldGetDependenciesFromLockFile)
         {
             string? additionalArguments = string.Empty;
             // Keeps the empty string when no extra arguments are set for Poetry.
