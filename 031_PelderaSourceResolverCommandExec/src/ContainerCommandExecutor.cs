@@ -94,25 +94,25 @@ namespace Peldera.SourceResolver.CommandExecution.Container
             request.Command += " >> " + fileFullPath;
 
             // This first call runs the real command, and its output goes only to the file.
-            var catResult = await ExecuteCommand(request);
+            var commandResult = await ExecuteCommand(request);
 
-            if (catResult.ExitCode != 0)
+            if (commandResult.ExitCode != 0)
             {
-                return catResult;
+                return commandResult;
             }
 
             // The file is read by a second container command in the same execution environment. No
             // working directory is given, so it relies on fileFullPath being absolute.
-            var outputResult = await ExecuteCommand(new CommandRequest($"cat {fileFullPath}", request.ExecutionEnvironment));
+            var readOutputResult = await ExecuteCommand(new CommandRequest($"cat {fileFullPath}", request.ExecutionEnvironment));
 
-            if (outputResult.ExitCode == 0)
+            if (readOutputResult.ExitCode == 0)
             {
                 // This copies output, error and exit code into a new result and carries no other
                 // fields over.
-                return new CommandResult(outputResult.Output, outputResult.Error, outputResult.ExitCode);
+                return new CommandResult(readOutputResult.Output, readOutputResult.Error, readOutputResult.ExitCode);
             }
 
-            return outputResult;
+            return readOutputResult;
         }
 
         /// <summary>
