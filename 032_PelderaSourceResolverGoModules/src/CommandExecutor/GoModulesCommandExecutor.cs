@@ -40,27 +40,27 @@ public sealed class GoModulesCommandExecutor : IGoModulesCommandExecutor
 
     public Task<bool> IsGoModulesInstalled()
     {
-        var restoreRequest = new CommandRequest(GetGoVersion, ExecutionEnvironment.GoModules);
-        return _commandExecutor.IsCommandSuccessfullyExecuted(restoreRequest);
+        var versionRequest = new CommandRequest(GetGoVersion, ExecutionEnvironment.GoModules);
+        return _commandExecutor.IsCommandSuccessfullyExecuted(versionRequest);
     }
 
     public async Task GenerateGoSum(string workingDirectory)
     {
         var proxyValue = GetProxyEnvironmentVariable();
-        CommandResult restoreResult;
+        CommandResult downloadResult;
         // With no proxies configured, no extra environment variables are passed.
         if (_scanArguments.Proxies.IsNullOrEmpty())
         {
-            restoreResult = await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory,
+            downloadResult = await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory,
                 DownloadDependenciesCommand, ExecutionEnvironment.GoModules));
         }
         else
         {
-            restoreResult = await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory,
+            downloadResult = await _commandExecutor.ExecuteCommand(new CommandRequest(workingDirectory,
                 DownloadDependenciesCommand, proxyValue, ExecutionEnvironment.GoModules));
         }
 
-        if (restoreResult.ExitCode != 0)
+        if (downloadResult.ExitCode != 0)
         {
             _logger.Warning("Failed to download the dependencies");
         }
@@ -70,20 +70,19 @@ public sealed class GoModulesCommandExecutor : IGoModulesCommandExecutor
     {
         var proxyEnv = GetProxyEnvironmentVariable();
 
-        CommandResult resultRes;
+        CommandResult result;
         if (_scanArguments.Proxies.IsNullOrEmpty())
         {
-            resultRes = await _commandExecutor.ExecuteCommand(
+            result = await _commandExecutor.ExecuteCommand(
                 new CommandRequest(workingDirectory, GenerateDependencyGraphCommand, ExecutionEnvironment.GoModules));
         }
         else
         {
-            resultRes = await _commandExecutor.ExecuteCommand(
+            result = await _commandExecutor.ExecuteCommand(
                 new CommandRequest(workingDirectory, GenerateDependencyGraphCommand, proxyEnv,
                     ExecutionEnvironment.GoModules));
         }
 
-        var result = resultRes;
         // Only callers that ask for it get an exception; otherwise the exit code is returned.
         if (throwOnError && result.ExitCode != 0)
         {

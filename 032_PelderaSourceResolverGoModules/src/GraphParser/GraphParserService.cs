@@ -76,8 +76,8 @@ public sealed class GraphParserService : IGraphParserService
             var childKey = GetElementAtOrDefault(lineItems, 1);
             // Both keys drop "+incompatible", so a module gets the same key whether it is seen
             // as a parent or as a child.
-            parentKey = CleanChildKey(parentKey);
-            childKey = CleanChildKey(childKey);
+            parentKey = CleanKey(parentKey);
+            childKey = CleanKey(childKey);
 
             resolvedDependencies.TryGetValue(parentKey, out var parentDependency);
             resolvedDependencies.TryGetValue(childKey, out var childDependency);
@@ -114,7 +114,7 @@ public sealed class GraphParserService : IGraphParserService
         }
     }
     
-    private static string CleanChildKey(string key)
+    private static string CleanKey(string key)
     {
         return key
             .Replace("+incompatible", "")
