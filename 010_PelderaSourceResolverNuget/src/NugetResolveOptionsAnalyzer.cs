@@ -75,11 +75,7 @@ public sealed class NugetResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                 var nugetFileDirectory = _fileSystem.Path.GetDirectoryName(nugetConfig) ?? string.Empty;
 
                 IEnumerable<string> manifests = GetManifests(relativeFilePaths)
-                    .Where(s => nugetFileDirectory.Length == 0
-                        || (s.StartsWith(nugetFileDirectory)
-                            && s.Length > nugetFileDirectory.Length
-                            && (s[nugetFileDirectory.Length] == _fileSystem.Path.DirectorySeparatorChar
-                                || s[nugetFileDirectory.Length] == _fileSystem.Path.AltDirectorySeparatorChar)));
+                    .Where(s => PathUtil.IsSameOrUnderDirectory(_fileSystem.Path, s, nugetFileDirectory));
                 var newNugetConfigFilePath = _fileSystem.Path.Combine(baseDirectory, nugetConfig);
                 foreach (var manifest in manifests)
                 {

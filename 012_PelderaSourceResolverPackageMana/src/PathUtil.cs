@@ -1,3 +1,4 @@
+using System.IO.Abstractions;
 using Peldera.SourceResolver.Infrastructure.OperatingSystem;
 
 namespace Peldera.SourceResolver.PackageManagersDomain
@@ -18,6 +19,18 @@ namespace Peldera.SourceResolver.PackageManagersDomain
             // Windows gets the whole path in double quotes; elsewhere each space is escaped with a
             // backslash, e.g. "a b/c d" becomes "a\ b/c\ d".
             return operatingSystemProvider.IsWindows() ? $"\"{filePath}\"" : $"{filePath.Replace(" ", "\\ ")}";
+        }
+
+        /// <summary>
+        /// True when filePath is the directory itself or lies under it, on whole folder names, so a
+        /// directory "a" holds "a/b" but not "ab"; an empty directory holds every path.
+        /// </summary>
+        public static bool IsSameOrUnderDirectory(IPath path, string filePath, string directory)
+        {
+            return directory.Length == 0
+                   || filePath == directory
+                   || filePath.StartsWith(directory + path.DirectorySeparatorChar)
+                   || filePath.StartsWith(directory + path.AltDirectorySeparatorChar);
         }
     }
 }

@@ -5,6 +5,7 @@ using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.SourceResolver.CommandExecution.ExecutionEnvironments;
 using Peldera.SourceResolver.Infrastructure.FileSystem;
 using Peldera.SourceResolver.Infrastructure.Utils;
+using Peldera.SourceResolver.PackageManagersDomain;
 using Peldera.SourceResolver.PackageManagersDomain.DependencyResolution;
 using Peldera.SourceResolver.PackageManagersDomain.Extensions;
 
@@ -48,7 +49,7 @@ internal sealed class NpmExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
                 // ToList copies the matches first so that removing from packageJsons does not
                 // disturb the enumeration. The matches always include json itself, so the loop
                 // always shrinks the list.
-                foreach (var package in packageJsons.Where(s => IsSameOrNestedPath(GetGrandParent(s), GetGrandParent(json))).ToList())
+                foreach (var package in packageJsons.Where(s => PathUtil.IsSameOrUnderDirectory(_fileSystem.Path, GetGrandParent(s), GetGrandParent(json))).ToList())
                 {
                     packageJsons.Remove(package);
                 }
@@ -77,14 +78,6 @@ internal sealed class NpmExecutionEnvironmentAnalyzer : IExecutionEnvironmentAna
     private string GetGrandParent(string path)
     {
         return _fileSystem.Path.GetDirectoryName(_fileSystem.Path.GetDirectoryName(path) ?? string.Empty) ?? string.Empty;
-    }
-
-    private bool IsSameOrNestedPath(string path, string root)
-    {
-        return root.Length == 0
-               || path == root
-               || path.StartsWith(root + _fileSystem.Path.DirectorySeparatorChar)
-               || path.StartsWith(root + _fileSystem.Path.AltDirectorySeparatorChar);
     }
 
     private bool ExistsUnityManifestOnParentFolder(string pathDirectory)

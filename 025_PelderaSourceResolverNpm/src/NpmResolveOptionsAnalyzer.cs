@@ -95,7 +95,7 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                     // currentPackageJson.
                     var json = currentPackageJson;
                     // This also matches the current file, so continue cannot loop forever.
-                    var nonProcessedModules = packageJsons.Where(s => IsUnderDirectory(GetGrandParent(s), GetGrandParent(json))).ToList();
+                    var nonProcessedModules = packageJsons.Where(s => PathUtil.IsSameOrUnderDirectory(_fileSystem.Path, GetGrandParent(s), GetGrandParent(json))).ToList();
                     configuration.IgnoreFiles.AddRange(nonProcessedModules);
                     foreach (var package in nonProcessedModules)
                     {
@@ -142,7 +142,7 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
                     // "a/b/package.json" but not "ab/package.json". An empty root directory captures every remaining
                     // manifest.
                     var nonProcessedModules = packageJsons.Where(s => !s.EqualsIgnoreCase(currentPackageJson))
-                        .Where(s => IsUnderDirectory(_fileSystem.Path.GetDirectoryName(s) ?? string.Empty, _fileSystem.Path.GetDirectoryName(currentPackageJson) ?? string.Empty))
+                        .Where(s => PathUtil.IsSameOrUnderDirectory(_fileSystem.Path, _fileSystem.Path.GetDirectoryName(s) ?? string.Empty, _fileSystem.Path.GetDirectoryName(currentPackageJson) ?? string.Empty))
                         .ToList();
 
                     configuration.IgnoreFiles.AddRange(nonProcessedModules);
@@ -183,11 +183,6 @@ public sealed class NpmResolveOptionsAnalyzer : IResolveOptionsAnalyzer
         await _storeManifestFiles.Store(baseDirectory, _scanArguments.ScanId.ToString(), manifestsFilesDependencies, new ScanFilePattern(".npmrc"));
 
         return configuration;
-    }
-
-    private bool IsUnderDirectory(string directory, string root)
-    {
-        return root.Length == 0 || directory == root || directory.StartsWith(root + _fileSystem.Path.DirectorySeparatorChar);
     }
 
     private string GetGrandParent(string path)
