@@ -111,6 +111,14 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         // next to the manifest.
         var configList = new List<string>() { yarnrcFile, yarnRcYmlFile };
 
+        // The .yarnrc.yml entry goes first: without one it names the .yarnrc path with empty
+        // content, which deletes the file until the .yarnrc entry writes it back.
+        async Task RestoreConfigFiles()
+        {
+            await _fileSystem.RestoreContentAsync(yarnRcYmlFile, ymlConfigOriginalContent, _logger, _cancellationToken);
+            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
+        }
+
         // Partial-results mode cleans yarn config before running yarn; the same flag also forces
         // the install path further down.
         if (_scanArguments.ShouldResolvePartialResults)
@@ -123,8 +131,7 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         {
             const string message = "Yarn package manager is not installed";
             _logger.Error(message, null, null);
-            await _fileSystem.RestoreContentAsync(yarnRcYmlFile, ymlConfigOriginalContent, _logger, _cancellationToken);
-            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
+            await RestoreConfigFiles();
             return _scanArguments.ShouldUseNewTreeStructure
                 ? _dependencyResolutionService.EndDependencyResolution(null!, null!).ToArray()
                 : _dependencyResolutionService.EndDependencyResolutionOldTree(null!, null!).ToArray();
@@ -161,10 +168,8 @@ public sealed partial class YarnDependencyResolver : IDependencyResolver
         finally
         {
             // Runs on success and failure alike, so edits to the yarn config never outlive this
-            // scan. The .yarnrc.yml entry goes first: without one it names the .yarnrc path with
-            // empty content, which deletes the file until the .yarnrc entry writes it back.
-            await _fileSystem.RestoreContentAsync(yarnRcYmlFile, ymlConfigOriginalContent, _logger, _cancellationToken);
-            await _fileSystem.RestoreContentAsync(yarnrcFile, configFileOriginalContent, _logger, _cancellationToken);
+            // scan.
+            await RestoreConfigFiles();
         }
 
         return results ?? (_scanArguments.ShouldUseNewTreeStructure

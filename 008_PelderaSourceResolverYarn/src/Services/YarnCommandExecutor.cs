@@ -9,7 +9,6 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 using Peldera.SourceResolver.PackageManagersDomain.Models.PackageJson;
 using Peldera.SourceResolver.PackageManagersDomain.Services;
 using System.IO.Abstractions;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 
 namespace Peldera.SourceResolver.Yarn.Services;
@@ -159,8 +158,9 @@ public sealed class YarnCommandExecutor(
             var jsonManifest = ParsePackageJsonFile(fileContent);
             // The workspace name is the "name" field of the manifest; without one it is the folder
             // holding the manifest, e.g. "packages/ui/package.json" gives "ui".
-            var workspace = GetWorkspaceName(fileContent,
-                _fileSystem.Path.GetFileName(_fileSystem.Path.GetDirectoryName(path)));
+            var workspace = string.IsNullOrEmpty(jsonManifest.Name)
+                ? _fileSystem.Path.GetFileName(_fileSystem.Path.GetDirectoryName(path))
+                : jsonManifest.Name;
 
             // Unlike the main file, the manifest is dereferenced directly, so a parser returning
             // null here would throw and stop every remaining workspace.
@@ -199,31 +199,6 @@ public sealed class YarnCommandExecutor(
         }
 
         return new PackageJsonDto();
-    }
-
-    static string GetWorkspaceName(string fileContent, string fallback)
-    {
-        if (string.IsNullOrEmpty(fileContent))
-        {
-            return fallback;
-        }
-
-        try
-        {
-            using var document = JsonDocument.Parse(fileContent);
-            if (document.RootElement.ValueKind == JsonValueKind.Object &&
-                document.RootElement.TryGetProperty("name", out var name) &&
-                name.ValueKind == JsonValueKind.String &&
-                !string.IsNullOrEmpty(name.GetString()))
-            {
-                return name.GetString();
-            }
-        }
-        catch (JsonException)
-        {
-        }
-
-        return fallback;
     }
 
     static string BuildYarnCommand(string args) => "yarn " + args;
