@@ -96,6 +96,7 @@ public sealed class UnityDependencyResolver : IDependencyResolver
 
         await ProcessManifest(baseDirectory, relativeFilePath, dependencies);
         await ProcessTransitiveDependencies(baseDirectory, unityResolveOptions, dependencies);
+        _resolutionService.SetDependencyResolverStatus(DependencyResolverStatus.FullResults);
         return EndDependencyResolutionResult();
     }
 
@@ -104,8 +105,8 @@ public sealed class UnityDependencyResolver : IDependencyResolver
         string relativeFilePath,
         IDictionary<string, ResolvedDependencyV2> dependencies)
     {
-        // Status is set to ShouldNotBeResolved before reading and never raised on this path, so a
-        // manifest-only resolution reports ShouldNotBeResolved.
+        // Status is set to ShouldNotBeResolved before reading; it is raised to FullResults once the
+        // manifest and its bundled packages have been read.
         SetFileResolution(relativeFilePath, DependencyResolverStatus.ShouldNotBeResolved);
         var manifestDependencies = await _client.Resolve(baseDirectory, relativeFilePath);
 

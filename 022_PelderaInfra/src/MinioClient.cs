@@ -40,6 +40,7 @@ namespace Peldera.Infra
             catch (MinioException e)
             {
                 Console.WriteLine("Failed to upload the object. Error: " + e.Message);
+                throw new StorageException("Failed to upload the object", e);
             }
         }
 

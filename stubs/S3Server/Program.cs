@@ -27,7 +27,7 @@ XNamespace ns = "http://s3.amazonaws.com/doc/2006-03-01/";
 
 IResult Error(int status, string code, string resource) =>
     Results.Content(new XElement("Error", new XElement("Code", code), new XElement("Message", code),
-        new XElement("Resource", resource)).ToString(), "application/xml", Encoding.UTF8, status);
+        new XElement("Resource", resource), code == "NoSuchBucket" ? new XElement("BucketName", resource) : null).ToString(), "application/xml", Encoding.UTF8, status);
 
 app.MapMethods("/{bucket}/{**key}", new[] { "GET", "HEAD", "PUT", "DELETE" }, async (HttpContext context, string bucket, string? key) =>
 {

@@ -207,10 +207,9 @@ public sealed class OfflineScanExecutor
 
         try
         {
-            // GetDirectoryName returns an empty string for a bare file name; CreateDirectory is
-            // only reached when that empty name fails the Exists check.
+            // GetDirectoryName returns an empty string for a bare file name, which needs no folder.
             string? directoryName = Path.GetDirectoryName(saveEvidencePath);
-            if (directoryName != null && !Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }
@@ -234,7 +233,7 @@ public sealed class OfflineScanExecutor
         try
         {
             string? directoryName = Path.GetDirectoryName(sastResultsFilePath);
-            if (directoryName != null && !Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }
@@ -258,7 +257,7 @@ public sealed class OfflineScanExecutor
         try
         {
             string? directoryName = Path.GetDirectoryName(saveContainersPath);
-            if (directoryName != null && !Directory.Exists(directoryName))
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }

@@ -160,6 +160,11 @@ namespace Peldera.Collectors.Converters
             
             Directory.CreateDirectory(outputPath);
 
+            string rootPath = Path.GetFullPath(outputPath);
+
+            if (!rootPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                rootPath += Path.DirectorySeparatorChar;
+
             using (var debStream = File.OpenRead(filePath))
                 if (ArArchiveFile.IsAr(debStream))
                 {
@@ -167,7 +172,12 @@ namespace Peldera.Collectors.Converters
                     var arArchive = ArArchiveFile.Read(debStream, new ArArchiveFileReaderOptions(ArArchiveKind.Common) { ProcessObjectFiles = false });
                     foreach (var member in arArchive.Files.OfType<ArBinaryFile>())
                     {
-                        using var memberOutput = File.Create(Path.Combine(outputPath, member.Name));
+                        string memberPath = Path.GetFullPath(Path.Combine(rootPath, member.Name));
+
+                        if (!memberPath.StartsWith(rootPath, StringComparison.Ordinal))
+                            continue;
+
+                        using var memberOutput = File.Create(memberPath);
                         member.Stream.Position = 0;
                         member.Stream.CopyTo(memberOutput);
                     }

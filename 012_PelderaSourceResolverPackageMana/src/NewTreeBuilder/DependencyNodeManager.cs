@@ -16,7 +16,7 @@ public sealed class DependencyNode
 
     public DependencyNode(ResolvedDependencyV2 resolvedDependency)
     {
-        // Each new node gets a fresh NodeId; equivalence between nodes is decided by the hash that
+        // Each new node gets a fresh NodeId; equivalence between nodes is decided by the key that
         // ignores NodeId.
         var clonedDependency = resolvedDependency.CloneDependency(Guid.NewGuid());
 
@@ -51,48 +51,48 @@ public sealed class DependencyNode
 }
 
 /// <summary>
-/// Deduplicates nodes by GetHashCodeIgnoringNodeId, so two dependencies that differ only in NodeId
+/// Deduplicates nodes by GetKeyIgnoringNodeId, so two dependencies that differ only in NodeId
 /// share one node and one id.
 /// </summary>
 public sealed class DependencyNodeManager : IDependencyNodeManager
 {
-    private Dictionary<int, DependencyNode> _dependencyNodes;
+    private Dictionary<string, DependencyNode> _dependencyNodes;
 
     public DependencyNodeManager()
     {
-        _dependencyNodes = new Dictionary<int, DependencyNode>();
+        _dependencyNodes = new Dictionary<string, DependencyNode>();
     }
 
     public void CleanData()
     {
-        _dependencyNodes = new Dictionary<int, DependencyNode>();
+        _dependencyNodes = new Dictionary<string, DependencyNode>();
     }
 
     public Guid AddNode(ResolvedDependencyV2 dependency)
     {
         // An equivalent dependency returns the existing node's id instead of adding a second node.
-        var hashCode = dependency.GetHashCodeIgnoringNodeId();
-        if (_dependencyNodes.TryGetValue(hashCode, out var existingDependency))
+        var key = dependency.GetKeyIgnoringNodeId();
+        if (_dependencyNodes.TryGetValue(key, out var existingDependency))
         {
             return existingDependency.ResolvedDependency.Id.NodeId;
         }
 
-        return AddNode(hashCode, dependency);
+        return AddNode(key, dependency);
     }
 
-    private Guid AddNode(int hashCode, ResolvedDependencyV2 dependency)
+    private Guid AddNode(string key, ResolvedDependencyV2 dependency)
     {
         var newDependency = new DependencyNode(dependency);
 
-        _dependencyNodes.Add(hashCode, newDependency);
+        _dependencyNodes.Add(key, newDependency);
 
         return newDependency.ResolvedDependency.Id.NodeId;
     }
 
     public void AddChildDependency(ResolvedDependencyV2 parentDependency, ResolvedDependencyV2 childDependency)
     {
-        var parentKey = parentDependency.GetHashCodeIgnoringNodeId();
-        var childrenKey = childDependency.GetHashCodeIgnoringNodeId();
+        var parentKey = parentDependency.GetKeyIgnoringNodeId();
+        var childrenKey = childDependency.GetKeyIgnoringNodeId();
         // If the parent was never added, the call does nothing and the child is not added either.
         if (!_dependencyNodes.TryGetValue(parentKey, out var parentNode))
             return;
@@ -110,9 +110,9 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
 
     public bool ContainEquivalentOfDependency(ResolvedDependencyV2 dependency)
     {
-        var hashCode = dependency.GetHashCodeIgnoringNodeId();
+        var key = dependency.GetKeyIgnoringNodeId();
 
-        return _dependencyNodes.ContainsKey(hashCode);
+        return _dependencyNodes.ContainsKey(key);
     }
 
     public bool ContainsDependency(string packageName, bool isDirect, bool isDev)
@@ -138,7 +138,7 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
     public IDictionary<Guid, DependencyNode> GetClonedDependencies()
     {
         var dependencies = new Dictionary<Guid, DependencyNode>();
-        // Results are keyed by NodeId rather than by hash, matching the ids stored in Children.
+        // Results are keyed by NodeId rather than by content key, matching the ids stored in Children.
         foreach (var (_, dependencyNode) in _dependencyNodes)
         {
             dependencies.Add(dependencyNode.ResolvedDependency.Id.NodeId, dependencyNode.Clone());
@@ -153,16 +153,16 @@ public sealed class DependencyNodeManager : IDependencyNodeManager
         foreach (var dependencyNode in _dependencyNodes.Values.Where(dependencyNode =>
                      isDirectDependency(dependencyNode.ResolvedDependency)).ToList())
         {
-            // The key must be taken before IsDirect changes, since the flag affects the hash and
+            // The key must be taken before IsDirect changes, since the flag affects the key and
             // the old entry could not be found afterwards.
-            var oldKey = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
+            var oldKey = dependencyNode.ResolvedDependency.GetKeyIgnoringNodeId();
 
             dependencyNode.ResolvedDependency.IsDirect = true;
 
-            var newKey = dependencyNode.ResolvedDependency.GetHashCodeIgnoringNodeId();
+            var newKey = dependencyNode.ResolvedDependency.GetKeyIgnoringNodeId();
 
             _dependencyNodes.Remove(oldKey);
-            // TryAdd keeps an existing node with the new hash, so a node that becomes equivalent
+            // TryAdd keeps an existing node with the new key, so a node that becomes equivalent
             // to another is dropped from the map.
             if (!_dependencyNodes.TryAdd(newKey, dependencyNode))
             {

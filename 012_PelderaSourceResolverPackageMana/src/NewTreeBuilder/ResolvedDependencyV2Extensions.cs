@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Peldera.Infra;
 using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
@@ -6,45 +7,48 @@ using Peldera.SourceResolver.PackageManagersDomain.Models.DependenciesScan;
 namespace Peldera.SourceResolver.PackageManagersDomain.NewTreeBuilder;
 
 /// <summary>
-/// Hashing and cloning helpers for resolved dependencies, used where two nodes with the same
+/// Key and cloning helpers for resolved dependencies, used where two nodes with the same
 /// content but different node ids must compare alike.
 /// </summary>
 public static class ResolvedDependencyV2Extensions
 {
     /// <summary>
-    /// Node id is left out on purpose, so copies made by CloneDependency hash the same as their
-    /// source.
+    /// Node id is left out on purpose, so copies made by CloneDependency get the same key as their
+    /// source. The key holds the values themselves, not a hash of them, so two different
+    /// dependencies do not share it.
     /// </summary>
-    public static int GetHashCodeIgnoringNodeId(this ResolvedDependencyV2 item)
+    public static string GetKeyIgnoringNodeId(this ResolvedDependencyV2 item)
     {
         Ensure.NotNull(nameof(item), item);
 
-        var hashCode = new HashCode();
-        hashCode.Add(item.Id.Name);
-        hashCode.Add(item.Id.Version);
-        hashCode.Add(item.IsDirect);
-        hashCode.Add(item.IsDevelopment);
-        hashCode.Add(item.IsPluginDependency);
-        hashCode.Add(item.IsTestDependency);
-        hashCode.Add(item.ResolvingModuleType);
+        var key = new List<object?>();
+        key.Add(item.Id.Name);
+        key.Add(item.Id.Version);
+        key.Add(item.IsDirect);
+        key.Add(item.IsDevelopment);
+        key.Add(item.IsPluginDependency);
+        key.Add(item.IsTestDependency);
+        key.Add(item.ResolvingModuleType);
 
-        // AdditionalData is hashed by its own GetHashCode, so two equal-content objects of a
-        // reference type may still hash apart.
-        hashCode.Add(item.AdditionalData);
+        key.Add(item.AdditionalData?.ArtifactId);
+        key.Add(item.AdditionalData?.GroupId);
+        key.Add(item.AdditionalData?.ResolvedUrl);
+        // The count keeps the frameworks apart from the children that follow them.
+        key.Add(item.TargetFrameworks.EmptyIfNull().Count());
         foreach (var targetFramework in item.TargetFrameworks.EmptyIfNull())
         {
-            hashCode.Add(targetFramework);
+            key.Add(targetFramework);
         }
 
         // Children are sorted by their "name:version" text so that child order does not change the
-        // hash.
+        // key.
         foreach (var childDependencyId in item.Children.EmptyIfNull().OrderBy(p => p.ToString()))
         {
-            hashCode.Add(childDependencyId.Name);
-            hashCode.Add(childDependencyId.Version);
+            key.Add(childDependencyId.Name);
+            key.Add(childDependencyId.Version);
         }
 
-        return hashCode.ToHashCode();
+        return string.Join('\0', key);
     }
 
     /// <summary>

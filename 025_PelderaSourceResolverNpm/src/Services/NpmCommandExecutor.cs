@@ -316,7 +316,8 @@ namespace Peldera.SourceResolver.Npm.Services
             }
 
             // Finds the entry whose "file:" resolved path points at this folder's package.json,
-            // comparing full paths by suffix.
+            // comparing paths by suffix. npm writes the path relative to the root's node_modules
+            // folder, so its leading "../" steps are dropped.
             var dependencyPackageToConsider = npmResponse.Dependencies.Values.FirstOrDefault(d =>
             {
                 if (
@@ -327,9 +328,9 @@ namespace Peldera.SourceResolver.Npm.Services
                     return false;
                 }
 
-                var packagePath = d.Resolved.Replace("file:", string.Empty);
+                var packagePath = Regex.Replace(d.Resolved.Replace("file:", string.Empty), @"^(\.\./)+", "/");
 
-                packagePath = _fileSystem.Path.Combine(_fileSystem.Path.GetFullPath(packagePath), "package.json");
+                packagePath = _fileSystem.Path.Combine(packagePath, "package.json");
 
                 return _fileSystem.Path.Combine(dirPath, "package.json")
                     .EndsWith(packagePath);

@@ -1,6 +1,7 @@
 using System.Text;
 using Autofac;
 using Peldera.Infra;
+using Peldera.Infra.Exceptions;
 using Peldera.Logging.Abstractions.Interfaces;
 using Peldera.Logging.Logger;
 using Peldera.SourceResolver.Infrastructure;
@@ -78,6 +79,8 @@ public sealed class StorageClientTests : IDisposable
     public async Task MinioClientMakesItsBucketThenStoresListsReadsAndDeletes()
     {
         var client = new MinioClient(_settings, _settings);
+        // Before the bucket exists, the upload fails and says so.
+        await Assert.ThrowsAsync<StorageException>(() => client.UploadFileAsync(new MemoryStream("early"u8.ToArray()), "logs/run.txt"));
         Assert.True(await client.BucketVerification());
         await client.UploadFileAsync(new MemoryStream("hello"u8.ToArray()), "logs/run.txt");
 

@@ -158,9 +158,9 @@ public sealed class CarthageGithubPackageService : ICarthageGithubPackageService
                 return releaseTag;
             }
 
-            // The branch name is returned only when the repository has neither releases nor tags.
-            // Otherwise the tag and fallback steps below take precedence.
-            if (allReleasesDescendingOrdered.IsEmpty && allTagsDescendingOrdered.IsEmpty)
+            // Without releases the branch name itself is returned, whether or not the repository
+            // has tags.
+            if (allReleasesDescendingOrdered.IsEmpty)
             {
                 return currentBranch.Name;
             }

@@ -69,6 +69,14 @@ public sealed class GradleParserService : IGradleParserService
                         sb = new StringBuilder();
                         endOfLine = false;
                     }
+
+                    // A header still pending is an empty block: its own brace closes it, so the
+                    // level stays.
+                    if (beginBlock)
+                    {
+                        beginBlock = false;
+                        continue;
+                    }
                     
                     // A closing brace moves up one level; at the root it stays at the root, so
                     // extra closing braces do not throw.
@@ -105,8 +113,14 @@ public sealed class GradleParserService : IGradleParserService
                 endOfLine = false;
             }
             
-            // Text still in the buffer when input ends is dropped and becomes no node.
             sb.Append(ch);
+        }
+
+        // Text still in the buffer when input ends is the last statement.
+        var lastStatement = FormatString(sb);
+        if (!string.IsNullOrEmpty(lastStatement))
+        {
+            currentNode.AppendChildNode(new GradleNode(lastStatement, parent: currentNode));
         }
 
         return rootNode;

@@ -71,10 +71,10 @@ public sealed class GradleProgramTests
         var project = Path.Combine(root, "project");
         Directory.CreateDirectory(project);
         var original =
-            "buildscript {\n    ext {\n        libaVersion = '1.0.0'\n    }\n}\n" +
+            "buildscript {\n    ext {\n        libaVersion = '1.0.0'\n    }\n    repositories {\n    }\n}\n" +
             "plugins {\n    id 'java'\n}\n" +
             $"repositories {{\n    maven {{ url 'file://{root}/m2' }}\n}}\n" +
-            "dependencies {\n    implementation \"org.example.demo:liba:${libaVersion}\"\n    testImplementation 'org.example.demo:libb:1.1.0'\n}\n";
+            "dependencies {\n    implementation \"org.example.demo:liba:${libaVersion}\"\n    testImplementation 'org.example.demo:libb:1.1.0'\n}\napply plugin: 'java'\n";
 
         var builder = new ContainerBuilder();
         builder.RegisterExtendedLoggerModule();
@@ -88,6 +88,8 @@ public sealed class GradleProgramTests
         Assert.DoesNotContain("@", rewritten.Replace("${", ""));
         Assert.Contains("libaVersion = '1.0.0'", rewritten);
         Assert.Contains("id 'java'", rewritten);
+        // An empty block keeps its level, and the last line is kept.
+        Assert.Contains("apply plugin: 'java'", rewritten);
 
         // The template brings its own repositories (mavenLocal, mavenCentral), not the original
         // ones: point mavenLocal at the seeded repository.

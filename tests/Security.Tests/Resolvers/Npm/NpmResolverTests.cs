@@ -147,8 +147,9 @@ public sealed class NpmResolverTests : IDisposable
         Write(_folder, "lerna/packages/a/package.json", """{ "name": "a", "version": "1.0.0", "dependencies": { "debug": "4.3.4" } }""");
         Write(_folder, "lerna/packages/b/package.json", """{ "name": "b", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
         Write(_folder, "ws/package.json", """{ "name": "ws", "version": "1.0.0", "private": true, "workspaces": ["packages/*"] }""");
-        Write(_folder, "ws/packages/c/package.json", """{ "name": "c", "version": "1.0.0", "dependencies": { "debug": "4.3.4", "d": "file:../d" } }""");
-        Write(_folder, "ws/packages/d/package.json", """{ "name": "d", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
+        Write(_folder, "ws/packages/c/package.json", """{ "name": "c", "version": "1.0.0", "dependencies": { "debug": "4.3.4", "d": "file:../d-lib" } }""");
+        // A folder named unlike its package: its own entry is found by the path npm gives it.
+        Write(_folder, "ws/packages/d-lib/package.json", """{ "name": "d", "version": "1.0.0", "dependencies": { "is-odd": "3.0.1" } }""");
         var results = OfflineRun.Offline(_folder, ShortFetchRetries()).DependencyLines;
 
         Assert.Equal(["ms:2.1.3 direct []"], results["lerna/package.json"].Dependencies);
@@ -157,7 +158,7 @@ public sealed class NpmResolverTests : IDisposable
         Assert.Equal(isOdd, results["lerna/packages/b/package.json"].Dependencies);
         Assert.Equal(["d:1.0.0 direct [is-odd:3.0.1]", "debug:4.3.4 direct [ms:2.1.2]", "is-number:6.0.0 []", "is-odd:3.0.1 [is-number:6.0.0]",
             "ms:2.1.2 []"], results["ws/packages/c/package.json"].Dependencies);
-        Assert.Equal(isOdd, results["ws/packages/d/package.json"].Dependencies);
+        Assert.Equal(isOdd, results["ws/packages/d-lib/package.json"].Dependencies);
     }
 
     [Fact]

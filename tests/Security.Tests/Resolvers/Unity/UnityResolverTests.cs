@@ -48,8 +48,7 @@ public sealed class UnityResolverTests : IDisposable
 
         var result = Assert.Single(await _host.Resolve<UnityResolveOptionsAnalyzer>(_folder));
 
-        // The manifest-only path keeps the status it starts with.
-        Assert.Equal(DependencyResolverStatus.ShouldNotBeResolved, result.DependencyResolverStatus);
+        Assert.Equal(DependencyResolverStatus.FullResults, result.DependencyResolverStatus);
         var deps = ResolverHost.ByName(result);
         Assert.True(deps["com.x.embedded"].IsDirect);
         Assert.True(deps["com.unity.c"].IsDirect);
